@@ -37,7 +37,7 @@ namespace MelviTec.Server
                 }
                 return await aNext(aContext);
             });
-            // ROUTES
+            SyncRoutes.Map(lOpen, lSecure, lStore);
             lApp.Run();
         }
     }

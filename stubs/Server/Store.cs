@@ -128,10 +128,15 @@ namespace MelviTec.Server
         }
 
         /// <summary>
-        /// Reads a date as the app sends it (ISO text with or without an offset); text without an offset is UTC.
+        /// Reads a date as the app sends it (ISO text with or without an offset, or ticks); text without an offset is UTC.
         /// </summary>
         public static DateTime? ParseDate(string aText)
         {
+            // The app's own database keeps dates as ticks, and some values are sent back as read from it.
+            if (long.TryParse(aText, out long lTicks) && lTicks > 100000000000000000L)
+            {
+                return new DateTime(lTicks, DateTimeKind.Utc);
+            }
             if (string.IsNullOrEmpty(aText) || !DateTime.TryParse(aText, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out DateTime lDate))
             {
                 return null;

@@ -1,0 +1,86 @@
+// Stand-in for the learning platform's web service: the exam content calls (questions, answer options, media
+// records and their packages) and the user's copy of an exam.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Routing;
+
+namespace MelviTec.Server
+{
+    public static class ExamRoutes
+    {
+        /// <summary>
+        /// The records that come with a set of questions: their series, answer options, image maps and media.
+        /// </summary>
+        public static Dictionary<string, object> QuestionData(Store aStore, HttpContext aContext, List<Row> aQuestions)
+        {
+            List<long> lQuestionIDs = aQuestions.Select(x => (long)x.Int("QuestionID")).ToList();
+            List<long> lSeriesIDs = aQuestions.Where(x => x.NInt("QuestionSeriesID") != null).Select(x => (long)x.Int("QuestionSeriesID")).ToList();
+            List<Row> lImageMaps = aStore.In("QuestionImageMap", "QuestionID", lQuestionIDs);
+            return new Dictionary<string, object>
+            {
+                ["QuestionSeriesList"] = aStore.In("QuestionSeries", "QuestionSeriesID", lSeriesIDs),
+                ["QuestionSeriesDocumentList"] = aStore.In("QuestionSeriesDocument", "QuestionSeriesID", lSeriesIDs).Select(x => SeriesDocument(aContext, x)).ToList(),
+                ["QuestionList"] = aQuestions,
+                ["AnswerOptionList"] = aStore.In("AnswerOption", "QuestionID", lQuestionIDs),
+                ["QuestionImageMap"] = lImageMaps,
+                ["ImageList"] = aStore.In("Image", "ImageID", lImageMaps.Select(x => (long)x.Int("ImageID"))),
+                ["VideoList"] = aStore.In("Video", "QuestionID", lQuestionIDs),
+                ["AudioList"] = aStore.In("Audio", "QuestionID", lQuestionIDs),
+            };
+        }
+
+        /// <summary>
+        /// The media files of a set of questions by kind (Image, Video, Audio, SeriesDocument, or All).
+        /// </summary>
+        public static List<string> QuestionMediaPaths(Store aStore, IEnumerable<long> aQuestionIDs, string aKind)
+        {
+            List<long> lQuestionIDs = aQuestionIDs.ToList();
+            List<string> lPaths = new List<string>();
+            if (aKind == "Image" || aKind == "All")
+            {
+                List<long> lImageIDs = aStore.In("QuestionImageMap", "QuestionID", lQuestionIDs).Select(x => (long)x.Int("ImageID")).ToList();
+                lPaths.AddRange(aStore.In("Image", "ImageID", lImageIDs).Select(x => x.Str("RelativeFilePath")));
+                lPaths.AddRange(aStore.In("AnswerOption", "QuestionID", lQuestionIDs).Select(x => x.Str("ImageFilePath")));
+            }
+            foreach (string lTable in new[] { "Video", "Audio" }.Where(x => aKind == x || aKind == "All"))
+            {
+                foreach (Row lMedia in aStore.In(lTable, "QuestionID", lQuestionIDs))
+                {
+                    lPaths.Add(lMedia.Str("RelativeFilePath"));
+                    lPaths.Add(lMedia.Str("IconImageFilePath"));
+                }
+            }
+            if (aKind == "SeriesDocument" || aKind == "All")
+            {
+                List<long> lSeriesIDs = aStore.In("Question", "QuestionID", lQuestionIDs).Where(x => x.NInt("QuestionSeriesID") != null).Select(x => (long)x.Int("QuestionSeriesID")).ToList();
+                foreach (Row lDocument in aStore.In("QuestionSeriesDocument", "QuestionSeriesID", lSeriesIDs))
+                {
+                    lPaths.Add(lDocument.Str("DocumentPath"));
+                    lPaths.Add(lDocument.Str("CoverPath"));
+                }
+            }
+            return lPaths.Where(x => !string.IsNullOrEmpty(x)).Distinct().ToList();
+        }
+
+        /// <summary>
+        /// The address of a zip of the questions' media, or null when they have none.
+        /// </summary>
+        public static string QuestionMediaPackageUrl(Store aStore, HttpContext aContext, List<Row> aQuestions)
+        {
+            List<long> lQuestionIDs = aQuestions.Select(x => (long)x.Int("QuestionID")).ToList();
+            return Rules.Files(aStore, QuestionMediaPaths(aStore, lQuestionIDs, "All")).Count == 0 ? null
+                : Api.SiteUrl(aContext) + "Package/Questions/All?ids=" + string.Join(",", lQuestionIDs);
+        }
+
+        private static Row SeriesDocument(HttpContext aContext, Row aDocument)
+        {
+            Row lDocument = new Row(aDocument);
+            lDocument["DocumentDownloadURL"] = Rules.MediaUrl(aContext, lDocument.Str("DocumentPath"));
+            lDocument["CoverDownloadURL"] = Rules.MediaUrl(aContext, lDocument.Str("CoverPath"));
+            return lDocument;
+        }
+    }
+}
