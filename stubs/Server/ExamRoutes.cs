@@ -82,5 +82,74 @@ namespace MelviTec.Server
             lDocument["CoverDownloadURL"] = Rules.MediaUrl(aContext, lDocument.Str("CoverPath"));
             return lDocument;
         }
+
+        public static void Map(RouteGroupBuilder aSecure, Store aStore)
+        {
+            foreach ((string lRoute, string lKind) in new[] { ("QuestionSeriesDocumentPackageUrlByExamID", "SeriesDocument"), ("ImagePackageUrlByExamID", "Image"), ("VideoPackageUrlByExamID", "Video"), ("AudioPackageUrlByExamID", "Audio") })
+            {
+                aSecure.MapGet("/" + lRoute + "/{aExamID:long}", (HttpContext aContext, long aExamID) =>
+                {
+                    List<long> lQuestionIDs = Rules.ExamQuestionPool(aStore, aExamID).Select(x => (long)x.Int("QuestionID")).ToList();
+                    return Api.Json(Rules.Files(aStore, QuestionMediaPaths(aStore, lQuestionIDs, lKind)).Count == 0 ? null : Api.SiteUrl(aContext) + "Package/Exam/" + aExamID + "/" + lKind);
+                });
+            }
+
+            aSecure.MapGet("/GetCompleteExamQuestionData/{aExamID:long}", (HttpContext aContext, long aExamID) =>
+            {
+                Dictionary<string, object> lAnswer = QuestionData(aStore, aContext, Rules.ExamQuestionPool(aStore, aExamID));
+                lAnswer["ExamQuestionMap"] = aStore.Rows("ExamQuestionMap", "ExamID = ?", aExamID);
+                return Api.Json(lAnswer);
+            });
+
+            aSecure.MapGet("/GetCompleteExamEvaluationData/{aExamID:long}", (long aExamID) =>
+                Api.Json(ActivityRoutes.EvaluationData(aStore, aStore.Rows("EvaluationQuestion", "ExamID = ?", aExamID))));
+
+            aSecure.MapGet("/QuestionSeriesDocumentsByExamID/{aExamID:long}", (HttpContext aContext, long aExamID) =>
+                Api.Json(QuestionData(aStore, aContext, Rules.ExamQuestionPool(aStore, aExamID))["QuestionSeriesDocumentList"]));
+            aSecure.MapGet("/ImagesByExamID/{aExamID:long}", (HttpContext aContext, long aExamID) =>
+                Api.Json(QuestionData(aStore, aContext, Rules.ExamQuestionPool(aStore, aExamID))["ImageList"]));
+            aSecure.MapGet("/VideosByExamID/{aExamID:long}", (HttpContext aContext, long aExamID) =>
+                Api.Json(QuestionData(aStore, aContext, Rules.ExamQuestionPool(aStore, aExamID))["VideoList"]));
+            aSecure.MapGet("/AudiosByExamID/{aExamID:long}", (HttpContext aContext, long aExamID) =>
+                Api.Json(QuestionData(aStore, aContext, Rules.ExamQuestionPool(aStore, aExamID))["AudioList"]));
+
+            // The user's latest copy of the exam with its questions, answer options and quizzes.
+            aSecure.MapGet("/GetCompleteUserExamData/{aUserID:long}/{aExamID:long}", (long aUserID, long aExamID) =>
+            {
+                Row lUserExam = aStore.Rows("UserExam", "UserID = ? AND ExamID = ?", aUserID, aExamID).LastOrDefault();
+                if (lUserExam == null)
+                {
+                    return Results.NotFound();
+                }
+                List<Row> lUserQuestions = aStore.Rows("UserQuestion", "UserExamMapID = ?", lUserExam.Int("UserExamMapID"));
+                List<Row> lQuizzes = aStore.Rows("UserExamQuiz", "UserExamID = ?", lUserExam.Int("UserExamMapID"));
+                return Api.Json(new Dictionary<string, object>
+                {
+                    ["UserExamAndProgress"] = Rules.UserExam(aStore, lUserExam),
+                    ["UserQuestionList"] = lUserQuestions,
+                    ["UserAnswerOptionList"] = aStore.In("UserAnswerOption", "UserQuestionID", lUserQuestions.Select(x => (long)x.Int("UserQuestionID"))),
+                    ["UserExamQuizList"] = lQuizzes,
+                    ["UserExamQuizQuestionList"] = aStore.In("UserExamQuizQuestion", "UserExamQuizID", lQuizzes.Select(x => (long)x.Int("UserExamQuizID"))),
+                });
+            });
+
+            aSecure.MapGet("/GetUserExamAndActivityInfoData/{aUserExamID:long}", (HttpContext aContext, long aUserExamID) =>
+            {
+                Row lUserExam = aStore.Find("UserExam", aUserExamID);
+                if (lUserExam == null)
+                {
+                    return Results.NotFound();
+                }
+                Row lEnrolment = aStore.Find("UserLearningActivity", lUserExam.NInt("UserLearningActivityID"));
+                Row lActivity = lEnrolment == null ? null : aStore.Find("LearningActivity", lEnrolment.Int("LearningActivityID"));
+                return Api.Json(new Dictionary<string, object>
+                {
+                    ["Exam"] = Rules.Exam(aStore, aStore.Find("Exam", lUserExam.Int("ExamID"))),
+                    ["LearningActivity"] = lActivity == null ? null : Rules.LearningActivity(aStore, aContext, lActivity),
+                    ["UserActivity"] = lEnrolment,
+                    ["UserExamAndProgress"] = Rules.UserExam(aStore, lUserExam),
+                });
+            });
+        }
     }
 }

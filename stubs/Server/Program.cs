@@ -38,6 +38,8 @@ namespace MelviTec.Server
                 return await aNext(aContext);
             });
             SyncRoutes.Map(lOpen, lSecure, lStore);
+            ActivityRoutes.Map(lApp, lSecure, lStore);
+            ExamRoutes.Map(lSecure, lStore);
             lApp.Run();
         }
     }

@@ -74,8 +74,8 @@ namespace MelviTec.Server
             lActivity["ChildActivityCount"] = aStore.Count("LearningActivityBundle", "BundleParentID = ?", lID);
             lActivity["CoverImageDownloadURL"] = MediaUrl(aContext, lActivity.Str("CoverImageRelativePath"));
             double lSize = PackageFiles(aStore, lID, false).Sum(x => (double)x.Value.Length) / (1024 * 1024);
-            lActivity["FullDownloadMBSize"] = Math.Round(lSize, 3);
-            lActivity["MinimumDownloadMBSize"] = Math.Round(lSize, 3);
+            lActivity["FullDownloadMBSize"] = Math.Round(lSize, 4);
+            lActivity["MinimumDownloadMBSize"] = Math.Round(lSize, 4);
             return lActivity;
         }
 
@@ -191,6 +191,155 @@ namespace MelviTec.Server
         public static bool HasAccess(Store aStore, long aUserID, long aLearningActivityID)
         {
             return UserAccess(aStore, aUserID).Any(x => x.Int("LearningActivityID") == aLearningActivityID && x.Bool("HasAccess"));
+        }
+
+        /// <summary>
+        /// The user's copy of an exam: questions drawn from the exam's pool (each category's required number
+        /// first, then up to the exam's question count; all of them for a static exam), shuffled when the exam
+        /// says so, each with its answer options.
+        /// </summary>
+        public static long GenerateUserExam(Store aStore, long aUserID, Row aExam, long? aUserLearningActivityID, bool aIsLearningMode)
+        {
+            Random lRandom = new Random();
+            bool lDoRandomize = aExam.Bool("RandomizeQuestions");
+            List<Row> lPool = ExamQuestionPool(aStore, aExam.Int("ExamID"));
+            List<Row> lDrawn = new List<Row>();
+            if (aExam.Int("ExamQuestionGenerationRuleID") == 1)
+            {
+                lDrawn.AddRange(lPool);
+            }
+            else
+            {
+                List<Row> lShuffledPool = lPool.OrderBy(x => lRandom.Next()).ToList();
+                foreach (Row lRequired in aStore.Rows("ExamCategoryRequiredQuestionCount", "ExamID = ?", aExam.Int("ExamID")))
+                {
+                    lDrawn.AddRange(lShuffledPool.Where(x => x.Int("CategoryID") == lRequired.Int("CategoryID")).Take(lRequired.Int("NumberOfRequiredQuestion")));
+                }
+                int lTotal = aExam.Int("TotalQuestionCount") > 0 ? aExam.Int("TotalQuestionCount") : lPool.Count;
+                lDrawn.AddRange(lShuffledPool.Where(x => !lDrawn.Contains(x)).Take(Math.Max(0, lTotal - lDrawn.Count)));
+                lDrawn = lPool.Where(x => lDrawn.Contains(x)).ToList();
+            }
+            if (lDoRandomize)
+            {
+                lDrawn = lDrawn.OrderBy(x => lRandom.Next()).ToList();
+            }
+
+            string lNow = Store.Now();
+            long lUserExamID = aStore.Insert("UserExam", new Row
+            {
+                ["UserID"] = aUserID,
+                ["ExamID"] = aExam.Int("ExamID"),
+                ["UserLearningActivityID"] = aUserLearningActivityID,
+                ["IsInteractiveMode"] = aIsLearningMode,
+                ["MaxTimeLimitInMinutes"] = aExam.NInt("MaxTimeLimitInMinutes"),
+                ["UserExamCreditDescription"] = aExam.Str("ExamCreditDescription"),
+                ["LastModifiedDate"] = lNow,
+            });
+            for (int lIndex = 0; lIndex < lDrawn.Count; lIndex++)
+            {
+                long lUserQuestionID = aStore.Insert("UserQuestion", new Row
+                {
+                    ["UserExamMapID"] = lUserExamID,
+                    ["QuestionID"] = lDrawn[lIndex].Int("QuestionID"),
+                    ["Sequence"] = lIndex + 1,
+                    ["LastModifiedDate"] = lNow,
+                });
+                List<Row> lOptions = aStore.Rows("AnswerOption", "QuestionID = ?", lDrawn[lIndex].Int("QuestionID")).OrderBy(x => x.Int("DefaultSequence")).ToList();
+                if (lDoRandomize && !lDrawn[lIndex].Bool("FixedAnswerOptionSequence"))
+                {
+                    lOptions = lOptions.OrderBy(x => lRandom.Next()).ToList();
+                }
+                for (int lOption = 0; lOption < lOptions.Count; lOption++)
+                {
+                    aStore.Insert("UserAnswerOption", new Row { ["UserQuestionID"] = lUserQuestionID, ["AnswerOptionID"] = lOptions[lOption].Int("AnswerOptionID"), ["Sequence"] = lOption + 1 });
+                }
+            }
+            return lUserExamID;
+        }
+
+        /// <summary>
+        /// Creates the user exams an enrolment lacks, one for each of its activity's pre, post and assessment
+        /// exams. The assessment exam is in learning mode when asked for, or when the exam allows that mode only.
+        /// </summary>
+        public static int GenerateMissingUserExams(Store aStore, Row aEnrolment, bool? aDoGenerateLearningModeAssessmentExam)
+        {
+            Row lActivity = aStore.Find("LearningActivity", aEnrolment.Int("LearningActivityID"));
+            int lCount = 0;
+            foreach (string lKey in new[] { "PreExamID", "PostExamID", "AssessmentExamID" })
+            {
+                Row lExam = aStore.Find("Exam", lActivity.NInt(lKey));
+                if (lExam == null || aStore.Count("UserExam", "UserLearningActivityID = ? AND ExamID = ?", aEnrolment.Int("UserLearningActivityID"), lExam.Int("ExamID")) > 0)
+                {
+                    continue;
+                }
+                bool lIsLearningMode = lKey == "AssessmentExamID"
+                    && (aDoGenerateLearningModeAssessmentExam ?? (lExam.Bool("AllowLearningMode") && !lExam.Bool("AllowExamMode")));
+                GenerateUserExam(aStore, aEnrolment.Int("UserID"), lExam, aEnrolment.Int("UserLearningActivityID"), lIsLearningMode);
+                lCount++;
+            }
+            return lCount;
+        }
+
+        /// <summary>
+        /// Recomputes an enrolment's progress (the share of its parts done: learning, pre and post exam,
+        /// assessment, evaluation, bundle contents) and its status; it completes when every part is done.
+        /// </summary>
+        public static void UpdateUserActivityStatus(Store aStore, long aUserLearningActivityID)
+        {
+            Row lEnrolment = aStore.Find("UserLearningActivity", aUserLearningActivityID);
+            if (lEnrolment == null)
+            {
+                return;
+            }
+            Row lActivity = aStore.Find("LearningActivity", lEnrolment.Int("LearningActivityID"));
+            List<bool> lParts = new List<bool>();
+            if (aStore.Count("LearningActivityAsset", "LearningActivityID = ?", lActivity.Int("LearningActivityID")) > 0)
+            {
+                lParts.Add(lEnrolment.Str("LearningCompletionTime") != "");
+            }
+            if (lActivity.NInt("PreExamID") != null)
+            {
+                lParts.Add(lEnrolment.Str("PreExamCompletionTime") != "");
+            }
+            if (lActivity.NInt("PostExamID") != null)
+            {
+                lParts.Add(lEnrolment.Str("PostExamCompleteTime") != "");
+            }
+            if (lActivity.NInt("AssessmentExamID") != null)
+            {
+                lParts.Add(lEnrolment.Bool("IsAssessmentExamCompleted"));
+            }
+            if (aStore.Count("EvaluationQuestion", "LearningActivityID = ?", lActivity.Int("LearningActivityID")) > 0)
+            {
+                lParts.Add(lEnrolment.Bool("IsEvaluationCompleted"));
+            }
+            int lChildCount = 0;
+            if (lActivity.Int("LearningActivityTypeID") == c_activityTypeBundle)
+            {
+                List<long> lChildIDs = aStore.Rows("LearningActivityBundle", "BundleParentID = ?", lActivity.Int("LearningActivityID")).Select(x => (long)x.Int("BundleContentID")).ToList();
+                lChildCount = aStore.In("UserLearningActivity", "LearningActivityID", lChildIDs).Count(x => x.Int("UserID") == lEnrolment.Int("UserID") && x.Int("UserLearningActivityStatusID") == c_userActivityStatusCompleted);
+                lParts.AddRange(lChildIDs.Select((x, i) => i < lChildCount));
+            }
+            bool lIsComplete = lEnrolment.Str("ActivityCompletionTime") != "" || (lParts.Count > 0 && lParts.All(x => x));
+            bool lIsFailed = aStore.Count("UserExam", "UserLearningActivityID = ? AND UserExamStatusID = ?", aUserLearningActivityID, c_userExamStatusFailed) > 0;
+            aStore.Update("UserLearningActivity", aUserLearningActivityID, new Row
+            {
+                ["Progress"] = lIsComplete ? 1.0 : (lParts.Count == 0 ? 0.0 : (double)lParts.Count(x => x) / lParts.Count),
+                ["ChildActivityCompletionCount"] = lChildCount,
+                ["UserLearningActivityStatusID"] = lIsFailed ? c_userActivityStatusFailed : (lIsComplete ? c_userActivityStatusCompleted : c_userActivityStatusStarted),
+                ["ActivityCompletionTime"] = lIsComplete ? (lEnrolment.Str("ActivityCompletionTime") != "" ? lEnrolment["ActivityCompletionTime"] : Store.Now()) : null,
+                ["HasCreditsForManualRequest"] = lIsComplete && aStore.Count("CreditType", "LearningActivityID = ?", lActivity.Int("LearningActivityID")) > 0,
+                ["LastModifiedDate"] = Store.Now(),
+            });
+            // A completed bundle content counts toward the bundles holding it.
+            foreach (Row lBundle in aStore.Rows("LearningActivityBundle", "BundleContentID = ?", lActivity.Int("LearningActivityID")))
+            {
+                Row lParent = aStore.First("UserLearningActivity", "UserID = ? AND LearningActivityID = ?", lEnrolment.Int("UserID"), lBundle.Int("BundleParentID"));
+                if (lParent != null)
+                {
+                    UpdateUserActivityStatus(aStore, lParent.Int("UserLearningActivityID"));
+                }
+            }
         }
     }
 }
