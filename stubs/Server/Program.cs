@@ -40,6 +40,7 @@ namespace MelviTec.Server
             SyncRoutes.Map(lOpen, lSecure, lStore);
             ActivityRoutes.Map(lApp, lSecure, lStore);
             ExamRoutes.Map(lSecure, lStore);
+            UploadRoutes.Map(lOpen, lSecure, lStore);
             lApp.Run();
         }
     }
