@@ -126,7 +126,7 @@ namespace MelviTec.Server
                 return Api.Json(new Dictionary<string, object>
                 {
                     ["UserExamAndProgress"] = Rules.UserExam(aStore, lUserExam),
-                    ["UserQuestionList"] = lUserQuestions,
+                    ["UserQuestionList"] = lUserQuestions.Select(Rules.UserQuestion).ToList(),
                     ["UserAnswerOptionList"] = aStore.In("UserAnswerOption", "UserQuestionID", lUserQuestions.Select(x => (long)x.Int("UserQuestionID"))),
                     ["UserExamQuizList"] = lQuizzes,
                     ["UserExamQuizQuestionList"] = aStore.In("UserExamQuizQuestion", "UserExamQuizID", lQuizzes.Select(x => (long)x.Int("UserExamQuizID"))),

@@ -41,6 +41,7 @@ namespace MelviTec.Server
             ActivityRoutes.Map(lApp, lSecure, lStore);
             ExamRoutes.Map(lSecure, lStore);
             UploadRoutes.Map(lOpen, lSecure, lStore);
+            PageRoutes.Map(lApp, lStore);
             lApp.Run();
         }
     }

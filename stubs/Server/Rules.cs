@@ -102,6 +102,7 @@ namespace MelviTec.Server
             Row lUserExam = new Row(aUserExam);
             List<Row> lUserQuestions = aStore.Rows("UserQuestion", "UserExamMapID = ?", lUserExam.Int("UserExamMapID"));
             lUserExam["UserExamID"] = lUserExam.Int("UserExamMapID");
+            lUserExam["IsCompleted"] = lUserExam.Bool("IsSubmitted");
             lUserExam["IsLearningMode"] = lUserExam.Bool("IsInteractiveMode");
             lUserExam["TotalQuestionCount"] = lUserQuestions.Count;
             lUserExam["AnsweredQuestionCount"] = lUserQuestions.Count(x => x.Bool("HasAnswered"));
@@ -110,6 +111,16 @@ namespace MelviTec.Server
             lUserExam["MaxExamReset"] = lExam?["MaxExamReset"];
             lUserExam["RemainingExamResetCount"] = lExam?.NInt("MaxExamReset") == null ? null : (object)Math.Max(0, lExam.Int("MaxExamReset") - lUserExam.Int("ExamResetCount"));
             return lUserExam;
+        }
+
+        /// <summary>
+        /// A user question with its modification date also under the name the app keeps it as.
+        /// </summary>
+        public static Row UserQuestion(Row aUserQuestion)
+        {
+            Row lUserQuestion = new Row(aUserQuestion);
+            lUserQuestion["ServerLastModifiedDate"] = lUserQuestion["LastModifiedDate"];
+            return lUserQuestion;
         }
 
         /// <summary>

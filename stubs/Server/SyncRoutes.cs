@@ -268,7 +268,7 @@ namespace MelviTec.Server
                 HashSet<long> lExistingIDs = new HashSet<long>(aStore.In("UserQuestion", "UserQuestionID", lCurrentIDs).Select(x => (long)x.Int("UserQuestionID")));
                 return Api.Json(new Dictionary<string, object>
                 {
-                    ["ModifiedUserQuestionList"] = lChanged,
+                    ["ModifiedUserQuestionList"] = lChanged.Select(Rules.UserQuestion).ToList(),
                     ["ModifiedUserAnswerOptionList"] = aStore.In("UserAnswerOption", "UserQuestionID", lChanged.Select(x => (long)x.Int("UserQuestionID"))),
                     ["RemovedUserQuestionIDList"] = lCurrentIDs.Where(x => !lExistingIDs.Contains(x)).ToList(),
                 });
