@@ -39,6 +39,12 @@ namespace MelviTec.BusinessModel
 		private const int m_dbOperationLogMaxSize = 50;
 
 		private List<KeyValuePair<string, DateTime>> m_dbOperationLog = new List<KeyValuePair<string, DateTime>>();
+		/// <summary>
+		/// Set while Execute or Insert below hands a statement it has already logged to sqlite-net,
+		/// so that the tracer set up in the constructor does not log it a second time.
+		/// </summary>
+		[ThreadStatic]
+		private static bool m_isLoggedCall;
 
 		/// <summary>
 		/// The false argument keeps DateTime values out of tick storage in sqlite-net, so date
@@ -46,6 +52,20 @@ namespace MelviTec.BusinessModel
 		/// </summary>
 		private Repository(string DBPath) : base(DBPath, false)
 		{
+			// sqlite-net 1.11 does not let the members below override its own, so the writes it
+			// runs internally (Insert(obj), InsertAll, Update, Delete, transactions) bypass them.
+			// Its tracer sees every statement: those writes are logged by their text alone,
+			// without the bound values (such as passwords). Queries stay logged by the members
+			// below only, as before.
+			Tracer = aTrace =>
+			{
+				if (!m_isLoggedCall && !aTrace.StartsWith("Executing Query"))
+				{
+					LogDbOperation("DbLog-" + aTrace.Split('\n')[0]);
+				}
+			};
+			Trace = true;
+
 			// Runs on every start-up. Each statement uses IF NOT EXISTS, so an existing database
 			// keeps its data, and a new table or index added here appears on older files. New
 			// columns on an existing table do not; those need UpgradeDB.
@@ -1628,7 +1648,7 @@ namespace MelviTec.BusinessModel
 		/// each other on this single connection. The same lock wraps the log entry and the base
 		/// call, so the log order matches the order the statements actually ran.
 		/// </summary>
-		public override int Execute(string query, params object[] args)
+		public new int Execute(string query, params object[] args)
 		{
 			lock (Locker)
 			{
@@ -1660,7 +1680,15 @@ namespace MelviTec.BusinessModel
 
 				// The full query text and argument values are kept only in the in-memory log. They
 				// are written out only when FlushDbOperationLog is called.
-				return base.Execute(query, args);
+				m_isLoggedCall = true;
+				try
+				{
+					return base.Execute(query, args);
+				}
+				finally
+				{
+					m_isLoggedCall = false;
+				}
 			}
 		}
 
@@ -1668,7 +1696,7 @@ namespace MelviTec.BusinessModel
 		/// Only the query text is logged for this and the calls below. Argument values are not
 		/// logged.
 		/// </summary>
-		public override T ExecuteScalar<T>(string query, params object[] args)
+		public new T ExecuteScalar<T>(string query, params object[] args)
 		{
 			lock (Locker)
 			{
@@ -1678,7 +1706,7 @@ namespace MelviTec.BusinessModel
 			}
 		}
 
-		public override List<T> Query<T>(string query, params object[] args)
+		public new List<T> Query<T>(string query, params object[] args) where T : new()
 		{
 			lock (Locker)
 			{
@@ -1688,7 +1716,7 @@ namespace MelviTec.BusinessModel
 			}
 		}
 
-		public override List<object> Query(TableMapping map, string query, params object[] args)
+		public new List<object> Query(TableMapping map, string query, params object[] args)
 		{
 			lock (Locker)
 			{
@@ -1698,7 +1726,7 @@ namespace MelviTec.BusinessModel
 			}
 		}
 
-		public override IEnumerable<T> DeferredQuery<T>(string query, params object[] args)
+		public new IEnumerable<T> DeferredQuery<T>(string query, params object[] args) where T : new()
 		{
 			lock (Locker)
 			{
@@ -1708,7 +1736,7 @@ namespace MelviTec.BusinessModel
 			}
 		}
 
-		public override IEnumerable<object> DeferredQuery(TableMapping map, string query, params object[] args)
+		public new IEnumerable<object> DeferredQuery(TableMapping map, string query, params object[] args)
 		{
 			lock (Locker)
 			{
@@ -1722,7 +1750,7 @@ namespace MelviTec.BusinessModel
 		/// The Find and Get overloads are locked but not logged, so they do not appear in the
 		/// operation log.
 		/// </summary>
-		public override object Find(object pk, TableMapping map)
+		public new object Find(object pk, TableMapping map)
 		{
 			lock (Locker)
 			{
@@ -1730,7 +1758,7 @@ namespace MelviTec.BusinessModel
 			}
 		}
 
-		public override T Find<T>(object pk)
+		public new T Find<T>(object pk) where T : new()
 		{
 			lock (Locker)
 			{
@@ -1738,7 +1766,7 @@ namespace MelviTec.BusinessModel
 			}
 		}
 
-		public override T Find<T>(Expression<Func<T, bool>> predicate)
+		public new T Find<T>(Expression<Func<T, bool>> predicate) where T : new()
 		{
 			lock (Locker)
 			{
@@ -1746,7 +1774,7 @@ namespace MelviTec.BusinessModel
 			}
 		}
 
-		public override T FindWithQuery<T>(string query, params object[] args)
+		public new T FindWithQuery<T>(string query, params object[] args) where T : new()
 		{
 			lock (Locker)
 			{
@@ -1756,7 +1784,7 @@ namespace MelviTec.BusinessModel
 			}
 		}
 
-		public override T Get<T>(Expression<Func<T, bool>> predicate)
+		public new T Get<T>(Expression<Func<T, bool>> predicate) where T : new()
 		{
 			lock (Locker)
 			{
@@ -1764,7 +1792,7 @@ namespace MelviTec.BusinessModel
 			}
 		}
 
-		public override T Get<T>(object pk)
+		public new T Get<T>(object pk) where T : new()
 		{
 			lock (Locker)
 			{
@@ -1772,7 +1800,7 @@ namespace MelviTec.BusinessModel
 			}
 		}
 
-		public override TableQuery<T> Table<T>()
+		public new TableQuery<T> Table<T>() where T : new()
 		{
 			lock (Locker)
 			{
@@ -1784,7 +1812,7 @@ namespace MelviTec.BusinessModel
 		/// Logs the insert with the generated command text and the column values before handing off
 		/// to the base insert. The base call does the real work and returns its row count.
 		/// </summary>
-		public override int Insert(object obj, string extra, Type objType)
+		public new int Insert(object obj, string extra, Type objType)
 		{
 			// A null object or type is not inserted and returns 0 rows. The base insert is never
 			// reached in that case.
@@ -1817,9 +1845,9 @@ namespace MelviTec.BusinessModel
 				vals[i] = cols[i].GetValue(obj);
 			}
 
-			// The command is fetched only to read its text for the log entry. The base insert
-			// below gets its own command.
-			var insertCmd = GetInsertCommand(map, extra);
+			// The text is built the way sqlite-net builds its insert command (which 1.11 keeps
+			// private), only for the log entry. The base insert below builds its own command.
+			var insertCmdText = string.Format("insert {0} into \"{1}\"({2}) values ({3})", extra, map.TableName, string.Join(",", cols.Select(c => "\"" + c.Name + "\"")), string.Join(",", cols.Select(c => "?")));
 
 			List<string> values = new List<string>();
 			for (var i = 0; i < vals.Length; i++)
@@ -1841,9 +1869,17 @@ namespace MelviTec.BusinessModel
 				}
 			}
 
-			this.LogDbOperation("DbLog-Insert: [" + insertCmd.CommandText + "], VAL: [" + string.Join(",", values) + "]");
-			
-			return base.Insert(obj, extra, objType);
+			this.LogDbOperation("DbLog-Insert: [" + insertCmdText + "], VAL: [" + string.Join(",", values) + "]");
+
+			m_isLoggedCall = true;
+			try
+			{
+				return base.Insert(obj, extra, objType);
+			}
+			finally
+			{
+				m_isLoggedCall = false;
+			}
         }
 
 		/// <summary>
