@@ -128,7 +128,7 @@ namespace MelviTec
                             bool _successDataSync = await SyncManager.PushAllDoSyncData();
                             // Throws if the kiosk interval setting is missing or not an integer.
                             // The catch below logs it, and the timer is still re-armed afterwards.
-                            int _dataSyncIntervalInSeconds = int.Parse(ClientSetting.KioskModeMobileSyncInterval.SettingValue);
+                            int _dataSyncIntervalInSeconds = int.Parse(BusinessModel.ClientSetting.KioskModeMobileSyncInterval.SettingValue);
                             if (_successDataSync && 
                                     AppConfig.CurrentApplicationMode == AppConfig.ApplicationMode.OnlineLearningKiosk && 
                                     AppSession.SelectedProgramEvent != null && 
@@ -181,7 +181,7 @@ namespace MelviTec
             ApplicationState _currentState = ApplicationState.GetCurrentApplicationState();
             DatabaseMigration _dbMigration = new DatabaseMigration();
             //Check if app update available
-            ClientSetting _obsoleteUpgradeSetting = ClientSetting.GetClientSettingBySettingCode(3);
+            BusinessModel.ClientSetting _obsoleteUpgradeSetting = BusinessModel.ClientSetting.GetClientSettingBySettingCode(3);
 
             if (_obsoleteUpgradeSetting != null)
             {
@@ -196,7 +196,7 @@ namespace MelviTec
                 }
             }
 
-            ClientSetting _normalUpgradeSetting = ClientSetting.GetClientSettingBySettingCode(2);
+            BusinessModel.ClientSetting _normalUpgradeSetting = BusinessModel.ClientSetting.GetClientSettingBySettingCode(2);
             if (_normalUpgradeSetting != null)
             {
                 if (_currentState.AppVersion != _normalUpgradeSetting.SettingValue)

@@ -5,7 +5,6 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using MelviTec.BusinessModel;
-using MelviTec.Factories;
 
 namespace MelviTec
 {

@@ -1,4 +1,3 @@
-using System.Web.Services.Description;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using MelviTec.WebserviceModel.Request;
-using MelviTec.WebserviceModel.Response;
+using static MelviTec.WebserviceModel.Request;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

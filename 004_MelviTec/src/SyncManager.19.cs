@@ -28,7 +28,7 @@ namespace MelviTec
 				// It's important that because we map entire tables, we should make sure
 				// Local PostContainer object includes items that was modified when it begins mapping.
 				//
-				var postContainer = new global::WebserviceHelper.SyncUserScormData.SyncUserScormPostData();
+				var postContainer = new global::MelviTec.WebserviceHelper.SyncUserScormData.SyncUserScormPostData();
 
 				// Rows whose DoSync flag is set. These same instances are updated and saved after
 				// the push, so the list must not be reloaded in between.
@@ -43,7 +43,7 @@ namespace MelviTec
 
 					foreach (global::MelviTec.BusinessModel.UserSCORMModule _userScormModuleToPush in _moduleToPushList)
 					{
-						var dataPerRow = new global::WebserviceHelper.SyncUserScormData.UserScormModuleSyncData();
+						var dataPerRow = new global::MelviTec.WebserviceHelper.SyncUserScormData.UserScormModuleSyncData();
 						postContainer.UserSCORMModuleList.Add(dataPerRow);
 
 						dataPerRow.MobileUserScormModuleID = _userScormModuleToPush.UserSCORMModuleID;
@@ -78,7 +78,7 @@ namespace MelviTec
 
 					foreach (global::MelviTec.BusinessModel.UserSCORMItem _userScormItemToPush in _userScormItemToPushList)
 					{
-						var dataPerRow = new global::WebserviceHelper.SyncUserScormData.UserScormItemSyncData();
+						var dataPerRow = new global::MelviTec.WebserviceHelper.SyncUserScormData.UserScormItemSyncData();
 						postContainer.UserSCORMItemList.Add(dataPerRow);
 
 						dataPerRow.MobileUserScormItemID = _userScormItemToPush.UserSCORMItemID;
@@ -117,7 +117,7 @@ namespace MelviTec
 					_userScormItemInteractionToPushList = global::MelviTec.BusinessModel.UserSCORMItemInteraction.GetUserSCORMInteractionsByUserSCORMItemIDList(_userScormItemIDs);
 					foreach (global::MelviTec.BusinessModel.UserSCORMItemInteraction _userScormItemInteractionToPush in _userScormItemInteractionToPushList)
 					{
-						var dataPerRow = new global::WebserviceHelper.SyncUserScormData.UserScormItemInteractionSyncData();
+						var dataPerRow = new global::MelviTec.WebserviceHelper.SyncUserScormData.UserScormItemInteractionSyncData();
 						postContainer.UserScormItemInteractionList.Add(dataPerRow);
 
 						dataPerRow.MobileUserSCORMItemInteractionID = _userScormItemInteractionToPush.UserSCORMItemInteractionID;
@@ -141,7 +141,7 @@ namespace MelviTec
 					_userScormItemObjectiveToPushList = global::MelviTec.BusinessModel.UserSCORMItemObjective.GetUserSCORMItemObjectiveByUserSCORMItemIDList(_userScormItemIDs);
 					foreach (global::MelviTec.BusinessModel.UserSCORMItemObjective _userScormItemObjectiveToPush in _userScormItemObjectiveToPushList)
 					{
-						var dataPerRow = new global::WebserviceHelper.SyncUserScormData.UserScormItemObjectiveSyncData();
+						var dataPerRow = new global::MelviTec.WebserviceHelper.SyncUserScormData.UserScormItemObjectiveSyncData();
 						postContainer.UserScormItemObjectiveList.Add(dataPerRow);
 
 						dataPerRow.MobileUserSCORMItemObjectiveID = _userScormItemObjectiveToPush.UserSCORMItemObjectiveID;
@@ -165,7 +165,7 @@ namespace MelviTec
 
 					foreach (global::MelviTec.BusinessModel.UserSCORMItemInteractionObjective _userScormItemInteractionObjectiveToPush in _userScormItemInteractionObjectiveToPushList)
 					{
-						var dataPerRow = new global::WebserviceHelper.SyncUserScormData.UserScormItemInteractionObjectiveSyncData();
+						var dataPerRow = new global::MelviTec.WebserviceHelper.SyncUserScormData.UserScormItemInteractionObjectiveSyncData();
 						postContainer.UserScormItemInteractionObjectiveList.Add(dataPerRow);
 
 						dataPerRow.MobileUserSCORMItemInteractionObjectiveID = _userScormItemInteractionObjectiveToPush.UserSCORMItemInteractionObjectiveID;
@@ -194,8 +194,8 @@ namespace MelviTec
 				ThreadSafeSyncMarker.UserSCORMModule.RemoveRequireSync(_moduleToPushList.Select(x => x.UserSCORMModuleID).ToList());
 				ThreadSafeSyncMarker.UserSCORMItem.RemoveRequireSync(_userScormItemToPushList.Select(x => x.UserSCORMItemID).ToList());
 
-				var _pushResultString = await global::WebserviceHelper.PushUserSCORMModuleAndItems(postContainer);
-				var returnContainer = JsonConvert.DeserializeObject<global::WebserviceHelper.SyncUserScormData.SyncUserScormReturnData>(_pushResultString);
+				var _pushResultString = await global::MelviTec.WebserviceHelper.PushUserSCORMModuleAndItems(postContainer);
+				var returnContainer = JsonConvert.DeserializeObject<global::MelviTec.WebserviceHelper.SyncUserScormData.SyncUserScormReturnData>(_pushResultString);
 				// Each result map is applied only when the server returned entries for that table.
 				// With an empty map, nothing in that table is updated or saved.
 				if (returnContainer.MobileToServerUserSCORMModuleIDMap.Count > 0)
@@ -389,7 +389,7 @@ namespace MelviTec
 					return false;
 				}			
 
-				var postContainer = new global::WebserviceHelper.SyncUserAssignmentData.PostContainer();
+				var postContainer = new global::MelviTec.WebserviceHelper.SyncUserAssignmentData.PostContainer();
 
 				List<global::MelviTec.BusinessModel.UserAssignment> _userAssignmentToPushList = global::MelviTec.BusinessModel.UserAssignment.GetDoSyncUserAssignmentList();
 				// there's a mapping problem
@@ -404,7 +404,7 @@ namespace MelviTec
 
 				foreach (global::MelviTec.BusinessModel.UserAssignment _ua in _userAssignmentToPushList)
 				{
-					var dataPerRow = new global::WebserviceHelper.SyncUserAssignmentData.UserAssignmentPostData();
+					var dataPerRow = new global::MelviTec.WebserviceHelper.SyncUserAssignmentData.UserAssignmentPostData();
 					postContainer.UserAssignmentList.Add(dataPerRow);
 
 					// Precondition: the assignment, learning activity and assignment definition
@@ -434,7 +434,7 @@ namespace MelviTec
 					// until their file has been uploaded.
 					if (_documentIDMap.ContainsKey(_uad.DocumentID))
 					{
-						var dataPerRow = new global::WebserviceHelper.SyncUserAssignmentData.UserAssignmentDocumentPostData();
+						var dataPerRow = new global::MelviTec.WebserviceHelper.SyncUserAssignmentData.UserAssignmentDocumentPostData();
 						postContainer.UserAssignmentDocumentList.Add(dataPerRow);
 
 						dataPerRow.MobileUserAssignmentDocumentID = _uad.UserAssignmentDocumentID;
@@ -452,8 +452,8 @@ namespace MelviTec
 				// send.
 				if (postContainer.UserAssignmentDocumentList.Count > 0 || postContainer.UserAssignmentList.Count > 0)
 				{
-					var _pushResultString = await global::WebserviceHelper.PushUserAssignments(postContainer);
-					var returnContainer = JsonConvert.DeserializeObject<global::WebserviceHelper.SyncUserAssignmentData.ReturnContainer>(_pushResultString);
+					var _pushResultString = await global::MelviTec.WebserviceHelper.PushUserAssignments(postContainer);
+					var returnContainer = JsonConvert.DeserializeObject<global::MelviTec.WebserviceHelper.SyncUserAssignmentData.ReturnContainer>(_pushResultString);
 
 					Dictionary<Int32, Int32> _mobileToServerUADMap = returnContainer.MobileToServerUserAssignmentDocumentIDMap.ToDictionary(x => x.Key, x => x.Value);
 					List<global::MelviTec.BusinessModel.UserAssignmentDocument> _userAssignmentDocumentsWithNoServerDataList = new List<global::MelviTec.BusinessModel.UserAssignmentDocument>();

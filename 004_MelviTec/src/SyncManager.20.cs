@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using WebserviceHelper;
+using static MelviTec.WebserviceHelper;
 using MelviTec.BusinessModel;
 using Newtonsoft.Json;
 using MelviTec.Constant;
 using Newtonsoft.Json.Linq;
 using System.IO;
-using MelviTec.DataSync;
 using System.Diagnostics;
 using MelviTec.Constant;
 
@@ -204,12 +203,12 @@ namespace MelviTec
 
 						// Comparing against the value from before the refresh detects a changed
 						// source URL; the cached file then no longer matches and is cleared below.
-						if (_settingCode == (int)Constant.ClientSetting.ClientSettingCode.AppIntroMovieUrl
+						if (_settingCode == (int)Constant.ClientSetting.ClientSettingCode.IntroVideoRemoteURL
 							&& _previousStringValue != _localSettingObj.SettingValue)
 						{
 							_isIntroVideoUrlChanged = true;
 						}
-						else if (_settingCode == (int)Constant.ClientSetting.ClientSettingCode.AppIntroMovieImageUrl
+						else if (_settingCode == (int)Constant.ClientSetting.ClientSettingCode.IntroVideoCoverRemoteURL
 							&& _previousStringValue != _localSettingObj.SettingValue)
 						{
 							_isIntroVideoCoverUrlChanged = true;
@@ -220,7 +219,7 @@ namespace MelviTec
 
 				if (_isIntroVideoUrlChanged)
 				{
-					var _movieUrlClientSetting = _localSettingList.Where(x => x.SettingCode == (int)Constant.ClientSetting.ClientSettingCode.AppIntroMovieFilePath).FirstOrDefault();
+					var _movieUrlClientSetting = _localSettingList.Where(x => x.SettingCode == (int)Constant.ClientSetting.ClientSettingCode.IntroVideoLocalFilePath).FirstOrDefault();
 					if (!string.IsNullOrEmpty(_movieUrlClientSetting.SettingValue))
 					{
 						var _previousAbsoluteFilePath = FileUtility.GetAbsoluteFilePath(_movieUrlClientSetting.SettingValue);
@@ -237,7 +236,7 @@ namespace MelviTec
 
 				if (_isIntroVideoCoverUrlChanged)
 				{
-					var _coverImageClientSetting = _localSettingList.Where(x => x.SettingCode == (int)Constant.ClientSetting.ClientSettingCode.AppIntroMovieImageFilePath).FirstOrDefault();
+					var _coverImageClientSetting = _localSettingList.Where(x => x.SettingCode == (int)Constant.ClientSetting.ClientSettingCode.IntroVideoCoverLocalFilePath).FirstOrDefault();
 					if (!string.IsNullOrEmpty(_coverImageClientSetting.SettingValue))
 					{
 						var _previousAbsoluteFilePath = FileUtility.GetAbsoluteFilePath(_coverImageClientSetting.SettingValue);

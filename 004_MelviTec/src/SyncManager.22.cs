@@ -4,7 +4,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using MelviTec.BusinessModel;
 using Newtonsoft.Json.Linq;
-using System.Web.Services;
 using System.Net;
 using System.Threading.Tasks;
 using System.Net.Http;

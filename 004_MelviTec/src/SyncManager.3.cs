@@ -20,8 +20,7 @@ using Newtonsoft.Json.Linq;
 #region PROJECT
 
 using MelviTec.BusinessModel;
-using WebserviceModel.Request;
-using MelviTec.SharedModel;
+using static MelviTec.WebserviceModel.Request;
 
 #endregion
 

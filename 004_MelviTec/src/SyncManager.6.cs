@@ -6,8 +6,6 @@ using System.Net;
 using Newtonsoft.Json.Linq;
 using MelviTec.BusinessModel;
 using Plugin.Connectivity;
-using System.Web.Services.Description;
-using HttpClientExtension;
 
 namespace MelviTec
 {

@@ -1,9 +1,8 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using MelviTec.BusinessModel;
-using MelviTec.WebserviceModel;
-using MelviTec.WebserviceModel.Request;
-using MelviTec.WebserviceModel.Response;
+using static MelviTec.WebserviceModel;
+using static MelviTec.WebserviceModel.Request;
 using SQLite;
 using System;
 using System.Collections.Generic;

@@ -9,10 +9,9 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Net.Http;
 using MelviTec.BusinessModel;
-using WebserviceModel;
+using static MelviTec.WebserviceModel;
 using System.Threading;
-using MelviTec.BusinessModel.Assignment;
-using WebserviceModel.Request;
+using static MelviTec.WebserviceModel.Request;
 using System.Web;
 
 namespace MelviTec

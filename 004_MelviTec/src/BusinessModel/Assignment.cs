@@ -604,7 +604,7 @@ namespace MelviTec.BusinessModel
 
 		public static List<Assignment> GetAllAssignments()
         {			
-			lock (MelviTec.Repository.Locker)
+			lock (MelviTec.BusinessModel.Repository.Locker)
 			{
                 // The lock is held until ToList has read every row, so the query is not left
                 // running after the lock is released.
@@ -613,7 +613,7 @@ namespace MelviTec.BusinessModel
 		}		
 		public static Assignment GetAssignmentByAssignmentID(int AssignmentID)
         {
-			lock (MelviTec.Repository.Locker)
+			lock (MelviTec.BusinessModel.Repository.Locker)
 			{
                 // The id is an int, so formatting it straight into the SQL yields only digits.
                 var sql = string.Format("select * from tblAssignment where pkAssignmentID = {0}", AssignmentID);
@@ -660,7 +660,7 @@ namespace MelviTec.BusinessModel
 		/// </summary>
 		public static List<Assignment> GetAssignmentsBySQL(string sql)
 		{
-			lock (MelviTec.Repository.Locker)
+			lock (MelviTec.BusinessModel.Repository.Locker)
             {
                 return Repository.Instance.Query<Assignment>(sql).ToList();
             }

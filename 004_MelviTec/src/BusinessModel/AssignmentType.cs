@@ -121,14 +121,14 @@ namespace MelviTec.BusinessModel
 
 		public static List<AssignmentType> GetAllAssignmentTypes()
         {			
-			lock (MelviTec.Repository.Locker)
+			lock (MelviTec.BusinessModel.Repository.Locker)
 			{
                 return Repository.Instance.Table<AssignmentType>().Select(i => i).ToList();
 			}			
 		}		
 		public static AssignmentType GetAssignmentTypeByAssignmentTypeID(int AssignmentTypeID)
         {
-			lock (MelviTec.Repository.Locker)
+			lock (MelviTec.BusinessModel.Repository.Locker)
 			{
                 // The id is an int, so formatting it into the SQL yields only digits.
                 var sql = string.Format("select * from tblAssignmentType where pkAssignmentTypeID = {0}", AssignmentTypeID);
@@ -149,7 +149,7 @@ namespace MelviTec.BusinessModel
 
 		public static List<AssignmentType> GetAssignmentTypesBySQL(string sql)
 		{
-			lock (MelviTec.Repository.Locker)
+			lock (MelviTec.BusinessModel.Repository.Locker)
             {
                 return Repository.Instance.Query<AssignmentType>(sql).ToList();
             }

@@ -206,14 +206,14 @@ namespace MelviTec.BusinessModel
 
 		public static List<AssignmentUploadFriendlyName> GetAllAssignmentUploadFriendlyNames()
         {			
-			lock (MelviTec.Repository.Locker)
+			lock (MelviTec.BusinessModel.Repository.Locker)
 			{
                 return Repository.Instance.Table<AssignmentUploadFriendlyName>().Select(i => i).ToList();
 			}			
 		}		
 		public static AssignmentUploadFriendlyName GetAssignmentUploadFriendlyNameByAssignmentUploadFriendlyNameID(int AssignmentUploadFriendlyNameID)
         {
-			lock (MelviTec.Repository.Locker)
+			lock (MelviTec.BusinessModel.Repository.Locker)
 			{
                 var sql = string.Format("select * from tblAssignmentUploadFriendlyName where pkAssignmentUploadFriendlyNameID = {0}", AssignmentUploadFriendlyNameID);
                 return GetFirstAssignmentUploadFriendlyNameBySQL(sql);
@@ -249,7 +249,7 @@ namespace MelviTec.BusinessModel
 
 		public static List<AssignmentUploadFriendlyName> GetAssignmentUploadFriendlyNamesBySQL(string sql)
 		{
-			lock (MelviTec.Repository.Locker)
+			lock (MelviTec.BusinessModel.Repository.Locker)
             {
                 return Repository.Instance.Query<AssignmentUploadFriendlyName>(sql).ToList();
             }

@@ -1,4 +1,3 @@
-using MelviTec.Domain;
 using System;
 using System.Collections.Generic;
 

@@ -908,6 +908,22 @@ namespace MelviTec.BusinessModel
             }
         }
 
+        /// <summary>
+        /// Activity type IDs as the navigation and progress code names them. Each equals the
+        /// Constant.LearningActivityType ID of the same kind; SelfAssessment and Evaluation have no
+        /// activity type in this client's table, so they are 0, which no row ID takes.
+        /// </summary>
+        public static class LearningActivityType
+        {
+            public const int Assessment = Constant.LearningActivityType.AssessmentExam;
+            public const int Exam = Constant.LearningActivityType.AssessmentExam;
+            public const int Bundle = Constant.LearningActivityType.Bundle;
+            public const int External = Constant.LearningActivityType.External;
+            public const int LiveLearningActivity = Constant.LearningActivityType.LiveCourse;
+            public const int SelfAssessment = 0;
+            public const int Evaluation = 0;
+        }
+
         public enum ActivityPart
         {
            AssessmentExam,

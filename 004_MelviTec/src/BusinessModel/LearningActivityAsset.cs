@@ -19,6 +19,38 @@ namespace MelviTec.BusinessModel
 		/// asset can be told when another copy is saved.
 		/// </summary>
 		private static DbModelBase.ModelChangeTracker m_objectChangeTracker = new DbModelBase.ModelChangeTracker();
+
+		/// <summary>
+		/// Asset type IDs of the assets that hold a downloaded exam or activity package. The pre,
+		/// post and assessment exams are Exam assets; an activity package has no asset type in this
+		/// client's table, so ActivityID is 0, which no row ID takes.
+		/// </summary>
+		public enum AssetPathType
+		{
+			PreExamID = Constant.LearningActivityAssetType.Exam,
+			PostExamID = Constant.LearningActivityAssetType.Exam,
+			AssessmentExamID = Constant.LearningActivityAssetType.Exam,
+			ActivityID = 0
+		}
+
+		/// <summary>
+		/// Asset type IDs as the document list names them. They are the IDs that
+		/// ActivityDetailViewModel.ActivityDocumentListItemClicked handles the same way (PDF 1, image
+		/// 2, video 3, web link 4, download 5, text 7, web pages 9 and 11, SCORM 10).
+		/// </summary>
+		public enum EnumiLearningActivityAssetType
+		{
+			PDF = 1,
+			Image = 2,
+			Video = 3,
+			WebLink = 4,
+			Document = 5,
+			Text = 7,
+			WebBased = 9,
+			SCORM = 10,
+			EPub = 11
+		}
+
 		#region Database Columns
 
 		private int                 m_learningActivityAssetTypeID;
@@ -607,7 +639,7 @@ namespace MelviTec.BusinessModel
             List<string> FilePathList = new List<string>();
             if (!string.IsNullOrEmpty(AssetPath)) { FilePathList.Add(AssetPath); }
             if (!string.IsNullOrEmpty(IconImageFilePath)) { FilePathList.Add(IconImageFilePath); }
-            if (LearningActivityAssetTypeID == (int)eLearningActivityAssetType.LAAT_SCORM_MODULE)
+            if (LearningActivityAssetTypeID == Constant.LearningActivityAssetType.SCORM)
             {
                 SCORMModule module = aAssociatedScormModule ?? SCORMModule.GetScormModuleByLearningActivityAssetID(LearningActivityAssetID);
                 // The package folder is added and the module row deleted only when a folder path

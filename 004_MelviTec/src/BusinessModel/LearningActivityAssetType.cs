@@ -161,8 +161,8 @@ namespace MelviTec.BusinessModel
         public static HashSet<int> GetStreamableLearningActivityAssetTypeIDSet()
         {
             HashSet<int> set=new HashSet<int>();
-            set.Add((int)eLearningActivityAssetType.LAAT_VIDEO);
-            set.Add((int)eLearningActivityAssetType.LAAT_PDF);
+            set.Add(Constant.LearningActivityAssetType.Video);
+            set.Add(Constant.LearningActivityAssetType.PDF);
 
             return set;
         }

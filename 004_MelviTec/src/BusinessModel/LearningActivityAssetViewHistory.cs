@@ -223,7 +223,7 @@ namespace MelviTec.BusinessModel
         /// asset, it can pass it in and save the call.
         ///
         /// Otherwise if the LearningActivityAssetType of the Asset is 
-        /// LearningActivityAssetType.SCORM2004 then it checks for CompletionDate on 
+        /// Constant.LearningActivityAssetType.SCORM then it checks for CompletionDate on 
         /// the UserSCORMModule, and HasFinished will be true
         /// if the CompletionDate is not null.
         ///
@@ -247,7 +247,7 @@ namespace MelviTec.BusinessModel
                 // as zero.
                 this.HasFinished =  (this.ElapsedTimeInSeconds.HasValue) ? this.ElapsedTimeInSeconds.Value >= Math.Floor(associatedAsset.Duration.Value - timeOffsetInSeconds) : false;
             }
-            else if (associatedAsset.LearningActivityAssetTypeID == (int)LearningActivityAssetType.SCORM2004)
+            else if (associatedAsset.LearningActivityAssetTypeID == Constant.LearningActivityAssetType.SCORM)
             {
                 // A module passed in by the caller avoids a second lookup. The CompletionDate
                 // access below assumes a module was found.

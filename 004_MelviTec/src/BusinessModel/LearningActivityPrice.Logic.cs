@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
  
 using SQLite;
-using static MelviTec.BusinessModel.DataController;
 
 namespace MelviTec.BusinessModel
 {

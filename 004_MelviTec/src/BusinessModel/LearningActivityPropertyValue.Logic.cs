@@ -3,7 +3,6 @@ using SQLite;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static MelviTec.BusinessModel.DataController;
  
 namespace MelviTec.BusinessModel
 {

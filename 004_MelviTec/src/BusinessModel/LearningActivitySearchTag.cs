@@ -5,7 +5,6 @@ namespace MelviTec.BusinessModel
     using System.Linq;
     using Newtonsoft.Json.Linq;
     using SQLite;
-    using Utility;
 
     [Table("tblLearningActivitySearchTag")]
     public class LearningActivitySearchTag : DbModelBase

@@ -4,7 +4,6 @@ using System.Linq;
 
 using Newtonsoft.Json;
 
-using MelviTec.Utility;
 
 namespace MelviTec.BusinessModel
 {

@@ -1,5 +1,4 @@
 using SQLite;
-using MelviTec.Data;
 using System.Collections.Generic;
 using System;
 using System.Linq;

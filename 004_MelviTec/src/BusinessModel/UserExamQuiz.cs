@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MelviTec.Foundation;
 using SQLite;
-using MelviTec.Database;
-using MelviTec.Database.Command;
 using Newtonsoft.Json.Linq;
 using System.Text.RegularExpressions;
 

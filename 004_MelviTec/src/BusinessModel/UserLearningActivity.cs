@@ -2,12 +2,26 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MelviTec.InterfaceModel;
-using Logger = MelviTec.BusinessModel.AppLogger;
 namespace MelviTec.BusinessModel
 {
 	[SQLite.Table("tblUserLearningActivity")]
 	public class UserLearningActivity : DbModelBase
 	{
+		/// <summary>
+		/// Status IDs as the activity screens name them. Each equals the
+		/// Constant.UserLearningActivityStatus ID of the same meaning; CreditCompleted has no status
+		/// in this client's table, so it is 0, which no row ID takes.
+		/// </summary>
+		public static class UserLearningActivityStatus
+		{
+			public const int Complete = Constant.UserLearningActivityStatus.Completed;
+			public const int Completed = Constant.UserLearningActivityStatus.Completed;
+			public const int CompletedPassed = Constant.UserLearningActivityStatus.Completed;
+			public const int CompletedFailed = Constant.UserLearningActivityStatus.Failed;
+			public const int Failed = Constant.UserLearningActivityStatus.Failed;
+			public const int CreditCompleted = 0;
+		}
+
 		/// <summary>
 		/// This is static, so every UserLearningActivity instance reports to the same tracker. That
 		/// is how HandleObjectChanged can receive changes saved through another instance.

@@ -14,12 +14,12 @@ namespace MelviTec.BusinessModel
 
     using SQLite;
 
-    using MelviTec.DataAccess;
 
 
     [Table("tblUserLearningActivityCatalog")]
     public class UserLearningActivityCatalog : DbModelBase
     {
+        public const string TableName = "tblUserLearningActivityCatalog";
 
         #region Class Member Declarations
         private int m_learningActivityID;

@@ -14,12 +14,12 @@ namespace MelviTec.BusinessModel
 
     using SQLite;
 
-    using MelviTec.DataAccess;
 
 
     [Table("tblUserLearningActivityModule")]
     public class UserLearningActivityModule : DbModelBase
     {
+        public const string TableName = "tblUserLearningActivityModule";
 
         #region Class Member Declarations
         private int m_userLearningActivityID;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SCORMLessonStatusVocabulary = MelviTec.Constant.SCORMLessonStatus;
 
 namespace MelviTec.BusinessModel
 {
@@ -361,6 +362,16 @@ WHERE  tblUserLearningActivity.fkUserID={aUserID}";
 
             public class InteractionType
             {
+                /// <summary>
+                /// Other is an interaction whose page gives no type. tblSCORMInteractionType and
+                /// GetStringFromInteractionTypeID know only the eight types, so like an unrecognised
+                /// type string (GetInteractionTypeIDFromString) it is stored as Choice.
+                /// </summary>
+                public enum InteractionTypeType
+                {
+                    Other = Constant.SCORMInteractionType.Choice
+                }
+
                 public const string TrueOrFalse = "true-false";
                 public const string Choice = "choice";
                 public const string FillIn = "fill-in";

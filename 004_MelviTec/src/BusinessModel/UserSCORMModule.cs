@@ -186,7 +186,7 @@ Please do not directly modify the file.
                 // DoSync set to true. No item is created for a module that has no SCORMItem rows.
                 UserSCORMItem userScormItem = new UserSCORMItem(
                     result.UserSCORMModuleID, scormItem.SCORMItemID,
-                    (int)SCORMActivityCompletionStatus.completed, "",
+                    Constant.SCORMLessonStatus.Completed, "",
                     "ab-initio", null, null, null,
                     0.0, "", "", "", false,
                     true, null);

@@ -35,6 +35,7 @@ namespace MelviTec.Constant
 			public const string WebTextExaminationModeInstruction = "WebText_ExaminationModeInstruction";
 			public const string WebTextLearningModeInstruction = "WebText_LearningModeInstruction";
 			public const string PasswordRecoveryUrl = "PasswordRecoveryUrl";
+			public const string CEUScale = "Accreditation_CEUScale";
 		}
 
 		/// <summary>
@@ -69,7 +70,8 @@ namespace MelviTec.Constant
 			AccreditationManualRequestIncrement = 13,
 			WebTextExaminationModeInstruction = 14,
 			WebTextLearningModeInstruction = 15,
-			PasswordRecoveryUrl = 16
+			PasswordRecoveryUrl = 16,
+			CEUScale = 17
 		}
 
         /// <summary>
@@ -121,6 +123,8 @@ namespace MelviTec.Constant
                     return ClientSettingType.RemoteConfiguration;
                 case ClientSettingCode.PasswordRecoveryUrl:
                     return ClientSettingType.RemoteSystemSetting;
+                case ClientSettingCode.CEUScale:
+                    return ClientSettingType.RemoteConfiguration;
                 default:
                     throw new System.Exception("Unrecognized setting code to type value");
             }
@@ -187,6 +191,8 @@ namespace MelviTec.Constant
                     return ClientSettingName.WebTextLearningModeInstruction;
                 case ClientSettingCode.PasswordRecoveryUrl:
                     return ClientSettingName.PasswordRecoveryUrl;
+                case ClientSettingCode.CEUScale:
+                    return ClientSettingName.CEUScale;
                 default:
                     // Reached by codes missing a case here, even if they have a type case above.
                     throw new System.Exception("Unrecognized setting code to name value");

@@ -112,7 +112,7 @@ namespace MelviTec.InterfaceModel
           // A completed pre-test is closed: IsAccessible is false and the action is NoAction. This
           // differs from the later parts, which offer Review.
           _data.IsComplete = (aUserActivity.PreExamCompletionTime != null);
-          _data.IsFailed = (_userExam.UserExamStatusID == (int)ApplicationEnum.UserExamStatus.Failed);
+          _data.IsFailed = (_userExam.UserExamStatusID == Constant.UserExamStatus.Failed);
           _data.IsAccessible = !_data.IsComplete;
 
           // Answered over total questions. Example: 3 of 10 gives 0.3, and "p0" formats it as
@@ -120,13 +120,13 @@ namespace MelviTec.InterfaceModel
           _data.Progress = (double)_userExam.AnsweredQuestionCount / (double)_userExam.TotalQuestionCount;
           _data.ProgressText = _data.Progress.ToString("p0");
 
-          if (_userExam.UserExamStatusID == (int)ApplicationEnum.UserExamStatus.Passed)
+          if (_userExam.UserExamStatusID == Constant.UserExamStatus.Passed)
           {
             _data.Status = PartStatus.Success;
             _data.ProgressIslandColor = c_greenIslandColor;
             _data.ProgressBarColor = c_greenIslandColor;
           }
-          else if (_userExam.UserExamStatusID == (int)ApplicationEnum.UserExamStatus.Failed)
+          else if (_userExam.UserExamStatusID == Constant.UserExamStatus.Failed)
           {
             _data.Status = PartStatus.Failed;
             _data.ProgressIslandColor = c_redIslandColor;
@@ -250,7 +250,7 @@ namespace MelviTec.InterfaceModel
           List<ActivitySectionAndListData.ActivityData> _childActivityList = ActivitySectionAndListData.GetMultipartChildActivityListData(aUserActivity.UserID, aActivity).ActivityDataList;
 
           //get cc5
-          LearningActivity _cc5LearningActivity = _childActivityList.Where(x => x.LearningActivity.LearningActivityTypeID == (int)ApplicationEnum.LearningActivityType.CompleteClassroomLiveEvaluation).Select(x => x.LearningActivity).FirstOrDefault();
+          LearningActivity _cc5LearningActivity = _childActivityList.Where(x => x.LearningActivity.LearningActivityTypeID == Constant.LearningActivityType.LiveCourse).Select(x => x.LearningActivity).FirstOrDefault();
           
           LiveLearningActivitySession _liveLearningActivitySession = null;
           if(_cc5LearningActivity != null)
@@ -297,11 +297,11 @@ namespace MelviTec.InterfaceModel
             // child grants access, and the CC5 rule above has not closed it.
             _data.IsAccessible = (_doesPreviousActivityPartNotCompleted == false && _child.HasAccess == true && _isChildUnlockedByCC5 == false);
             _data.IsComplete = _child.IsActivityCompleted;
-            _data.IsFailed = _child.UserLearningActivity != null ? (_child.UserLearningActivity.UserLearningActivityStatusID == (int)ApplicationEnum.UserLearningActivityStatus.Failed) : false;
+            _data.IsFailed = _child.UserLearningActivity != null ? (_child.UserLearningActivity.UserLearningActivityStatusID == Constant.UserLearningActivityStatus.Failed) : false;
             _data.DoRequirePurchase = _child.DoRequirePurchase;
             _data.Price = _child.Price;
 
-            if (_child.LearningActivity.LearningActivityTypeID == (int)ApplicationEnum.LearningActivityType.AssessmentExam)
+            if (_child.LearningActivity.LearningActivityTypeID == Constant.LearningActivityType.AssessmentExam)
             {
               UserExam _userAssessmentExam = _child.UserAssessmentExam;
 
@@ -437,13 +437,13 @@ namespace MelviTec.InterfaceModel
             // the constructor defaults remain (Text, grey island, green bar).
             if (_child.UserLearningActivity != null)
             {
-              if (_child.UserLearningActivity.UserLearningActivityStatusID == (int)ApplicationEnum.UserLearningActivityStatus.Passed)
+              if (_child.UserLearningActivity.UserLearningActivityStatusID == Constant.UserLearningActivityStatus.Completed)
               {
                 _data.Status = PartStatus.Success;
                 _data.ProgressIslandColor = c_greenIslandColor;
                 _data.ProgressBarColor = c_greenIslandColor;
               }
-              else if (_child.UserLearningActivity.UserLearningActivityStatusID == (int)ApplicationEnum.UserLearningActivityStatus.Failed)
+              else if (_child.UserLearningActivity.UserLearningActivityStatusID == Constant.UserLearningActivityStatus.Failed)
               {
                 _data.Status = PartStatus.Failed;
                 _data.ProgressIslandColor = c_redIslandColor;
@@ -709,7 +709,7 @@ namespace MelviTec.InterfaceModel
           UserExam _userExam = _userExamList.Where(x => x.ExamID == aActivity.PostExamID.Value).FirstOrDefault();
 
           _data.IsComplete = (aUserActivity.PostExamCompletionTime != null);
-          _data.IsFailed = (_userExam.UserExamStatusID == (int)ApplicationEnum.UserExamStatus.Failed);
+          _data.IsFailed = (_userExam.UserExamStatusID == Constant.UserExamStatus.Failed);
           // The post-test opens only when every part listed before it is complete, including child
           // activities and their prerequisite rows.
           Boolean _doesPreviousActivityPartNotCompleted = _retval.Where(x => x.IsComplete == false).Any();
@@ -739,13 +739,13 @@ namespace MelviTec.InterfaceModel
           }
 
 
-          if (_userExam.UserExamStatusID == (int)ApplicationEnum.UserExamStatus.Passed)
+          if (_userExam.UserExamStatusID == Constant.UserExamStatus.Passed)
           {
             _data.Status = PartStatus.Success;
             _data.ProgressIslandColor = c_greenIslandColor;
             _data.ProgressBarColor = c_greenIslandColor;
           }
-          else if (_userExam.UserExamStatusID == (int)ApplicationEnum.UserExamStatus.Failed)
+          else if (_userExam.UserExamStatusID == Constant.UserExamStatus.Failed)
           {
             _data.Status = PartStatus.Failed;
             _data.ProgressIslandColor = c_redIslandColor;
@@ -778,7 +778,7 @@ namespace MelviTec.InterfaceModel
           UserExam _userExam = _userExamList.Where(x => x.ExamID == aActivity.AssessmentExamID.Value).FirstOrDefault();
 
           _data.IsComplete = aUserActivity.IsAssessmentExamCompleted;
-          _data.IsFailed = (_userExam.UserExamStatusID == (int)ApplicationEnum.UserExamStatus.Failed);
+          _data.IsFailed = (_userExam.UserExamStatusID == Constant.UserExamStatus.Failed);
           Boolean _doesPreviousActivityPartNotCompleted = _retval.Where(x => x.IsComplete == false).Any();
 
           _data.IsAccessible = !_doesPreviousActivityPartNotCompleted;
@@ -796,13 +796,13 @@ namespace MelviTec.InterfaceModel
             _data.Action = PartAction.NoAction;
           }
 
-          if (_userExam.UserExamStatusID == (int)ApplicationEnum.UserExamStatus.Passed)
+          if (_userExam.UserExamStatusID == Constant.UserExamStatus.Passed)
           {
             _data.Status = PartStatus.Success;
             _data.ProgressIslandColor = c_greenIslandColor;
             _data.ProgressBarColor = c_greenIslandColor;
           }
-          else if (_userExam.UserExamStatusID == (int)ApplicationEnum.UserExamStatus.Failed)
+          else if (_userExam.UserExamStatusID == Constant.UserExamStatus.Failed)
           {
             _data.Status = PartStatus.Failed;
             _data.ProgressIslandColor = c_redIslandColor;
@@ -986,7 +986,7 @@ namespace MelviTec.InterfaceModel
             // For a failed activity, evaluation counts as complete only once no required
             // evaluation question is left unanswered. For any other completed activity it counts
             // as complete outright.
-            if (aUserActivity.UserLearningActivityStatusID == (int)ApplicationEnum.UserLearningActivityStatus.Failed)//check failed cc2 or cc4
+            if (aUserActivity.UserLearningActivityStatusID == Constant.UserLearningActivityStatus.Failed)//check failed cc2 or cc4
             {
               if (EvaluationResponse.GetUnansweredActivityRequiredEvaluationQuestionCount(aActivity.LearningActivityID, aUserActivity.UserID) > 0)
               {

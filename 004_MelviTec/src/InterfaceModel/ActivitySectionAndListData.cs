@@ -293,7 +293,7 @@ namespace MelviTec.InterfaceModel
                             {
                                 _statusString = LanguageManager.LocalizedWord.PostExamCompleted;
                             }
-                            else if (_lastCompletedActivityPart == BusinessModel.LearningActivity.ActivityPart.Assessment)
+                            else if (_lastCompletedActivityPart == BusinessModel.LearningActivity.ActivityPart.AssessmentExam)
                             {
                                 _statusString = LanguageManager.LocalizedWord.AssessmentCompleted;
                             }

@@ -250,7 +250,7 @@ namespace MelviTec.InterfaceModel
 
 							// Failed takes priority over completed; a record that is neither and
 							// has no start time keeps the default NotStarted.
-							if (matchedChildUserLearningActivity.UserLearningActivityStatusID == (int)UserLearningActivity.UserLearningActivityStatusType.Failed)
+							if (matchedChildUserLearningActivity.UserLearningActivityStatusID == Constant.UserLearningActivityStatus.Failed)
 							{
 								_newActivityPart.PartStatus = ActivityPartStatus.Failed;
 							}
@@ -469,7 +469,7 @@ namespace MelviTec.InterfaceModel
 							// A completed but Failed activity is Completed only when no required
 							// evaluation question is left unanswered; otherwise saved responses
 							// decide between Started and NotStarted.
-							if (_newLearningProgressData.AssociatedUserLearningActivity.UserLearningActivityStatusID == (int)UserLearningActivity.UserLearningActivityStatusType.Failed)
+							if (_newLearningProgressData.AssociatedUserLearningActivity.UserLearningActivityStatusID == Constant.UserLearningActivityStatus.Failed)
 							{
 								int unansweredActivityRequiredEvaluationQuestionCount = BusinessModel.EvaluationResponse.GetUnansweredActivityRequiredEvaluationQuestionCount(_newLearningProgressData.AssociatedLearningActivity.LearningActivityID, _newLearningProgressData.AssociatedUserLearningActivity.UserID);
 								if (unansweredActivityRequiredEvaluationQuestionCount > 0)//activity was required but not evaluated
@@ -542,7 +542,7 @@ namespace MelviTec.InterfaceModel
 								_newActivityPart.PartName = Regex.Replace(_newActivityPart.PartName, @"^[^a-zA-Z0-9]+", "");
 							}
 
-							if (matchedUserLearningActivity.UserLearningActivityStatusID == (int)UserLearningActivity.UserLearningActivityStatusType.Failed)
+							if (matchedUserLearningActivity.UserLearningActivityStatusID == Constant.UserLearningActivityStatus.Failed)
 							{
 								_newActivityPart.PartStatus = ActivityPartStatus.Failed;
 							}

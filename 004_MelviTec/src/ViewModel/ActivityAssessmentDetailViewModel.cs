@@ -596,7 +596,7 @@ namespace MelviTec.ViewModel
 
             // The delete-assets tutorial takes precedence; the other tutorials are considered only
             // after that one has been recorded for the logged-in user.
-            UserTutorial userTutorial = UserTutorial.GetUserTutorialByUserIDAndTutorialCode(AppSession.LoggedInUser.UserID, (int)AppTutorial.TutorialType.DeleteLocalAssets);
+            UserTutorial userTutorial = UserTutorial.GetUserTutorialByUserIDAndTutorialCode(AppSession.LoggedInUser.UserID, (int)Constant.TutorialCode.LocalAssetDeleteTutorial);
             if (userTutorial == null)
             {
                 TutorialState = TutorialDisplayState.DeleteLocalAssetsTutorial;
@@ -605,7 +605,7 @@ namespace MelviTec.ViewModel
             {
                 if (this.CurrentAssessmentUserExam.IsCompleted && !this.CurrentAssessmentUserExam.IsSubmitted)
                 {
-                    userTutorial = UserTutorial.GetUserTutorialByUserIDAndTutorialCode(AppSession.LoggedInUser.UserID, (int)AppTutorial.TutorialType.ExamSubmission);
+                    userTutorial = UserTutorial.GetUserTutorialByUserIDAndTutorialCode(AppSession.LoggedInUser.UserID, (int)Constant.TutorialCode.ExamSubmissionTutorial);
                     if (userTutorial == null)
                     {
                         TutorialState = TutorialDisplayState.ExamSubmissionTutorial;
@@ -613,7 +613,7 @@ namespace MelviTec.ViewModel
                 }
                 else if (this.CurrentAssessmentUserExam.IsCompleted && this.CurrentAssessmentUserExam.IsSubmitted && this.CurrentAssessmentExam.AllowReviewPostSubmission)
                 {
-                    userTutorial = UserTutorial.GetUserTutorialByUserIDAndTutorialCode(AppSession.LoggedInUser.UserID, (int)AppTutorial.TutorialType.ExamReport);
+                    userTutorial = UserTutorial.GetUserTutorialByUserIDAndTutorialCode(AppSession.LoggedInUser.UserID, (int)Constant.TutorialCode.ExamReportTutorial);
                     if (userTutorial == null)
                     {
                         TutorialState = TutorialDisplayState.ExamReportTutorial;

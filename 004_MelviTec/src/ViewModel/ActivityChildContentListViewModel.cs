@@ -104,7 +104,7 @@ namespace MelviTec.ViewModel
 		{
 			SelectedFilter = aSelectedFilter;
 			FilteredChildActivityList = AllChildActivityList;
-			if (SelectedFilter == CourseCatalogFilterType.All)
+			if (SelectedFilter == CourseCatalogFilterType.AllCourse)
 			{
 				FilteredChildActivityList = AllChildActivityList.ToList();
 			}

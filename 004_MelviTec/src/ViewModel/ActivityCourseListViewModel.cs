@@ -1,8 +1,5 @@
 using MelviTec.BusinessModel;
-using MelviTec.Database;
-using MelviTec.Helper;
 using MelviTec.InterfaceModel;
-using MelviTec.Model;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -453,7 +450,7 @@ namespace MelviTec.ViewModel
         {
             SelectedFilterType = aSelectedFilter;
 
-            if (SelectedFilterType == Constant.CourseCatalogFilterType.All)
+            if (SelectedFilterType == Constant.CourseCatalogFilterType.AllCourse)
             {
                 FilteredCourseList = FullCourseList;
 
@@ -504,7 +501,7 @@ namespace MelviTec.ViewModel
         {
             SelectedFilterType = aSelectedFilter;
 
-            if (SelectedFilterType == Constant.CourseCatalogFilterType.All)
+            if (SelectedFilterType == Constant.CourseCatalogFilterType.AllCourse)
             {
                 FilteredCatalogSearchResultList = CatalogSearchResultList;
 

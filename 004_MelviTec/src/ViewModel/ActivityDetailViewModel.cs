@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MelviTec.BusinessModel;
 using MelviTec.InterfaceModel;
-using MelviTec.Specialized;
 using Plugin.Connectivity;
 
 namespace MelviTec.ViewModel
@@ -555,7 +554,7 @@ namespace MelviTec.ViewModel
 				}
 				
 			}
-			var clientSetting = ClientSetting.GetClientSettingBySettingCode(ClientSetting.WebAppClientSettingCode.CEUScale);
+			var clientSetting = ClientSetting.GetClientSettingBySettingCode((int)Constant.ClientSetting.ClientSettingCode.CEUScale);
 			// The raw block count is scaled by the client's CEU scale setting. The setting is
 			// parsed with the invariant culture, so it must use a dot as the decimal separator
 			// whatever the device locale.

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using MelviTec.BusinessModel;
 
-using MLocalizedWord = MelviTec.LanguageManager.LocalizedWord;
 
 namespace MelviTec.ViewModel
 {
@@ -37,7 +36,7 @@ namespace MelviTec.ViewModel
             ReloadData();
         }
 
-        public string NoCaptionText { get { return MLocalizedWord.NoCaption; } }
+        public string NoCaptionText { get { return LanguageManager.LocalizedWord.NoCaption; } }
 
         public void ReloadData() 
         {

@@ -50,17 +50,17 @@ namespace MelviTec.ViewModel
 
             if (CurrentTutorialMode == ActivityAssessmentDetailViewModel.TutorialDisplayState.ExamSubmissionTutorial)
             {
-                tutorial = Tutorial.GetTutorialByTutorialCode(Tutorial.ExamQuestionTutorialCode.ExamPostSubmit_Intro);
+                tutorial = Tutorial.GetTutorialByTutorialCode((int)Constant.TutorialCode.ExamSubmissionTutorial);
                 userTutorial = UserTutorial.GetUserTutorialByUserIDAndTutorialID(AppSession.LoggedInUser.UserID, tutorial.TutorialID);
             }
             else if (CurrentTutorialMode == ActivityAssessmentDetailViewModel.TutorialDisplayState.ExamReportTutorial)
             {
-                tutorial = Tutorial.GetTutorialByTutorialCode(Tutorial.ExamQuestionTutorialCode.ExamPostSubmit_ReportIntro);
+                tutorial = Tutorial.GetTutorialByTutorialCode((int)Constant.TutorialCode.ExamReportTutorial);
                 userTutorial = UserTutorial.GetUserTutorialByUserIDAndTutorialID(AppSession.LoggedInUser.UserID, tutorial.TutorialID);
             }
             else if(CurrentTutorialMode == ActivityAssessmentDetailViewModel.TutorialDisplayState.DeleteLocalAssetsTutorial)
             {
-                tutorial = Tutorial.GetTutorialByTutorialCode(Tutorial.ExamQuestionTutorialCode.ExamPreDownload_DeleteAssetCoachmark);
+                tutorial = Tutorial.GetTutorialByTutorialCode((int)Constant.TutorialCode.LocalAssetDeleteTutorial);
                 userTutorial = UserTutorial.GetUserTutorialByUserIDAndTutorialID(AppSession.LoggedInUser.UserID, tutorial.TutorialID);
             }
             else if (CurrentTutorialMode == ActivityAssessmentDetailViewModel.TutorialDisplayState.NoTutorial)

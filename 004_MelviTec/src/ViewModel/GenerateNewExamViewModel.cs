@@ -51,9 +51,9 @@ namespace MelviTec.ViewModel
             this.LearningModeHeaderTitle = LanguageManager.LocalizedWord.LearningMode.ToUpper();
 
             var examinationExplanationObject = BusinessModel.ClientSetting
-                .GetClientSettingBySettingCode((int)BusinessModel.ClientSetting.SettingCodeType.ExaminationExplanation);
+                .GetClientSettingBySettingCode((int)Constant.ClientSetting.ClientSettingCode.WebTextExaminationModeInstruction);
             var learningExplanationObject = BusinessModel.ClientSetting
-                .GetClientSettingBySettingCode((int)BusinessModel.ClientSetting.SettingCodeType.LearningExplanation);
+                .GetClientSettingBySettingCode((int)Constant.ClientSetting.ClientSettingCode.WebTextLearningModeInstruction);
 
             // A client setting with a non-empty value overrides the localized default explanation;
             // the setting object itself is read without a null check, so it must exist.

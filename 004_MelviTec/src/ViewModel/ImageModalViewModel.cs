@@ -175,7 +175,7 @@ namespace MelviTec.ViewModel
             }
 
             this.LearningActivityAssetList = LearningActivityAssetList
-                .Where(x => x.LearningActivityAssetTypeID == (int)BusinessModel.LearningActivityAsset.LearningActivityAssetType.Image
+                .Where(x => x.LearningActivityAssetTypeID == Constant.LearningActivityAssetType.Image
                             && x.LearningActivityModuleID == CurrentActivityAsset.LearningActivityModuleID
                             && x.LearningActivityModuleSectionID == CurrentActivityAsset.LearningActivityModuleSectionID
                             && x.ParentLearningActivityAssetID == CurrentActivityAsset.ParentLearningActivityAssetID)

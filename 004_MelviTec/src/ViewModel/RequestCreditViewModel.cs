@@ -125,7 +125,7 @@ namespace MelviTec.ViewModel
         {
             this.Title = LanguageManager.LocalizedWord.ClaimCredit;
 
-            var creditIncrement = ClientSetting.GetClientSettingBySettingCode((int)ClientSetting.SettingCode.CreditAllowableApplicationIncrement);
+            var creditIncrement = ClientSetting.GetClientSettingBySettingCode((int)Constant.ClientSetting.ClientSettingCode.AccreditationManualRequestIncrement);
             // Parse throws if the setting is missing or not a number, which makes both
             // constructors fail.
             CreditIncrement = Double.Parse(creditIncrement.SettingValue);

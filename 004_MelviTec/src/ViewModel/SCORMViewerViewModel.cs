@@ -106,7 +106,7 @@ namespace MelviTec.ViewModel
             List<int> _accessibleScormItemIDList = UserScormItemList.Where(x => x.IsAccessible == true).Select(x => x.SCORMItemID).ToList();
 
             //  Get list of actual SCOS (which are accessible)
-            List<SCORMItem> _accessibleScoList = ScormItemList.Where((x) => _accessibleScormItemIDList.Contains(x.SCORMItemID) && x.SCORMItemTypeID == (int)SCORMItem.SCORMItemTypeType.SCO).OrderBy(x => x.DisplayOrder).ToList();
+            List<SCORMItem> _accessibleScoList = ScormItemList.Where((x) => _accessibleScormItemIDList.Contains(x.SCORMItemID) && x.SCORMItemTypeID == Constant.SCORMItemType.SCO).OrderBy(x => x.DisplayOrder).ToList();
 
             // At least one accessible SCO must exist; an empty list throws here. The first SCO by
             // DisplayOrder is the one launched.
@@ -325,6 +325,40 @@ namespace MelviTec.ViewModel
         }
 
         /// <summary>
+        /// When the SCO Runtime asks which SCO follows the given one.
+        /// Output is JSON like { "scoId": 4 }; scoId is null after the last accessible SCO.
+        /// </summary>
+        public JObject ProcessGetNextScoId(JObject requestJson)
+        {
+            return GetAdjacentScoId(requestJson.Value<int>("scoId"), 1);
+        }
+
+        /// <summary>
+        /// When the SCO Runtime asks which SCO comes before the given one; scoId is null before the
+        /// first accessible SCO.
+        /// </summary>
+        public JObject ProcessGetPrevScoId(JObject requestJson)
+        {
+            return GetAdjacentScoId(requestJson.Value<int>("scoId"), -1);
+        }
+
+        /// <summary>
+        /// Steps through the accessible SCOs in DisplayOrder, as InitializeScormCourse orders them.
+        /// Accessibility is read again from the database, since a commit can open further items.
+        /// </summary>
+        private JObject GetAdjacentScoId(int aScoId, int aStep)
+        {
+            List<int> _accessibleScormItemIDList = UserSCORMItem.GetUserSCORMItemsByUserSCORMModuleID(UserScormModule.UserSCORMModuleID).Where(x => x.IsAccessible).Select(x => x.SCORMItemID).ToList();
+            List<SCORMItem> _accessibleScoList = ScormItemList.Where(x => _accessibleScormItemIDList.Contains(x.SCORMItemID) && x.SCORMItemTypeID == Constant.SCORMItemType.SCO).OrderBy(x => x.DisplayOrder).ToList();
+
+            int _index = _accessibleScoList.FindIndex(x => x.SCORMItemID == aScoId) + aStep;
+
+            JObject result = new JObject();
+            result["scoId"] = (_index >= 0 && _index < _accessibleScoList.Count) ? (int?)_accessibleScoList[_index].SCORMItemID : null;
+            return result;
+        }
+
+        /// <summary>
         /// When the SCO Runtime is requesting the ApiData of a Sco
         /// </summary>
         public JObject ProcessGetScoApiData(JObject requestJson)
@@ -350,7 +384,7 @@ namespace MelviTec.ViewModel
 
             // Items already completed or passed are relaunched in review mode. All other statuses
             // get normal mode.
-            if (_userScormItem.SCORMLessonStatusID == (int)UserSCORMItem.CMIVocabulary.LessonStatus.LessonStatusType.Completed || _userScormItem.SCORMLessonStatusID == (int)UserSCORMItem.CMIVocabulary.LessonStatus.LessonStatusType.Passed)
+            if (_userScormItem.SCORMLessonStatusID == (int)Constant.SCORMLessonStatus.Completed || _userScormItem.SCORMLessonStatusID == (int)Constant.SCORMLessonStatus.Passed)
             {
                 _cmiData.core.lesson_mode = "review";
             }
@@ -523,8 +557,8 @@ namespace MelviTec.ViewModel
             int _lessonStatusId = UserSCORMItem.CMIVocabulary.LessonStatus.GetLessonStatusIDFromString(_cmiCore["lesson_status"].Value<string>());
 
             bool _meaningfulStatusChange = false;
-            List<int> _reviewLessonStatusIDs = new List<int> { (int)UserSCORMItem.CMIVocabulary.LessonStatus.LessonStatusType.Completed, (int)UserSCORMItem.CMIVocabulary.LessonStatus.LessonStatusType.Passed };
-            List<int> _completedOrFailedStatusIDs = new List<int> { (int)UserSCORMItem.CMIVocabulary.LessonStatus.LessonStatusType.Completed, (int)UserSCORMItem.CMIVocabulary.LessonStatus.LessonStatusType.Passed, (int)UserSCORMItem.CMIVocabulary.LessonStatus.LessonStatusType.Failed };
+            List<int> _reviewLessonStatusIDs = new List<int> { (int)Constant.SCORMLessonStatus.Completed, (int)Constant.SCORMLessonStatus.Passed };
+            List<int> _completedOrFailedStatusIDs = new List<int> { (int)Constant.SCORMLessonStatus.Completed, (int)Constant.SCORMLessonStatus.Passed, (int)Constant.SCORMLessonStatus.Failed };
 
             if (_userScormItem.SCORMLessonStatusID != _lessonStatusId)
             {
@@ -559,7 +593,7 @@ namespace MelviTec.ViewModel
             {
                 _userScormItem.EntryMode = "resume";
             }
-            else if (_userScormItem.SCORMLessonStatusID == (int)UserSCORMItem.CMIVocabulary.LessonStatus.LessonStatusType.NotAttempted || _userScormItem.SCORMLessonStatusID == (int)UserSCORMItem.CMIVocabulary.LessonStatus.LessonStatusType.Browsed)
+            else if (_userScormItem.SCORMLessonStatusID == (int)Constant.SCORMLessonStatus.NotAttempted || _userScormItem.SCORMLessonStatusID == (int)Constant.SCORMLessonStatus.Browsed)
             {
                 _userScormItem.EntryMode = "ab-initio";
             }
@@ -605,7 +639,7 @@ namespace MelviTec.ViewModel
                     if (_currentObjective == null)
                     {
                         //Create it at this index, it didnt exist before for some reason.
-                        _currentObjective = new UserSCORMItemObjective(_userScormItem.UserSCORMItemID, "", _objectiveIndex, null, null, null, (int)UserSCORMItem.CMIVocabulary.LessonStatus.LessonStatusType.NotAttempted, null);
+                        _currentObjective = new UserSCORMItemObjective(_userScormItem.UserSCORMItemID, "", _objectiveIndex, null, null, null, (int)Constant.SCORMLessonStatus.NotAttempted, null);
                     }
 
                     string _objScoreRawValueStr = _objectiveClass["score"]["raw"].Value<string>();
@@ -737,11 +771,11 @@ namespace MelviTec.ViewModel
                 var _passingLessonStatusID = -1;
                 if (_userScormItem.ScoreRaw >= _scormItem.MasteryScore.Value)
                 {
-                    _passingLessonStatusID = (int)UserSCORMItem.CMIVocabulary.LessonStatus.LessonStatusType.Passed;
+                    _passingLessonStatusID = (int)Constant.SCORMLessonStatus.Passed;
                 }
                 else
                 {
-                    _passingLessonStatusID = (int)UserSCORMItem.CMIVocabulary.LessonStatus.LessonStatusType.Failed;
+                    _passingLessonStatusID = (int)Constant.SCORMLessonStatus.Failed;
                 }
 
                 if (_userScormItem.SCORMLessonStatusID != _passingLessonStatusID)

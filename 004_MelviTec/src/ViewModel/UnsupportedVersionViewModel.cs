@@ -22,7 +22,7 @@ namespace MelviTec.ViewModel
         public UnsupportedVersionViewModel()
         {
             // Setting that stores App link when minimum support is not reached.
-            var clientSetting = MelviTec.BusinessModel.ClientSetting.GetClientSettingBySettingCode((int)MelviTec.BusinessModel.ClientSettingCode.AppDownloadLink);
+            var clientSetting = MelviTec.BusinessModel.ClientSetting.GetClientSettingBySettingCode((int)MelviTec.Constant.ClientSetting.ClientSettingCode.PlatformAppDownloadPath);
             // AppLink stays null when the setting is missing or its value is empty, so the view
             // must handle having no link.
             if (clientSetting != null && !String.IsNullOrEmpty(clientSetting.SettingValue))
