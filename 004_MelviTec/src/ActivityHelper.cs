@@ -132,7 +132,7 @@ namespace MelviTec
                             }
                             else 
                             { 
-                                NavigationUtility.NavigateToActivityDetailScreen(aUserLearningActivity, navigateToCompletionDetail:true);
+                                NavigationUtility.NavigateToActivityDetailScreen(aUserLearningActivity, aNavigateToExistingControllerInstance:true);
                             }
 
                             DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.ExamFailed, LanguageManager.LocalizedInstruction.FailedThisExam, LanguageManager.LocalizedButton.OK);
@@ -147,7 +147,7 @@ namespace MelviTec
                             } 
                             else
                             { 
-                                NavigationUtility.NavigateToActivityDetailScreen(aUserLearningActivity, navigateToCompletionDetail:true); 
+                                NavigationUtility.NavigateToActivityDetailScreen(aUserLearningActivity, aNavigateToExistingControllerInstance:true); 
                             }
 
                             // The evaluation prompt appears only when the activity has an

@@ -239,7 +239,7 @@ namespace MelviTec
                 {
                     await SyncManager.PushAllDoSyncData();
 
-                    await SyncManager.PushAppAuditLogToServer();
+                    await SyncManager.PushAppAuditLogToServer(false);
                     AppAuditHelper.FlushLogs();
                     AppLogger.FlushLogs();
 

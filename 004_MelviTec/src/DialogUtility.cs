@@ -116,7 +116,7 @@ namespace MelviTec
 		/// <param name="aNegativeButtonTitle">A negative button title.</param>
 		/// <param name="aPositiveAction">A positive action.</param>
 		/// <param name="aNegativeAction">A negative action.</param>
-		public static void ShowAlertDialog(string aTitle, string aMessage, string aPositiveButtonTitle, string aNegativeButtonTitle, Action aPositiveAction, Action aNegativeAction)
+		public static void ShowAlertDialog(string aTitle, string aMessage, string aPositiveButtonTitle, string aNegativeButtonTitle, Action aPositiveAction, Action aNegativeAction = null)
 		{
             m_showDialogInstance.DialogUtilityInterface.ShowAlertDialog(aTitle, aMessage, aPositiveButtonTitle, aNegativeButtonTitle, aPositiveAction, aNegativeAction);
         }

@@ -129,7 +129,7 @@ namespace MelviTec
         /// <param name="aUser">User login object</param>
         /// <param name="aLearningActivityTrackID">Track ID to filter courses by (pass null to use no filter)</param>
         /// <param name="aRemoveCurrentControllerFromHistory">Flag to remove current screen from navigation history</param>
-        public static void NavigateToActivityListScreen(User aUser, int? aLearningActivityTrackID, bool aRemoveCurrentControllerFromHistory)
+        public static void NavigateToActivityListScreen(User aUser, int? aLearningActivityTrackID, bool aRemoveCurrentControllerFromHistory = false)
         {
             m_navUtilityInterface.NavigateToActivityListScreen(aUser, aLearningActivityTrackID, aRemoveCurrentControllerFromHistory);
         }
@@ -555,7 +555,7 @@ namespace MelviTec
         /// <param name="aLearningActivity">Target activity to show download screen for</param>
         /// <param name="aDoStreamAssets">Stream assets after a download check?</param>
         /// <param name="aRemoveCurrentControllerFromHistory">Flag to remove current screen from navigation history</param>
-        public static void NavigateToActivityDownloadScreen(LearningActivity aLearningActivity, bool aDoStreamAssets, bool aRemoveCurrentControllerFromHistory)
+        public static void NavigateToActivityDownloadScreen(LearningActivity aLearningActivity, bool aDoStreamAssets, bool aRemoveCurrentControllerFromHistory = false)
         {
             m_navUtilityInterface.NavigateToActivityDownloadScreen(aLearningActivity, aDoStreamAssets, aRemoveCurrentControllerFromHistory);
         }
@@ -756,12 +756,12 @@ namespace MelviTec
         /// </summary>
         /// <param name="aAnimated">Animated display?</param>
         /// <param name="aCompletionHandler">Optional callback to run after finishing</param>
-        public static void DismissCurrentController(bool aAnimated, Action aCompletionHandler)
+        public static void DismissCurrentController(bool aAnimated = true, Action aCompletionHandler = null)
         {
             m_navUtilityInterface.DismissCurrentController(aAnimated, aCompletionHandler);
         }
 
-        public static void NavigateToEvaluationIntroScreen(UserLearningActivity aTargetUserActivity, bool aAnimated, bool aRemoveCurrentControllerFromHistory, object aControllerContext = null)
+        public static void NavigateToEvaluationIntroScreen(UserLearningActivity aTargetUserActivity, bool aAnimated, bool aRemoveCurrentControllerFromHistory = false, object aControllerContext = null)
         {
             bool evaluationIsComplete = true;
             if (aTargetUserActivity.IsActivityCompleted)
@@ -799,7 +799,7 @@ namespace MelviTec
                 m_navUtilityInterface.NavigateToEvaluationIntroScreen(aTargetUserActivity, aAnimated, aRemoveCurrentControllerFromHistory, null);
             }
         }
-        public static void NavigateToEvaluationIntroScreen(UserExam aUserExam, bool aAnimated, bool aRemoveCurrentControllerFromHistory, object aControllerContext = null)
+        public static void NavigateToEvaluationIntroScreen(UserExam aUserExam, bool aAnimated, bool aRemoveCurrentControllerFromHistory = false, object aControllerContext = null)
         {
             // For an exam-based evaluation, completion alone decides the outcome. No
             // unsubmitted-response check is made.
@@ -813,11 +813,11 @@ namespace MelviTec
             }
         }
 
-        public static void NavigateToEvaluationScreen(UserLearningActivity aTargetUserActivity, bool aAnimated, bool aRemoveCurrentControllerFromHistory, object aControllerContext = null)
+        public static void NavigateToEvaluationScreen(UserLearningActivity aTargetUserActivity, bool aAnimated, bool aRemoveCurrentControllerFromHistory = false, object aControllerContext = null)
         {      
             m_navUtilityInterface.NavigateToEvaluationScreen(aTargetUserActivity, aAnimated, aRemoveCurrentControllerFromHistory, null);
         }
-        public static void NavigateToEvaluationScreen(UserExam aUserExam, bool aAnimated, bool aRemoveCurrentControllerFromHistory, object aControllerContext = null)
+        public static void NavigateToEvaluationScreen(UserExam aUserExam, bool aAnimated, bool aRemoveCurrentControllerFromHistory = false, object aControllerContext = null)
         {
             m_navUtilityInterface.NavigateToEvaluationScreen(aUserExam, aAnimated, aRemoveCurrentControllerFromHistory, null);
         }
@@ -837,7 +837,7 @@ namespace MelviTec
         /// <param name="AssetToDisplay">LearningActivityAsset object intended to display</param>
         /// <param name="ManagedUserLearningActivity">UserLearningActivity object</param>
         /// <param name="aRemoveCurrentControllerFromHistory">Flag to remove current screen from navigation history</param>
-        public static void NavigateToActivityDocumentDetailScreen(LearningActivityAsset AssetToDisplay, UserLearningActivity ManagedUserLearningActivity, bool aRemoveCurrentControllerFromHistory)
+        public static void NavigateToActivityDocumentDetailScreen(LearningActivityAsset AssetToDisplay, UserLearningActivity ManagedUserLearningActivity, bool aRemoveCurrentControllerFromHistory = false)
         {
             m_navUtilityInterface.NavigateToActivityDocumentDetailScreen(AssetToDisplay, ManagedUserLearningActivity, aRemoveCurrentControllerFromHistory);
         }
@@ -996,7 +996,7 @@ namespace MelviTec
         /// <param name="aUser">Selected User</param>
         /// <param name="aLearningActivity">Selected Learning Activity</param>
         /// <param name="aRemoveCurrentControllerFromHistory">Flag to remove current screen from navigation history</param>
-        public static void NavigateToPurchaseWebView(User aUser, LearningActivity aLearningActivity, bool aRemoveCurrentControllerFromHistory)
+        public static void NavigateToPurchaseWebView(User aUser, LearningActivity aLearningActivity, bool aRemoveCurrentControllerFromHistory = false)
         {
             m_navUtilityInterface.NavigateToPurchaseWebView(aUser, aLearningActivity, aRemoveCurrentControllerFromHistory);
         }
@@ -1007,7 +1007,7 @@ namespace MelviTec
         /// </summary>
         /// <param name="aSelectedData"></param>
         /// <param name="aUser"></param>
-        public static void NavigateToPDFWebView(LearningActivityAsset aSelectedData, User aUser, bool aRemoveCurrentControllerFromHistory)
+        public static void NavigateToPDFWebView(LearningActivityAsset aSelectedData, User aUser, bool aRemoveCurrentControllerFromHistory = false)
         {
             m_navUtilityInterface.NavigateToPDFWebView(aSelectedData, aUser, aRemoveCurrentControllerFromHistory);
         }
@@ -1037,7 +1037,7 @@ namespace MelviTec
         /// </summary>
         /// <param name="aSelectedData">LearningActivityAsset selected</param>
         /// <param name="aRemoveCurrentControllerFromHistory">Flag to remove current screen from navigation history</param>
-        public static void NavigateToImageModalView(LearningActivityAsset aSelectedData, UserLearningActivity aManagedUserLearningActivity, bool aRemoveCurrentControllerFromHistory)
+        public static void NavigateToImageModalView(LearningActivityAsset aSelectedData, UserLearningActivity aManagedUserLearningActivity, bool aRemoveCurrentControllerFromHistory = false)
         {
             m_navUtilityInterface.NavigateToImageModalView(aSelectedData, aManagedUserLearningActivity, aRemoveCurrentControllerFromHistory);
         }
@@ -1048,7 +1048,7 @@ namespace MelviTec
         /// <param name="aSelectedData">LearningActivityAsset object intented to display</param>
         /// <param name="aManagedUserLearningActivity">UserLearningActivity object</param>
         /// <param name="aRemoveCurrentControllerFromHistory">Flag to remove current screen from navigation history</param>
-        public static void NavigateToVideoModalView(LearningActivityAsset aSelectedData, UserLearningActivity aManagedUserLearningActivity, bool aRemoveCurrentControllerFromHistory)
+        public static void NavigateToVideoModalView(LearningActivityAsset aSelectedData, UserLearningActivity aManagedUserLearningActivity, bool aRemoveCurrentControllerFromHistory = false)
         {
             m_navUtilityInterface.NavigateToVideoModalView(aSelectedData, aManagedUserLearningActivity, aRemoveCurrentControllerFromHistory);
         }
@@ -1407,7 +1407,7 @@ namespace MelviTec
         /// </summary>
         /// <param name="aSelectedAsset"></param>
         /// <param name="aUserLearningActivity"></param>
-        public static void NavigateToDownloadableAssetDetailView(LearningActivityAsset aSelectedAsset, UserLearningActivity aUserLearningActivity, bool aRemoveCurrentControllerFromHistory)
+        public static void NavigateToDownloadableAssetDetailView(LearningActivityAsset aSelectedAsset, UserLearningActivity aUserLearningActivity, bool aRemoveCurrentControllerFromHistory = false)
         {
             m_navUtilityInterface.NavigateToDownloadableAssetDetailView(aSelectedAsset, aUserLearningActivity, aRemoveCurrentControllerFromHistory);
         }

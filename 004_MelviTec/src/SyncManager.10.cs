@@ -391,6 +391,215 @@ namespace MelviTec
             return (ProcessUserScormData(lObject, aUser));
         }
 
+        /// <summary>
+        /// Merges the user's SCORM tracking tree from a server response: the arrays
+        /// UserSCORMModules, UserSCORMItems, UserSCORMItemInteractions, UserSCORMItemObjectives and
+        /// UserSCORMItemInteractionObjectives, each row carrying the server IDs of itself and its
+        /// parent and the columns under the model's property names (the shape
+        /// PushUserSCORMData sends). A missing array counts as empty. Rows are matched by
+        /// MainSystemID. Modules and items with local changes still to push (DoSync or a sync
+        /// marker) are left as they are, and so are the children of such items. Rows whose parent
+        /// is not on this device are skipped.
+        /// </summary>
+        private static bool ProcessUserScormData(JObject aUserScormDataJson, User aUser)
+        {
+            JArray _moduleJsonArr = aUserScormDataJson["UserSCORMModules"] as JArray ?? new JArray();
+            JArray _itemJsonArr = aUserScormDataJson["UserSCORMItems"] as JArray ?? new JArray();
+            JArray _interactionJsonArr = aUserScormDataJson["UserSCORMItemInteractions"] as JArray ?? new JArray();
+            JArray _objectiveJsonArr = aUserScormDataJson["UserSCORMItemObjectives"] as JArray ?? new JArray();
+            JArray _interactionObjectiveJsonArr = aUserScormDataJson["UserSCORMItemInteractionObjectives"] as JArray ?? new JArray();
+
+            //Modules
+            var _userActivityMainToLocalIDMap = UserLearningActivity.GetUserLearningActivitysByUserID(aUser.UserID).Where(x => x.MainSystemID.HasValue).ToDictionary(x => x.MainSystemID.Value, x => x.UserLearningActivityID);
+            var _scormModuleMainToLocalIDMap = SCORMModule.GetMainSystemIDToSCORMModuleIDMap();
+            var _moduleList = UserSCORMModule.GetUserSCORMModulesByUserID(aUser.UserID);
+            var _moduleMainToModuleMap = _moduleList.Where(x => x.MainSystemID.HasValue).ToDictionary(x => x.MainSystemID.Value, x => x);
+
+            foreach (JObject _moduleJson in _moduleJsonArr)
+            {
+                int _remoteModuleID = _moduleJson.Value<int>("UserSCORMModuleID");
+                int _remoteUserActivityID = _moduleJson.Value<int>("UserLearningActivityID");
+                int _remoteScormModuleID = _moduleJson.Value<int>("SCORMModuleID");
+                if (!_userActivityMainToLocalIDMap.ContainsKey(_remoteUserActivityID) || !_scormModuleMainToLocalIDMap.ContainsKey(_remoteScormModuleID))
+                {
+                    AppLogger.Warn($"ProcessUserScormData cannot find the user activity [{_remoteUserActivityID}] or SCORM module [{_remoteScormModuleID}] of user SCORM module [{_remoteModuleID}] on local device");
+                    continue;
+                }
+
+                UserSCORMModule _module;
+                if (!_moduleMainToModuleMap.TryGetValue(_remoteModuleID, out _module))
+                {
+                    _module = new UserSCORMModule();
+                    _module.MainSystemID = _remoteModuleID;
+                    _moduleList.Add(_module);
+                    _moduleMainToModuleMap.Add(_remoteModuleID, _module);
+                }
+                else if (_module.DoSync || ThreadSafeSyncMarker.UserSCORMModule.CheckRequireSync(_module.UserSCORMModuleID))
+                {
+                    continue;
+                }
+
+                _module.UserLearningActivityID = _userActivityMainToLocalIDMap[_remoteUserActivityID];
+                _module.SCORMModuleID = _scormModuleMainToLocalIDMap[_remoteScormModuleID];
+                _module.ScoreRaw = _moduleJson.ParseNullableValue<double?>("ScoreRaw");
+                _module.ScoreMin = _moduleJson.ParseNullableValue<double?>("ScoreMin");
+                _module.ScoreMax = _moduleJson.ParseNullableValue<double?>("ScoreMax");
+                _module.StartDate = Utility.ConvertToNullableDate(_moduleJson.Value<string>("StartDate"));
+                _module.CompletionDate = Utility.ConvertToNullableDate(_moduleJson.Value<string>("CompletionDate"));
+                _module.DoSync = false;
+            }
+            UserSCORMModule.SaveAll(_moduleList);
+
+            //Items
+            var _scormItemMainToLocalIDMap = SCORMItem.GetMainSystemIDToSCORMItemIDMap();
+            var _itemList = UserSCORMItem.GetUserSCORMItemsByUserID(aUser.UserID);
+            var _itemMainToItemMap = _itemList.Where(x => x.MainSystemID.HasValue).ToDictionary(x => x.MainSystemID.Value, x => x);
+
+            foreach (JObject _itemJson in _itemJsonArr)
+            {
+                int _remoteItemID = _itemJson.Value<int>("UserSCORMItemID");
+                int _remoteModuleID = _itemJson.Value<int>("UserSCORMModuleID");
+                int _remoteScormItemID = _itemJson.Value<int>("SCORMItemID");
+                if (!_moduleMainToModuleMap.ContainsKey(_remoteModuleID) || !_scormItemMainToLocalIDMap.ContainsKey(_remoteScormItemID))
+                {
+                    AppLogger.Warn($"ProcessUserScormData cannot find the user SCORM module [{_remoteModuleID}] or SCORM item [{_remoteScormItemID}] of user SCORM item [{_remoteItemID}] on local device");
+                    continue;
+                }
+
+                UserSCORMItem _item;
+                if (!_itemMainToItemMap.TryGetValue(_remoteItemID, out _item))
+                {
+                    _item = new UserSCORMItem();
+                    _item.MainSystemID = _remoteItemID;
+                    _itemList.Add(_item);
+                    _itemMainToItemMap.Add(_remoteItemID, _item);
+                }
+                else if (_item.DoSync || ThreadSafeSyncMarker.UserSCORMItem.CheckRequireSync(_item.UserSCORMItemID))
+                {
+                    continue;
+                }
+
+                _item.UserSCORMModuleID = _moduleMainToModuleMap[_remoteModuleID].UserSCORMModuleID;
+                _item.SCORMItemID = _scormItemMainToLocalIDMap[_remoteScormItemID];
+                _item.SCORMLessonStatusID = _itemJson.Value<int>("SCORMLessonStatusID");
+                _item.LessonLocationData = _itemJson.Value<string>("LessonLocationData") ?? "";
+                _item.EntryMode = _itemJson.Value<string>("EntryMode") ?? "";
+                _item.ScoreRaw = _itemJson.ParseNullableValue<double?>("ScoreRaw");
+                _item.ScoreMin = _itemJson.ParseNullableValue<double?>("ScoreMin");
+                _item.ScoreMax = _itemJson.ParseNullableValue<double?>("ScoreMax");
+                _item.TotalTimeSpentInSeconds = _itemJson.Value<double>("TotalTimeSpentInSeconds");
+                _item.SuspendData = _itemJson.Value<string>("SuspendData") ?? "";
+                _item.LaunchData = _itemJson.Value<string>("LaunchData") ?? "";
+                _item.Comments = _itemJson.Value<string>("Comments") ?? "";
+                _item.IsAccessible = _itemJson.Value<bool>("IsAccessible");
+                _item.DoSync = false;
+            }
+            UserSCORMItem.SaveAll(_itemList);
+
+            // Children of items with local changes are pushed with those items, so the local copy
+            // wins for them.
+            var _writableItemMainToLocalIDMap = _itemMainToItemMap.Where(x => !x.Value.DoSync && !ThreadSafeSyncMarker.UserSCORMItem.CheckRequireSync(x.Value.UserSCORMItemID))
+                                                                  .ToDictionary(x => x.Key, x => x.Value.UserSCORMItemID);
+            var _writableItemIDList = _writableItemMainToLocalIDMap.Values.ToList();
+
+            //Interactions
+            var _interactionList = UserSCORMItemInteraction.GetUserSCORMInteractionsByUserSCORMItemIDList(_writableItemIDList);
+            var _interactionMainToInteractionMap = _interactionList.Where(x => x.MainSystemID.HasValue).ToDictionary(x => x.MainSystemID.Value, x => x);
+
+            foreach (JObject _interactionJson in _interactionJsonArr)
+            {
+                int _remoteInteractionID = _interactionJson.Value<int>("UserSCORMItemInteractionID");
+                int _remoteItemID = _interactionJson.Value<int>("UserSCORMItemID");
+                if (!_writableItemMainToLocalIDMap.ContainsKey(_remoteItemID))
+                {
+                    continue;
+                }
+
+                UserSCORMItemInteraction _interaction;
+                if (!_interactionMainToInteractionMap.TryGetValue(_remoteInteractionID, out _interaction))
+                {
+                    _interaction = new UserSCORMItemInteraction();
+                    _interaction.MainSystemID = _remoteInteractionID;
+                    _interactionList.Add(_interaction);
+                    _interactionMainToInteractionMap.Add(_remoteInteractionID, _interaction);
+                }
+
+                _interaction.UserSCORMItemID = _writableItemMainToLocalIDMap[_remoteItemID];
+                _interaction.InteractionIdentifier = _interactionJson.Value<string>("InteractionIdentifier");
+                _interaction.InteractionIndex = _interactionJson.Value<int>("InteractionIndex");
+                _interaction.CompletedDate = DateTime.Parse(_interactionJson.Value<string>("CompletedDate"));
+                _interaction.SCORMInteractionTypeID = _interactionJson.Value<int>("SCORMInteractionTypeID");
+                _interaction.ResponsePattern = _interactionJson.Value<string>("ResponsePattern") ?? "";
+                _interaction.Weighting = _interactionJson.ParseNullableValue<double?>("Weighting");
+                _interaction.StudentResponse = _interactionJson.Value<string>("StudentResponse") ?? "";
+                _interaction.Result = _interactionJson.Value<string>("Result") ?? "";
+                _interaction.LatencyInSeconds = _interactionJson.ParseNullableValue<double?>("LatencyInSeconds");
+            }
+            UserSCORMItemInteraction.SaveAll(_interactionList);
+
+            //Objectives
+            var _objectiveList = UserSCORMItemObjective.GetUserSCORMItemObjectiveByUserSCORMItemIDList(_writableItemIDList);
+            var _objectiveMainToObjectiveMap = _objectiveList.Where(x => x.MainSystemID.HasValue).ToDictionary(x => x.MainSystemID.Value, x => x);
+
+            foreach (JObject _objectiveJson in _objectiveJsonArr)
+            {
+                int _remoteObjectiveID = _objectiveJson.Value<int>("UserSCORMItemObjectiveID");
+                int _remoteItemID = _objectiveJson.Value<int>("UserSCORMItemID");
+                if (!_writableItemMainToLocalIDMap.ContainsKey(_remoteItemID))
+                {
+                    continue;
+                }
+
+                UserSCORMItemObjective _objective;
+                if (!_objectiveMainToObjectiveMap.TryGetValue(_remoteObjectiveID, out _objective))
+                {
+                    _objective = new UserSCORMItemObjective();
+                    _objective.MainSystemID = _remoteObjectiveID;
+                    _objectiveList.Add(_objective);
+                    _objectiveMainToObjectiveMap.Add(_remoteObjectiveID, _objective);
+                }
+
+                _objective.UserSCORMItemID = _writableItemMainToLocalIDMap[_remoteItemID];
+                _objective.ObjectiveIdentifier = _objectiveJson.Value<string>("ObjectiveIdentifier");
+                _objective.ObjectiveIndex = _objectiveJson.Value<int>("ObjectiveIndex");
+                _objective.ScoreRaw = _objectiveJson.ParseNullableValue<double?>("ScoreRaw");
+                _objective.ScoreMin = _objectiveJson.ParseNullableValue<double?>("ScoreMin");
+                _objective.ScoreMax = _objectiveJson.ParseNullableValue<double?>("ScoreMax");
+                _objective.SCORMLessonStatusID = _objectiveJson.Value<int>("SCORMLessonStatusID");
+            }
+            UserSCORMItemObjective.SaveAll(_objectiveList);
+
+            //Interaction objectives
+            var _interactionObjectiveList = UserSCORMItemInteractionObjective.GetUserSCORMItemInteractionObjectiveByUserSCORMItemIDList(_writableItemIDList);
+            var _interactionObjectiveMainToInteractionObjectiveMap = _interactionObjectiveList.Where(x => x.MainSystemID.HasValue).ToDictionary(x => x.MainSystemID.Value, x => x);
+
+            foreach (JObject _interactionObjectiveJson in _interactionObjectiveJsonArr)
+            {
+                int _remoteInteractionObjectiveID = _interactionObjectiveJson.Value<int>("UserSCORMItemInteractionObjectiveID");
+                int _remoteInteractionID = _interactionObjectiveJson.Value<int>("UserSCORMItemInteractionID");
+                if (!_interactionMainToInteractionMap.ContainsKey(_remoteInteractionID))
+                {
+                    continue;
+                }
+
+                UserSCORMItemInteractionObjective _interactionObjective;
+                if (!_interactionObjectiveMainToInteractionObjectiveMap.TryGetValue(_remoteInteractionObjectiveID, out _interactionObjective))
+                {
+                    _interactionObjective = new UserSCORMItemInteractionObjective();
+                    _interactionObjective.MainSystemID = _remoteInteractionObjectiveID;
+                    _interactionObjectiveList.Add(_interactionObjective);
+                    _interactionObjectiveMainToInteractionObjectiveMap.Add(_remoteInteractionObjectiveID, _interactionObjective);
+                }
+
+                _interactionObjective.UserSCORMItemInteractionID = _interactionMainToInteractionMap[_remoteInteractionID].UserSCORMItemInteractionID;
+                _interactionObjective.ObjectiveIdentifier = _interactionObjectiveJson.Value<string>("ObjectiveIdentifier");
+                _interactionObjective.InteractionObjectiveIndex = _interactionObjectiveJson.Value<int>("InteractionObjectiveIndex");
+            }
+            UserSCORMItemInteractionObjective.SaveAll(_interactionObjectiveList);
+
+            return true;
+        }
+
         #endregion
     }
 }

@@ -43,8 +43,8 @@ async static Task<bool> SyncModifiedLearningActivityContent()
     // The sync body runs inside WrapSyncTryCatch under this method name, so anything thrown
     // inside, such as a missing dictionary key or a null date, goes to the wrapper rather than to
     // the caller.
-    var result = await WrapSyncTryCatch(methodName: "SyncModifiedLearningActivityContent",
-                                        _syncLogic: async () =>
+    var result = await WrapSyncTryCatch(functionIdentifier: "SyncModifiedLearningActivityContent",
+                                        functionToExecute: async () =>
                                         {
 
                                             var _learningActivityRequestList = new List<LearningActivityContentChangeRequestObj>();

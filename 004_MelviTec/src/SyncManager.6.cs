@@ -478,7 +478,7 @@ namespace MelviTec
                             _questionUpdatedString = string.Format("{0} question updated", _updatedUserQuestionLocalIDHashSet.Count);
                         }
 
-                        AppNotificationManager.ShowInAppNotificationMessage(_questionUpdatedString, aMessageDisplayInterval: 5);
+                        AppNotificationManager.ShowInAppNotificationMessage(_questionUpdatedString, aDismissAfter: 5);
                     }
                 }
 

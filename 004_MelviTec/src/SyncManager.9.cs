@@ -111,7 +111,7 @@ namespace MelviTec
 
                         ProcessUserLearningActivitySyncData(
                             (JArray)_responseJson["UserActivityList"],
-                            aUser);
+                            aUser, null);
 
                         List<UserLearningActivity> _userActivityList = UserLearningActivity.GetUserLearningActivitysByUserID(aUser.UserID);
                         // The live session registrations are matched against the activity list
@@ -209,7 +209,7 @@ namespace MelviTec
                     {
                         ProcessUserLearningActivitySyncData(
                             _responseString,
-                            aUser);
+                            aUser, null);
                     }
                     return true;
                 });
@@ -278,7 +278,7 @@ namespace MelviTec
                                 AppLogger.Debug($"New User activity record with MainUserActivityID [{_canidateMainSystemID}], MainUserID [{aUser.MainSystemID.Value}], MainActivityID [{aLearningActivity.MainSystemID}]");
                             }
 
-                            _newOrExistingUserActivity.UpdateDataFromJSONString(_parsedObject.ToString(), _userMainToLocalIDMap, _activityMainToLocalIDMap);
+                            _newOrExistingUserActivity.UpdateDataFromJSONString(_parsedObject.ToString(), _userMainToLocalIDMap, _activityMainToLocalIDMap, ProgramEvent.GetMainSystemIDToProgramEventIDMap());
                             _newOrExistingUserActivity.Save();
                             ReleaseTableMutex(TableSyncType.UserActivity);
                         }

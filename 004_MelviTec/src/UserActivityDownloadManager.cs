@@ -956,7 +956,7 @@ namespace MelviTec
                     string completeUserAssignmentDataFilePath = currentDownloadPartMetadata.TempFilePath;
                     string readUserAssignmentDataJSON = File.ReadAllText(completeUserAssignmentDataFilePath);
 
-                    bool processResult = SyncManager.ProcessUserAssignmentData(readUserAssignmentDataJSON, ManagedUserActivity, false);
+                    bool processResult = SyncManager.ProcessUserAssignmentData(readUserAssignmentDataJSON, new List<UserLearningActivity> { ManagedUserActivity }, false);
                     if (!processResult)
                     {
                         AppLogger.Debug(string.Format("Failed to process {0} for activity with MainSystemID {1}", currentDownloadPartMetadata.PartName, AssociatedActivity.MainSystemID));

@@ -466,11 +466,11 @@ namespace MelviTec.InterfaceModel
 
               // The same prefix stripping as above, but the prerequisite name is stripped of the
               // child's name rather than the parent's title.
-              string _strippedActivityTitle = Regex.Replace(_child.ActivityName, @"\s+", " ");
+              string _strippedChildActivityTitle = Regex.Replace(_child.ActivityName, @"\s+", " ");
 
-              if (_childPrerequisitePartData.PartName.StartsWith(_strippedActivityTitle))
+              if (_childPrerequisitePartData.PartName.StartsWith(_strippedChildActivityTitle))
               {
-                _childPrerequisitePartData.PartName = _childPrerequisitePartData.PartName.Substring(_strippedActivityTitle.Length);
+                _childPrerequisitePartData.PartName = _childPrerequisitePartData.PartName.Substring(_strippedChildActivityTitle.Length);
                 _childPrerequisitePartData.PartName = Regex.Replace(_childPrerequisitePartData.PartName, @"^[^a-zA-Z0-9]+", "");
               }
 

@@ -492,7 +492,7 @@ namespace MelviTec.ViewModel
 			// Deletion is recursive over child activities, and its own prompt is suppressed
 			// because the confirmation was already shown. The screen is dismissed before the
 			// success alert appears.
-			LearningActivity.DeleteLocalAsset(aRecursive: true, aPromptForConfirmation: false, aRemoveUnneededUserActivity: true);
+			LearningActivity.DeleteLocalAsset(aPerformRecursiveDeletion: true);
 			Utility.ClearAllDownloadManagerCache();
 			NavigationUtility.DismissCurrentController(true);
 			DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.DeleteSuccessful, LanguageManager.LocalizedInstruction.DeleteSuccessful(CourseTitle), LanguageManager.LocalizedButton.OK);

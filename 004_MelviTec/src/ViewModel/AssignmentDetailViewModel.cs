@@ -109,7 +109,7 @@ namespace MelviTec.ViewModel
 				// A following part that is not yet accessible is ignored rather than opened.
 				if (partData.IsAccessible)
 				{
-					NavigationUtility.NavigateToLearningActivityPart(this.UserLearningActivity, partData, animated: true, relativeView: null);
+					NavigationUtility.NavigateToLearningActivityPart(this.UserLearningActivity, partData, false);
 				}
 			}
 			//Otherwise, we have reached the last part of the activity

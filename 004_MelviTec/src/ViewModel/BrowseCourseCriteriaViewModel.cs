@@ -66,14 +66,14 @@ namespace MelviTec.ViewModel
 
 		public void ItemCriteriaClicked(int SearchCriteria, User aUser)
 		{
-			NavigationUtility.NavigateToBrowseCourseCriteriaView(aUser, SearchCriteria, animated: false);
+			NavigationUtility.NavigateToBrowseCourseCriteriaView(aUser, SearchCriteria, false);
 		}
 
 		public void ItemCriteriaOptionClicked(int SearchCriteria, User aUser)
 		{
 			// The chosen criterion option is not passed on; the course list opens in Browse mode
 			// only.
-			NavigationUtility.NavigateToActivityCourseListScreen(aUser, ActivityCourseCatalogViewModel.CourseCatalogType.Browse, animated: false);
+			NavigationUtility.NavigateToActivityCourseListScreen(aUser, ActivityCourseCatalogViewModel.CourseCatalogType.Browse, false);
 		}
 	}
 }

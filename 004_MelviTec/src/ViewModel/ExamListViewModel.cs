@@ -115,7 +115,7 @@ namespace MelviTec.ViewModel
             }
 
             // if no exceptions then go to exam detail
-            NavigationUtility.NavigateToExamDetailView(_cellExamData.ExamID, isRetakeAllowed:true, isReadOnly:false);
+            NavigationUtility.NavigateToExamDetailView(_cellExamData.ExamID, false);
         }
     }
 }

@@ -169,7 +169,7 @@ namespace MelviTec.ViewModel
 				AppSettings.LoggedInLoginName = null;
 				DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.FailedToRetrieveData,
 				                              LanguageManager.LocalizedInstruction.CannotRetriveDataFromServer,
-				                              okTitle: LanguageManager.LocalizedButton.OK);
+				                              aOkButton: LanguageManager.LocalizedButton.OK);
 			}
 		}
 

@@ -30,7 +30,7 @@ namespace MelviTec.ViewModel
 			// the menu.
 			if (NavigateToLoginPage)
 			{
-				NavigationUtility.NavigateToLoginScreen(isOverrideCheckSwitch: false);
+				NavigationUtility.NavigateToLoginScreen(true, true);
 			}
 			else
 			{

@@ -56,7 +56,7 @@ namespace MelviTec.ViewModel
 			{
 				DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.NotAvailable, 
 				                              LanguageManager.LocalizedInstruction.NoDownloadedItems, 
-				                              okTitle: LanguageManager.LocalizedButton.OK);
+				                              aOkButton: LanguageManager.LocalizedButton.OK);
 			}
         }
 
@@ -86,7 +86,7 @@ namespace MelviTec.ViewModel
             {
                 DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.ConnectionRequired,
                                               LanguageManager.LocalizedInstruction.InternetConnectionIsRequired,
-                                              okTitle: LanguageManager.LocalizedButton.OK);
+                                              aOkButton: LanguageManager.LocalizedButton.OK);
                 return;
             }
 
@@ -125,7 +125,7 @@ namespace MelviTec.ViewModel
 					{
 						DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.UploadLogs,
 										  LanguageManager.LocalizedInstruction.TheUploadCannotBeCompleted,
-										  okTitle: LanguageManager.LocalizedButton.OK);
+										  aOkButton: LanguageManager.LocalizedButton.OK);
 					}
 				}
             });
@@ -140,7 +140,7 @@ namespace MelviTec.ViewModel
             {
                 DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.ConnectionRequired,
                                               LanguageManager.LocalizedInstruction.InternetConnectionIsRequired,
-                                              okTitle: LanguageManager.LocalizedButton.OK);
+                                              aOkButton: LanguageManager.LocalizedButton.OK);
                 return;
             }
 
@@ -152,7 +152,7 @@ namespace MelviTec.ViewModel
 			{
 				try
 				{
-					_syncSuccessful = await SyncManager.PerformScheduledDataSync(AppSession.LoggedInUser, autoIgnoreRestriction: true);
+					_syncSuccessful = await SyncManager.PerformScheduledDataSync(AppSession.LoggedInUser, aForceSync: true);
 				}
                 catch (Exception ex)
 				{
@@ -167,7 +167,7 @@ namespace MelviTec.ViewModel
 				{
 					DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.SyncFailed,
 					                              LanguageManager.LocalizedInstruction.TheSyncProcessCannotBeCompleted,
-					                              okTitle: LanguageManager.LocalizedButton.OK);
+					                              aOkButton: LanguageManager.LocalizedButton.OK);
 				}
 			}, TaskScheduler.FromCurrentSynchronizationContext());
         }

@@ -52,7 +52,7 @@ namespace MelviTec.ViewModel
 			{
 				DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.MessageRequired, 
 				                              LanguageManager.LocalizedInstruction.PleaseEnterYourMessage, 
-				                              okTitle: LanguageManager.LocalizedButton.OK);
+				                              aOkButton: LanguageManager.LocalizedButton.OK);
                 return;
 			}
 
@@ -77,7 +77,7 @@ namespace MelviTec.ViewModel
 						// first, since the feedback call needs that ID.
 						if (!AppSession.LoggedInUser.MainSystemID.HasValue)
 						{
-							_isSuccessful = await SyncManager.RetrieveOrCreateKioskEventUser(AppSession.LoggedInUser, autoIgnoreRestriction: true);
+							_isSuccessful = await SyncManager.RetrieveOrCreateKioskEventUser(AppSession.LoggedInUser, true);
 						    if (!_isSuccessful)
 						    {
 						        // Returning here leaves the result false, so the continuation
@@ -105,13 +105,13 @@ namespace MelviTec.ViewModel
 				{
 					DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.MessageSent, 
 					                              LanguageManager.LocalizedInstruction.YourMessageHasBeenSent, 
-					                              okTitle: LanguageManager.LocalizedButton.OK);
+					                              aOkButton: LanguageManager.LocalizedButton.OK);
 				}
 				else
 				{
 					DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.SendingFailed, 
 					LanguageManager.LocalizedInstruction.CannotSendTheMessage,
-					                              okTitle: LanguageManager.LocalizedButton.OK);
+					                              aOkButton: LanguageManager.LocalizedButton.OK);
 				}
 			}, TaskScheduler.FromCurrentSynchronizationContext());
         }

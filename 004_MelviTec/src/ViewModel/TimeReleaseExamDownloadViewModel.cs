@@ -71,7 +71,7 @@ namespace MelviTec.ViewModel
             }
 
             CurrentUserLearningActivity = UserLearningActivity.GetFirstUserLearningActivityByUserIDAndLearningActivityID(CurrentUser.UserID, CurrentLearningActivity.LearningActivityID);
-            CurrentActivityData = new ActivityData(CurrentLearningActivity, CurrentUser.UserID, CurrentUserLearningActivity);
+            CurrentActivityData = new ActivityData(CurrentLearningActivity, CurrentUser.UserID, CurrentUserLearningActivity, UserLearningActivityCatalog.GetFirstUserLearningActivityCatalogByUserIDAndLearningActivityID(CurrentUser.UserID, CurrentLearningActivity.LearningActivityID));
 
             HasRetrievedUserDataInfo = true;
         }
@@ -96,7 +96,7 @@ namespace MelviTec.ViewModel
                     // The user learning activity is looked up with the UserExamID value from the
                     // response.
                     CurrentUserLearningActivity = UserLearningActivity.GetUserLearningActivityByUserLearningActivityID((int)lObject["UserExamID"]);
-                    CurrentActivityData = new ActivityData(CurrentLearningActivity, CurrentUser.UserID, CurrentUserLearningActivity);
+                    CurrentActivityData = new ActivityData(CurrentLearningActivity, CurrentUser.UserID, CurrentUserLearningActivity, UserLearningActivityCatalog.GetFirstUserLearningActivityCatalogByUserIDAndLearningActivityID(CurrentUser.UserID, CurrentLearningActivity.LearningActivityID));
 
                     return true;
                 }
@@ -119,7 +119,7 @@ namespace MelviTec.ViewModel
                 },
 
                                           () => {
-                                                      NavigationUtility.DismissCurrentController(isAnimated: false);
+                                                      NavigationUtility.DismissCurrentController(aAnimated: false);
                                                   });
             return false;
         }
@@ -139,7 +139,7 @@ namespace MelviTec.ViewModel
                 }
                 else
                 {
-                    ActivityAssetDownloadManager.StartCoverDownload(CurrentLearningActivity);
+                    ActivityAssetDownloadManager.StartCoverDownload(CurrentLearningActivity, true);
                     return false;
                 }
             }
