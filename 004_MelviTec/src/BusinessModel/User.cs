@@ -355,6 +355,8 @@ namespace MelviTec.BusinessModel
 			{
 				lSQLList.Add($"DELETE FROM {lTable} WHERE fkUserID = {UserID}");
 			}
+			// The app log keeps its entries; they only lose the link to the user.
+			lSQLList.Add($"UPDATE tblAppLog SET fkUserID = NULL WHERE fkUserID = {UserID}");
 			lSQLList.Add($"DELETE FROM tblUser WHERE pkUserID = {UserID}");
 
 			SQL.Execute(lSQLList);
