@@ -266,7 +266,6 @@ namespace MelviTec.BusinessModel
 			var userExam = new UserExam();
 			userExam.UserID = aUserID;
 			userExam.ExamID = aExam.ExamID;
-			userExam.UserExamStatusID = Constant.UserExamStatus.InProgress;
 			userExam.IsLearningMode = aIsLearningMode;
 			userExam.MaxTimeLimitInMinutes = aExam.MaxTimeLimitInMinutes;
 			userExam.UserExamCreditDescription = aExam.ExamCreditDescription;
@@ -419,7 +418,7 @@ namespace MelviTec.BusinessModel
 			}
 		}
 
-		private int m_userExamStatusID;
+		private int m_userExamStatusID = Constant.UserExamStatus.InProgress;
 		private bool m_userExamStatusIDIsDirty = false;
 
 		[Column("fkUserExamStatusID")]
