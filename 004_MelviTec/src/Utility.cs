@@ -101,23 +101,7 @@ namespace MelviTec
         /// </summary>
         public static bool TryParseJson(string functionIdentifier, string unparsedJson, out JObject json)
         {
-            try
-            {
-                json = JsonConvert.DeserializeObject<JObject>(unparsedJson);
-            }
-            catch (Exception lException)
-            {
-                json = null;
-                AppLogger.Error(string.Format("{0}: invalid JSON object received: {1}", functionIdentifier, lException.Message));
-                return false;
-            }
-
-            if (json == null)
-            {
-                AppLogger.Error(string.Format("{0}: empty JSON object received", functionIdentifier));
-                return false;
-            }
-            return true;
+            return TryParseJsonToken(functionIdentifier, unparsedJson, out json);
         }
 
         /// <summary>
@@ -125,20 +109,25 @@ namespace MelviTec
         /// </summary>
         public static bool TryParseJsonArray(string methodName, string jsonString, out JArray result)
         {
+            return TryParseJsonToken(methodName, jsonString, out result);
+        }
+
+        private static bool TryParseJsonToken<T>(string aFunctionIdentifier, string aJson, out T aResult) where T : JToken
+        {
             try
             {
-                result = JsonConvert.DeserializeObject<JArray>(jsonString);
+                aResult = JsonConvert.DeserializeObject<T>(aJson);
             }
             catch (Exception lException)
             {
-                result = null;
-                AppLogger.Error(string.Format("{0}: invalid JSON array received: {1}", methodName, lException.Message));
+                aResult = null;
+                AppLogger.Error(string.Format("{0}: invalid JSON received: {1}", aFunctionIdentifier, lException.Message));
                 return false;
             }
 
-            if (result == null)
+            if (aResult == null)
             {
-                AppLogger.Error(string.Format("{0}: empty JSON array received", methodName));
+                AppLogger.Error(string.Format("{0}: empty JSON received", aFunctionIdentifier));
                 return false;
             }
             return true;

@@ -53,15 +53,11 @@ namespace MelviTec.Tests
         [Fact]
         public void OlderDatabaseIsUpgradedToTheAppVersionAndKeepsItsData()
         {
+            SetUpDatabaseStoredAsVersion("2.7.5");
+
             AppDelegateBase.Instance.HandleDatabaseSetup();
+
             ApplicationState lState = ApplicationState.GetCurrentApplicationState();
-            lState.AppVersion = "2.7.5";
-            lState.LastDataSyncDateTime = new DateTime(2001, 2, 3);
-            lState.Save();
-
-            AppDelegateBase.Instance.HandleDatabaseSetup();
-
-            lState = ApplicationState.GetCurrentApplicationState();
             Assert.Equal("2.7.6", lState.AppVersion);
             Assert.Equal(new DateTime(2001, 2, 3), lState.LastDataSyncDateTime);
         }
@@ -69,20 +65,29 @@ namespace MelviTec.Tests
         [Fact]
         public void DatabaseOfUnknownVersionIsRecreatedForTheSameDevice()
         {
+            string lDeviceGuid = SetUpDatabaseStoredAsVersion("0.9");
+
             AppDelegateBase.Instance.HandleDatabaseSetup();
+
             ApplicationState lState = ApplicationState.GetCurrentApplicationState();
-            string lDeviceGuid = lState.DeviceGuid;
-            lState.AppVersion = "0.9";
-            lState.LastDataSyncDateTime = new DateTime(2001, 2, 3);
-            lState.Save();
-
-            AppDelegateBase.Instance.HandleDatabaseSetup();
-
-            lState = ApplicationState.GetCurrentApplicationState();
             Assert.Equal("2.7.6", lState.AppVersion);
             Assert.Equal(lDeviceGuid, lState.DeviceGuid);
             Assert.NotEqual(new DateTime(2001, 2, 3), lState.LastDataSyncDateTime);
             Assert.Equal(12, "SELECT COUNT(*) FROM tblLearningActivityAssetType".ExecuteScalar<int>());
+        }
+
+        /// <summary>
+        /// Sets up a database as the app does, then marks it as written by another version, with a
+        /// last sync date that only this database has. Returns the device GUID.
+        /// </summary>
+        private static string SetUpDatabaseStoredAsVersion(string aVersion)
+        {
+            AppDelegateBase.Instance.HandleDatabaseSetup();
+            ApplicationState lState = ApplicationState.GetCurrentApplicationState();
+            lState.AppVersion = aVersion;
+            lState.LastDataSyncDateTime = new DateTime(2001, 2, 3);
+            lState.Save();
+            return lState.DeviceGuid;
         }
 
         [Fact]
