@@ -1,10 +1,10 @@
 using System;
 using Android.App;
 using Android.Runtime;
-using MelviTec.DroidCore;
+using MelviTec.DroidXCore;
 using Unity;
 using Unity.Lifetime;
-using MelviTec.AppConfig;
+using static MelviTec.AppConfig;
 using ELMETOR.Droid;
 
 namespace ELMETOR.Droid

@@ -1,12 +1,13 @@
-using MelviTec.AppConfig;
+using static MelviTec.AppConfig;
 using System;
 using System.Collections.Generic;
 
 namespace ELMETOR.Droid
 {
     /// <summary>
-    /// Fixed settings for this client. Properties return constants, except the two themes, which
-    /// are built once and cached, and the language list, which is rebuilt on each read.
+    /// Fixed settings for this client. Properties return constants, except the three base
+    /// addresses (see ServerURL), the two themes, which are built once and cached, and the
+    /// language list, which is rebuilt on each read.
     /// </summary>
     public class Implementation_AppConfig : IAppConfig
     {
@@ -28,9 +29,15 @@ namespace ELMETOR.Droid
         /// </summary>
         public string AssetFolderRelativePath { get { return System.IO.Path.Combine("Library", "Application Support", "Assets"); } }
 
-        public string BaseWebserviceURL { get { return "https://services.portal.example/api/2.7/"; } }
-        public string BaseAuthenticationURL { get { return "https://services.portal.example/"; } }
-        public string BaseSiteURL { get { return "https://site.portal.example/"; } }
+        /// <summary>
+        /// The environment variable ELMETOR_SERVER_URL (e.g. "http://127.0.0.1:5080/") points the
+        /// three base addresses at another server; unset, they stay at the fixed addresses.
+        /// </summary>
+        string ServerURL { get { return Environment.GetEnvironmentVariable("ELMETOR_SERVER_URL"); } }
+
+        public string BaseWebserviceURL { get { return ServerURL is null ? "https://services.portal.example/api/2.7/" : ServerURL + "api/2.7/"; } }
+        public string BaseAuthenticationURL { get { return ServerURL ?? "https://services.portal.example/"; } }
+        public string BaseSiteURL { get { return ServerURL ?? "https://site.portal.example/"; } }
 
         public bool IsProduction { get { return true; } }
 
@@ -44,7 +51,7 @@ namespace ELMETOR.Droid
 
         public bool NoCatalog_ShowAllAvailableCourse { get { return true; } }
 
-        public ApplicationMode CurrentApplicationMode { get { return ApplicationMode.PaidWithSSO;} }
+        public ApplicationMode CurrentApplicationMode { get { return ApplicationMode.OnlineLearning;} }
 
         public string DatabaseName { get { return "Learning.db3";} }
 
@@ -119,9 +126,9 @@ namespace ELMETOR.Droid
             get
             {
                 List<MelviTec.LanguageManager.Language> x = new List<MelviTec.LanguageManager.Language>();
-                x.Add(MelviTec.LanguageManager.Language.english);
-                x.Add(MelviTec.LanguageManager.Language.spanish);
-                x.Add(MelviTec.LanguageManager.Language.chinese_simplified);
+                x.Add(MelviTec.LanguageManager.Language.English);
+                x.Add(MelviTec.LanguageManager.Language.Spanish);
+                x.Add(MelviTec.LanguageManager.Language.Chinese);
                 return x;
             }
         }
