@@ -188,13 +188,14 @@ namespace MelviTec.ViewModel
 
         #region Event Args
 
-		public class PreventViewDimChangedEventArgs : EventArgs
+		/// <summary>
+		/// The same arguments as the SSO login's, under this view model's name for the views that
+		/// handle the two events apart.
+		/// </summary>
+		public class PreventViewDimChangedEventArgs : SSOLoginViewModel.PreventViewDimChangedEventArgs
 		{
-			public bool PreventDim { get; set; }
-
-			public PreventViewDimChangedEventArgs(bool aPreventDim)
+			public PreventViewDimChangedEventArgs(bool aPreventDim) : base(aPreventDim)
 			{
-				PreventDim = aPreventDim;
 			}
 		}
 		#endregion
