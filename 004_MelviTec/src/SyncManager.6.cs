@@ -6,8 +6,6 @@ using System.Net;
 using Newtonsoft.Json.Linq;
 using MelviTec.BusinessModel;
 using Plugin.Connectivity;
-using System.Web.Services.Description;
-using HttpClientExtension;
 
 namespace MelviTec
 {
@@ -480,7 +478,7 @@ namespace MelviTec
                             _questionUpdatedString = string.Format("{0} question updated", _updatedUserQuestionLocalIDHashSet.Count);
                         }
 
-                        AppNotificationManager.ShowInAppNotificationMessage(_questionUpdatedString, aMessageDisplayInterval: 5);
+                        AppNotificationManager.ShowInAppNotificationMessage(_questionUpdatedString, aDismissAfter: 5);
                     }
                 }
 
