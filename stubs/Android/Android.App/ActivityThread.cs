@@ -1,0 +1,414 @@
+// Stand-in for the Android platform (no Android here): the platform's side of the app's process, as
+// android.app.ActivityThread is on a device. It creates the Application through its
+// (IntPtr, JniHandleOwnership) constructor, starts activities and services named by intents, runs
+// their lifecycles on the UI thread, keeps the task's activity stack, shows dialogs and toasts, and
+// answers a host program: the current screen, taps, menu items, the back key, waiting for quiet.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+
+namespace Android.App
+{
+    public static class ActivityThread
+    {
+        private static readonly List<Activity> s_activities = new List<Activity>();
+        private static readonly List<Dialog> s_dialogs = new List<Dialog>();
+        private static readonly List<Toast> s_toasts = new List<Toast>();
+        private static readonly List<Intent> s_externalIntents = new List<Intent>();
+        private static readonly Dictionary<Type, Service> s_services = new Dictionary<Type, Service>();
+        private static string s_dataFolder;
+
+        // The app's data folder (files/, cache/, shared_prefs/, external/); set before Start.
+        public static string DataFolder
+        {
+            get { return s_dataFolder ?? Path.Combine(AppContext.BaseDirectory, "data"); }
+            set { s_dataFolder = value; }
+        }
+
+        internal static string FilesFolder
+        {
+            get { return Path.Combine(DataFolder, "files"); }
+        }
+
+        internal static string CacheFolder
+        {
+            get { return Path.Combine(DataFolder, "cache"); }
+        }
+
+        internal static string ExternalStorageFolder
+        {
+            get { return Path.Combine(DataFolder, "external"); }
+        }
+
+        internal static string SharedPreferencesFolder
+        {
+            get { return Path.Combine(DataFolder, "shared_prefs"); }
+        }
+
+        internal static ContextImpl AppContextImpl { get; private set; }
+
+        public static Application Application { get; private set; }
+
+        // The last exception that escaped a message of the UI thread (Android would end the app).
+        public static System.Exception LastUncaughtException { get; private set; }
+
+        // The activity on top of the task that is not finishing, or null when none is left.
+        public static Activity CurrentActivity
+        {
+            get { return Looper.MainLooper.Invoke(() => s_activities.LastOrDefault(a => !a.IsFinishing)); }
+        }
+
+        public static IReadOnlyList<Activity> Activities
+        {
+            get { return Looper.MainLooper.Invoke(() => s_activities.ToList()); }
+        }
+
+        // The dialog shown on top, or null.
+        public static Dialog ShownDialog
+        {
+            get { return Looper.MainLooper.Invoke(() => s_dialogs.LastOrDefault()); }
+        }
+
+        // Intents for other apps (a browser, a mail or store app): recorded, as none is installed here.
+        public static IReadOnlyList<Intent> ExternalIntents
+        {
+            get { return Looper.MainLooper.Invoke(() => s_externalIntents.ToList()); }
+        }
+
+        // The class marked [Application] in the app's assembly.
+        public static Type FindApplicationType(Assembly appAssembly)
+        {
+            return appAssembly.GetTypes().Single(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
+        }
+
+        // The activity marked [Activity(MainLauncher = true)] in the app's assembly or those it references.
+        public static Type FindLauncherActivity(Assembly appAssembly)
+        {
+            IEnumerable<Assembly> lAssemblies = new[] { appAssembly }.Concat(appAssembly.GetReferencedAssemblies().Select(Assembly.Load));
+            return lAssemblies.SelectMany(a => a.GetTypes()).Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+        }
+
+        // Starts the app as Android does: the data folders and HOME (as Xamarin sets it to the files
+        // folder), the Application, its OnCreate, then the launcher activity.
+        public static Application Start(Type applicationType, Type launcherActivityType)
+        {
+            Directory.CreateDirectory(FilesFolder);
+            Directory.CreateDirectory(CacheFolder);
+            Directory.CreateDirectory(ExternalStorageFolder);
+            System.Environment.SetEnvironmentVariable("HOME", FilesFolder);
+            System.Environment.SetEnvironmentVariable("TMPDIR", CacheFolder);
+            return Looper.MainLooper.Invoke(() =>
+            {
+                AppContextImpl = new ContextImpl();
+                Application = (Application)Activator.CreateInstance(applicationType, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+                Application.OnCreate();
+                Intent lIntent = new Intent(Application, launcherActivityType).SetAction("android.intent.action.MAIN");
+                StartActivity(Application, lIntent, -1);
+                return Application;
+            });
+        }
+
+        // Runs the action on the UI thread and waits for it.
+        public static void Run(Action action)
+        {
+            Looper.MainLooper.Invoke<object>(() =>
+            {
+                action();
+                return null;
+            });
+        }
+
+        public static T Run<T>(Func<T> function)
+        {
+            return Looper.MainLooper.Invoke(function);
+        }
+
+        // Waits until the UI thread and the thread pool have been quiet for a while (or the timeout).
+        public static bool WaitForIdle(TimeSpan timeout)
+        {
+            const int QuietMillis = 300;
+            Stopwatch lClock = Stopwatch.StartNew();
+            long lCompleted = ThreadPool.CompletedWorkItemCount;
+            int lQuietChecks = 0;
+            while (lClock.Elapsed < timeout)
+            {
+                System.Threading.Thread.Sleep(QuietMillis / 3);
+                long lNowCompleted = ThreadPool.CompletedWorkItemCount;
+                bool lPoolQuiet = lNowCompleted == lCompleted && ThreadPool.PendingWorkItemCount == 0;
+                lCompleted = lNowCompleted;
+                lQuietChecks = lPoolQuiet && Looper.MainLooper.IsQuiet(QuietMillis) ? lQuietChecks + 1 : 0;
+                if (lQuietChecks >= 3)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        // "Id/loginForm_BtnLogin" style name of a resource id, or null.
+        public static string ResourceName(int id)
+        {
+            return Android.Content.Res.ResourceTable.NameOf(id);
+        }
+
+        public static int ResourceId(string className, string name)
+        {
+            return Android.Content.Res.ResourceTable.IdOf(className, name);
+        }
+
+        // The back key: an open dialog is cancelled when it may be, else the top activity hears it.
+        public static void PressBack()
+        {
+            Looper.MainLooper.Post(() =>
+            {
+                Dialog lDialog = s_dialogs.LastOrDefault();
+                if (lDialog != null)
+                {
+                    if (lDialog.Cancelable)
+                    {
+                        lDialog.Cancel();
+                    }
+                    return;
+                }
+                s_activities.LastOrDefault(a => !a.IsFinishing)?.OnBackPressed();
+            });
+        }
+
+        // Toasts shown since the last call.
+        internal static IReadOnlyList<Toast> TakeToasts()
+        {
+            return Looper.MainLooper.Invoke(() =>
+            {
+                List<Toast> lToasts = s_toasts.ToList();
+                s_toasts.Clear();
+                return lToasts;
+            });
+        }
+
+        internal static void ReportUncaughtException(System.Exception exception)
+        {
+            LastUncaughtException = exception;
+            Console.Error.WriteLine("FATAL EXCEPTION: main");
+            Console.Error.WriteLine(exception);
+            AndroidEnvironment.RaiseUnhandled(exception);
+        }
+
+        internal static void ShowDialog(Dialog dialog)
+        {
+            Looper.MainLooper.Post(() =>
+            {
+                if (!s_dialogs.Contains(dialog))
+                {
+                    s_dialogs.Add(dialog);
+                }
+            });
+        }
+
+        internal static void RemoveDialog(Dialog dialog)
+        {
+            Looper.MainLooper.Post(() => s_dialogs.Remove(dialog));
+        }
+
+        internal static void ShowToast(Toast toast)
+        {
+            Looper.MainLooper.Post(() => s_toasts.Add(toast));
+        }
+
+        // Context.StartActivity: an intent naming an activity class starts it (after the caller's
+        // current message, as on Android); any other intent is for another app and is recorded.
+        internal static void StartActivity(Context caller, Intent intent, int requestCode)
+        {
+            if (intent.ComponentType == null)
+            {
+                Looper.MainLooper.Post(() => s_externalIntents.Add(intent));
+                return;
+            }
+            if (!typeof(Activity).IsAssignableFrom(intent.ComponentType))
+            {
+                throw new ActivityNotFoundException("Unable to find explicit activity class " + intent.ComponentType.FullName);
+            }
+            Activity lCaller = caller as Activity;
+            Looper.MainLooper.Post(() => Launch(lCaller, intent, requestCode));
+        }
+
+        private static void Launch(Activity caller, Intent intent, int requestCode)
+        {
+            Activity lPrevious = s_activities.LastOrDefault();
+            List<Activity> lToFinish = new List<Activity>();
+            if (intent.Flags.HasFlag(ActivityFlags.NewTask) && intent.Flags.HasFlag(ActivityFlags.ClearTask))
+            {
+                lToFinish.AddRange(s_activities);
+            }
+            else if (intent.Flags.HasFlag(ActivityFlags.ClearTop) || intent.Flags.HasFlag(ActivityFlags.ReorderToFront))
+            {
+                int lIndex = s_activities.FindLastIndex(a => a.GetType() == intent.ComponentType && !a.IsFinishing);
+                if (lIndex >= 0 && intent.Flags.HasFlag(ActivityFlags.ClearTop))
+                {
+                    lToFinish.AddRange(s_activities.Skip(lIndex));
+                }
+                else if (lIndex >= 0)
+                {
+                    Activity lExisting = s_activities[lIndex];
+                    if (lExisting != lPrevious)
+                    {
+                        s_activities.RemoveAt(lIndex);
+                        s_activities.Add(lExisting);
+                        lPrevious?.PerformPause();
+                        lExisting.PerformStart();
+                        lExisting.PerformResume();
+                        StopIfHidden(lPrevious);
+                    }
+                    return;
+                }
+            }
+
+            Activity lActivity = (Activity)Activator.CreateInstance(intent.ComponentType);
+            bool lNoHistory = intent.Flags.HasFlag(ActivityFlags.NoHistory) || intent.ComponentType.GetCustomAttribute<ActivityAttribute>()?.NoHistory == true;
+            lActivity.Attach(Application, intent, requestCode >= 0 ? caller : null, requestCode, lNoHistory);
+            s_activities.Add(lActivity);
+            lPrevious?.PerformPause();
+            lActivity.PerformCreate(null);
+            if (!lActivity.IsFinishing)
+            {
+                lActivity.PerformStart();
+            }
+            if (!lActivity.IsFinishing)
+            {
+                lActivity.PerformResume();
+            }
+            StopIfHidden(lPrevious);
+            foreach (Activity lOld in lToFinish)
+            {
+                lOld.Finish();
+            }
+        }
+
+        private static void StopIfHidden(Activity activity)
+        {
+            if (activity == null || activity.IsFinishing || s_activities.LastOrDefault() == activity)
+            {
+                return;
+            }
+            activity.PerformStop();
+            if (activity.NoHistory)
+            {
+                activity.Finish();
+            }
+        }
+
+        // Activity.Finish: the activity leaves the stack; the one below comes back and gets the result.
+        internal static void FinishActivity(Activity activity)
+        {
+            Looper.MainLooper.Post(() =>
+            {
+                int lIndex = s_activities.IndexOf(activity);
+                if (lIndex < 0)
+                {
+                    return;
+                }
+                bool lWasTop = lIndex == s_activities.Count - 1;
+                s_activities.RemoveAt(lIndex);
+                activity.PerformPause();
+                if (activity.ResultTo != null && !activity.ResultTo.IsDestroyed)
+                {
+                    activity.ResultTo.AddPendingResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
+                }
+                if (lWasTop)
+                {
+                    Activity lNext = s_activities.LastOrDefault(a => !a.IsFinishing);
+                    if (lNext != null)
+                    {
+                        lNext.PerformStart();
+                        lNext.PerformResume();
+                    }
+                }
+                activity.PerformStop();
+                activity.PerformDestroy();
+                s_dialogs.RemoveAll(d => d.OwnerActivity == activity);
+            });
+        }
+
+        // Context.StartService / BindService: one instance of each service, created on first use.
+        internal static ComponentName StartService(Intent intent)
+        {
+            Looper.MainLooper.Post(() => ServiceFor(intent)?.OnStartCommand(intent, 0, 1));
+            return intent.Component;
+        }
+
+        internal static bool BindService(Intent intent, IServiceConnection connection)
+        {
+            Looper.MainLooper.Post(() =>
+            {
+                Service lService = ServiceFor(intent);
+                IBinder lBinder = lService?.OnBind(intent);
+                if (lBinder != null)
+                {
+                    connection.OnServiceConnected(intent.Component, lBinder);
+                }
+            });
+            return intent.ComponentType != null;
+        }
+
+        private static Service ServiceFor(Intent intent)
+        {
+            if (intent.ComponentType == null)
+            {
+                return null;
+            }
+            if (!s_services.TryGetValue(intent.ComponentType, out Service lService))
+            {
+                lService = (Service)Activator.CreateInstance(intent.ComponentType);
+                lService.Attach(Application);
+                s_services[intent.ComponentType] = lService;
+                lService.OnCreate();
+            }
+            return lService;
+        }
+
+        // A layout pass for the activity's window after the current message: adapter views ask their
+        // adapters for item views, then global-layout listeners hear of it.
+        internal static void ScheduleTraversal(Window window)
+        {
+            if (window == null || window.TraversalScheduled)
+            {
+                return;
+            }
+            window.TraversalScheduled = true;
+            Looper.MainLooper.Post(() =>
+            {
+                window.TraversalScheduled = false;
+                window.PerformTraversal();
+            });
+        }
+
+        // The items the host can choose on the current screen: the options menu (with "home" when
+        // the action bar shows it) and the menus of the navigation views in the content.
+        internal static IReadOnlyList<IMenuItem> MenuItems()
+        {
+            return Looper.MainLooper.Invoke(() =>
+            {
+                Activity lActivity = s_activities.LastOrDefault(a => !a.IsFinishing);
+                return lActivity == null ? new List<IMenuItem>() : lActivity.ChoosableMenuItems();
+            });
+        }
+
+        // Chooses a menu item of the current screen by id, as a tap on it would.
+        internal static bool SelectMenuItem(int itemId)
+        {
+            return Looper.MainLooper.Invoke(() =>
+            {
+                Activity lActivity = s_activities.LastOrDefault(a => !a.IsFinishing);
+                return lActivity != null && lActivity.SelectMenuItem(itemId);
+            });
+        }
+    }
+}
