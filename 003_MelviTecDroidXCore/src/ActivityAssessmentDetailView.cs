@@ -21,7 +21,6 @@ using AndroidX.AppCompat.Widget;
 using AndroidX.AppCompat.App;
 using AndroidX.SwipeRefreshLayout.Widget;
 
-using MelviTec.Core.Overlay;
 
 namespace MelviTec.DroidXCore
 {

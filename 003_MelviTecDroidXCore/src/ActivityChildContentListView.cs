@@ -8,10 +8,8 @@ using AndroidX.RecyclerView.Widget;
 using Android.Views;
 using Android.Widget;
 
-using MelviTec.Common;
 using MelviTec.Constant;
 using MelviTec.ViewModel;
-using MelviTec.ClientService;
 using MelviTec.InterfaceModel;
 using Newtonsoft.Json;
 

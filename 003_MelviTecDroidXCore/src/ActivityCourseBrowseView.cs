@@ -8,7 +8,6 @@ using Android.Widget;
 using AuditApp.Android;
 using MelviTec.BusinessModel;
 using MelviTec.ViewModel;
-using MelviTec.StandardCore.Business;
 using Android.Content.PM;
 
 namespace MelviTec.DroidXCore

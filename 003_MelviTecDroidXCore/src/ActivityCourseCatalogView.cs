@@ -22,7 +22,6 @@ using AndroidX.Fragment.App;
 using AndroidX.AppCompat.App;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 using AuditApp.Android;
-using MelviTec.StandardCore;
 using Android.Content.Res;
 
 namespace MelviTec.DroidXCore

@@ -18,15 +18,14 @@ using Java.Lang;
 using MelviTec.BusinessModel;
 using MelviTec.DroidXCore;
 using AuditApp.Android;
-using MelviTec.Core;
 using System.IO;
 using Android.Net;
 using Android.Text;
 using Plugin.Connectivity;
 using MelviTec.ViewModel;
-using MelviTec.LanguageManager;
+using static MelviTec.LanguageManager;
 using Android.Views.Animations;
-using static MelviTec.DroidXCore.UserActivityDownloadManager;
+using static MelviTec.UserActivityDownloadManager;
 
 namespace MelviTec.DroidXCore
 {

@@ -11,6 +11,7 @@ using Android.Widget;
 using Android.Util;
 
 using AndroidX.AppCompat.Widget;
+using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 using MelviTec.BusinessModel;
 using MelviTec.ViewModel;
 

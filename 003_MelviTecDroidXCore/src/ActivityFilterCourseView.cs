@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Views;
 using AndroidX.AppCompat.App;
 using AndroidX.GridLayout.Widget;
-using AuditApp.Android.Helper;
 using System.Collections.Generic;
 using MelviTec.ViewModel;
 using MelviTec.Constant;

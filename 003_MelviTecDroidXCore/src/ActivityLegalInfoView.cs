@@ -18,7 +18,6 @@ using Java.Lang;
 using MelviTec.BusinessModel;
 using MelviTec.DroidXCore;
 using AuditApp.Android;
-using MelviTec.Core;
 using Android.Webkit;
 using MelviTec.ViewModel;
 

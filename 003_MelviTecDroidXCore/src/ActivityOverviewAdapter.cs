@@ -8,7 +8,6 @@ using Android.Content;
 using Android.Net;
 using Android.Webkit;
 using Java.Lang;
-using MelviTec.Core;
 using MelviTec.BusinessModel;
 
 

@@ -15,7 +15,6 @@ using AndroidX.AppCompat.Widget;
 using Android.Net;
 using Java.Lang;
 
-using MelviTec.Core;
 
 namespace MelviTec.DroidXCore
 {

@@ -10,7 +10,6 @@ using Java.Util;
 using Android.Util;
 using Android.App;
 using MelviTec.BusinessModel;
-using MelviTec.Utility;
 using MelviTec.ViewModel;
 using EvalQuestionMatrixItemRow = MelviTec.ViewModel.EvaluationViewModel.EvalQuestionMatrixItemRow;
 

@@ -1,6 +1,5 @@
 using MelviTec.BusinessModel;
 using MelviTec.Constant;
-using MelviTec.Manager;
 using AndroidX.RecyclerView.Widget;
 using Android.Graphics;
 using Android.Widget;

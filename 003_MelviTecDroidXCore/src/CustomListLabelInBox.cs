@@ -11,7 +11,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 
-using MelviTec.Common;
 
 namespace MelviTec.DroidXCore
 {

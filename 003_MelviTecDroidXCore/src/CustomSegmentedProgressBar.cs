@@ -13,7 +13,6 @@ using Android.Widget;
 
 using AndroidX.CardView.Widget;
 
-using MelviTec.Common;
 
 namespace MelviTec.DroidXCore
 {

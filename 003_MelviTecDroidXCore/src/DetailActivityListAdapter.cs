@@ -11,7 +11,6 @@ using Android.OS;
 using MelviTec.InterfaceModel;
 using MelviTec.ViewModel;
 using MelviTec.BusinessModel;
-using MelviTec.WebService;
 
 namespace MelviTec.DroidXCore
 {

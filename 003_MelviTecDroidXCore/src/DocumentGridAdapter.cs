@@ -6,7 +6,6 @@ using Android.Text;
 using Android.Views;
 using Android.Widget;
 using MelviTec.BusinessModel;
-using MelviTec.StandardCore;
 using System;
 using System.Collections.Generic;
 using System.IO;

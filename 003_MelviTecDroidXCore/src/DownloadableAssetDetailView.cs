@@ -15,8 +15,6 @@ using AndroidX.AppCompat.Widget;
 
 using MelviTec.BusinessModel;
 using MelviTec.ViewModel;
-using MelviTec.Utility;
-using AndroidUtility;
 using AndroidX.Core.Content;
 using Android.Util;
 

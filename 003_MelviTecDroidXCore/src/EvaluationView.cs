@@ -15,11 +15,7 @@ using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Graphics.Drawable;
 using AndroidX.AppCompat.Widget;
 using AndroidX.RecyclerView.Widget;
-using AuditApp.Core;
-using AuthenticationServiceProxy.Messages;
 using MelviTec.BusinessModel;
-using MelviTec.Common;
-using MelviTec.Services;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
 namespace MelviTec.DroidXCore;

@@ -7,14 +7,11 @@ using Android.Views.Animations;
 using Android.Webkit;
 using Android.Widget;
 using MelviTec.BusinessModel;
-using MelviTec.Mobile.GMActivation;
-using MelviTec.Mobile.GMSelection;
 using Plugin.Connectivity;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Utility;
 using MelviTec.ViewModel;
 
 namespace MelviTec.DroidXCore {
@@ -123,7 +120,7 @@ namespace MelviTec.DroidXCore {
               if (String.IsNullOrEmpty(caption) || (caption.Trim().ToLower() == "image")) {
                 _imageView.QuestionImageCaptionTV.Text = "";
               }
-              else if (!Utility.Utility.DoStringContainComplexHTML(caption)) {
+              else if (!Utility.DoStringContainComplexHTML(caption)) {
                 _imageView.QuestionImageCaptionTV.SetText(caption, TextView.BufferType.Normal);
               }
               else {
@@ -183,7 +180,7 @@ namespace MelviTec.DroidXCore {
               if (String.IsNullOrEmpty(caption) || (caption.Trim().ToLower() == "video")) {
                 _videoView.VideoCaptionTextView.Text = "";
               }
-              else if (!Utility.Utility.DoStringContainComplexHTML(caption)) {
+              else if (!Utility.DoStringContainComplexHTML(caption)) {
                 _videoView.VideoCaptionTextView.SetText(caption, TextView.BufferType.Normal);
               }
               else {
@@ -270,7 +267,7 @@ namespace MelviTec.DroidXCore {
         // main thread, because it touches UI and the current activity.
         var _currentViewModel = new ImageModalViewModel(aDisplayIndex, aImageRelativePathAndTitlePairList);
 
-        Utility.Utility.InvokeOnMainThread(() => {
+        Utility.InvokeOnMainThread(() => {
 
           // Audio is paused first so it does not keep playing behind the full-screen viewer.
           StopAllMedia();
@@ -290,7 +287,7 @@ namespace MelviTec.DroidXCore {
       /// </summary>
       public void HandleVideoTapGesture(string aVideoPath) {
 
-        Utility.Utility.InvokeOnMainThread(() => {
+        Utility.InvokeOnMainThread(() => {
 
           if (!String.IsNullOrEmpty(aVideoPath)) {
 
@@ -636,7 +633,7 @@ namespace MelviTec.DroidXCore {
 
         var _currentViewModel = new ImageModalViewModel(aQuestionImageToDisplayID, aQuestionImageSet);
 
-        Utility.Utility.InvokeOnMainThread(() => {
+        Utility.InvokeOnMainThread(() => {
 
           StopAllMedia();
 

@@ -474,16 +474,6 @@ namespace MelviTec.DroidXCore
 
             public event EventHandler<AnswerOptionSelectedEventArgs> AnswerOptionSelected;
                          
-            public class AnswerOptionSelectedEventArgs : EventArgs
-            {
-                public UserAnswerOptionDetail SelectedUserAnswerOption { get; set; }
-                
-                public AnswerOptionSelectedEventArgs(UserAnswerOptionDetail selectedUserAsnwerOption)
-                {
-                    this.SelectedUserAnswerOption = selectedUserAsnwerOption;
-                }
-            }
-
             public SingleColumnQuestionImageAnswerOptionView(Context context, ExamQuestionDetailViewModel.ExamQuestionDetailItem aQuestionDetailItem) : base(context)
             {
                 m_questionDetailItem = aQuestionDetailItem;

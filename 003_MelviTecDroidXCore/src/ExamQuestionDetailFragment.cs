@@ -18,7 +18,6 @@ using static Android.Views.View;
 using Android.Graphics.Drawables;
 using Android.Graphics;
 using AndroidX.ConstraintLayout.Widget;
-using MelviTec.Domain;
 
 namespace MelviTec.DroidXCore
 {

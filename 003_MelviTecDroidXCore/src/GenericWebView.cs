@@ -8,7 +8,6 @@ using Android.Webkit;
 using AndroidX.AppCompat.Widget;
 using AndroidX.AppCompat.App;
 using Newtonsoft.Json.Linq;
-using MelviTec.Core;
 using Android;
 using AuditApp.Android;
 using Android.Content.PM;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Android.App;
 using Android.Content;
 using Android.Widget;
-using MelviTec.DialogUtility;
+using static MelviTec.DialogUtility;
 using MelviTec.ViewModel;
 using AndroidX.AppCompat.App;
 using Android.Views;
@@ -204,7 +204,7 @@ namespace MelviTec.DroidXCore
 		/// The style and icon path arguments are not used; the loading view is always built gray
 		/// with the default icon.
 		/// </summary>
-		public void CreatePageLoadProcess(DialogUtility.LoadingProgressOverlayStyle aLoadingProgressOverlayStyle = LoadingProgressOverlayStyle.WhiteOverlay, string aLoadingText = null, string aPathLoadingIcon = null)
+		public void CreatePageLoadProcess(DialogUtility.LoadingProgressOverlayStyle aLoadingProgressOverlayStyle = LoadingProgressOverlayStyle.SolidBackground, string aLoadingText = null, string aPathLoadingIcon = null)
 		{
 			Action _dialogAction = () =>
 			{
@@ -218,7 +218,7 @@ namespace MelviTec.DroidXCore
 
 				if (vwLoadingView == null)
 				{
-					vwLoadingView = new ProgressOverlayView(AppDelegateBase.CurrentActivity, LoadingProgressOverlayStyle.GrayOverlay, aLoadingText, null);
+					vwLoadingView = new ProgressOverlayView(AppDelegateBase.CurrentActivity, LoadingProgressOverlayStyle.SemiTransparentBackground, aLoadingText, null);
 				}
 				else if (vwLoadingView != null)
 				{

@@ -10,7 +10,6 @@ using MelviTec.ViewModel;
 using MelviTec.BusinessModel;
 using Android.Net;
 using Android.Runtime;
-using AuditApp.AuditManager.XCore.Pdf;
 using Android.Webkit;
 using AndroidX.Core.App;
 using Android.Util;

@@ -10,7 +10,6 @@ using Android.OS;
 using Android.Runtime;
 using Java.Interop;
 using Newtonsoft.Json;
-using MelviTec.Core.Views.ViewModels;
 
 namespace MelviTec.DroidXCore
 {

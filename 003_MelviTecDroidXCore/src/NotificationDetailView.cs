@@ -11,7 +11,6 @@ using Android.Views;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Java.IO;
-using AndroidUtility;
 using AndroidX.AppCompat.Widget;
 using AndroidX.AppCompat.Graphics.Drawable;
 using AndroidX.RecyclerView.Widget;
@@ -19,7 +18,6 @@ using AndroidX.CardView.Widget;
 
 using MelviTec.BusinessModel;
 using MelviTec.ViewModel;
-using MelviTec.Utility;
 
 namespace MelviTec.DroidXCore
 {

@@ -5,7 +5,7 @@ using Android.Graphics;
 using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
-using MelviTec.DialogUtility;
+using static MelviTec.DialogUtility;
 
 namespace MelviTec.DroidXCore
 {
@@ -22,18 +22,18 @@ namespace MelviTec.DroidXCore
 		TextView tvProgressText;
 
 		Context m_context;
-		LoadingProgressOverlayStyle m_ProgressOverlayStyle = LoadingProgressOverlayStyle.WhiteOverlay;
+		LoadingProgressOverlayStyle m_ProgressOverlayStyle = LoadingProgressOverlayStyle.SolidBackground;
 
-		public ProgressOverlayView(Context context, LoadingProgressOverlayStyle aLoadingProgressOverlayStyle = LoadingProgressOverlayStyle.WhiteOverlay, string aLoadingText = null, string aPathLoadingIcon = null) : base(context)
+		public ProgressOverlayView(Context context, LoadingProgressOverlayStyle aLoadingProgressOverlayStyle = LoadingProgressOverlayStyle.SolidBackground, string aLoadingText = null, string aPathLoadingIcon = null) : base(context)
 		{
 			//Set contexnt
 			m_context = context;
 			m_ProgressOverlayStyle = aLoadingProgressOverlayStyle;
 
 			//Set Background
-			if (m_ProgressOverlayStyle == LoadingProgressOverlayStyle.WhiteOverlay)
+			if (m_ProgressOverlayStyle == LoadingProgressOverlayStyle.SolidBackground)
 			{
-				// The WhiteOverlay style gives a light gray full backdrop; other styles leave it
+				// The SolidBackground style gives a light gray full backdrop; other styles leave it
 				// transparent and rely on the card color.
 				this.SetBackgroundColor(AndroidUtility.ParseHexStringToColor("#E6E6E6"));
 			}
@@ -55,9 +55,9 @@ namespace MelviTec.DroidXCore
 
 
 			//Set ContentProgressCard background color
-			if (m_ProgressOverlayStyle == LoadingProgressOverlayStyle.GrayOverlay)
+			if (m_ProgressOverlayStyle == LoadingProgressOverlayStyle.SemiTransparentBackground)
 			{
-				// Only GrayOverlay gets a colored card; with WhiteOverlay the card is transparent
+				// Only SemiTransparentBackground gets a colored card; with SolidBackground the card is transparent
 				// over the light backdrop.
 				contentProgressCard.SetBackgroundColor(AndroidUtility.ParseHexStringToColor("#E6AAAAAA"));
 			}
@@ -140,7 +140,7 @@ namespace MelviTec.DroidXCore
 				tvProgressText.Text = LanguageManager.LocalizedWord.Loading;
 			}
 
-			if (m_ProgressOverlayStyle == LoadingProgressOverlayStyle.WhiteOverlay)
+			if (m_ProgressOverlayStyle == LoadingProgressOverlayStyle.SolidBackground)
 			{
 				tvProgressText.SetTextColor(Color.DarkGray);
 			}

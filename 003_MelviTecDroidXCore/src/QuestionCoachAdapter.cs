@@ -12,7 +12,6 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.ViewPager.Widget;
 
-using MelviTec.Core;
 
 namespace MelviTec.DroidXCore
 {

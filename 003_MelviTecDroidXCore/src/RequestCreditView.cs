@@ -14,10 +14,8 @@ using AndroidX.ConstraintLayout.Widget;
 using AndroidX.Core.View;
 using AndroidX.GridLayout.Widget;
 using MelviTec.BusinessModel;
-using MelviTec.BusinessObject;
 using MelviTec.DroidXCore;
-using MelviTec.Presentation.Activities;
-using static MelviTec.DroidXCore.WebserviceHelper.CreditRequestReturnObj;
+using static MelviTec.WebserviceHelper.CreditRequestReturnObj;
 using GridLayout = AndroidX.GridLayout.Widget.GridLayout;
 
 namespace MelviTec.DroidXCore

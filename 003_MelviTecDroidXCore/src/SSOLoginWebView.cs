@@ -5,7 +5,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.Widget;
-using DialogUtility;
+using static MelviTec.DialogUtility;
 using Java.Interop;
 using Newtonsoft.Json.Linq;
 using MelviTec.Constant;

@@ -21,7 +21,7 @@ namespace MelviTec.DroidXCore
     /// Settings screen hosted by one of three activities; exactly one of the three parent fields is
     /// set in OnCreate, and the others stay null.
     /// </summary>
-    public class SettingFragment : Fragment, RadioGroup.IOnCheckedChangeListener, Switch.IOnCheckedChangeListener, NumberPicker.IOnValueChangeListener , View.IOnTouchListener
+    public class SettingFragment : Fragment, Switch.IOnCheckedChangeListener, NumberPicker.IOnValueChangeListener , View.IOnTouchListener
     {
         TextView m_usernameTV;
 

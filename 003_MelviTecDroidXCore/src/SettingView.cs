@@ -15,7 +15,6 @@ using Android.Views;
 using Android.Widget;
 using MelviTec.BusinessModel;
 using MelviTec.Constant;
-using MelviTec.Manager;
 using MelviTec.ViewModel;
 using System.Collections.Generic;
 

@@ -14,7 +14,6 @@ using Android.Graphics;
 using MelviTec.DroidXCore;
 using AuditApp.Android;
 
-using MelviTec.StandardCore;
 using MelviTec.Constant;
 using MelviTec.ViewModel;
 

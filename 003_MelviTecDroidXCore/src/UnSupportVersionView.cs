@@ -7,7 +7,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using MelviTec.Common;
 using MelviTec.ViewModel;
 
 namespace MelviTec.DroidXCore

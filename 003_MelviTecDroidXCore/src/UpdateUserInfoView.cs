@@ -12,8 +12,6 @@ using Plugin.Connectivity.Abstractions;
 using Unity;
 using MelviTec.ViewModel;
 using MelviTec.BusinessModel;
-using AndroidUtility;
-using MelviTec.Utility;
 using AndroidX.AppCompat.Widget;
 using Android.Runtime;
 using Java.Interop;
