@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Android.Content;
 using Android.Content.PM;
 using Android.Content.Res;
@@ -86,6 +87,7 @@ namespace Android.App
             RequestCode = requestCode;
             NoHistory = noHistory;
             ResultCode = Result.Canceled;
+            Title = GetType().GetCustomAttribute<ActivityAttribute>()?.Label;
             m_window = new PhoneWindow(this);
             Fragments = new FragmentController(this);
         }
@@ -140,14 +142,7 @@ namespace Android.App
         // On the UI thread the action runs at once, from any other thread after the current message.
         public void RunOnUiThread(Action action)
         {
-            if (Looper.MainLooper.IsCurrentThread)
-            {
-                action();
-            }
-            else
-            {
-                Looper.MainLooper.Post(action);
-            }
+            Looper.MainLooper.Run(action);
         }
 
         public void InvalidateOptionsMenu()

@@ -31,7 +31,7 @@ namespace Android.App
         public static string DataFolder
         {
             get { return s_dataFolder ?? Path.Combine(AppContext.BaseDirectory, "data"); }
-            set { s_dataFolder = value; }
+            set { s_dataFolder = Path.GetFullPath(value); }
         }
 
         internal static string FilesFolder
@@ -97,14 +97,16 @@ namespace Android.App
             return lAssemblies.SelectMany(a => a.GetTypes()).Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
         }
 
-        // Starts the app as Android does: the data folders and HOME (as Xamarin sets it to the files
-        // folder), the Application, its OnCreate, then the launcher activity.
+        // Starts the app as Android does: the data folders, HOME and the personal (documents) folder
+        // as the files folder (so Environment.SpecialFolder.Personal is <data>/files, as Xamarin
+        // makes it), the Application, its OnCreate, then the launcher activity.
         public static Application Start(Type applicationType, Type launcherActivityType)
         {
             Directory.CreateDirectory(FilesFolder);
             Directory.CreateDirectory(CacheFolder);
             Directory.CreateDirectory(ExternalStorageFolder);
             System.Environment.SetEnvironmentVariable("HOME", FilesFolder);
+            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", FilesFolder);
             System.Environment.SetEnvironmentVariable("TMPDIR", CacheFolder);
             return Looper.MainLooper.Invoke(() =>
             {
@@ -183,6 +185,54 @@ namespace Android.App
             });
         }
 
+        // A tap on a view: the nearest view up the tree that takes clicks gets it (a field takes the
+        // focus as well); an item of a list or grid raises the list's item click.
+        internal static bool Tap(View view)
+        {
+            return Looper.MainLooper.Invoke(() =>
+            {
+                if (!view.Enabled)
+                {
+                    return false;
+                }
+                if (view.Focusable)
+                {
+                    view.RequestFocus();
+                }
+                for (View lView = view; lView != null; lView = lView.Parent as View)
+                {
+                    if (lView.HasClickHandler || lView is CompoundButton)
+                    {
+                        lView.PerformClick();
+                        return true;
+                    }
+                    if (lView.Parent is AdapterView lList)
+                    {
+                        int lPosition = lList.IndexOfChild(lView);
+                        return lList.PerformItemClick(lView, lPosition, lList.ItemIdAt(lPosition));
+                    }
+                }
+                return view.Focusable;
+            });
+        }
+
+        // Typing into a field: it takes the focus and its text (or a search view's query) becomes the text.
+        internal static void Type(View view, string text)
+        {
+            Run(() =>
+            {
+                view.RequestFocus();
+                if (view is SearchView lSearch)
+                {
+                    lSearch.SetQuery(text, false);
+                }
+                else
+                {
+                    ((TextView)view).Text = text;
+                }
+            });
+        }
+
         // Toasts shown since the last call.
         internal static IReadOnlyList<Toast> TakeToasts()
         {
@@ -204,7 +254,7 @@ namespace Android.App
 
         internal static void ShowDialog(Dialog dialog)
         {
-            Looper.MainLooper.Post(() =>
+            Looper.MainLooper.Run(() =>
             {
                 if (!s_dialogs.Contains(dialog))
                 {
@@ -215,12 +265,12 @@ namespace Android.App
 
         internal static void RemoveDialog(Dialog dialog)
         {
-            Looper.MainLooper.Post(() => s_dialogs.Remove(dialog));
+            Looper.MainLooper.Run(() => s_dialogs.Remove(dialog));
         }
 
         internal static void ShowToast(Toast toast)
         {
-            Looper.MainLooper.Post(() => s_toasts.Add(toast));
+            Looper.MainLooper.Run(() => s_toasts.Add(toast));
         }
 
         // Context.StartActivity: an intent naming an activity class starts it (after the caller's
@@ -229,7 +279,7 @@ namespace Android.App
         {
             if (intent.ComponentType == null)
             {
-                Looper.MainLooper.Post(() => s_externalIntents.Add(intent));
+                Looper.MainLooper.Run(() => s_externalIntents.Add(intent));
                 return;
             }
             if (!typeof(Activity).IsAssignableFrom(intent.ComponentType))

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 namespace Android.OS
@@ -41,6 +42,19 @@ namespace Android.OS
         internal bool IsCurrentThread
         {
             get { return System.Threading.Thread.CurrentThread == m_thread; }
+        }
+
+        // Runs the action now when on the UI thread, else after the current message.
+        internal void Run(Action action)
+        {
+            if (IsCurrentThread)
+            {
+                action();
+            }
+            else
+            {
+                Post(action);
+            }
         }
 
         internal void Post(Action action, long delayMillis = 0)
@@ -84,7 +98,7 @@ namespace Android.OS
             }
             if (lError != null)
             {
-                throw new AggregateException(lError);
+                ExceptionDispatchInfo.Capture(lError).Throw();
             }
             return lResult;
         }

@@ -143,6 +143,12 @@ namespace Android.Widget
             return -1;
         }
 
+        internal long ItemIdAt(int position)
+        {
+            int lIndex = position - HeaderCount;
+            return lIndex >= 0 && RawAdapter != null && lIndex < RawAdapter.Count ? RawAdapter.GetItemId(lIndex) : -1;
+        }
+
         internal void DataChanged()
         {
             m_dataChanged = true;
