@@ -9,7 +9,12 @@ namespace AndroidX.AppCompat.App
 {
     public class AppCompatActivity : FragmentActivity
     {
-        private readonly ActionBarImpl m_actionBar = new ActionBarImpl();
+        private readonly ActionBarImpl m_actionBar;
+
+        public AppCompatActivity()
+        {
+            m_actionBar = new ActionBarImpl(this);
+        }
 
         public ActionBar SupportActionBar
         {
@@ -27,7 +32,6 @@ namespace AndroidX.AppCompat.App
             if (toolbar != null)
             {
                 toolbar.ActionBarOf = this;
-                m_actionBar.Title = toolbar.Title ?? Title;
             }
         }
 
@@ -66,15 +70,22 @@ namespace AndroidX.AppCompat.App
             }
         }
 
+        // The action bar shows the activity's title until the app sets its own.
         private sealed class ActionBarImpl : ActionBar
         {
+            private readonly Activity m_activity;
             private string m_title;
+
+            internal ActionBarImpl(Activity activity)
+            {
+                m_activity = activity;
+            }
 
             internal AndroidX.AppCompat.Widget.Toolbar Toolbar { get; set; }
 
             public override string Title
             {
-                get { return m_title; }
+                get { return m_title ?? m_activity.Title; }
                 set
                 {
                     m_title = value;
