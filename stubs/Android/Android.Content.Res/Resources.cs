@@ -1,9 +1,7 @@
 // Stand-in for the Android platform (no Android here): Android.Content.Res.Resources, answered from
 // the resource table (values, drawables, styleable attributes) and one fixed phone-sized display.
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Xml.Linq;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Util;

@@ -2,11 +2,9 @@
 // what it is given. A drawable resource is read by its file: an image is a BitmapDrawable, an XML
 // <layer-list> a LayerDrawable, <selector> a StateListDrawable, <shape> a GradientDrawable.
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Android.Content.Res;
-using Android.Graphics;
 
 namespace Android.Graphics.Drawables
 {

@@ -4,7 +4,6 @@ using System;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
-using Android.Views;
 
 namespace Android.Views.Animations
 {

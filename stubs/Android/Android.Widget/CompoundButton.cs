@@ -4,7 +4,6 @@
 using System;
 using System.Linq;
 using Android.Content;
-using Android.Content.Res;
 using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Util;

@@ -4,7 +4,6 @@ using System;
 using Android.Content;
 using Android.Media;
 using Android.OS;
-using Android.Util;
 using Android.Views;
 
 namespace Android.Widget

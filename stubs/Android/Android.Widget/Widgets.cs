@@ -4,7 +4,6 @@ using System;
 using Android.Content;
 using Android.Runtime;
 using Android.Util;
-using Android.Views;
 
 namespace Android.Widget
 {

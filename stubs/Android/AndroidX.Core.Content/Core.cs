@@ -1,7 +1,6 @@
 // Stand-in for the AndroidX Core library of the Android platform (no Android here): FileProvider,
 // ResourcesCompat and GravityCompat.
 using Android.Content;
-using Android.Content.Res;
 using Android.Graphics.Drawables;
 
 namespace AndroidX.Core.Content

@@ -1,6 +1,5 @@
 // Stand-in for the AndroidX Fragment library of the Android platform (no Android here): Fragment,
 // FragmentActivity, FragmentManager and FragmentStatePagerAdapter, on the platform's fragment machinery.
-using System.Collections.Generic;
 using Android.App;
 using Android.Content.Res;
 using Android.OS;

@@ -1,6 +1,5 @@
 // Stand-in for the Material Components library of the Android platform (no Android here):
 // NavigationView (a menu from its app:menu resource), TabLayout and FloatingActionButton.
-using System.Collections.Generic;
 using Android.Content;
 using Android.Content.Res;
 using Android.Runtime;

@@ -1,5 +1,4 @@
 // Stand-in for the Android platform (no Android here): Java.Lang.String, a string as a platform object.
-using System;
 
 namespace Java.Lang
 {
