@@ -3,6 +3,10 @@
 // (IntPtr, JniHandleOwnership) constructor, starts activities and services named by intents, runs
 // their lifecycles on the UI thread, keeps the task's activity stack, shows dialogs and toasts, and
 // answers a host program: the current screen, taps, menu items, the back key, waiting for quiet.
+// A host sets DataFolder, calls Start with FindApplicationType/FindLauncherActivity, and then reads
+// CurrentActivity (its Window.Decor.ShownDescendants() are the views a user sees), ShownDialog
+// (Title, Message, Buttons, Items; Press(which)), TakeToasts(), MenuItems(), and acts with Tap, Type,
+// SelectMenuItem, PressBack and WaitForIdle; the internal members are open to stubs/AndroidHost.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -93,7 +97,7 @@ namespace Android.App
         // The activity marked [Activity(MainLauncher = true)] in the app's assembly or those it references.
         public static Type FindLauncherActivity(Assembly appAssembly)
         {
-            IEnumerable<Assembly> lAssemblies = new[] { appAssembly }.Concat(appAssembly.GetReferencedAssemblies().Select(Assembly.Load));
+            IEnumerable<Assembly> lAssemblies = new[] { appAssembly }.Concat(appAssembly.GetReferencedAssemblies().Select(Assembly.Load).Where(a => a.GetReferencedAssemblies().Any(r => r.Name == "Android")));
             return lAssemblies.SelectMany(a => a.GetTypes()).Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
         }
 

@@ -17,14 +17,17 @@ namespace Android.OS
         private readonly List<QueuedMessage> m_queue = new List<QueuedMessage>();
         private readonly Stopwatch m_clock = Stopwatch.StartNew();
         private readonly System.Threading.Thread m_thread;
-        private long m_sequence;
         private bool m_running;
         private long m_lastRunMillis;
 
         private Looper()
         {
-            m_thread = new System.Threading.Thread(Loop) { IsBackground = true, Name = "main" };
-            m_thread.Start();
+            using (ManualResetEventSlim lStarted = new ManualResetEventSlim())
+            {
+                m_thread = new System.Threading.Thread(() => Loop(lStarted)) { IsBackground = true, Name = "main" };
+                m_thread.Start();
+                lStarted.Wait();
+            }
         }
 
         public static Looper MainLooper
@@ -61,7 +64,7 @@ namespace Android.OS
         {
             lock (m_lock)
             {
-                QueuedMessage lMessage = new QueuedMessage(m_clock.ElapsedMilliseconds + Math.Max(0, delayMillis), m_sequence++, action);
+                QueuedMessage lMessage = new QueuedMessage(m_clock.ElapsedMilliseconds + Math.Max(0, delayMillis), action);
                 int lIndex = m_queue.FindIndex(m => m.Due > lMessage.Due);
                 m_queue.Insert(lIndex < 0 ? m_queue.Count : lIndex, lMessage);
                 Monitor.PulseAll(m_lock);
@@ -114,10 +117,11 @@ namespace Android.OS
             }
         }
 
-        private void Loop()
+        private void Loop(ManualResetEventSlim started)
         {
             Thread = Java.Lang.Thread.CurrentThread();
             SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(this));
+            started.Set();
             while (true)
             {
                 Action lNext;
@@ -164,16 +168,13 @@ namespace Android.OS
 
         private sealed class QueuedMessage
         {
-            internal QueuedMessage(long due, long sequence, Action action)
+            internal QueuedMessage(long due, Action action)
             {
                 Due = due;
-                Sequence = sequence;
                 Action = action;
             }
 
             internal long Due { get; }
-
-            internal long Sequence { get; }
 
             internal Action Action { get; }
         }
