@@ -153,6 +153,10 @@ namespace Android.Widget
 
         public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs)
         {
+            if (attrs?.GetAttributeValue(null, "orientation") == null)
+            {
+                Orientation = Orientation.Vertical;
+            }
         }
 
         public int CheckedRadioButtonId { get; private set; } = NoId;
