@@ -4,7 +4,6 @@
 using System;
 using System.Linq;
 using Android.Content;
-using Android.Content.Res;
 using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Util;
@@ -154,6 +153,10 @@ namespace Android.Widget
 
         public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs)
         {
+            if (attrs?.GetAttributeValue(null, "orientation") == null)
+            {
+                Orientation = Orientation.Vertical;
+            }
         }
 
         public int CheckedRadioButtonId { get; private set; } = NoId;
