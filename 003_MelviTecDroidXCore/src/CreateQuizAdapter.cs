@@ -5,6 +5,7 @@ using Android.Content.Res;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
+using Orientation = Android.Widget.Orientation;
 using AndroidX.AppCompat.App;
 using MelviTec.ViewModel;
 using AndroidX.Fragment.App;
@@ -180,7 +181,7 @@ namespace MelviTec.DroidXCore
             switch (position)
             {
                 // The case labels are enum values, so page order is the enum's order.
-                case (int)CreateQuizViewModel.CreateQuizState.QuizModePart:
+                case (int)CreateQuizViewModel.CreateQuizState.QuizMode:
                     // The mode page is created on first use.
                     if (m_partQuizModeContent == null)
                         m_partQuizModeContent = new QuizModeFragment(m_parentActivity);
@@ -191,7 +192,7 @@ namespace MelviTec.DroidXCore
                     return m_partQuizModeContent;
 
                 // The category page is created on first use.
-                case (int)CreateQuizViewModel.CreateQuizState.CategoryPart:
+                case (int)CreateQuizViewModel.CreateQuizState.Category:
                     if (m_partQuizCategoryContent == null)
                         m_partQuizCategoryContent = new QuizCategoryFragment(m_parentActivity);
 
@@ -199,7 +200,7 @@ namespace MelviTec.DroidXCore
                     return m_partQuizCategoryContent;
 
                 // The question-type page is created on first use.
-                case (int)CreateQuizViewModel.CreateQuizState.QuestionTypePart:
+                case (int)CreateQuizViewModel.CreateQuizState.SpecifyQuestion:
                     if (m_partQuizTypeContent == null)
                         m_partQuizTypeContent = new QuizQuestionTypeFragment(m_parentActivity);
                     else
@@ -209,7 +210,7 @@ namespace MelviTec.DroidXCore
                     return m_partQuizTypeContent;
 
                 // The count page is created on first use.
-                case (int)CreateQuizViewModel.CreateQuizState.QuestionCountPart:
+                case (int)CreateQuizViewModel.CreateQuizState.QuestionCount:
                     if (m_partQuizQuestionCountContent == null)
                         m_partQuizQuestionCountContent = new QuizQuestionCountFragment(m_parentActivity);
                     else
@@ -219,7 +220,7 @@ namespace MelviTec.DroidXCore
                     return m_partQuizQuestionCountContent;
 
                 // The timer page is created on first use.
-                case (int)CreateQuizViewModel.CreateQuizState.TimerPart:
+                case (int)CreateQuizViewModel.CreateQuizState.Timer:
                     if (m_partQuizTimerContent == null)
                         m_partQuizTimerContent = new QuizTimerFragment(m_parentActivity);
 
@@ -227,7 +228,7 @@ namespace MelviTec.DroidXCore
                     return m_partQuizTimerContent;
 
                 // The review page is created on first use.
-                case (int)CreateQuizViewModel.CreateQuizState.ReviewAndGeneratePart:
+                case (int)CreateQuizViewModel.CreateQuizState.ReviewAndGenerate:
                     if (m_partQuizReviewAndGenerateContent == null)
                         m_partQuizReviewAndGenerateContent = new QuizReviewAndGenerate(m_parentActivity);
                     else
@@ -638,7 +639,7 @@ namespace MelviTec.DroidXCore
                 // The grid is redrawn only while the app is in the foreground. The selection and
                 // the footer are updated either way, and GetView reads the selection again when
                 // the grid is next drawn.
-                if (AppDelegateBase.Instance.AppIsBackgrounded == false)
+                if (MelviTec.AppDelegateBase.Instance.AppIsBackgrounded == false)
                 {
                     Utility.InvokeOnMainThread(delegate
                     {
@@ -2382,7 +2383,7 @@ namespace MelviTec.DroidXCore
                     switch (_reviewQuizPartContainer.ReviewQuizPart)
                     {
                         // Each row's subtitle depends on its part type.
-                        case CreateQuizViewModel.ReviewQuizPart.ReviewQuizModeContainer:
+                        case CreateQuizViewModel.ReviewQuizPart.QuizMode:
                             // If no quiz mode has been chosen, a prompt in red is shown instead of
                             // a mode name.
                             if (m_parentActivity.ViewModel.SelectedQuizMode == CreateQuizViewModel.QuizMode.None)
@@ -2404,7 +2405,7 @@ namespace MelviTec.DroidXCore
                                 _reviewQuizPartContainer.PartSubtitleTV.SetText(LanguageManager.LocalizedWord.ExamMode, TextView.BufferType.Normal);
                             }
                             break;
-                        case CreateQuizViewModel.ReviewQuizPart.ReviewQuizCategoryContainer:
+                        case CreateQuizViewModel.ReviewQuizPart.Category:
                             // An empty selection is shown as "all categories", so selecting
                             // nothing means no filter on category.
                             if (m_parentActivity.ViewModel.SelectedCategoryIDList.Count == 0)
@@ -2419,16 +2420,16 @@ namespace MelviTec.DroidXCore
                                 _reviewQuizPartContainer.PartSubtitleTV.SetText(m_parentActivity.ViewModel.GetCategoryNameList(), TextView.BufferType.Normal);
                             }
                             break;
-                        case CreateQuizViewModel.ReviewQuizPart.ReviewQuizQuestionTypeContainer:
+                        case CreateQuizViewModel.ReviewQuizPart.QuestionType:
                             // The title of the selected type is shown as stored by the view model.
                             _reviewQuizPartContainer.PartSubtitleTV.SetText(m_parentActivity.ViewModel.SelectedQuestionTypeTitle, TextView.BufferType.Normal);
                             break;
-                        case CreateQuizViewModel.ReviewQuizPart.ReviewQuizQuestionCountContainer:
+                        case CreateQuizViewModel.ReviewQuizPart.NumberOfQuestion:
                             // The count shown is the one stored by the count page, which is always
                             // kept between 1 and the available number.
                             _reviewQuizPartContainer.PartSubtitleTV.SetText(m_parentActivity.ViewModel.SelectedQuestionCount.ToString(), TextView.BufferType.Normal);
                             break;
-                        case CreateQuizViewModel.ReviewQuizPart.ReviewQuizQuestionRankContainer:
+                        case CreateQuizViewModel.ReviewQuizPart.QuestionDifficulties:
                             if (m_parentActivity.ViewModel.SelectedQuestionRank == CreateQuizViewModel.QuestionRank.Easiest)
                             {
                                 // Easiest is shown by its localized name.
@@ -2445,7 +2446,7 @@ namespace MelviTec.DroidXCore
                                 _reviewQuizPartContainer.PartSubtitleTV.SetText(LanguageManager.LocalizedWord.Hardest, TextView.BufferType.Normal);
                             }
                             break;
-                        case CreateQuizViewModel.ReviewQuizPart.ReviewQuizTimerContainer:
+                        case CreateQuizViewModel.ReviewQuizPart.Timer:
                             // A negative time means no choice has been made yet, and it is shown
                             // as a prompt in red. Zero means the quiz has no time limit. Any
                             // positive value is a limit in minutes.

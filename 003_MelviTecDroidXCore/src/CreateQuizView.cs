@@ -248,14 +248,14 @@ namespace MelviTec.DroidXCore
         /// </summary>
         public void UpdateFooterInformation()
         {
-            if (this.ViewModel.CreateQuizStateSelectedTab == CreateQuizViewModel.CreateQuizState.Mode)
+            if (this.ViewModel.CreateQuizStateSelectedTab == CreateQuizViewModel.CreateQuizState.QuizMode)
             {
-                if (this.ViewModel.SelectedQuizMode == CreateQuizViewModel.QuizMode.Study)
+                if (this.ViewModel.SelectedQuizMode == CreateQuizViewModel.QuizMode.StudyMode)
                 {
                     m_tabinfoTV.SetText(LanguageManager.LocalizedWord.StudyMode, TextView.BufferType.Normal);
                     return;
                 }
-                else if(this.ViewModel.SelectedQuizMode == CreateQuizViewModel.QuizMode.Exam)
+                else if(this.ViewModel.SelectedQuizMode == CreateQuizViewModel.QuizMode.ExamMode)
                 {
                     m_tabinfoTV.SetText(LanguageManager.LocalizedWord.ExamMode, TextView.BufferType.Normal);
                     return;
@@ -284,13 +284,13 @@ namespace MelviTec.DroidXCore
                 }
             }
 
-            if (this.ViewModel.CreateQuizStateSelectedTab == CreateQuizViewModel.CreateQuizState.QuestionType)
+            if (this.ViewModel.CreateQuizStateSelectedTab == CreateQuizViewModel.CreateQuizState.SpecifyQuestion)
             {
                 m_tabinfoTV.SetText(LanguageManager.LocalizedWord.SelectedCategoryQuestion(this.ViewModel.SelectedQuestionTypeCount.ToString()), TextView.BufferType.Normal);
                 return;
             }
 
-            if (this.ViewModel.CreateQuizStateSelectedTab == CreateQuizViewModel.CreateQuizState.QuestionCountHowMany)
+            if (this.ViewModel.CreateQuizStateSelectedTab == CreateQuizViewModel.CreateQuizState.QuestionCount)
             {
                 // Easiest is the fallback label for any rank other than Random or Hardest.
                 string rankTypeStr = LanguageManager.LocalizedWord.Easiest;
@@ -306,7 +306,7 @@ namespace MelviTec.DroidXCore
                 return;
             }
 
-            if (this.ViewModel.CreateQuizStateSelectedTab == CreateQuizViewModel.CreateQuizState.TimeLimit)
+            if (this.ViewModel.CreateQuizStateSelectedTab == CreateQuizViewModel.CreateQuizState.Timer)
             {
                 // Negative minutes mean no limit has been chosen yet, while 0 means the user chose
                 // no time limit.

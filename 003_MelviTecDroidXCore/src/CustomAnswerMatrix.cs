@@ -5,6 +5,7 @@ using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
 using Android.Widget;
+using Orientation = Android.Widget.Orientation;
 using Android.Views;
 using Java.Util;
 using Android.Util;

@@ -33,7 +33,7 @@ namespace MelviTec.DroidXCore
 
 				m_evaluationLogoIV = FindViewById<Android.Widget.ImageView>(Resource.Id.evaluationIntroLogo_iv);
 				m_evaluationPromptTV = FindViewById<Android.Widget.TextView>(Resource.Id.evaluationPrompt_tv);
-				m_evaluationPromptTV.SetText(AndroidUtility.ConvertHTMLtoSpanned(ViewModel.EvaluationPrompt), TextView.BufferType.Normal);
+				m_evaluationPromptTV.SetText(AndroidUtility.ConvertHTMLtoSpanned(ViewModel.EvaluationPrompt, Android.Text.FromHtmlOptions.ModeLegacy), TextView.BufferType.Normal);
 
 				m_goToEvaluationBtn = FindViewById<Android.Widget.Button>(Resource.Id.gotoEvaluation_btn);
 				// The button click goes straight to the view model handler.

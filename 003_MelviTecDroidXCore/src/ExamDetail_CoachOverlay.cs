@@ -188,7 +188,7 @@ namespace MelviTec.DroidXCore
 			
 			ShowDismissButton();
 
-			ViewModel.CurrentTutorialMode = ActivityAssessmentDetailViewModel.TutorialDisplayState.DeleteAsset;
+			ViewModel.CurrentTutorialMode = ActivityAssessmentDetailViewModel.TutorialDisplayState.DeleteLocalAssetsTutorial;
 		}
 
 		public void DisplayExamSubmissionTutorial(float actionSegmentedControlX, float actionSegmentedControlY)
@@ -287,7 +287,7 @@ namespace MelviTec.DroidXCore
 
 			ShowDismissButton();
 
-			ViewModel.CurrentTutorialMode = ActivityAssessmentDetailViewModel.TutorialDisplayState.ExamSubmission;
+			ViewModel.CurrentTutorialMode = ActivityAssessmentDetailViewModel.TutorialDisplayState.ExamSubmissionTutorial;
 		}
 
 		public void DisplayExamReportTutorial(float actionSegmentedControlX, float actionSegmentedControlY)
@@ -385,7 +385,7 @@ namespace MelviTec.DroidXCore
 			}
 			
 			ShowDismissButton();
-			ViewModel.CurrentTutorialMode = ActivityAssessmentDetailViewModel.TutorialDisplayState.ReviewReport;
+			ViewModel.CurrentTutorialMode = ActivityAssessmentDetailViewModel.TutorialDisplayState.ExamReportTutorial;
 		}
 
 		/// <summary>

@@ -287,7 +287,7 @@ namespace MelviTec.DroidXCore
             // The argument tells the view model whether the submit came from the explicit submit
             // button or straight from choosing an option.
             ExamQuestionDetailViewModel.UserQuestionAnswerPostSubmitAction action = m_activity.DetailViewModel.SubmitSelectedUserAnswer(isSubmitFromButtonSubmit);
-            if (action == ExamQuestionDetailViewModel.UserQuestionAnswerPostSubmitAction.GoToNextQuestion)
+            if (action == ExamQuestionDetailViewModel.UserQuestionAnswerPostSubmitAction.AdvanceToNextQuestion)
             {
                 // Go to the next question
                 GoToNextQuestion();
@@ -296,7 +296,7 @@ namespace MelviTec.DroidXCore
                 m_activity.HandleQuestionUpdated(this, EventArgs.Empty);
             
             }
-            else if (action == ExamQuestionDetailViewModel.UserQuestionAnswerPostSubmitAction.DisplayCurrentQuestionInScrollView)
+            else if (action == ExamQuestionDetailViewModel.UserQuestionAnswerPostSubmitAction.GoToDesignatedQuestion)
             {
                 DisplayCurrentQuestionInScrollView();
 
@@ -341,7 +341,7 @@ namespace MelviTec.DroidXCore
             UserTutorial tutorial = UserTutorial.GetUserTutorialByUserIDAndTutorialCode(AppSession.LoggedInUser.UserID, (int)UserTutorial.TutorialCodeE.Toolbar);
             if (tutorial == null)
             {
-                if (AppConfig.CurrentApplicationMode == AppConfig.ApplicationMode.Oasis || ViewModel.Exam.ExamTypeID == 1)
+                if (AppConfig.CurrentApplicationMode == AppConfig.ApplicationMode.SelfAssessment || ViewModel.Exam.ExamTypeID == 1)
                 {
                     if (questionCoachOverlay == null)
                     {

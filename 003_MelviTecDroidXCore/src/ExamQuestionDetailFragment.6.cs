@@ -650,7 +650,7 @@ namespace MelviTec.DroidXCore
 
                 // Add submit button, if question is configured for "submit answer" button usage
                 if ((m_questionDetailItem.ParentViewModel.UseButtonToSubmitQuestionAnswer == true) &&
-                    ((m_questionDetailItem.AnswerStatus != ExamQuestionDetailViewModel.ExamQuestionDetailItem.QuestionAnswerStatus.Completed)))
+                    ((m_questionDetailItem.AnswerStatus != ExamQuestionDetailViewModel.ExamQuestionDetailItem.QuestionAnswerStatus.Graded)))
                 {
                     m_submitAnswerButton = new Android.Widget.Button(this.Context);
                     m_submitAnswerButton.SetPadding(AndroidUtility.ConvertDpToPixels(this, 10),
@@ -669,7 +669,7 @@ namespace MelviTec.DroidXCore
 
                 // Add container for remediation views if the question has been completed.
                 if ((m_questionDetailItem.DoShowRemediationMaterial == true) &&
-                    (m_questionDetailItem.AnswerStatus == ExamQuestionDetailViewModel.ExamQuestionDetailItem.QuestionAnswerStatus.Completed))
+                    (m_questionDetailItem.AnswerStatus == ExamQuestionDetailViewModel.ExamQuestionDetailItem.QuestionAnswerStatus.Graded))
                 {
                     m_referenceAndCommentaryView = new ReferenceAndCommentaryView(this.Context, m_questionDetailItem);
                     var containerLayoutParams = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);

@@ -283,10 +283,10 @@ namespace MelviTec.DroidXCore
                     tvRemainingTime.SetTextColor(Color.Red);
                 }
 
-                // Only questions still NotAttempted count as remaining. For example, 3 such
+                // Only questions still Unanswered count as remaining. For example, 3 such
                 // questions give QuestionsRemaining("3"), 1 gives the singular text, and 0 gives
                 // AllQuestionsAnswered.
-                var questionCount = ViewModel.BaseQuestionListModel.QuestionItemList.Where(x => x.QuestionItemStatus == QuestionListItem.QuestionListItemStatus.NotAttempted).Count();
+                var questionCount = ViewModel.BaseQuestionListModel.QuestionItemList.Where(x => x.QuestionItemStatus == QuestionListItem.QuestionListItemStatus.Unanswered).Count();
 
                 if (questionCount > 1)
                 {
@@ -615,10 +615,10 @@ namespace MelviTec.DroidXCore
                     default:
                         textSizeButtonIcon = Activity.GetDrawable(Resource.Drawable.baricon_textsize_normal);
                         break;
-                    case AppSettings.TextSize.Medium:
+                    case MelviTec.Constant.AppSettings.TextSize.Larger:
                         textSizeButtonIcon = Activity.GetDrawable(Resource.Drawable.baricon_textsize_larger);
                         break;
-                    case AppSettings.TextSize.Large:
+                    case MelviTec.Constant.AppSettings.TextSize.Largest:
                         textSizeButtonIcon = Activity.GetDrawable(Resource.Drawable.baricon_textsize_largest);
                         break;
                 }
@@ -665,7 +665,7 @@ namespace MelviTec.DroidXCore
                 };
 
                 vwOverlayView.OverlayIsland = questionFeedbackView;
-                vwOverlayView.ShowOverlay(Activity, true);
+                vwOverlayView.ShowOverlay(Activity, true, null);
             }
             else if (e.Item.ItemId == m_questionNotesButtonItemId)
             {
@@ -689,7 +689,7 @@ namespace MelviTec.DroidXCore
                 };
 
                 vwOverlayView.OverlayIsland = questionNotesView;
-                vwOverlayView.ShowOverlay(Activity, true);
+                vwOverlayView.ShowOverlay(Activity, true, null);
             }
             else if (e.Item.ItemId == m_bookmarkButtonItemId)
             {

@@ -120,22 +120,22 @@ namespace MelviTec.DroidXCore
         {
             switch (aFilterType)
             {
-                case QuestionListFilterType.ALL_QUESTIONS:
+                case QuestionListFilterType.AllQuestions:
                     return Context.GetDrawable(Resource.Drawable.buttonimage_icon_allquestions);
 
-                case QuestionListFilterType.ALL_BOOKMARKED_QUESTIONS:
+                case QuestionListFilterType.BookmarkedQuestion:
                     return Context.GetDrawable(Resource.Drawable.buttonimage_icon_bookmark);
 
-                case QuestionListFilterType.ANSWERED_QUESTIONS:
+                case QuestionListFilterType.Answered:
                     return Context.GetDrawable(Resource.Drawable.buttonimage_icon_answered);
 
-                case QuestionListFilterType.UNANSWERED_QUESTIONS:
+                case QuestionListFilterType.Unanswered:
                     return Context.GetDrawable(Resource.Drawable.buttonimage_icon_unanswered);
 
-                case QuestionListFilterType.RIGHT_ANSWER_QUESTIONS:
+                case QuestionListFilterType.CorrectAnswer:
                     return Context.GetDrawable(Resource.Drawable.buttonimage_icon_rightanswer);
 
-                case QuestionListFilterType.WRONG_ANSWER_QUESTIONS:
+                case QuestionListFilterType.IncorrectAnswer:
                     return Context.GetDrawable(Resource.Drawable.buttonimage_icon_wronganswer);
 
                 default:

@@ -251,10 +251,10 @@ namespace MelviTec.DroidXCore
         public void UpdateFilterIcon()
         {
             // The outline icon means no filter is active. The solid icon means some filter other
-            // than ShowAllQuestions is applied.
+            // than AllQuestions is applied.
             Drawable icon = null;
 
-            if (m_activity.ListViewModel.QuestionListFilter == QuestionListFilterType.ShowAllQuestions)
+            if (m_activity.ListViewModel.QuestionListFilter == QuestionListFilterType.AllQuestions)
             {
                 icon = Activity.GetDrawable(Resource.Drawable.baricon_filter_outline);
             } 
@@ -332,8 +332,8 @@ namespace MelviTec.DroidXCore
                 else
                 {
                     // The panel's view model gets the exam and the current category filter.
-                    // ShowAllQuestions is passed as its starting filter type.
-                    var token = new ExamQuestionListFilterViewModel(m_activity.ListViewModel.UserExam, m_activity.ListViewModel.CategoryFilter, QuestionListFilterType.ShowAllQuestions);
+                    // AllQuestions is passed as its starting filter type.
+                    var token = new ExamQuestionListFilterViewModel(m_activity.ListViewModel.UserExam, m_activity.ListViewModel.CategoryFilter, QuestionListFilterType.AllQuestions);
                     token.QuestionFilterApplied += HandleQuestionFilterApplied;
                     vwFilterView = new ExamQuestionListFilterModalView(Activity, token);
                     // A fixed 300 by 400 dp panel, centered over the overlay and converted to
@@ -487,32 +487,32 @@ namespace MelviTec.DroidXCore
                 // A new enum value needs a case here.
                 switch (currentQuestionItem.QuestionItemStatus)
                 {
-                    case QuestionListItem.QuestionListItemStatus.IsLocked:
+                    case QuestionListItem.QuestionListItemStatus.LockedByTimeRelease:
                         currentQuestionItemView.AnswerStatusImageView.Visibility = ViewStates.Visible;
                         currentQuestionItemView.AnswerStatusImageView.SetImageResource(Resource.Drawable.icon_lock);
                         break;
-                    case QuestionListItem.QuestionListItemStatus.IsRestricted:
+                    case QuestionListItem.QuestionListItemStatus.LockedByIsNotScored:
                         currentQuestionItemView.AnswerStatusImageView.Visibility = ViewStates.Visible;
                         currentQuestionItemView.AnswerStatusImageView.SetImageResource(Resource.Drawable.icon_restricted);
                         break;
-                    case QuestionListItem.QuestionListItemStatus.IsUnanswered:
+                    case QuestionListItem.QuestionListItemStatus.Unanswered:
                         currentQuestionItemView.AnswerStatusImageView.Visibility = ViewStates.Visible;
                         currentQuestionItemView.AnswerStatusImageView.SetImageResource(Resource.Drawable.icon_questionmark);
                         break;
-                    case QuestionListItem.QuestionListItemStatus.IsPracticeAnswer:
+                    case QuestionListItem.QuestionListItemStatus.Answered:
                         // Invisible rather than Gone keeps the 24 dp slot, so titles stay aligned
                         // with the other rows.
                         currentQuestionItemView.AnswerStatusImageView.Visibility = ViewStates.Invisible;
                         break;
-                    case QuestionListItem.QuestionListItemStatus.IsCorrect:
+                    case QuestionListItem.QuestionListItemStatus.Correct:
                         currentQuestionItemView.AnswerStatusImageView.Visibility = ViewStates.Visible;
                         currentQuestionItemView.AnswerStatusImageView.SetImageResource(Resource.Drawable.icon_yes);
                         break;
-                    case QuestionListItem.QuestionListItemStatus.IsIncorrect:
+                    case QuestionListItem.QuestionListItemStatus.Incorrect:
                         currentQuestionItemView.AnswerStatusImageView.Visibility = ViewStates.Visible;
                         currentQuestionItemView.AnswerStatusImageView.SetImageResource(Resource.Drawable.icon_no);
                         break;
-                    case QuestionListItem.QuestionListItemStatus.IsOnDemand:
+                    case QuestionListItem.QuestionListItemStatus.QuestionTimeOut:
                         currentQuestionItemView.AnswerStatusImageView.Visibility = ViewStates.Visible;
                         // Mutate gives this drawable its own state, so the red tint does not
                         // spread to other users of the same resource. A fresh drawable is made on
@@ -529,7 +529,7 @@ namespace MelviTec.DroidXCore
 
                 switch (currentQuestionItem.QuestionBookmarkStatus)
                 {
-                    case QuestionListItem.QuestionListBookmarkStatus.Bookmark:
+                    case QuestionListItem.QuestionListBookmarkStatus.Bookmarked:
                         currentQuestionItemView.BookmarkStatusImageView.Visibility = ViewStates.Visible;
                         // Loaded lazily and cached. Mutate keeps the blue and gray tints apart
                         // even though both come from the same bookmark resource.
@@ -540,7 +540,7 @@ namespace MelviTec.DroidXCore
                         }
                         currentQuestionItemView.BookmarkStatusImageView.SetImageDrawable(m_bookmarkBlueDrawable);
                         break;
-                    case QuestionListItem.QuestionListBookmarkStatus.DisabledBookmark:
+                    case QuestionListItem.QuestionListBookmarkStatus.NotBookmarked:
                         currentQuestionItemView.BookmarkStatusImageView.Visibility = ViewStates.Visible;
                         if (m_bookmarkGrayDrawable == null)
                         {
@@ -549,7 +549,7 @@ namespace MelviTec.DroidXCore
                         }
                         currentQuestionItemView.BookmarkStatusImageView.SetImageDrawable(m_bookmarkGrayDrawable);
                         break;
-                    case QuestionListItem.QuestionListBookmarkStatus.None:
+                    case QuestionListItem.QuestionListBookmarkStatus.FeatureDisabled:
                         // Gone frees the space, and the title, which is chained to the note icon,
                         // widens to fill it.
                         currentQuestionItemView.BookmarkStatusImageView.Visibility = ViewStates.Gone;
@@ -560,7 +560,7 @@ namespace MelviTec.DroidXCore
 
                 switch (currentQuestionItem.QuestionNoteStatus)
                 {
-                    case QuestionListItem.QuestionListQuestionNoteStatus.QuestionNote:
+                    case QuestionListItem.QuestionListQuestionNoteStatus.HasQuestionNotes:
                         currentQuestionItemView.UserNotesImageView.Visibility = ViewStates.Visible;
                         if (m_userNotesBlueDrawable == null)
                         {
@@ -569,7 +569,7 @@ namespace MelviTec.DroidXCore
                         }
                         currentQuestionItemView.UserNotesImageView.SetImageDrawable(m_userNotesBlueDrawable);
                         break;
-                    case QuestionListItem.QuestionListQuestionNoteStatus.DisabledQuestionNote:
+                    case QuestionListItem.QuestionListQuestionNoteStatus.NoQuestionNotes:
                         currentQuestionItemView.UserNotesImageView.Visibility = ViewStates.Visible;
                         if (m_userNotesGrayDrawable == null)
                         {
@@ -578,7 +578,7 @@ namespace MelviTec.DroidXCore
                         }
                         currentQuestionItemView.UserNotesImageView.SetImageDrawable(m_userNotesGrayDrawable);
                         break;
-                    case QuestionListItem.QuestionListQuestionNoteStatus.None:
+                    case QuestionListItem.QuestionListQuestionNoteStatus.FeatureDisabled:
                         currentQuestionItemView.UserNotesImageView.Visibility = ViewStates.Gone;
                         break;
                     default:

@@ -41,7 +41,7 @@ namespace MelviTec.DroidXCore
 
             switch (position)
             {
-                case (int)GenerateNewExamViewModel.GenerateExamInterfaceSection.ExaminationModeInfo:
+                case (int)GenerateNewExamViewModel.GenerateExamInterfaceSection.ExaminationModeExamInfo:
                     cellView = convertView != null ? convertView
                                                      : m_generateNewExamActivity.LayoutInflater.Inflate(Resource.Layout.ActivityLegalInfoCell, parent, false);
 
@@ -52,13 +52,13 @@ namespace MelviTec.DroidXCore
                     examModeInfoHolder.examInfoContentWV.Visibility = Android.Views.ViewStates.Gone;
 
                     examModeInfoHolder.examInfoTitleTV.Text = m_generateNewExamActivity.ViewModel.ExaminationModeHeaderTitle;
-                    examModeInfoHolder.examInfoContentTV.SetText(AndroidUtility.ConvertHTMLtoSpanned(m_generateNewExamActivity.ViewModel.ExaminationModeDescription), TextView.BufferType.Normal);
+                    examModeInfoHolder.examInfoContentTV.SetText(AndroidUtility.ConvertHTMLtoSpanned(m_generateNewExamActivity.ViewModel.ExaminationModeDescription, FromHtmlOptions.ModeLegacy), TextView.BufferType.Normal);
 
                     examModeInfoHolder.examInfoTitleTV.SetTextColor(Android.Graphics.Color.Black);
                     examModeInfoHolder.examInfoContentTV.SetTextColor(Android.Graphics.Color.Black);
 
                     break;
-                case (int)GenerateNewExamViewModel.GenerateExamInterfaceSection.LearningModeInfo:
+                case (int)GenerateNewExamViewModel.GenerateExamInterfaceSection.LearningModeExamInfo:
                     cellView = convertView != null ? convertView
                                                      : m_generateNewExamActivity.LayoutInflater.Inflate(Resource.Layout.ActivityLegalInfoCell, parent, false);
 
@@ -69,13 +69,13 @@ namespace MelviTec.DroidXCore
                     examModeInfoHolder.examInfoContentWV.Visibility = Android.Views.ViewStates.Gone;
 
                     examModeInfoHolder.examInfoTitleTV.Text = m_generateNewExamActivity.ViewModel.LearningModeHeaderTitle;
-                    examModeInfoHolder.examInfoContentTV.SetText(AndroidUtility.ConvertHTMLtoSpanned(m_generateNewExamActivity.ViewModel.LearningModeDescription), TextView.BufferType.Normal);
+                    examModeInfoHolder.examInfoContentTV.SetText(AndroidUtility.ConvertHTMLtoSpanned(m_generateNewExamActivity.ViewModel.LearningModeDescription, FromHtmlOptions.ModeLegacy), TextView.BufferType.Normal);
 
                     examModeInfoHolder.examInfoTitleTV.SetTextColor(Android.Graphics.Color.Black);
                     examModeInfoHolder.examInfoContentTV.SetTextColor(Android.Graphics.Color.Black);
 
                     break;
-                case (int)GenerateNewExamViewModel.GenerateExamInterfaceSection.ButtonOptions:
+                case (int)GenerateNewExamViewModel.GenerateExamInterfaceSection.GenerateExamButtons:
                     cellView = convertView != null ? convertView
                                                      : m_generateNewExamActivity.LayoutInflater.Inflate(Resource.Layout.ActivityGenerateNewExamButtonsCell, parent, false);
 

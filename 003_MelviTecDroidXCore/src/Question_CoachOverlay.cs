@@ -94,7 +94,7 @@ namespace MelviTec.DroidXCore
 		{
 			// Marks the preface tutorial as seen for this user only if no record exists yet, so it
 			// is saved at most once. A logged-in user is required.
-			Tutorial tutorial = Tutorial.GetTutorialByTutorialCode((int)TutorialCodeEnum.QUESTION_PREFACE);
+			Tutorial tutorial = Tutorial.GetTutorialByTutorialCode((int)UserTutorial.TutorialCodeE.Toolbar);
 			UserTutorial userTutorial = UserTutorial.GetUserTutorialByUserIDAndTutorialID(AppSession.LoggedInUser.UserID, tutorial.TutorialID);
 			if (userTutorial == null)
 			{

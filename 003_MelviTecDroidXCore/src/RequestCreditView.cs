@@ -239,7 +239,7 @@ namespace MelviTec.DroidXCore
 
             int index = m_requestCreditGridLayout.IndexOfChild(_cell);
             CreditInfo _cellData = this.ViewModel.CreditRequestInfoList[index];
-            bool creditWaiverResult = await this.ViewModel.SubmitCreditWaiver(_cellData);
+            await this.ViewModel.SubmitCreditWaiver(_cellData);
 
             UpdateClaimCreditContainer(_cell, _cellData);
         }

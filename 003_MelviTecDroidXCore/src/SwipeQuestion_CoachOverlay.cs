@@ -127,7 +127,7 @@ namespace MelviTec.DroidXCore
         /// </summary>
         private void btnCompleteCoaching_Click(object sender, System.EventArgs e)
         {
-            Tutorial tutorial = Tutorial.GetTutorialByTutorialCode((int)TutorialCodeEnum.LEARNINGMODE_SWIPE_GESTURE);
+            Tutorial tutorial = Tutorial.GetTutorialByTutorialCode((int)UserTutorial.TutorialCodeE.GestureSubmitAnswer);
             UserTutorial userTutorial = UserTutorial.GetUserTutorialByUserIDAndTutorialID(AppSession.LoggedInUser.UserID, tutorial.TutorialID);
             if (userTutorial == null)
             {
