@@ -7,13 +7,10 @@ using Android.Views;
 using Android.Widget;
 using Android.Net;
 using Android.Content.PM;
-using Android.Support.V4.View;
-using Android.Support.V7.Widget;
-using Android.Support.V4.App;
 using MelviTec.ViewModel;
 using MelviTec.BusinessModel;
 
-namespace MelviTec.DroidCore
+namespace MelviTec.DroidXCore
 {
     /// <summary>
     /// ConfigChanges for screen size and orientation keep the activity alive on rotation, so
@@ -26,7 +23,7 @@ namespace MelviTec.DroidCore
     {
         private ScaleImageView m_imageAssetIV;
         private ProgressBar m_loadingIndicator;
-        private Android.Support.V7.Widget.Toolbar toolbar;
+        private AndroidX.AppCompat.Widget.Toolbar toolbar;
         private const int m_doneMenuId = 99;
         private IMenu m_menu;
 
@@ -45,11 +42,11 @@ namespace MelviTec.DroidCore
             // that touches these fields must allow for them being null.
             if (!AndroidStateActivity.Instance.IsCrashEncounter)
             {
-                SetContentView(MelviTec.DroidCore.Resource.Layout.ImageModalLayout);
-                m_imageAssetIV = FindViewById<ScaleImageView>(MelviTec.DroidCore.Resource.Id.imageasset_iv);
-                m_loadingIndicator = FindViewById<ProgressBar>(MelviTec.DroidCore.Resource.Id.loading_indicator);
+                SetContentView(MelviTec.DroidXCore.Resource.Layout.ImageModalLayout);
+                m_imageAssetIV = FindViewById<ScaleImageView>(MelviTec.DroidXCore.Resource.Id.imageasset_iv);
+                m_loadingIndicator = FindViewById<ProgressBar>(MelviTec.DroidXCore.Resource.Id.loading_indicator);
 
-                toolbar = FindViewById<Android.Support.V7.Widget.Toolbar>(MelviTec.DroidCore.Resource.Id.toolbar);
+                toolbar = FindViewById<AndroidX.AppCompat.Widget.Toolbar>(MelviTec.DroidXCore.Resource.Id.toolbar);
                 if (toolbar != null)
                 {
                     SetSupportActionBar(toolbar);

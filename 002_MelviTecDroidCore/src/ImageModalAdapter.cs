@@ -3,25 +3,20 @@ using System.Collections.Generic;
 
 using Android.OS;
 using Android.Runtime;
-using Android.Support.V4.View;
-using Android.Support.V7.Widget;
+using AndroidX.ViewPager.Widget;
 using Android.Views;
 using Android.Widget;
-using Android.Gestures;
-using static Android.Support.V7.Widget.RecyclerView;
-using static Android.Support.V7.Widget.LinearLayoutManager;
 using MelviTec.ViewModel;
 using MelviTec.BusinessModel;
 using Android.Graphics;
-using Android.Graphics.Pdf;
 
-namespace MelviTec.DroidCore
+namespace MelviTec.DroidXCore
 {
     /// <summary>
     /// This pager adapter builds one ScaleImageView per image and holds the view model's ImageList
     /// without copying it.
     /// </summary>
-    public class ImageModalAdapter : Android.Support.V4.View.PagerAdapter
+    public class ImageModalAdapter : AndroidX.ViewPager.Widget.PagerAdapter
     {
         private List<ImageModalViewModel.ImageMetadata> mDataset;
         private ImageModalView m_parentActivity;
@@ -107,16 +102,16 @@ namespace MelviTec.DroidCore
             else
             {
                 // If the file is missing, a placeholder cover is shown instead.
-                imageView.SetImageResource(MelviTec.DroidCore.Resource.Drawable.defaultactivitycover_thumbnail);
+                imageView.SetImageResource(MelviTec.DroidXCore.Resource.Drawable.defaultactivitycover_thumbnail);
             }
-            var viewPager = container.JavaCast<Android.Support.V4.View.ViewPager>();
+            var viewPager = container.JavaCast<AndroidX.ViewPager.Widget.ViewPager>();
             viewPager.AddView(imageView);
             return imageView;
         }
 
         public override void DestroyItem(View container, int position, Java.Lang.Object obj)
         {
-            var viewPager = container.JavaCast<Android.Support.V4.View.ViewPager>();
+            var viewPager = container.JavaCast<AndroidX.ViewPager.Widget.ViewPager>();
             viewPager.RemoveView(obj as View);
         }
 

@@ -3,7 +3,7 @@ using Android.Views;
 using Android.Widget;
 using Android.OS;
 
-namespace MelviTec.DroidCore
+namespace MelviTec.DroidXCore
 {
     /// <summary>
     /// This fragment only inflates the ImageModalPage layout. The empty public constructor is there
@@ -16,7 +16,7 @@ namespace MelviTec.DroidCore
         }
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            View view = inflater.Inflate(MelviTec.DroidCore.Resource.Layout.ImageModalPage, container, false);
+            View view = inflater.Inflate(MelviTec.DroidXCore.Resource.Layout.ImageModalPage, container, false);
             return view;
         }
         public override void OnResume()

@@ -6,26 +6,17 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using Android.Gestures;
-using static Android.Views.GestureDetector;
-using Android.Support.V4.View;
+using AndroidX.ViewPager.Widget;
 using MelviTec.ViewModel;
 using MelviTec.BusinessModel;
-using Android.Support.V7.Widget;
-using Android.Locations;
 using Android.Graphics;
 using Android.Views.Animations;
 using Android.Content.PM;
-using Android.Support.V4.App;
-using MelviTec.Common;
 using Android.Print;
-using Android.Graphics.Pdf;
-using Android.Support.V7.App;
-using static Android.Support.V7.Widget.RecyclerView;
-using static MelviTec.DroidCore.DialogUtility;
-using StreamAssetManager;
+using static MelviTec.DialogUtility;
+using static MelviTec.StreamAssetManager;
 
-namespace MelviTec.DroidCore
+namespace MelviTec.DroidXCore
 {
     /// <summary>
     /// Rotation is handled in place, so the ViewPager and the overlay survive without the view
@@ -39,7 +30,7 @@ namespace MelviTec.DroidCore
         private ImageModalAdapter m_imageModalViewPagerAdapter;
         private LearningActivityAsset m_learningActivityAsset;
         private UserLearningActivity m_userLearningActivity;
-        private Android.Support.V7.Widget.Toolbar toolbar;
+        private AndroidX.AppCompat.Widget.Toolbar toolbar;
         private CustomOverlayView vwOverlayView;
         private ProgressOverlayView vwFilterView;
 
@@ -56,9 +47,9 @@ namespace MelviTec.DroidCore
             base.OnCreate(savedInstanceState);
             if (!AndroidStateActivity.Instance.IsCrashEncounter)
             {
-                SetContentView(MelviTec.DroidCore.Resource.Layout.ImageModalLayout);
+                SetContentView(MelviTec.DroidXCore.Resource.Layout.ImageModalLayout);
 
-                toolbar = FindViewById<Android.Support.V7.Widget.Toolbar>(MelviTec.DroidCore.Resource.Id.toolbar);
+                toolbar = FindViewById<AndroidX.AppCompat.Widget.Toolbar>(MelviTec.DroidXCore.Resource.Id.toolbar);
                 if (toolbar != null)
                 {
                     SetSupportActionBar(toolbar);
@@ -66,7 +57,7 @@ namespace MelviTec.DroidCore
                     SupportActionBar.SetDisplayHomeAsUpEnabled(true);
                 }
 
-                m_imageModalViewPager = FindViewById<ViewPager>(MelviTec.DroidCore.Resource.Id.imagemodal_viewpager);
+                m_imageModalViewPager = FindViewById<ViewPager>(MelviTec.DroidXCore.Resource.Id.imagemodal_viewpager);
                 m_imageModalViewPager.AddOnPageChangeListener(this);
 
                 // Handlers are attached before the download check. A finished or failed event can
@@ -87,15 +78,15 @@ namespace MelviTec.DroidCore
 
                     if (vwFilterView == null)
                     {
-                        vwFilterView = new ProgressOverlayView(this, LoadingProgressOverlayStyle.ImplicitlyLoadingStyle);
+                        vwFilterView = new ProgressOverlayView(this, LoadingProgressOverlayStyle.SemiTransparentBackground);
                     }
 
                     // The progress view fills the whole overlay, so the loading state covers the
                     // screen.
-                    FrameLayout.LayoutParams loadingLP = new FrameLayout.LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent);
+                    FrameLayout.LayoutParams loadingLP = new FrameLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
                     vwFilterView.LayoutParameters = loadingLP;
                     vwOverlayView.OverlayIsland = vwFilterView;
-                    vwOverlayView.ShowOverlay(this);
+                    vwOverlayView.ShowOverlay(this, true, null);
                 }
                 else
                 {
