@@ -196,7 +196,7 @@ namespace MelviTec.DroidXCore
 
 				ViewModel.StartExamTimeTracking ();
 
-                if (ViewModel.TutorialState != MelviTec.ViewModel.ActivityAssessmentDetailViewModel.TutorialDisplayState.None)
+                if (ViewModel.TutorialState != MelviTec.ViewModel.ActivityAssessmentDetailViewModel.TutorialDisplayState.NoTutorial)
                 {
                     ShowTutorial();
                 }
@@ -231,7 +231,7 @@ namespace MelviTec.DroidXCore
             if (!string.IsNullOrEmpty(ViewModel.ActivityBannerMessageHtml))
             {
                 tvActivityMessageBanner.Visibility = ViewStates.Visible;
-                if (ViewModel.ActivityBannerStyle == MelviTec.ViewModel.ActivityAssessmentDetailViewModel.BannerStyle.Pass)
+                if (ViewModel.ActivityBannerStyle == MelviTec.ViewModel.ActivityAssessmentDetailViewModel.BannerStyle.Successful)
                 {
                     tvActivityMessageBanner.SetBackgroundColor(AndroidUtility.ParseHexStringToColor("#a6e6a6"));
                 }
@@ -273,14 +273,14 @@ namespace MelviTec.DroidXCore
                 assessmentProgressRadial.CenterIslandImageView.LayoutParameters = layoutParams;
                 assessmentProgressRadial.ProgressTextLabel.Visibility = ViewStates.Invisible;
             }
-            else if (ViewModel.ActivityProgressCenterDisplay == MelviTec.ViewModel.ActivityAssessmentDetailViewModel.ActivityProgressDisplayType.Completed)
+            else if (ViewModel.ActivityProgressCenterDisplay == MelviTec.ViewModel.ActivityAssessmentDetailViewModel.ActivityProgressDisplayType.Failed)
             {
                 assessmentProgressRadial.CenterIslandImageView.Visibility = ViewStates.Visible;
                 assessmentProgressRadial.CenterIslandImageView.SetImageResource(Resource.Drawable.icon_failed);
                 assessmentProgressRadial.CenterIslandImageView.LayoutParameters = layoutParams;
                 assessmentProgressRadial.ProgressTextLabel.Visibility = ViewStates.Invisible;
             }
-            else if (ViewModel.ActivityProgressCenterDisplay == MelviTec.ViewModel.ActivityAssessmentDetailViewModel.ActivityProgressDisplayType.Progress)
+            else if (ViewModel.ActivityProgressCenterDisplay == MelviTec.ViewModel.ActivityAssessmentDetailViewModel.ActivityProgressDisplayType.Text)
             {
                 assessmentProgressRadial.CenterIslandImageView.Visibility = ViewStates.Invisible;
                 assessmentProgressRadial.ProgressTextLabel.Visibility = ViewStates.Visible;
@@ -431,7 +431,7 @@ namespace MelviTec.DroidXCore
 
 		private void InfoSegmentedControl_CheckedChange(object sender, RadioGroup.CheckedChangeEventArgs e)
 		{
-			ViewModel.ActivityDetailTableViewSectionList.IndexOf (MelviTec.ViewModel.ActivityAssessmentDetailViewModel.ActivityDetailTableViewSection.AssessmentExamQuestion);
+			ViewModel.ActivityDetailTableViewSectionList.IndexOf (MelviTec.ViewModel.ActivityAssessmentDetailViewModel.ActivityDetailTableViewSection.ActivityInfo);
 
 			ViewModel.AssessmentExamInfoTypeButtonSegmentSelectedIndex = infoSegmentedControl.IndexOfChild(FindViewById(infoSegmentedControl.CheckedRadioButtonId));
 			// A new adapter is built rather than a notify, so the list is rebuilt for the info tab
@@ -476,28 +476,28 @@ namespace MelviTec.DroidXCore
 
 			switch(action)
 			{
-				case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.StartExam:
+				case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.Start:
 					drawable = this.Resources.GetDrawable(Resource.Drawable.button_image_start, null);
 					break;
-				case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.ContinueExam:
+				case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.Continue:
 					drawable = this.Resources.GetDrawable(Resource.Drawable.button_image_continue, null);
 					break;
-				case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.ReviewExam:
+				case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.Review:
 					drawable = this.Resources.GetDrawable(Resource.Drawable.button_image_review, null);
 					break;
-				case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.ReportExam:
+				case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.Report:
 					drawable = this.Resources.GetDrawable(Resource.Drawable.button_image_report, null);
 					break;
-				case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.ResetExam:
+				case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.Reset:
 					drawable = this.Resources.GetDrawable(Resource.Drawable.button_image_reset, null);
 					break;
-				case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.SubmitExam:
+				case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.Submit:
 					drawable = this.Resources.GetDrawable(Resource.Drawable.button_image_submit, null);
 					break;
-				case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.CompleteExam:
+				case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.Evaluation:
 					drawable = this.Resources.GetDrawable(Resource.Drawable.button_image_evaluation, null);
 					break;
-				case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.RequestExamCredit:
+				case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.RequestCredit:
                     drawable = this.Resources.GetDrawable(Resource.Drawable.button_image_requestcredit, null);
                     break;
 				// Every action the view model can produce needs an icon here; any action not
@@ -573,17 +573,17 @@ namespace MelviTec.DroidXCore
                         // The arrow points at the middle of the report segment: index 2 with 70 px
                         // cells gives (2 + 0.5) * 70 = 175 px from the control's left edge. If the
                         // list has no report action, FindIndex returns -1 and x becomes -35 px.
-                        x = ((ViewModel.AssessmentExamActionButtonSegmentList.FindIndex(xx => xx.ButtonAction == MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.ReportExam)) + 0.5f) * actionSegmentCellWidth;
+                        x = ((ViewModel.AssessmentExamActionButtonSegmentList.FindIndex(xx => xx.ButtonAction == MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.Report)) + 0.5f) * actionSegmentCellWidth;
                         examDetailCoachOverlay.DisplayExamReportTutorial(x + actionSegmentedControlX, actionSegmentedControlY);
                         break;
-                    case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.TutorialDisplayState.ExamSubmisionTutorial:
-                        x = ((ViewModel.AssessmentExamActionButtonSegmentList.FindIndex(xx => xx.ButtonAction == MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.SubmitExam)) + 0.5f) * actionSegmentCellWidth;
+                    case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.TutorialDisplayState.ExamSubmissionTutorial:
+                        x = ((ViewModel.AssessmentExamActionButtonSegmentList.FindIndex(xx => xx.ButtonAction == MelviTec.ViewModel.ActivityAssessmentDetailViewModel.AssessmentExamAction.Submit)) + 0.5f) * actionSegmentCellWidth;
                         examDetailCoachOverlay.DisplayExamSubmissionTutorial(x + actionSegmentedControlX, actionSegmentedControlY);
                         break;
-                    case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.TutorialDisplayState.DeleteLocalAssetOverlay:
+                    case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.TutorialDisplayState.DeleteLocalAssetsTutorial:
                         examDetailCoachOverlay.DisplayDeleteAssetOverlay();
                         break;
-                    case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.TutorialDisplayState.None:
+                    case MelviTec.ViewModel.ActivityAssessmentDetailViewModel.TutorialDisplayState.NoTutorial:
                         examDetailCoachOverlay.DismissCurrentTutorial();
                         break;
                     default:

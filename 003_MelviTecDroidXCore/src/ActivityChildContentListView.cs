@@ -64,7 +64,7 @@ namespace MelviTec.DroidXCore
             {
                 SetContentView(Resource.Layout.ActivityChildContentLayout);
 
-                m_selectedFilter = CourseCatalogFilterType.ALL;
+                m_selectedFilter = CourseCatalogFilterType.AllCourse;
 
                 toolbar = FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
                 if (toolbar != null)
@@ -251,7 +251,7 @@ namespace MelviTec.DroidXCore
         {
             // A solid icon shows that a filter other than ALL is active, and the outline icon
             // means nothing is filtered.
-            if (aSelectedFilter == CourseCatalogFilterType.ALL)
+            if (aSelectedFilter == CourseCatalogFilterType.AllCourse)
             {
                 m_menu.FindItem(m_filterMenuId)
                     .SetIcon(Resource.Drawable.icon_filter)

@@ -111,7 +111,7 @@ namespace MelviTec.DroidXCore
                 m_fragmentTr.Replace(m_courseListContent.Id, m_courseListFragment, m_courseListFragmentTag);
                 m_fragmentTr.Commit();
 
-                m_selectedFilter = CourseCatalogFilterType.None;
+                m_selectedFilter = CourseCatalogFilterType.AllCourse;
 
                 toolbar = FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
             }
@@ -483,9 +483,9 @@ namespace MelviTec.DroidXCore
 
         private void UpdateFilterIcon(CourseCatalogFilterType aSelectedFilter)
         {
-            // The solid icon marks that a filter is active, and the outline icon marks None.
+            // The solid icon marks that a filter is active, and the outline icon marks AllCourse.
             // FindItem assumes the filter item is in the current menu.
-            if(aSelectedFilter == CourseCatalogFilterType.None)
+            if(aSelectedFilter == CourseCatalogFilterType.AllCourse)
             {
                 m_menu.FindItem(m_filterMenuId).SetIcon(Resource.Drawable.icon_filter).SetShowAsAction(ShowAsAction.Always);
             }

@@ -109,7 +109,7 @@ namespace MelviTec.DroidXCore
             // Every tile starts with the enabled colour. The selected colour then replaces it only
             // on the tile matching the filter passed in.
             filterShowAllCourse.SetBackgroundColor(AndroidUtility.ParseHexStringToColor(ViewModel.EnableButtonBackGround));
-            if (m_selectedFilter == CourseCatalogFilterType.ShowAllCourse)
+            if (m_selectedFilter == CourseCatalogFilterType.AllCourse)
             {
                 filterShowAllCourse.SetBackgroundColor(AndroidUtility.ParseHexStringToColor(ViewModel.BtnFilterBookmarksBackgroundColor));
             }
@@ -136,7 +136,7 @@ namespace MelviTec.DroidXCore
 
             filterNotStartedCourse = new FilterPartContainer(ApplicationContext);
             filterNotStartedCourse.SetBackgroundColor(AndroidUtility.ParseHexStringToColor(ViewModel.EnableButtonBackGround));
-            if (m_selectedFilter == CourseCatalogFilterType.NotStartedCourse)
+            if (m_selectedFilter == CourseCatalogFilterType.NotStarted)
             {
                 filterNotStartedCourse.SetBackgroundColor(AndroidUtility.ParseHexStringToColor(ViewModel.BtnFilterBookmarksBackgroundColor));
             }
@@ -159,7 +159,7 @@ namespace MelviTec.DroidXCore
 
             filterInProgressCourse = new FilterPartContainer(ApplicationContext);
             filterInProgressCourse.SetBackgroundColor(AndroidUtility.ParseHexStringToColor(ViewModel.EnableButtonBackGround));
-            if (m_selectedFilter == CourseCatalogFilterType.InProgressCourse)
+            if (m_selectedFilter == CourseCatalogFilterType.InProgress)
             {
                 filterInProgressCourse.SetBackgroundColor(AndroidUtility.ParseHexStringToColor(ViewModel.BtnFilterBookmarksBackgroundColor));
             }
@@ -182,7 +182,7 @@ namespace MelviTec.DroidXCore
 
             filterCompletedCourse = new FilterPartContainer(ApplicationContext);
             filterCompletedCourse.SetBackgroundColor(AndroidUtility.ParseHexStringToColor(ViewModel.EnableButtonBackGround));
-            if (m_selectedFilter == CourseCatalogFilterType.CompletedCourse)
+            if (m_selectedFilter == CourseCatalogFilterType.Completed)
             {
                 filterCompletedCourse.SetBackgroundColor(AndroidUtility.ParseHexStringToColor(ViewModel.BtnFilterBookmarksBackgroundColor));
             }
@@ -272,7 +272,7 @@ namespace MelviTec.DroidXCore
                         filterShowAllCourse.SetBackgroundColor(ColorSelected);
                         // The enum is sent as a JSON string, so renaming or renumbering
                         // CourseCatalogFilterType changes what the list screen receives.
-                        string selectedFilter = JsonConvert.SerializeObject(CourseCatalogFilterType.ShowAllCourse);
+                        string selectedFilter = JsonConvert.SerializeObject(CourseCatalogFilterType.AllCourse);
                         data.PutExtra("selectedFilter", selectedFilter);
                         SetResult(Android.App.Result.Ok, data);
                         Finish();
@@ -285,7 +285,7 @@ namespace MelviTec.DroidXCore
                     if (filterNotStartedCourse == aButtonToSelect)
                     {
                         filterNotStartedCourse.SetBackgroundColor(ColorSelected);
-                        string selectedFilter = JsonConvert.SerializeObject(CourseCatalogFilterType.NotStartedCourse);
+                        string selectedFilter = JsonConvert.SerializeObject(CourseCatalogFilterType.NotStarted);
                         data.PutExtra("selectedFilter", selectedFilter);
                         SetResult(Android.App.Result.Ok, data);
                         Finish();
@@ -298,7 +298,7 @@ namespace MelviTec.DroidXCore
                     if (filterInProgressCourse == aButtonToSelect)
                     {
                         filterInProgressCourse.SetBackgroundColor(ColorSelected);
-                        string selectedFilter = JsonConvert.SerializeObject(CourseCatalogFilterType.InProgressCourse);
+                        string selectedFilter = JsonConvert.SerializeObject(CourseCatalogFilterType.InProgress);
                         data.PutExtra("selectedFilter", selectedFilter);
                         SetResult(Android.App.Result.Ok, data);
                         Finish();
@@ -311,7 +311,7 @@ namespace MelviTec.DroidXCore
                     if (filterCompletedCourse == aButtonToSelect)
                     {
                         filterCompletedCourse.SetBackgroundColor(ColorSelected);
-                        string selectedFilter = JsonConvert.SerializeObject(CourseCatalogFilterType.CompletedCourse);
+                        string selectedFilter = JsonConvert.SerializeObject(CourseCatalogFilterType.Completed);
                         data.PutExtra("selectedFilter", selectedFilter);
                         SetResult(Android.App.Result.Ok, data);
                         Finish();

@@ -56,18 +56,18 @@ namespace MelviTec.DroidXCore
 
                 var selectedSegment = m_viewModel.AssessmentExamInfoTypeButtonSegmentList[assessmentExamInfoSelectedIndex];
 
-                if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.ExamOverview)
+                if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.OverviewInfo)
                 {
                     // The overview is a single cell holding the whole page.
                     return 1;
                 }
-                else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.ExamDeatils)
+                else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.Details)
                 {
                     return m_viewModel.AssessmentExamDetailInfoRowList.Count;
                 }
-                else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.ExamBookmarks)
+                else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.Bookmarks)
                 {
-                    if (selectedSegment.InfoState == AssessmentExamInfoState.InActivity_Normal)
+                    if (selectedSegment.InfoState == AssessmentExamInfoState.HasContent)
                     {
                         return m_viewModel.BookmarkedUserQuestionList.Count;
                     }
@@ -77,9 +77,9 @@ namespace MelviTec.DroidXCore
                         return 1;
                     }
                 }
-                else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.ExamTopics)
+                else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.Topics)
                 {
-                    if (selectedSegment.InfoState == AssessmentExamInfoState.InActivity_Normal)
+                    if (selectedSegment.InfoState == AssessmentExamInfoState.HasContent)
                     {
                         return m_viewModel.ExamCategoryProgressList.Count;
                     }
@@ -126,37 +126,37 @@ namespace MelviTec.DroidXCore
         {
             var selectedSegment = m_viewModel.AssessmentExamInfoTypeButtonSegmentList[m_viewModel.AssessmentExamInfoTypeButtonSegmentSelectedIndex];
 
-            if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.ExamOverview)
+            if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.OverviewInfo)
             {
                 return (int)CellType.CellOverview;
             }
-            else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.ExamDeatils)
+            else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.Details)
             {
                 return (int)CellType.CellDetails;
             }
-            else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.ExamBookmarks)
+            else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.Bookmarks)
             {
-                if (selectedSegment.InfoState == AssessmentExamInfoState.InActivity_Normal)
+                if (selectedSegment.InfoState == AssessmentExamInfoState.HasContent)
                 {
                     return (int)CellType.CellBookmark;
                 }
-                else if (selectedSegment.InfoState == AssessmentExamInfoState.InActivity_Emtpy)
+                else if (selectedSegment.InfoState == AssessmentExamInfoState.Empty)
                 {
                     return (int)CellType.CellBookMarkEmpty;
                 }
-                else if (selectedSegment.InfoState == AssessmentExamInfoState.UpCommingorExpired)
+                else if (selectedSegment.InfoState == AssessmentExamInfoState.Restricted)
                 {
                     // show an empty item telling the user about the Exam state
                     return (int)CellType.CellBookMarkEmpty;
                 }
             }
-            else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.ExamTopics)
+            else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.Topics)
             {
-                if (selectedSegment.InfoState == AssessmentExamInfoState.InActivity_Normal)
+                if (selectedSegment.InfoState == AssessmentExamInfoState.HasContent)
                 {
                     return (int)CellType.CellTopics;
                 }
-                else if (selectedSegment.InfoState == AssessmentExamInfoState.UpCommingorExpired)
+                else if (selectedSegment.InfoState == AssessmentExamInfoState.Restricted)
                 {
                     // show an empty item telling the user about the Exam state
                     return (int)CellType.CellBookMarkEmpty;
@@ -185,7 +185,7 @@ namespace MelviTec.DroidXCore
             View view = null;
             var selectedSegment = m_viewModel.AssessmentExamInfoTypeButtonSegmentList[m_viewModel.AssessmentExamInfoTypeButtonSegmentSelectedIndex];
 
-            if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.ExamOverview)
+            if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.OverviewInfo)
             {
                 view = convertView ?? m_parentActivity.LayoutInflater.Inflate(Resource.Layout.ActivityAssessmentCellPartOverview, parent, false);
 
@@ -206,7 +206,7 @@ namespace MelviTec.DroidXCore
                 // resize.
                 holder.overviewContentWV.LoadData(m_viewModel.ActivityInformationCombinedHtml, "text/html; charset=utf-8", "UTF-8");
             }
-            else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.ExamDeatils)
+            else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.Details)
             {
                 view = convertView ?? m_parentActivity.LayoutInflater.Inflate(Resource.Layout.ActivityAssessmentCellPartDetails, parent, false);
 
@@ -222,9 +222,9 @@ namespace MelviTec.DroidXCore
                 holder.detailTitleTV.Text = m_viewModel.AssessmentExamDetailInfoRowList[position].QuestionDetailInfoName;
                 holder.detailValueTV.Text = m_viewModel.AssessmentExamDetailInfoRowList[position].QuestionDetailInfoValue;
             }
-            else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.ExamBookmarks)
+            else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.Bookmarks)
             {
-                if (selectedSegment.InfoState == AssessmentExamInfoState.InActivity_Normal)
+                if (selectedSegment.InfoState == AssessmentExamInfoState.HasContent)
                 {
                     view = convertView ?? m_parentActivity.LayoutInflater.Inflate(Resource.Layout.ActivityAssessmentCellPartBookmarks, parent, false);
 
@@ -238,7 +238,7 @@ namespace MelviTec.DroidXCore
 
                     holder.assessmentTitleTV.Text = LanguageManager.LocalizedInstruction.BookmarkQuestionAssessmentDetail(m_viewModel.BookmarkedUserQuestionList[position].Sequence.ToString());
                 }
-                else if (selectedSegment.InfoState == AssessmentExamInfoState.InActivity_Emtpy)
+                else if (selectedSegment.InfoState == AssessmentExamInfoState.Empty)
                 {
                     // Both empty states use one layout and differ only in the icon and the text
                     // set below.
@@ -258,7 +258,7 @@ namespace MelviTec.DroidXCore
                     holder.iconCellIV.SetImageResource(Resource.Drawable.icon_bookmark);
                     holder.labelCellTV.Text = LanguageManager.LocalizedWord.NoBookmark;
                 }
-                else if (selectedSegment.InfoState == AssessmentExamInfoState.UpCommingorExpired)
+                else if (selectedSegment.InfoState == AssessmentExamInfoState.Restricted)
                 {
                     // show an empty item telling the user about the Exam state
                     view = convertView ?? m_parentActivity.LayoutInflater.Inflate(Resource.Layout.ActivityAssessmentCellPartBookmarksEmpty, parent, false);
@@ -276,9 +276,9 @@ namespace MelviTec.DroidXCore
                     holder.labelCellTV.Text = LanguageManager.LocalizedInstruction.ThisExamCannotBeReviewed;
                 }
             }
-            else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.ExamTopics)
+            else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.Topics)
             {
-                if (selectedSegment.InfoState == AssessmentExamInfoState.InActivity_Normal)
+                if (selectedSegment.InfoState == AssessmentExamInfoState.HasContent)
                 {
                     // The row is read before inflating. An index past the list's end throws here
                     // before any view is created.
@@ -303,7 +303,7 @@ namespace MelviTec.DroidXCore
                     // For example, 3 answered of 8 gives 300 / 8, shown as 37.
                     holder.course_progressbartv.Progress = (int)(categoryProgress.AnsweredQuestionCount * 100 / categoryProgress.TotalQuestionCount);
                 }
-                else if (selectedSegment.InfoState == AssessmentExamInfoState.UpCommingorExpired)
+                else if (selectedSegment.InfoState == AssessmentExamInfoState.Restricted)
                 {
                     // show an empty item telling the user about the Exam state
                     view = convertView ?? m_parentActivity.LayoutInflater.Inflate(Resource.Layout.ActivityAssessmentCellPartBookmarksEmpty, parent, false);
