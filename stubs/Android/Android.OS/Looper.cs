@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 namespace Android.OS
@@ -16,14 +17,17 @@ namespace Android.OS
         private readonly List<QueuedMessage> m_queue = new List<QueuedMessage>();
         private readonly Stopwatch m_clock = Stopwatch.StartNew();
         private readonly System.Threading.Thread m_thread;
-        private long m_sequence;
         private bool m_running;
         private long m_lastRunMillis;
 
         private Looper()
         {
-            m_thread = new System.Threading.Thread(Loop) { IsBackground = true, Name = "main" };
-            m_thread.Start();
+            using (ManualResetEventSlim lStarted = new ManualResetEventSlim())
+            {
+                m_thread = new System.Threading.Thread(() => Loop(lStarted)) { IsBackground = true, Name = "main" };
+                m_thread.Start();
+                lStarted.Wait();
+            }
         }
 
         public static Looper MainLooper
@@ -43,11 +47,24 @@ namespace Android.OS
             get { return System.Threading.Thread.CurrentThread == m_thread; }
         }
 
+        // Runs the action now when on the UI thread, else after the current message.
+        internal void Run(Action action)
+        {
+            if (IsCurrentThread)
+            {
+                action();
+            }
+            else
+            {
+                Post(action);
+            }
+        }
+
         internal void Post(Action action, long delayMillis = 0)
         {
             lock (m_lock)
             {
-                QueuedMessage lMessage = new QueuedMessage(m_clock.ElapsedMilliseconds + Math.Max(0, delayMillis), m_sequence++, action);
+                QueuedMessage lMessage = new QueuedMessage(m_clock.ElapsedMilliseconds + Math.Max(0, delayMillis), action);
                 int lIndex = m_queue.FindIndex(m => m.Due > lMessage.Due);
                 m_queue.Insert(lIndex < 0 ? m_queue.Count : lIndex, lMessage);
                 Monitor.PulseAll(m_lock);
@@ -84,7 +101,7 @@ namespace Android.OS
             }
             if (lError != null)
             {
-                throw new AggregateException(lError);
+                ExceptionDispatchInfo.Capture(lError).Throw();
             }
             return lResult;
         }
@@ -100,10 +117,11 @@ namespace Android.OS
             }
         }
 
-        private void Loop()
+        private void Loop(ManualResetEventSlim started)
         {
             Thread = Java.Lang.Thread.CurrentThread();
             SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(this));
+            started.Set();
             while (true)
             {
                 Action lNext;
@@ -150,16 +168,13 @@ namespace Android.OS
 
         private sealed class QueuedMessage
         {
-            internal QueuedMessage(long due, long sequence, Action action)
+            internal QueuedMessage(long due, Action action)
             {
                 Due = due;
-                Sequence = sequence;
                 Action = action;
             }
 
             internal long Due { get; }
-
-            internal long Sequence { get; }
 
             internal Action Action { get; }
         }
