@@ -108,18 +108,18 @@ namespace MelviTec.DroidXCore
 			// is opening.
 			if (AppDelegateBase.CurrentActivity == this)
 			{
-				if (ViewModel.CourseBrowseType == BrowseCourseCriteriaViewModel.BrowseCourse.Criteria)
+				if (ViewModel.CourseBrowseType == BrowseCourseCriteriaViewModel.BrowseCourse.CourseCriteria)
 				{
 					// The position indexes whichever list matches the current browse type.
 					// Criteria opens another criteria level; options open the course list.
 					var reccurring_checkcomponent_id = ViewModel.SearchCriteriaList[e.Position].SearchCriteriaID;
 					NavigationUtility.NavigateToBrowseCourseCriteriaView(ViewModel.CurrentUser, reccurring_checkcomponent_id, false);
 				}
-				else if (ViewModel.CourseBrowseType == BrowseCourseCriteriaViewModel.BrowseCourse.Options)
+				else if (ViewModel.CourseBrowseType == BrowseCourseCriteriaViewModel.BrowseCourse.CourseCriteriaOption)
 				{
 					var reccurring_checkcomponent_id = ViewModel.SearchCriteriaOptionList[e.Position].SearchCriteriaOptionID;
 					NavigationUtility.NavigateToActivityCourseListScreen(ViewModel.CurrentUser, reccurring_checkcomponent_id, 
-					                                                     ActivityCourseCatalogViewModel.CourseCatalogType.CourseBrowse, false);
+					                                                     ActivityCourseCatalogViewModel.CourseCatalogType.Browse, false);
 				}
 			}
 		}

@@ -81,7 +81,7 @@ namespace MelviTec.DroidXCore
             // screen only while it is in the foreground.
             SyncManager.ScheduledDataSyncCompleted += HandleScheduledDataSyncCompleted;
 
-            AppDelegateBase.Instance.DisplayUnreadMobileMessages();
+            MelviTec.AppDelegateBase.Instance.DisplayUnreadMobileMessages();
         }
 
         public override void OnPause()
@@ -493,13 +493,13 @@ namespace MelviTec.DroidXCore
                     case ActivityCourseCatalogViewModel.CourseCatalogType.Featured:
                         courseCatalogPartUI.CatalogIconIV.SetImageResource(Resource.Drawable.icon_catalog_featured);
                         break;
-                    case ActivityCourseCatalogViewModel.CourseCatalogType.BrowseCatalog:
+                    case ActivityCourseCatalogViewModel.CourseCatalogType.Browse:
                         courseCatalogPartUI.CatalogIconIV.SetImageResource(Resource.Drawable.icon_catalog_browse);
                         break;
                     case ActivityCourseCatalogViewModel.CourseCatalogType.MyCourses:
                         courseCatalogPartUI.CatalogIconIV.SetImageResource(Resource.Drawable.icon_catalog_mycourse);
                         break;
-                    case ActivityCourseCatalogViewModel.CourseCatalogType.Favourites:
+                    case ActivityCourseCatalogViewModel.CourseCatalogType.Favorites:
                         courseCatalogPartUI.CatalogIconIV.SetImageResource(Resource.Drawable.icon_catalog_favorites);
                         break;
                     case ActivityCourseCatalogViewModel.CourseCatalogType.Recommended:

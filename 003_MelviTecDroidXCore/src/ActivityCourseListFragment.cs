@@ -87,10 +87,10 @@ namespace MelviTec.DroidXCore
         /// <summary>
         /// This builds the fragment's arguments. When DoCourseCatalog is set, the catalog type is
         /// passed through unchanged, and searchCriteriaOptionID is stored only when it has a value.
-        /// When DoCourseCatalog is not set, every type except Weekly is stored as None.
+        /// When DoCourseCatalog is not set, every type except Favorites is stored as MyCourses.
         /// CreateViewModel reads these keys back.
         /// </summary>
-        public static ActivityCourseListFragment Instance(int aUserID, CourseCatalogType aCourseCatalogType, int? aSearchCriteriaOptionID)
+        public static ActivityCourseListFragment Instance(int aUserID, CourseCatalogType aCourseCatalogType, int? aSearchCriteriaOptionID = null)
         {
             ActivityCourseListFragment fragment = new ActivityCourseListFragment();
 
@@ -112,7 +112,7 @@ namespace MelviTec.DroidXCore
             }
             else
             {
-                if (aCourseCatalogType == CourseCatalogType.Weekly)
+                if (aCourseCatalogType == CourseCatalogType.Favorites)
                 {
                     args.PutInt("userID", aUserID);
                     args.PutString("courseCatalogType", aCourseCatalogType.ToString());
@@ -120,7 +120,7 @@ namespace MelviTec.DroidXCore
                 else
                 {
                     args.PutInt("userID", aUserID);
-                    args.PutString("courseCatalogType", CourseCatalogType.None.ToString());
+                    args.PutString("courseCatalogType", CourseCatalogType.MyCourses.ToString());
                 }
 
             }
@@ -158,7 +158,7 @@ namespace MelviTec.DroidXCore
                 else
                 {
                     CourseCatalogType _courseCatalogType = (CourseCatalogType)Enum.Parse(typeof(CourseCatalogType), Arguments.GetString("courseCatalogType"));
-                    if (_courseCatalogType == CourseCatalogType.Weekly)
+                    if (_courseCatalogType == CourseCatalogType.Favorites)
                     {
                         ViewModel = new ActivityCourseListViewModel(Arguments.GetInt("userID"), _courseCatalogType);
                     }
@@ -200,7 +200,7 @@ namespace MelviTec.DroidXCore
 
             if (!AppConfig.DoCourseCatalog)
             {
-                AppDelegateBase.Instance.DisplayUnreadMobileMessages();
+                MelviTec.AppDelegateBase.Instance.DisplayUnreadMobileMessages();
             }
         }
 
@@ -248,9 +248,9 @@ namespace MelviTec.DroidXCore
                     m_swipeRefreshLayout.Visibility = ViewStates.Gone;
                     m_searchResultRV.Visibility = ViewStates.Gone;
                     m_NoCourseTV.Visibility = ViewStates.Visible;
-                    // Without a catalog, or with catalog type None, the message reports that the
+                    // Without a catalog, or with catalog type MyCourses, the message reports that the
                     // user has no course access. Otherwise it reports that no course was found.
-                    if (!ViewModel.HasCatalog || ViewModel.CatalogType == CourseCatalogType.None)
+                    if (!ViewModel.HasCatalog || ViewModel.CatalogType == CourseCatalogType.MyCourses)
                     {
                         m_NoCourseTV.Text = LanguageManager.LocalizedInstruction.DontHaveAccessToAnyCourse;
                     }
@@ -307,7 +307,7 @@ namespace MelviTec.DroidXCore
                 m_swipeRefreshLayout.Visibility = ViewStates.Gone;
                 m_searchResultRV.Visibility = ViewStates.Gone;
                 m_NoCourseTV.Visibility = ViewStates.Visible;
-                if (!ViewModel.HasCatalog || ViewModel.CatalogType == CourseCatalogType.None)
+                if (!ViewModel.HasCatalog || ViewModel.CatalogType == CourseCatalogType.MyCourses)
                 {
                     m_NoCourseTV.Text = LanguageManager.LocalizedInstruction.DontHaveAccessToAnyCourse;
                 }
@@ -341,7 +341,7 @@ namespace MelviTec.DroidXCore
 
             // The search view is hidden when a catalog with a real type is active, so catalog
             // screens do not show the search bar.
-            if (ViewModel.HasCatalog && ViewModel.CatalogType != CourseCatalogType.None)
+            if (ViewModel.HasCatalog && ViewModel.CatalogType != CourseCatalogType.MyCourses)
             {
                 m_course_searchview.Visibility = ViewStates.Gone;
             }

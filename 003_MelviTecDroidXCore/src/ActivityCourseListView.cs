@@ -176,7 +176,7 @@ namespace MelviTec.DroidXCore
                 // In drawer mode UserID is read with .Value and no null check, so it must already
                 // be set in the shared state. A null value throws here.
                 m_userID = AndroidStateActivity.Instance.UserID.Value;
-                m_courseListFragment = ActivityCourseListFragment.Instance(m_userID, CourseCatalogType.User);
+                m_courseListFragment = ActivityCourseListFragment.Instance(m_userID, CourseCatalogType.MyCourses);
                 AndroidPlaystoreAudit.Instance.Localize(LanguageManager.LocalizedInstruction.ReviewOurApp, LanguageManager.LocalizedWord.RemindMeLater, LanguageManager.LocalizedWord.DontRemindMe, LanguageManager.LocalizedWord.ReviewApp);
             }
 
@@ -312,7 +312,7 @@ namespace MelviTec.DroidXCore
 
             if (m_courseListFragment == null)
             {
-                m_courseListFragment = ActivityCourseListFragment.Instance(m_userID, CourseCatalogType.User);
+                m_courseListFragment = ActivityCourseListFragment.Instance(m_userID, CourseCatalogType.MyCourses);
             }
 
             m_fragmentTr = FragmentManager.BeginTransaction();
@@ -386,18 +386,18 @@ namespace MelviTec.DroidXCore
         public override bool OnCreateOptionsMenu(IMenu menu)
         {
             // In drawer mode, filter shows only while the course list is the active fragment. In
-            // catalog mode it shows only for the User catalog. Because && binds tighter than ||,
+            // catalog mode it shows only for the MyCourses catalog. Because && binds tighter than ||,
             // the first condition groups as (!DoCourseCatalog && m_courseListVisible).
-            if (!AppConfig.DoCourseCatalog && m_courseListVisible || (AppConfig.DoCourseCatalog && m_courseListFragment.ViewModel.CatalogType == CourseCatalogType.User))
+            if (!AppConfig.DoCourseCatalog && m_courseListVisible || (AppConfig.DoCourseCatalog && m_courseListFragment.ViewModel.CatalogType == CourseCatalogType.MyCourses))
             {
                 menu.Add(0, m_filterMenuId, 0, LanguageManager.LocalizedWord.Filter)
                     .SetIcon(Resource.Drawable.icon_filter)
                     .SetShowAsAction(ShowAsAction.Always);
             }
 
-            // Sort is left out for the Recent, DueSoon and MustTake catalogs. In drawer mode it
+            // Sort is left out for the Recent, Featured and Recommended catalogs. In drawer mode it
             // follows the same visibility flag as filter.
-            if (!AppConfig.DoCourseCatalog && m_courseListVisible || (AppConfig.DoCourseCatalog && m_courseListFragment.ViewModel.CatalogType != CourseCatalogType.Recent && m_courseListFragment.ViewModel.CatalogType != CourseCatalogType.DueSoon && m_courseListFragment.ViewModel.CatalogType != CourseCatalogType.MustTake))
+            if (!AppConfig.DoCourseCatalog && m_courseListVisible || (AppConfig.DoCourseCatalog && m_courseListFragment.ViewModel.CatalogType != CourseCatalogType.Recent && m_courseListFragment.ViewModel.CatalogType != CourseCatalogType.Featured && m_courseListFragment.ViewModel.CatalogType != CourseCatalogType.Recommended))
             {
                 menu.Add(0, m_sortMenuId, 0, LanguageManager.LocalizedWord.Sort)
                     .SetIcon(Resource.Drawable.icon_sort)
@@ -503,10 +503,10 @@ namespace MelviTec.DroidXCore
             AndroidX.AppCompat.App.AlertDialog.Builder sortDialog = new AndroidX.AppCompat.App.AlertDialog.Builder(AppDelegateBase.CurrentActivity);
             sortDialog.SetTitle(LanguageManager.LocalizedWord.SortBy + ":");
             string[] items = {
-                                m_courseListFragment.ViewModel.GetTitleSortText(ActivityCourseListViewModel.SortType.AlphabeticalAscending,m_courseListFragment.ViewModel.SelectedSortType),
-                                m_courseListFragment.ViewModel.GetTitleSortText(ActivityCourseListViewModel.SortType.AlphabeticalDescending,m_courseListFragment.ViewModel.SelectedSortType),
-                                m_courseListFragment.ViewModel.GetTitleSortText(ActivityCourseListViewModel.SortType.MostRecentlyUpdated,m_courseListFragment.ViewModel.SelectedSortType),
-                                m_courseListFragment.ViewModel.GetTitleSortText(ActivityCourseListViewModel.SortType.LeastRecentlyUpdated,m_courseListFragment.ViewModel.SelectedSortType)
+                                m_courseListFragment.ViewModel.GetTitleSortText(ActivityCourseListViewModel.SortType.LastVisited,m_courseListFragment.ViewModel.SelectedSortType),
+                                m_courseListFragment.ViewModel.GetTitleSortText(ActivityCourseListViewModel.SortType.Name,m_courseListFragment.ViewModel.SelectedSortType),
+                                m_courseListFragment.ViewModel.GetTitleSortText(ActivityCourseListViewModel.SortType.NewestFirst,m_courseListFragment.ViewModel.SelectedSortType),
+                                m_courseListFragment.ViewModel.GetTitleSortText(ActivityCourseListViewModel.SortType.OlderFirst,m_courseListFragment.ViewModel.SelectedSortType)
                             };
             sortDialog.SetItems(items, HandleSortOptionClicked);
             sortDialog.Create().Show();
@@ -516,10 +516,9 @@ namespace MelviTec.DroidXCore
         {
             if (m_courseListFragment.CourseActivityRVAdapter != null)
             {
-                // The dialog lists sort options in this order: AlphabeticalAscending,
-                // AlphabeticalDescending, MostRecentlyUpdated, LeastRecentlyUpdated. The clicked
-                // index starts at 0, so adding 1 maps it to the enum, which this mapping assumes
-                // starts at 1 in that same order. For example, tapping the third row (Which = 2)
+                // The dialog lists sort options in this order: LastVisited, Name, NewestFirst,
+                // OlderFirst. The clicked index starts at 0, so adding 1 maps it to the enum, whose
+                // values 1 to 4 are these in the same order. For example, tapping the third row (Which = 2)
                 // sorts by the value 3. Reordering the items array or the enum breaks this
                 // mapping.
                 m_courseListFragment.ViewModel.SortCourse((ActivityCourseListViewModel.SortType)e.Which + 1);

@@ -35,15 +35,15 @@ namespace MelviTec.DroidXCore {
 
         #region Override function
         /// <summary>
-        /// Option mode lists the criteria and Course mode lists one criterion's options, so the
+        /// CourseCriteria mode lists the criteria and CourseCriteriaOption mode lists one criterion's options, so the
         /// count must come from the same list that updateView indexes.
         /// </summary>
         public override int Count {
             get {
                 switch (m_viewModel.CourseBrowseType) {
-                    case BrowseCourseCriteriaViewModel.BrowseCourse.Option:
+                    case BrowseCourseCriteriaViewModel.BrowseCourse.CourseCriteria:
                         return m_viewModel.SearchCriteriaList.Count;
-                    case BrowseCourseCriteriaViewModel.BrowseCourse.Course:
+                    case BrowseCourseCriteriaViewModel.BrowseCourse.CourseCriteriaOption:
                         return m_viewModel.SearchCriteriaOptionList.Count;
                     default:
                         // Any other browse mode fails on the first layout pass instead of showing
@@ -87,13 +87,13 @@ namespace MelviTec.DroidXCore {
 
         #region Defined function
         public void updateView (int position, CourseBrowseViewHolder holder) {
-            if (m_viewModel.CourseBrowseType == BrowseCourseCriteriaViewModel.BrowseCourse.Option) {
+            if (m_viewModel.CourseBrowseType == BrowseCourseCriteriaViewModel.BrowseCourse.CourseCriteria) {
                 SearchCriteria searchCriteria = m_viewModel.SearchCriteriaList[position];
                 holder.course_title_tv.Text = searchCriteria.CriteriaName;
                 // Criteria IDs and option IDs share the IDOptionToCount map; a missing ID shows
                 // "(0)".
                 holder.course_count_tv.Text = string.Format ("({0})", m_viewModel.IDOptionToCount.GetValueOrDefault (searchCriteria.SearchCriteriaID));
-            } else if (m_viewModel.CourseBrowseType == BrowseCourseCriteriaViewModel.BrowseCourse.Course) {
+            } else if (m_viewModel.CourseBrowseType == BrowseCourseCriteriaViewModel.BrowseCourse.CourseCriteriaOption) {
                 SearchCriteriaOption courseSearchCriteria = m_viewModel.SearchCriteriaOptionList[position];
                 holder.course_title_tv.Text = courseSearchCriteria.OptionName;
                 holder.course_count_tv.Text = string.Format ("({0})", m_viewModel.IDOptionToCount.GetValueOrDefault (courseSearchCriteria.SearchCriteriaOptionID));
