@@ -21,6 +21,7 @@ using Newtonsoft.Json;
 using AndroidX.Fragment.App;
 using AndroidX.AppCompat.App;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
+using Orientation = Android.Widget.Orientation;
 using AuditApp.Android;
 using Android.Content.Res;
 

@@ -328,7 +328,7 @@ namespace MelviTec.DroidXCore
 
                 switch (_selectedTab)
                 {
-                    case ActivityDetailViewModel.ActivityInfoTabs.Event:
+                    case ActivityDetailViewModel.ActivityInfoTabs.EventDetail:
                         ActivityDetailViewModel.LiveCourseSessionDetail _liveCourseActionItem = ViewModel.LiveCourseSessionDetailList[e.Position - 1];
 
                         if (_liveCourseActionItem.DoDisplayAccessButton)
@@ -338,7 +338,7 @@ namespace MelviTec.DroidXCore
                         break;
                     case ActivityDetailViewModel.ActivityInfoTabs.Course:
 
-                        if (ViewModel.ActivityPartDataList[e.Position - 1].Action != ActivityPartDetailListData.PartAction.None)
+                        if (ViewModel.ActivityPartDataList[e.Position - 1].Action != ActivityPartDetailListData.PartAction.NoAction)
                         {
                             ActivityPartDetailListData _item = ViewModel.ActivityPartDataList[e.Position - 1];
                             ViewModel.HandleActionButtonClicked(_item);
@@ -374,7 +374,7 @@ namespace MelviTec.DroidXCore
             if (!string.IsNullOrEmpty(ViewModel.ActivityBannerMessageHtml))
             {
                 tvActivityMessageBanner.Visibility = ViewStates.Visible;
-                if (ViewModel.ActivityBannerStyle == ActivityDetailViewModel.BannerStyle.Pass)
+                if (ViewModel.ActivityBannerStyle == ActivityDetailViewModel.BannerStyle.Successful)
                 {
                     tvActivityMessageBanner.SetBackgroundColor(AndroidUtility.ParseHexStringToColor("#a6e6a6"));
                 }
@@ -431,7 +431,7 @@ namespace MelviTec.DroidXCore
             {
                 // The fail check comes first. A failed part is also complete, so testing
                 // IsComplete first would colour it as passed.
-                if (ViewModel.ActivityPartDataList[i].IsComplete && ViewModel.ActivityPartDataList[i].Status == ActivityPartDetailListData.PartStatus.Fail)
+                if (ViewModel.ActivityPartDataList[i].IsComplete && ViewModel.ActivityPartDataList[i].Status == ActivityPartDetailListData.PartStatus.Failed)
                 {
                     m_activitySegmentedProgressBar.SegmentViewList[i].SetBackgroundColor(AndroidUtility.ParseHexStringToColor(ViewModel.FailedProgressBarBackgroundColor));
                 }
@@ -483,7 +483,7 @@ namespace MelviTec.DroidXCore
                 {
                     switch(ViewModel.ActivityInfoTabList[i])
                     {
-                        case ActivityDetailViewModel.ActivityInfoTabs.Event:
+                        case ActivityDetailViewModel.ActivityInfoTabs.EventDetail:
                             m_activityInfoSC.SegmentButtonList[i].Text = LanguageManager.LocalizedWord.Event;
                             break;
                         case ActivityDetailViewModel.ActivityInfoTabs.Course:

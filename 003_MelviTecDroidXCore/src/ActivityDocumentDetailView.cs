@@ -73,7 +73,7 @@ namespace MelviTec.DroidXCore
             documentCaption_tv = FindViewById<TextView>(Resource.Id.document_caption_tv);
             m_audioPlayer = FindViewById<OasisAudioView>(Resource.Id.audioplayer_oavPlayer);
 
-            if (ViewModel.AssetToDisplay.LearningActivityAssetTypeID == LearningActivityAsset.VIDEO_ASSET_TYPE_ID)
+            if (ViewModel.AssetToDisplay.LearningActivityAssetTypeID == Constant.LearningActivityAssetType.Video)
             {
                 m_videoCoverLayout.Visibility = ViewStates.Visible;
                 m_audioPlayer.Visibility = ViewStates.Gone;
@@ -191,7 +191,7 @@ namespace MelviTec.DroidXCore
             {
                 // only for audio
                 
-                if (ViewModel.CurrentAssetViewHistory.ElapsedTimeInSeconds != null && ViewModel.AssetToDisplay.LearningActivityAssetTypeID == LearningActivityAsset.AUDIO_ASSET_TYPE_ID)
+                if (ViewModel.CurrentAssetViewHistory.ElapsedTimeInSeconds != null && ViewModel.AssetToDisplay.LearningActivityAssetTypeID == Constant.LearningActivityAssetType.Audio)
                 {
                     if (ViewModel.CurrentAssetViewHistory != null)
                     {

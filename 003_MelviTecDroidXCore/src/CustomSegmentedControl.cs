@@ -6,6 +6,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Android.Content.Res;
+using Orientation = Android.Widget.Orientation;
 using Java.Util;
 using System.Collections.Generic;
 using Android.Content.PM;

@@ -256,22 +256,22 @@ namespace MelviTec.DroidXCore
                     // set IV with relevant image based on asset type
                     switch (_currentAsset.LearningActivityAssetTypeID)
                     {
-                        case ((int)LearningActivityAssetType.MP4):
+                        case ((int)Constant.LearningActivityAssetType.Video):
                             _supportingPartContainer.SupportingCoverIV.SetImageResource(Resource.Drawable.icon_movie);
                             break;
-                        case ((int)LearningActivityAssetType.MP3):
+                        case ((int)Constant.LearningActivityAssetType.Audio):
                             _supportingPartContainer.SupportingCoverIV.SetImageResource(Resource.Drawable.icon_audio);
                             break;
-                        case ((int)LearningActivityAssetType.DownloadableFile):
+                        case ((int)Constant.LearningActivityAssetType.DownloadableFile):
                             _supportingPartContainer.SupportingCoverIV.SetImageResource(Resource.Drawable.icon_downloadablefile);
                             break;
-                        case ((int)LearningActivityAssetType.PDF):
+                        case ((int)Constant.LearningActivityAssetType.PDF):
                             _supportingPartContainer.SupportingCoverIV.SetImageResource(Resource.Drawable.icon_pdf);
                             break;
-                        // PNG assets show their own file as the thumbnail. If that file is also
+                        // Image assets show their own file as the thumbnail. If that file is also
                         // missing, the view is left blank over its gray background instead of
                         // showing an icon.
-                        case ((int)LearningActivityAssetType.PNG):
+                        case ((int)Constant.LearningActivityAssetType.Image):
                             Bitmap _resizedPNGImageBitmap = null;
                             if (!string.IsNullOrEmpty(_currentAsset.AssetPath))
                             {

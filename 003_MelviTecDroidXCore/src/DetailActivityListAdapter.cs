@@ -108,7 +108,7 @@ namespace MelviTec.DroidXCore
 			get 
 			{
                 // The selected tab decides what the list shows. EventDetail gives one row per live
-                // session, and ActivityItems gives one row per visible part. NoContent always
+                // session, and Course gives one row per visible part. NoContent always
                 // reports exactly 1 so that a single message row appears. Any other tab value
                 // throws, so a new tab needs a case here and in GetView.
                 switch (m_viewModel.ActivityInfoTabList[m_viewModel.SelectedActivityInfoTabIndex])
@@ -118,7 +118,7 @@ namespace MelviTec.DroidXCore
                             return m_viewModel.LiveCourseSessionDetailList.Count;
                         }
                         break;
-                    case ActivityDetailViewModel.ActivityInfoTabs.ActivityItems:
+                    case ActivityDetailViewModel.ActivityInfoTabs.Course:
                         {
                             return m_viewModel.VisibleActivityPartDataList.Count;
                         }
@@ -158,7 +158,7 @@ namespace MelviTec.DroidXCore
                         return m_viewModel.VisibleActivityPartDataList[position];
                     }
                     break;
-                case ActivityDetailViewModel.ActivityInfoTabs.ActivityItems:
+                case ActivityDetailViewModel.ActivityInfoTabs.Course:
                     {
                         return this.m_viewModel.VisibleActivityPartDataList[position];
                     }
@@ -224,7 +224,7 @@ namespace MelviTec.DroidXCore
                         updateEventInfoView(position, data, holder);
                     }
                     break;
-                case ActivityDetailViewModel.ActivityInfoTabs.ActivityItems:
+                case ActivityDetailViewModel.ActivityInfoTabs.Course:
                     {
                         var data = this.m_viewModel.VisibleActivityPartDataList[position];
                         updateView(position, data, holder);
@@ -306,10 +306,10 @@ namespace MelviTec.DroidXCore
             // the previous row's text.
             holder.activityActionTV.Text = cellData.ActionButtonTitle;
 
-            // Completed, Failed and Pending each show an icon over the island and hide the
+            // Success, Failed and PartImage each show an icon over the island and hide the
             // percentage text. Every other status shows the percentage text and hides the icon.
             // Each branch sets both views because the row may be recycled from a different status.
-            if (cellData.Status == ActivityPartDetailListData.PartStatus.Completed)
+            if (cellData.Status == ActivityPartDetailListData.PartStatus.Success)
             {
                 holder.activityPartProgressBar.ProgressTextLabel.Visibility = ViewStates.Invisible;
                 holder.activityPartProgressBar.CenterIslandImageView.Visibility = ViewStates.Visible;
@@ -326,7 +326,7 @@ namespace MelviTec.DroidXCore
                 holder.activityPartProgressBar.CenterIslandImageView.Background = drawable;
                 holder.activityPartProgressBar.CenterIslandImageView.LayoutParameters = layoutParams;
             }
-            else if (cellData.Status == ActivityPartDetailListData.PartStatus.Pending)
+            else if (cellData.Status == ActivityPartDetailListData.PartStatus.PartImage)
             {
                 holder.activityPartProgressBar.ProgressTextLabel.Visibility = ViewStates.Invisible;
                 holder.activityPartProgressBar.CenterIslandImageView.Visibility = ViewStates.Visible;
@@ -345,7 +345,7 @@ namespace MelviTec.DroidXCore
 
             }
 
-            if (cellData.PartType == LearningActivity.ActivityPart.DocumentPart)
+            if (cellData.PartType == LearningActivity.ActivityPart.ChildActivity)
             {
                 holder.downloadIconIV.Visibility = ViewStates.Visible;
                 // The old image is cleared first so a recycled row does not show the previous
@@ -369,17 +369,17 @@ namespace MelviTec.DroidXCore
             }
             else
             {
-                // For parts that are not documents, the image is cleared and hidden. Invisible
+                // For parts that are not child activities, the image is cleared and hidden. Invisible
                 // keeps the space of the icon so titles stay aligned.
                 holder.downloadIconIV.SetImageDrawable(null);
                 holder.downloadIconIV.Visibility = ViewStates.Invisible;
             }
 
-            // The subtitle is HTML and is converted to styled text, with the small vertical
-            // padding used for the subtitle.
+            // The subtitle is HTML and is converted to styled text in compact mode, which keeps
+            // the vertical padding between its blocks small.
             if (!String.IsNullOrEmpty(cellData.PartSubtitle))
             {
-                holder.activitySubtitleTV.SetText(AndroidUtility.ConvertHTMLtoSpanned(cellData.PartSubtitle, AndroidUtility.HTML_small_text_vertical_padding), TextView.BufferType.Normal);
+                holder.activitySubtitleTV.SetText(AndroidUtility.ConvertHTMLtoSpanned(cellData.PartSubtitle, Android.Text.FromHtmlOptions.ModeCompact), TextView.BufferType.Normal);
                 holder.activitySubtitleTV.SetTextColor(Android.Graphics.Color.Black);
 
             }
@@ -388,11 +388,11 @@ namespace MelviTec.DroidXCore
                 holder.activitySubtitleTV.Visibility = ViewStates.Gone;
             }
 
-            if (AppConfig.DoDisplayCredit && cellData.PartType == LearningActivity.ActivityPart.DocumentPart)
+            if (AppConfig.DoDisplayCredit && cellData.PartType == LearningActivity.ActivityPart.ChildActivity)
             {
                 // The credits are one comma-separated string, and each piece is trimmed to become
                 // one label. For example, "CME, CE" becomes "CME" and "CE". Credits are shown only
-                // for document parts, and only when AppConfig.DoDisplayCredit is on.
+                // for child activity parts, and only when AppConfig.DoDisplayCredit is on.
                 string[] creditStrings = cellData.ActivityCreditInfo.Split(",".ToCharArray());
                 holder.activityCreditList.LabelStringList = creditStrings.Select(x => x.Trim()).ToList();
 

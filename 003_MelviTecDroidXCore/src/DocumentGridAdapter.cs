@@ -77,7 +77,7 @@ namespace MelviTec.DroidXCore
         public override int GetItemViewType(int position)
         {
             var _rowData = m_sourceData[position];
-            if (_rowData.LearningActivityAssetTypeID == (int)LearningActivityAssetType.HTML || _rowData.LearningActivityAssetTypeID == (int)LearningActivityAssetType.Customization)
+            if (_rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.Text || _rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.HTML)
             {
                 //For Html Content, we show either CustomTextAsset or CustomTextAssetWithSupportingDocument
                 if (m_documentListActivity.ViewModel.ActivitySupportingAssetList.Where(x => x.ParentLearningActivityAssetID == _rowData.LearningActivityAssetID).Count() > 0)
@@ -107,9 +107,9 @@ namespace MelviTec.DroidXCore
             View _itemView = null;            
 
             // The literal 7 is tested here while GetItemViewType tests
-            // LearningActivityAssetType.HTML, so the cell type chosen there and the layout built
-            // here agree only if HTML equals 7.
-            if (_rowData.LearningActivityAssetTypeID == 7 || _rowData.LearningActivityAssetTypeID == (int)LearningActivityAssetType.Customization)
+            // Constant.LearningActivityAssetType.Text, so the cell type chosen there and the layout built
+            // here agree only if Text equals 7.
+            if (_rowData.LearningActivityAssetTypeID == 7 || _rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.HTML)
             {
                 var _listSupportingAsset = m_documentListActivity.ViewModel.ActivitySupportingAssetList.Where(x => x.ParentLearningActivityAssetID == _rowData.LearningActivityAssetID).ToList();
                 if (_listSupportingAsset.Count() > 0)
@@ -218,7 +218,7 @@ namespace MelviTec.DroidXCore
                     // cell that last showed a video loses its icon.
                     _viewHolder.documentPlayButtonVideoIV.Visibility = ViewStates.Invisible;
 
-                    if (_rowData.LearningActivityAssetTypeID == (int)LearningActivityAssetType.Video)
+                    if (_rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.Video)
                         _viewHolder.documentPlayButtonVideoIV.Visibility = ViewStates.Visible;
                 }
                 else
@@ -229,19 +229,19 @@ namespace MelviTec.DroidXCore
 
                     switch (_rowData.LearningActivityAssetTypeID)
                     {
-                        case (int)LearningActivityAssetType.Video:
+                        case (int)Constant.LearningActivityAssetType.Video:
                             _viewHolder.documentCoverIV.SetImageResource(Resource.Drawable.icon_movie);
                             break;
-                        case (int)LearningActivityAssetType.Audio:
+                        case (int)Constant.LearningActivityAssetType.Audio:
                             _viewHolder.documentCoverIV.SetImageResource(Resource.Drawable.icon_audio);
                             break;
-                        case (int)LearningActivityAssetType.File:
+                        case (int)Constant.LearningActivityAssetType.DownloadableFile:
                             _viewHolder.documentCoverIV.SetImageResource(Resource.Drawable.icon_downloadablefile);
                             break;
-                        case (int)LearningActivityAssetType.PDF:
+                        case (int)Constant.LearningActivityAssetType.PDF:
                             _viewHolder.documentCoverIV.SetImageResource(Resource.Drawable.icon_pdf);
                             break;
-                        case (int)LearningActivityAssetType.Image:
+                        case (int)Constant.LearningActivityAssetType.Image:
                             // With no cover image, an image asset shows its own file scaled to the
                             // cover size, and falls back to the generic image icon when that file
                             // is missing.
@@ -262,7 +262,7 @@ namespace MelviTec.DroidXCore
                 //Set View Status
                 if (_historyData != null && _historyData.LastViewedTime != null)
                 {                    
-                    if (_rowData.LearningActivityAssetTypeID == (int)LearningActivityAssetType.Video && _historyData.ElapsedTimeInSeconds != null && _rowData.Duration != null)
+                    if (_rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.Video && _historyData.ElapsedTimeInSeconds != null && _rowData.Duration != null)
                     {
                         // Elapsed time is compared with the floored duration, so a video of 90.6
                         // seconds counts as watched once 90 seconds have elapsed. Below that,
@@ -274,11 +274,11 @@ namespace MelviTec.DroidXCore
                             _viewHolder.documentViewStatusTV.Text = LanguageManager.LocalizedWord.WatchedProgress(String.Format("{0:p0}", (double)(_historyData.ElapsedTimeInSeconds) / (double)(_rowData.Duration)));
                         }
                     }
-                    else if (_rowData.LearningActivityAssetTypeID == (int)LearningActivityAssetType.Curriculum ||
-                             _rowData.LearningActivityAssetTypeID == (int)LearningActivityAssetType.WebSite ||
-                             _rowData.LearningActivityAssetTypeID == (int)LearningActivityAssetType.ExternalContent)
+                    else if (_rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.SCORM ||
+                             _rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.Exam ||
+                             _rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.Quiz)
                         _viewHolder.documentViewStatusTV.Text = _historyData.HasFinished ? LanguageManager.LocalizedWord.Completed : LanguageManager.LocalizedWord.Started;
-                    else if (_rowData.LearningActivityAssetTypeID == (int)LearningActivityAssetType.Audio)
+                    else if (_rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.Audio)
                     {
                         if (_historyData.ElapsedTimeInSeconds != null && _rowData.Duration != null)
                         {
@@ -329,7 +329,7 @@ namespace MelviTec.DroidXCore
                 }
 
                 //SET INDEX DOCUMENT COUNT STATUS
-                if (_rowData.LearningActivityAssetTypeID == (int)LearningActivityAssetType.Video)
+                if (_rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.Video)
                 {   
                     _viewHolder.documentCountStatusTV.Visibility = ViewStates.Visible;
 
@@ -346,9 +346,9 @@ namespace MelviTec.DroidXCore
                 // This block runs after the video counter and overwrites it for every type it
                 // covers, video included, so video cells show their place among all non-text
                 // assets. Every asset reaching it must have an entry in IDAssetNonTextToCountMap.
-                if (_rowData.LearningActivityAssetTypeID != (int)LearningActivityAssetType.HTML && 
-                    _rowData.LearningActivityAssetTypeID != (int)LearningActivityAssetType.Customization && 
-                    _rowData.LearningActivityAssetTypeID != (int)LearningActivityAssetType.Apps)
+                if (_rowData.LearningActivityAssetTypeID != (int)Constant.LearningActivityAssetType.Text && 
+                    _rowData.LearningActivityAssetTypeID != (int)Constant.LearningActivityAssetType.HTML && 
+                    _rowData.LearningActivityAssetTypeID != (int)Constant.LearningActivityAssetType.Link)
                 {
                     _viewHolder.documentCountStatusTV.Visibility = ViewStates.Visible;
 

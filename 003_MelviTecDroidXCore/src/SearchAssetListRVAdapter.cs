@@ -121,19 +121,19 @@ namespace MelviTec.DroidXCore
                 // set default icon
                 switch (dataItem.CurrentAsset.LearningActivityAssetTypeID)
                 {
-                    case LearningActivityAsset.VIDEO_ASSET_TYPE_ID: holderRV.assetCoverIV.SetImageResource(Resource.Drawable.icon_movie);
+                    case Constant.LearningActivityAssetType.Video: holderRV.assetCoverIV.SetImageResource(Resource.Drawable.icon_movie);
                         break;
 
-                    case LearningActivityAsset.AUDIO_ASSET_TYPE_ID: holderRV.assetCoverIV.SetImageResource(Resource.Drawable.icon_audio);
+                    case Constant.LearningActivityAssetType.Audio: holderRV.assetCoverIV.SetImageResource(Resource.Drawable.icon_audio);
                         break;
 
-                    case LearningActivityAsset.FILE_ASSET_TYPE_ID: holderRV.assetCoverIV.SetImageResource(Resource.Drawable.icon_downloadablefile);
+                    case Constant.LearningActivityAssetType.DownloadableFile: holderRV.assetCoverIV.SetImageResource(Resource.Drawable.icon_downloadablefile);
                         break;
 
-                    case LearningActivityAsset.PDF_ASSET_TYPE_ID: holderRV.assetCoverIV.SetImageResource(Resource.Drawable.icon_pdf);
+                    case Constant.LearningActivityAssetType.PDF: holderRV.assetCoverIV.SetImageResource(Resource.Drawable.icon_pdf);
                         break;
 
-                    case LearningActivityAsset.IMAGE_ASSET_TYPE_ID: holderRV.assetCoverIV.SetImageResource(Resource.Drawable.icon_image);
+                    case Constant.LearningActivityAssetType.Image: holderRV.assetCoverIV.SetImageResource(Resource.Drawable.icon_image);
                         break;
 
                     default:
