@@ -160,7 +160,7 @@ namespace MelviTec.DroidXCore
 
                 for (int i = 0; i < ViewModel.FilterDocumentButtonSegmentedDataList.Count; i++)
                 {
-                    if (ViewModel.FilterDocumentButtonSegmentedDataList[i].ButtonAction == ActivityDocumentListViewModel.DocumentActionType.SHOW_ALL)
+                    if (ViewModel.FilterDocumentButtonSegmentedDataList[i].ButtonAction == ActivityDocumentListViewModel.DocumentActionType.All)
                     {
                         // Only the show-all segment gets its count here, taken from the full asset
                         // list. The other segments get their counts from UpdateCountSegment.
@@ -199,11 +199,11 @@ namespace MelviTec.DroidXCore
             {
                 var l_buttonAction = ViewModel.FilterDocumentButtonSegmentedDataList[l_selectedIndex].ButtonAction;
 
-                if (l_buttonAction == ActivityDocumentListViewModel.DocumentActionType.SHOW_ALL)
+                if (l_buttonAction == ActivityDocumentListViewModel.DocumentActionType.All)
                 {
                     m_documentGridAdapter.UpdateData(ViewModel.SourceData);
                 }
-                else if (l_buttonAction == ActivityDocumentListViewModel.DocumentActionType.UNVIEWED)
+                else if (l_buttonAction == ActivityDocumentListViewModel.DocumentActionType.New)
                 {
                     m_documentGridAdapter.UpdateData(ViewModel.UnviewedAssetList);
                 }
@@ -351,10 +351,10 @@ namespace MelviTec.DroidXCore
 
                 // Show-all keeps the count set in OnCreate. The currently checked segment is
                 // skipped so that it is never disabled while it is selected.
-                if (ViewModel.FilterDocumentButtonSegmentedDataList[i].ButtonAction != ActivityDocumentListViewModel.DocumentActionType.SHOW_ALL &&
+                if (ViewModel.FilterDocumentButtonSegmentedDataList[i].ButtonAction != ActivityDocumentListViewModel.DocumentActionType.All &&
                     m_document_SegmentControl.IndexOfChild(FindViewById(m_document_SegmentControl.CheckedRadioButtonId)) != i)
                 {
-                    if (ViewModel.FilterDocumentButtonSegmentedDataList[i].ButtonAction == ActivityDocumentListViewModel.DocumentActionType.UNVIEWED)
+                    if (ViewModel.FilterDocumentButtonSegmentedDataList[i].ButtonAction == ActivityDocumentListViewModel.DocumentActionType.New)
                     {
                         countData = ViewModel.UnviewedAssetList.Count();
                     }
@@ -393,17 +393,17 @@ namespace MelviTec.DroidXCore
                 m_documentGridView.Adapter = m_documentGridAdapter;
             }
 
-            var l_nextActivityPart = LearningActivity.ActivityPart.ACTIVITY_PART_DOCUMENT;
-            if (ViewModel.LearningContentType == ActivityDocumentListViewModel.ContentType.REGULAR)
+            var l_nextActivityPart = LearningActivity.ActivityPart.LearningContent;
+            if (ViewModel.LearningContentType == ActivityDocumentListViewModel.ContentType.LearningContent)
             {
-                l_nextActivityPart = LearningActivity.ActivityPart.ACTIVITY_PART_DOCUMENT;
+                l_nextActivityPart = LearningActivity.ActivityPart.LearningContent;
             }
             else
             {
-                l_nextActivityPart = LearningActivity.ActivityPart.ACTIVITY_PART_REFERENCEMATERIAL;
+                l_nextActivityPart = LearningActivity.ActivityPart.BonusContent;
             }
 
-            var l_activityPartDetailListData = new ActivityPartDetailListData(ViewModel.LearningActivityToDisplay, l_nextActivityPart);
+            var l_activityPartDetailListData = new ActivityPartDetailListData(ViewModel.LearningActivityToDisplay, l_nextActivityPart, null);
             var l_NextAccessiblePartDetailListData = ActivityPartDetailListData.GetNextAccessiblePartDetailData(ViewModel.LearningActivityToDisplay, ViewModel.ManagedUserLearningActivity, l_activityPartDetailListData);
 
             var l_hasNextAccessiblePart = false;
@@ -425,12 +425,12 @@ namespace MelviTec.DroidXCore
             // For regular content whose activity type ID is not 3, only mark as completed can
             // appear, depending on the current activity, module or section state. Other cases can
             // only show proceed to next part.
-            if (ViewModel.LearningContentType == ActivityDocumentListViewModel.ContentType.REGULAR && ViewModel.LearningActivityToDisplay.LearningActivityTypeID != 3)
+            if (ViewModel.LearningContentType == ActivityDocumentListViewModel.ContentType.LearningContent && ViewModel.LearningActivityToDisplay.LearningActivityTypeID != 3)
             {
                 m_proceedToNextSectionBtn.Visibility = ViewStates.Gone;
                 m_markAsCompletedBtn.Visibility = ViewStates.Gone;
 
-                if (ViewModel.CurrentStateActivityDocument == ActivityDocumentListViewModel.CurrentState.ACTIVITY)
+                if (ViewModel.CurrentStateActivityDocument == ActivityDocumentListViewModel.CurrentState.Activity)
                 {
                     // At activity level, completing also requires that the activity has no
                     // completion time yet and that every module is complete.
@@ -439,14 +439,14 @@ namespace MelviTec.DroidXCore
                         m_markAsCompletedBtn.Visibility = ViewStates.Visible;
                     }
                 }
-                else if (ViewModel.CurrentStateActivityDocument == ActivityDocumentListViewModel.CurrentState.MODULE)
+                else if (ViewModel.CurrentStateActivityDocument == ActivityDocumentListViewModel.CurrentState.Module)
                 {
                     if (!ViewModel.UserLearningModule.IsCompleted && _mandatoryCount == 0)
                     {
                         m_markAsCompletedBtn.Visibility = ViewStates.Visible;
                     }
                 }
-                else if (ViewModel.CurrentStateActivityDocument == ActivityDocumentListViewModel.CurrentState.SECTION)
+                else if (ViewModel.CurrentStateActivityDocument == ActivityDocumentListViewModel.CurrentState.ModuleSection)
                 {
                     if (ViewModel.UserLearningModuleSection != null)
                     {

@@ -179,7 +179,7 @@ namespace MelviTec.DroidXCore
                 // text; everything else gets loading text, with exam wording for examinations.
                 if (this.ViewModel.LearningActivity.HasStreamableAsset && !this.ViewModel.DoStreamAssets)
                 {
-                    if (this.ViewModel.LearningActivity.LearningActivityTypeID == (int)LearningActivityType.LearningActivityTypeEnum.Examination)
+                    if (this.ViewModel.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.AssessmentExam)
                     {
                         tvLoadingContent.Text = this.ViewModel.DownloadingExamText;
                     }
@@ -190,7 +190,7 @@ namespace MelviTec.DroidXCore
                 }
                 else
                 {
-                    if (this.ViewModel.LearningActivity.LearningActivityTypeID == (int)LearningActivityType.LearningActivityTypeEnum.Examination)
+                    if (this.ViewModel.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.AssessmentExam)
                     {
                         tvLoadingContent.Text = this.ViewModel.LoadingExamText;
                     }
@@ -480,13 +480,13 @@ namespace MelviTec.DroidXCore
         {
             UserActivityDownloadManager targetMonitor = (UserActivityDownloadManager)sender;
 
-            // Alerts only when the status still reads Downloading; other statuses, such as one set
-            // by a cancel, show nothing.
-            if (targetMonitor.DownloadStatus == UserActivityDownloadStatus.Downloading)
+            // Alerts only when the status reads WaitingToRestart, as a failed download leaves it;
+            // other statuses, such as one set by a cancel, show nothing.
+            if (targetMonitor.DownloadStatus == UserActivityDownloadStatus.WaitingToRestart)
             {
                 Utility.InvokeOnMainThread(() =>
                 {
-                    MelviTec.DroidXCore.DialogUtility.ShowAlertDialog(LocalizedWord.DownloadFailed, LocalizedInstruction.ProblemWhenDownloadingOnlineCourse(this.ViewModel.LearningActivity.Title), LocalizedButton.OK, () =>
+                    MelviTec.DialogUtility.ShowAlertDialog(LocalizedWord.DownloadFailed, LocalizedInstruction.ProblemWhenDownloadingOnlineCourse(this.ViewModel.LearningActivity.Title), LocalizedButton.OK, () =>
                     {
                         NavigationUtility.DismissCurrentController(true, null);
                     });

@@ -383,27 +383,27 @@ namespace MelviTec.DroidXCore
 			}
 
 			// Icon Activity Type
-			if (data.LearningActivity.LearningActivityTypeID == (int)CydeLia.WS.Services.ActivityTypes.OnDemand)
+			if (data.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.On_Demand)
 			{
 				vh.courseIconIV.SetImageResource(Resource.Drawable.icon_activitytype_ondemand);
 			}
-			else if (data.LearningActivity.LearningActivityTypeID == (int)CydeLia.WS.Services.ActivityTypes.Live)
+			else if (data.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.LiveCourse)
 			{
 				vh.courseIconIV.SetImageResource(Resource.Drawable.icon_activitytype_livecourse_futurerelease);
 			}
-			else if (data.LearningActivity.LearningActivityTypeID == (int)CydeLia.WS.Services.ActivityTypes.DocumentRepository)
+			else if (data.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.DocumentRepository)
 			{
 				vh.courseIconIV.SetImageResource(Resource.Drawable.icon_activitytype_documentRepo);
 			}
-			else if (data.LearningActivity.LearningActivityTypeID == (int)CydeLia.WS.Services.ActivityTypes.Multipart)
+			else if (data.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.Multi_Part)
 			{
 				vh.courseIconIV.SetImageResource(Resource.Drawable.icon_activitytype_multipart);
 			}
-			else if (data.LearningActivity.LearningActivityTypeID == (int)CydeLia.WS.Services.ActivityTypes.Bundle)
+			else if (data.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.Bundle)
 			{
 				vh.courseIconIV.SetImageResource(Resource.Drawable.icon_activitytype_bundle);
 			}
-			else if (data.LearningActivity.LearningActivityTypeID == (int)CydeLia.WS.Services.ActivityTypes.PhysicalGoods)
+			else if (data.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.PhysicalGoods)
 			{
 				vh.courseIconIV.SetImageResource(Resource.Drawable.icon_activitytype_physicalgoods);
 			}
@@ -446,16 +446,16 @@ namespace MelviTec.DroidXCore
 			activityDownloadManager.DownloadCompleted -= HandleActivityDownloadCompleted;
 			activityDownloadManager.DownloadFailed -= HandleActivityDownloadFailed;
 
-			// A manager in CompleteWithErrors gets no handlers. It shows the downloaded icon and
+			// A manager in FullyDownloaded gets no handlers. It shows the downloaded icon and
 			// gets no live progress.
-			if (activityDownloadManager.DownloadStatus != UserActivityDownloadManager.UserActivityDownloadStatus.CompleteWithErrors)
+			if (activityDownloadManager.DownloadStatus != UserActivityDownloadManager.UserActivityDownloadStatus.FullyDownloaded)
 			{
 				activityDownloadManager.DownloadProgressUpdated += HandleActivityDownloadProgressUpdated;
 				activityDownloadManager.DownloadCompleted += HandleActivityDownloadCompleted;
 				activityDownloadManager.DownloadFailed += HandleActivityDownloadFailed;
 			}
 
-			if (activityDownloadManager.DownloadStatus == UserActivityDownloadManager.UserActivityDownloadStatus.CompleteWithErrors)
+			if (activityDownloadManager.DownloadStatus == UserActivityDownloadManager.UserActivityDownloadStatus.FullyDownloaded)
 			{
 				vh.iconDownloadIV.SetImageDrawable(_drawableDownloadedIcon);
 			}
@@ -466,7 +466,7 @@ namespace MelviTec.DroidXCore
 
 
 			// Course Size / Bundle Text
-			if (data.LearningActivity.LearningActivityTypeID == (int)CydeLia.WS.Services.ActivityTypes.Bundle)
+			if (data.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.Bundle)
 			{
 				vh.courseSizeTV.Visibility = ViewStates.Gone;
 				vh.iconDownloadIV.Visibility = ViewStates.Gone;
@@ -528,7 +528,7 @@ namespace MelviTec.DroidXCore
 			if (data.UserLearningActivity != null && data.UserLearningActivity.IsActivityCompleted)
 			{
 				vh.courseStatusIV.Visibility = ViewStates.Visible;
-				if (data.UserLearningActivity.UserLearningActivityStatusID == (int)CydeLia.WS.Services.UserLearningActivityStatus.Failed)
+				if (data.UserLearningActivity.UserLearningActivityStatusID == (int)Constant.UserLearningActivityStatus.Failed)
 				{
 					vh.courseStatusIV.SetImageBitmap(_bitmapTagFailedActivity);
 				}
@@ -544,9 +544,9 @@ namespace MelviTec.DroidXCore
 				vh.courseStatusIV.Visibility = ViewStates.Invisible;
 			}
 
-			// External training uses a plain progress bar. ActivityProgress is a fraction, so
+			// Assessment exams use a plain progress bar. ActivityProgress is a fraction, so
 			// 0.456 becomes 45 on the bar and "45.6%" in the text.
-			if (data.LearningActivity.LearningActivityTypeID == (int)CydeLia.WS.Services.ActivityTypes.ExternalTraining)
+			if (data.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.AssessmentExam)
 			{
 				// Display normal progressbar
 				vh.courseProgressPB.Visibility = ViewStates.Visible;
@@ -654,7 +654,7 @@ namespace MelviTec.DroidXCore
 					// Set if we have failed
 					if (activityProgressData.AssociatedActivityPartList
 						.Where(x => x.PartStatus == LearningActivityProgressData.ActivityPartStatus.Failed).Count() > 0
-						&& data.LearningActivity.LearningActivityTypeID != (int)CydeLia.WS.Services.ActivityTypes.Bundle)
+						&& data.LearningActivity.LearningActivityTypeID != (int)Constant.LearningActivityType.Bundle)
 					{
 						vh.courseProgressTV.Text = LanguageManager.LocalizedWord.Failed;
 					}
@@ -687,7 +687,7 @@ namespace MelviTec.DroidXCore
 
 			// Content publisher rows hide the progress text. Every other type shows it again,
 			// because the view may be recycled from a hidden row.
-			if (data.LearningActivity.LearningActivityTypeID == (int)CydeLia.WS.Services.ActivityTypes.ContentPublisher)
+			if (data.LearningActivity.LearningActivityTypeID == (int)LearningActivity.LearningActivityType.ContentPublisher)
 			{
 				vh.courseProgressTV.Visibility = ViewStates.Gone;
 			}
@@ -907,15 +907,15 @@ namespace MelviTec.DroidXCore
 		}
 
 		/// <summary>
-		/// The failure is shown only while the manager still reports Downloading. Otherwise the row
-		/// is left as it is.
+		/// The failure is shown only while the manager waits to restart the download (a cancel leaves
+		/// it NotDownloaded). Otherwise the row is left as it is.
 		/// </summary>
 		void HandleActivityDownloadFailed(object sender, UserActivityDownloadManager.DownloadFailedEventArgs e)
 		{
 			// The sender must be the UserActivityDownloadManager that raised the event, or this
 			// cast fails.
 			UserActivityDownloadManager downloadManager = (UserActivityDownloadManager) sender;
-			if (downloadManager.DownloadStatus ==  UserActivityDownloadManager.UserActivityDownloadStatus.Downloading)
+			if (downloadManager.DownloadStatus ==  UserActivityDownloadManager.UserActivityDownloadStatus.WaitingToRestart)
 			{
 				Utility.InvokeOnMainThread(() => {
 					// Get index of the data

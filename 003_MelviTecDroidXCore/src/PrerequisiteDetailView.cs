@@ -715,7 +715,7 @@ namespace MelviTec.DroidXCore
                     // download finished elsewhere shows after a reload.
                     UserActivityDownloadManager _userDownloadManager = UserActivityDownloadManager.GetUserActivityDownloadManager(aLearningActivityID, this.m_parentView.ViewModel.UserID);
 
-                    if (_userDownloadManager.DownloadStatus == UserActivityDownloadManager.UserActivityDownloadStatus.Downloaded)
+                    if (_userDownloadManager.DownloadStatus == UserActivityDownloadManager.UserActivityDownloadStatus.FullyDownloaded)
                     {
                         aPrerequisitePartContainer.DownloadedIconIV.SetImageDrawable(this._drawableDownloadedIcon);
                     }
@@ -780,7 +780,7 @@ namespace MelviTec.DroidXCore
                 {
                     UserActivityDownloadManager _userDownloadManager = UserActivityDownloadManager.GetUserActivityDownloadManager(aLearningActivityID, this.m_parentView.ViewModel.UserID);
 
-                    if (_userDownloadManager.DownloadStatus == UserActivityDownloadManager.UserActivityDownloadStatus.Downloaded)
+                    if (_userDownloadManager.DownloadStatus == UserActivityDownloadManager.UserActivityDownloadStatus.FullyDownloaded)
                     {
                         aPrerequisitePartContainer.DownloadedIconIV.SetImageDrawable(this._drawableDownloadedIcon);
                     }

@@ -922,6 +922,8 @@ namespace MelviTec.BusinessModel
             public const int LiveLearningActivity = Constant.LearningActivityType.LiveCourse;
             public const int SelfAssessment = 0;
             public const int Evaluation = 0;
+            // The course list's content publisher type has none either.
+            public const int ContentPublisher = 0;
         }
 
         public enum ActivityPart
