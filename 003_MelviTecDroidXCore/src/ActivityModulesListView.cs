@@ -253,7 +253,7 @@ namespace MelviTec.DroidXCore
             holder.moduleProgressBar.CenterIslandBackground.SetBackgroundDrawable(centerIslandBackgroundShape);
             holder.moduleProgressBar.CenterIslandBackground.LayoutParameters = iconLayoutParams;
             
-            if (cellData.PartStatus == MelviTec.ViewModel.ModuleListViewModel.PartActionButtonImageType.Completed)
+            if (cellData.PartStatus == MelviTec.ViewModel.ModuleListViewModel.PartActionButtonImageType.Icon_Finish)
             {
                 holder.moduleProgressBar.CenterIslandImageView.Visibility = ViewStates.Visible;
                 holder.moduleProgressBar.CenterIslandImageView.SetImageResource(Resource.Drawable.icon_checkmark);

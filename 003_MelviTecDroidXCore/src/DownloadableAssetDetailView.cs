@@ -65,7 +65,7 @@ namespace MelviTec.DroidXCore
 
                 if (vwProgressOverlayView == null)
                 {
-                    vwProgressOverlayView = new ProgressOverlayView(this, DialogUtility.LoadingProgressOverlayStyle.BottomProgressBar);
+                    vwProgressOverlayView = new ProgressOverlayView(this, DialogUtility.LoadingProgressOverlayStyle.SemiTransparentBackground);
                 }
 
                 FrameLayout.LayoutParams progressViewLayoutParams = new FrameLayout.LayoutParams(ActionBar.LayoutParams.MatchParent, ActionBar.LayoutParams.MatchParent);
@@ -108,7 +108,7 @@ namespace MelviTec.DroidXCore
 
             if (!AndroidStateActivity.Instance.IsCrashEncounter)
             {
-                vwOverlayView.ShowOverlay(this);
+                vwOverlayView.ShowOverlay(this, true, null);
 
                 // Opens the asset straight away when it is already on disk, so a finished download
                 // skips the wait; otherwise the overlay shown above stays up until a download
@@ -182,7 +182,7 @@ namespace MelviTec.DroidXCore
         {
             Utility.InvokeOnMainThread(() =>
             {
-                vwOverlayView.ShowOverlay(this);
+                vwOverlayView.ShowOverlay(this, true, null);
             });
         }
 

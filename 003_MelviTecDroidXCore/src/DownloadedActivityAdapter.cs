@@ -63,7 +63,7 @@ namespace MelviTec.DroidXCore
             // AssetSizeCalculated, and the activity then rebinds the row.
             if (!aCellData.ActivityDownloadedSize.HasValue)
             {
-                Task calculationTask = this.m_viewModel.CalculateAssetSizeAsync(aCellData);
+                this.m_viewModel.CalculateAssetSizeAsync(aCellData);
             }
         }
 

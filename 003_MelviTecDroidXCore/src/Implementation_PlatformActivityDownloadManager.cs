@@ -254,7 +254,7 @@ namespace MelviTec.DroidXCore
 
                                         DownloadPartFailed(this, _activityPartFailedEventArgs);
                                     }
-                                }, ProgressHttpClient.DownloadCompletionOption.ResponseHeadersRead, m_cancellationToken.Token);
+                                }, ProgressHttpClient.DownloadCompletionOption.HeaderRetrieved, m_cancellationToken.Token);
 
                     }
                     catch (Exception)
@@ -312,8 +312,8 @@ namespace MelviTec.DroidXCore
                             if (aImplementationActivityDownloadManager.DownloadPartFailed != null)
                             {
                                 // A failure at this level is not tied to any one part, so it is
-                                // reported as the Image part.
-                                aImplementationActivityDownloadManager.DownloadPartFailed(aImplementationActivityDownloadManager, new ActivityDownloadManager.ActivityPartDownloadProgressFailedEventArgs(ActivityDownloadManager.ActivityDownloadPart.Image));
+                                // reported as the BaseActivity part.
+                                aImplementationActivityDownloadManager.DownloadPartFailed(aImplementationActivityDownloadManager, new ActivityDownloadManager.ActivityPartDownloadProgressFailedEventArgs(ActivityDownloadManager.ActivityDownloadPart.BaseActivity));
                             }
                         }
 

@@ -274,7 +274,7 @@ namespace MelviTec.DroidXCore
                                                                         DownloadPartFailed(this, _examDownloadProgressFailedEventArgs);
                                                                     }
                                                                 },
-                                                                ProgressHttpClient.DownloadCompletionOption.ResponseContentRead,
+                                                                ProgressHttpClient.DownloadCompletionOption.ContentRetrieved,
                                                                 m_cancellationToken.Token);
                     }
                     catch (Exception)
@@ -341,9 +341,9 @@ namespace MelviTec.DroidXCore
                         if (aImplementation_PlatformExamDownloadManager.DownloadPartFailed != null)
                         {
                             // Failures escaping DownloadExam, such as a null part map, are
-                            // reported as an ActivityFile part failure without a download
+                            // reported as a BaseExam part failure without a download
                             // location.
-                            aImplementation_PlatformExamDownloadManager.DownloadPartFailed(aImplementation_PlatformExamDownloadManager, new ExamDownloadManager.ExamPartDownloadProgressFailedEventArgs(ExamDownloadManager.ExamDownloadPart.ActivityFile));
+                            aImplementation_PlatformExamDownloadManager.DownloadPartFailed(aImplementation_PlatformExamDownloadManager, new ExamDownloadManager.ExamPartDownloadProgressFailedEventArgs(ExamDownloadManager.ExamDownloadPart.BaseExam));
                         }
 
                     }

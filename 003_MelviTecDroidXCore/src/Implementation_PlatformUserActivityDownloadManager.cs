@@ -261,7 +261,7 @@ namespace MelviTec.DroidXCore
                                                                         DownloadPartFailed(this, _userActvityDownloadProgressFailedEventArgs);
                                                                     }
                                                                 },
-                                                                ProgressHttpClient.DownloadCompletionOption.ResponseContentRead,
+                                                                ProgressHttpClient.DownloadCompletionOption.ContentRetrieved,
                                                                 m_cancellationToken.Token);
                     }
                     catch (Exception)
@@ -327,9 +327,9 @@ namespace MelviTec.DroidXCore
                         AppLogger.Error("Failed to start user activity download with error " + _ex, "StartDownloadFromService", "", 0);
                         if (aImplementation_PlatformUserActivityDownloadManager.DownloadPartFailed != null)
                         {
-                            // A failure to run the loop at all is reported as a UserActivity part
+                            // A failure to run the loop at all is reported as a UserActivityData part
                             // failure, with no location set.
-                            aImplementation_PlatformUserActivityDownloadManager.DownloadPartFailed(aImplementation_PlatformUserActivityDownloadManager, new UserActivityDownloadManager.UserActivityPartDownloadProgressFailedEventArgs(UserActivityDownloadManager.UserActivityDownloadPart.UserActivity));
+                            aImplementation_PlatformUserActivityDownloadManager.DownloadPartFailed(aImplementation_PlatformUserActivityDownloadManager, new UserActivityDownloadManager.UserActivityPartDownloadProgressFailedEventArgs(UserActivityDownloadManager.UserActivityDownloadPart.UserActivityData));
                         }
 
                     }

@@ -208,7 +208,7 @@ namespace MelviTec.DroidXCore
                                 _eventArgs.IsRestartRecommended = false;
                                 DownloadPartFailed(this, _eventArgs);
                             }
-                        }, ProgressHttpClient.DownloadCompletionOption.ResponseContentRead, m_cancellationToken.Token);
+                        }, ProgressHttpClient.DownloadCompletionOption.ContentRetrieved, m_cancellationToken.Token);
 
                     }
                     catch (Exception)
@@ -247,7 +247,7 @@ namespace MelviTec.DroidXCore
             public void StartDownloadFromService(Implementation_PlatformUserExamDownloadManager aImplementation_PlatformUserExamDownloadManager)
             {
                 // An exception escaping DownloadExam is logged and reported as a failure of the
-                // Exam part, whatever part was actually running.
+                // UserExamData part, whatever part was actually running.
                 Task.Run(async () =>
                 {
                     try
@@ -261,7 +261,7 @@ namespace MelviTec.DroidXCore
                         if (aImplementation_PlatformUserExamDownloadManager.DownloadPartFailed != null)
                         {
                             aImplementation_PlatformUserExamDownloadManager.DownloadPartFailed(aImplementation_PlatformUserExamDownloadManager,
-                            new UserExamDownloadManager.UserExamPartDownloadProgressFailedEventArgs(UserExamDownloadManager.UserExamDownloadPart.Exam));
+                            new UserExamDownloadManager.UserExamPartDownloadProgressFailedEventArgs(UserExamDownloadManager.UserExamDownloadPart.UserExamData));
                         }
                     }
                 });

@@ -156,7 +156,7 @@ namespace MelviTec.DroidXCore
                 if (this.ViewModel.LearningActivityPrerequisiteCompleteAllList.Count() > 0)
                 {
                     PrerequisiteContentCard prerequisiteCompleteAllCard =
-                            new PrerequisiteContentCard(this, MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.PrerequisiteCompleteAllType, this);
+                            new PrerequisiteContentCard(this, MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.CompleteAllCompletionBase, this);
                     prerequisiteCompleteAllCard.Id = View.GenerateViewId();
                     prerequisiteCompleteAllCard.TitlePrerequisiteCardTV.SetText(LanguageManager.LocalizedWord.CompletionAllOf, TextView.BufferType.Normal);
                     LinearLayout.LayoutParams prerequisiteCompleteAllCardParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
@@ -169,7 +169,7 @@ namespace MelviTec.DroidXCore
                 if (this.ViewModel.LearningActivityPrerequisiteCompleteOneList.Count() > 0)
                 {
                     PrerequisiteContentCard prerequisiteCompleteOneCard =
-                            new PrerequisiteContentCard(this, MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.PrerequisiteCompleteOneType, this);
+                            new PrerequisiteContentCard(this, MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.CompleteOneCompletionBase, this);
                     prerequisiteCompleteOneCard.Id = View.GenerateViewId();
                     prerequisiteCompleteOneCard.TitlePrerequisiteCardTV.SetText(LanguageManager.LocalizedWord.CompletionOneOf, TextView.BufferType.Normal);
                     LinearLayout.LayoutParams prerequisiteCompleteOneCardParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
@@ -182,7 +182,7 @@ namespace MelviTec.DroidXCore
                 if (this.ViewModel.LearningActivityPrerequisiteSpentTimeCompleteAllList.Count() > 0)
                 {
                     PrerequisiteContentCard prerequisiteTimeSpentCompleteAllCard =
-                            new PrerequisiteContentCard(this, MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.PrerequisiteSpentTimeCompleteAllType, this);
+                            new PrerequisiteContentCard(this, MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.CompleteAllTimeBased, this);
                     prerequisiteTimeSpentCompleteAllCard.Id = View.GenerateViewId();
                     prerequisiteTimeSpentCompleteAllCard.TitlePrerequisiteCardTV.SetText(LanguageManager.LocalizedWord.SpendTimeInAllOf, TextView.BufferType.Normal);
                     LinearLayout.LayoutParams prerequisiteTimeSpentCompleteAllParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
@@ -195,7 +195,7 @@ namespace MelviTec.DroidXCore
                 if (this.ViewModel.LearningActivityPrerequisiteSpentTimeCompleteOneList.Count() > 0)
                 {
                     PrerequisiteContentCard prerequisiteTimeSpentCompleteOneCard =
-                        new PrerequisiteContentCard(this, MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.PrerequisiteSpentTimeCompleteOneType, this);
+                        new PrerequisiteContentCard(this, MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.CompleteOneTimeBased, this);
                     prerequisiteTimeSpentCompleteOneCard.Id = View.GenerateViewId();
                     prerequisiteTimeSpentCompleteOneCard.TitlePrerequisiteCardTV.SetText(LanguageManager.LocalizedWord.SpendTimeInOneOf, TextView.BufferType.Normal);
                     LinearLayout.LayoutParams prerequisiteTimeSpentCompleteOneParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
@@ -564,10 +564,10 @@ namespace MelviTec.DroidXCore
                 // Complete-all and complete-one rules share one path keyed by
                 // PrerequisiteLearningActivityID. The time-based rules use LearningActivityID and
                 // also need a rule record for the required minutes.
-                if (m_prerequisiteType == MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.PrerequisiteCompleteAllType ||
-                    m_prerequisiteType == MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.PrerequisiteCompleteOneType)
+                if (m_prerequisiteType == MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.CompleteAllCompletionBase ||
+                    m_prerequisiteType == MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.CompleteOneCompletionBase)
                 {
-                    if (m_prerequisiteType == MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.PrerequisiteCompleteAllType)
+                    if (m_prerequisiteType == MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.CompleteAllCompletionBase)
                     {
                         this.m_learningActivityPrerequisiteList = m_parentView.ViewModel.LearningActivityPrerequisiteCompleteAllList;
                     }
@@ -632,7 +632,7 @@ namespace MelviTec.DroidXCore
                 }
                 else
                 {
-                    if (this.m_prerequisiteType == MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.PrerequisiteSpentTimeCompleteAllType)
+                    if (this.m_prerequisiteType == MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.CompleteAllTimeBased)
                     {
                         m_learningActivityTimeBasedPrerequisiteList = m_parentView.ViewModel.LearningActivityPrerequisiteSpentTimeCompleteAllList;
                     }
@@ -708,8 +708,8 @@ namespace MelviTec.DroidXCore
                     m_parentView.ViewModel.LearningActivityInPrerequisiteList.Where(x => x.LearningActivityID == aLearningActivityID).FirstOrDefault();
                 System.Console.WriteLine("PrerequisiteName: " + _currentTargetLearningActivity.Title);
 
-                if (m_prerequisiteType == MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.PrerequisiteCompleteAllType ||
-                    m_prerequisiteType == MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.PrerequisiteCompleteOneType)
+                if (m_prerequisiteType == MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.CompleteAllCompletionBase ||
+                    m_prerequisiteType == MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.CompleteOneCompletionBase)
                 {
                     // The download state is looked up per activity and user each time, so a
                     // download finished elsewhere shows after a reload.
@@ -820,8 +820,8 @@ namespace MelviTec.DroidXCore
             /// </summary>
             public void ReloadProgress()
             {
-                if (this.m_prerequisiteType == MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.PrerequisiteCompleteAllType ||
-                    this.m_prerequisiteType == MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.PrerequisiteCompleteOneType)
+                if (this.m_prerequisiteType == MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.CompleteAllCompletionBase ||
+                    this.m_prerequisiteType == MelviTec.ViewModel.PrerequisiteDetailViewModel.PrerequisiteType.CompleteOneCompletionBase)
                 {
                     for (int i = 0; i < this.m_prerequisiteContainerContentList.Count(); i++)
                     {
