@@ -108,7 +108,7 @@ namespace MelviTec.DroidXCore
 
             if (!AndroidStateActivity.Instance.IsCrashEncounter)
             {
-                vwOverlayView.ShowOverlay(this, true, null);
+                vwOverlayView.ShowOverlay(this);
 
                 // Opens the asset straight away when it is already on disk, so a finished download
                 // skips the wait; otherwise the overlay shown above stays up until a download
@@ -182,7 +182,7 @@ namespace MelviTec.DroidXCore
         {
             Utility.InvokeOnMainThread(() =>
             {
-                vwOverlayView.ShowOverlay(this, true, null);
+                vwOverlayView.ShowOverlay(this);
             });
         }
 

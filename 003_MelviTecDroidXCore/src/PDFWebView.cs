@@ -95,7 +95,7 @@ namespace MelviTec.DroidXCore
                         vwLoadingView.LayoutParameters = loadingViewLayoutParams;
 
                         vwOverlayView.OverlayIsland = vwLoadingView;
-                        vwOverlayView.ShowOverlay(this, true, null);
+                        vwOverlayView.ShowOverlay(this, true);
 
                         StreamAssetManager.StreamAsset(this.ViewModel.SelectedData);
                         StreamAssetManager.AssetDownloadFinished += HandlePDFDownloadFinished;
