@@ -61,7 +61,7 @@ namespace MelviTec.DroidXCore
             var _learningActivityInformation = m_activityOverviewView.ViewModel.LearningActivityInformationList[position];
 
             //Setup Section Title
-            holder.overviewTitleTV.SetText (AndroidUtility.ConvertHTMLtoSpanned(_learningActivityInformation.SectionTitle, Android.Text.FromHtmlOptions.ModeCompact), TextView.BufferType.Normal);
+            holder.overviewTitleTV.SetText (AndroidUtility.ConvertHTMLtoSpanned(_learningActivityInformation.SectionTitle, Android.Text.FromHtmlOptions.ModeLegacy), TextView.BufferType.Normal);
 
             System.Console.WriteLine ("GetView position: " + position.ToString ());
 

@@ -123,7 +123,7 @@ namespace MelviTec.DroidXCore
                 descriptionParams.SetMargins((int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 0));
                 m_prerequsiteDescriptionTextView.LayoutParameters = descriptionParams;
                 m_prerequisiteContentLinearLayout.AddView(m_prerequsiteDescriptionTextView);
-                m_prerequsiteDescriptionTextView.SetText(AndroidUtility.ConvertHTMLtoSpanned(this.ViewModel.TargetLearningActivity.PrerequisiteDescription, FromHtmlOptions.ModeCompact), TextView.BufferType.Normal);
+                m_prerequsiteDescriptionTextView.SetText(AndroidUtility.ConvertHTMLtoSpanned(this.ViewModel.TargetLearningActivity.PrerequisiteDescription, FromHtmlOptions.ModeLegacy), TextView.BufferType.Normal);
 
                 //>NOTE [Reminder][2022 May 11]: Completion Card Part
                 m_prerequisiteCardLinearLayout = new LinearLayout(this);
