@@ -194,14 +194,14 @@ namespace MelviTec.DroidXCore
             {
                 switch (lStartupScreen)
                 {
-                    case MelviTec.AppDelegateBase.StartScreenType.Login:
+                    case MelviTec.AppDelegateBase.StartScreenType.LoginScreen:
                         NavigationUtility.NavigateToLoginScreen(true, true);
                         break;
-                    case MelviTec.AppDelegateBase.StartScreenType.CourseScreen:
+                    case MelviTec.AppDelegateBase.StartScreenType.CourseCatalogScreen:
                         LoadHomeScreen(AppSession.LoggedInUser);
                         break;
                     default:
-                        // Any start screen other than Login or CourseScreen ends startup with an
+                        // Any start screen other than LoginScreen or CourseCatalogScreen ends startup with an
                         // exception.
                         throw new Exception("Unrecognized start screen type");
                 }
@@ -528,7 +528,7 @@ namespace MelviTec.DroidXCore
 
         void IPlatformAppDelegateBase.ShowUpgradeAvailableDialog()
         {
-            BusinessModel.ClientSetting lAndroidAppLinkSetting = BusinessModel.ClientSetting.GetClientSettingBySettingCode((Int32)BusinessModel.ClientSetting.ClientSettingKey.AndroidAppLinkURL);
+            BusinessModel.ClientSetting lAndroidAppLinkSetting = BusinessModel.ClientSetting.GetClientSettingBySettingCode((Int32)Constant.ClientSetting.ClientSettingCode.PlatformAppDownloadPath);
             Utility.InvokeOnMainThread(() => {
 
                 // When an app link setting has a value, the prompt offers Upgrade and Later.

@@ -57,7 +57,7 @@ namespace MelviTec.DroidXCore
 			this.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 		}
 
-		public void ShowOverlay(Android.App.Activity activity, bool dimBackground, int? dismissAfter)
+		public void ShowOverlay(Android.App.Activity activity, bool dimBackground = true, int? dismissAfter = null)
 		{
 			ViewGroup parentLayout = activity.FindViewById<ViewGroup>(Android.Resource.Id.Content);
 

@@ -108,7 +108,7 @@ namespace MelviTec.DroidXCore
                
                 if (vwProgressOverlayView == null)
                 {
-                    vwProgressOverlayView = new ProgressOverlayView(this,DialogUtility.LoadingProgressOverlayStyle.NoText, null, null);
+                    vwProgressOverlayView = new ProgressOverlayView(this,DialogUtility.LoadingProgressOverlayStyle.SemiTransparentBackground, null, null);
                 }
                 ViewGroup.LayoutParams overlayParams = new FrameLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
                 vwProgressOverlayView.LayoutParameters = overlayParams;

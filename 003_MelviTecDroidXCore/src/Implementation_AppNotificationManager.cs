@@ -135,7 +135,7 @@ namespace MelviTec.DroidXCore
                     new Intent(AppDelegateBase.CurrentActivity, typeof(ActivityCourseListView));
                 AndroidStateActivity.Instance.UserID = AppSession.LoggedInUser.UserID;
                 AndroidStateActivity.Instance.CourseCatalogType =
-                    ActivityCourseCatalogViewModel.CourseCatalogType.MyCourse;
+                    ActivityCourseCatalogViewModel.CourseCatalogType.MyCourses;
 
                 intent.Add(Courses);
             }

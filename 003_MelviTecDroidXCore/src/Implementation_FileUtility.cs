@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Android.OS;
+using Environment = System.Environment;
 
 namespace MelviTec.DroidXCore
 {

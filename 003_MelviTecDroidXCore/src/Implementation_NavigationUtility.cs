@@ -60,7 +60,7 @@ namespace MelviTec.DroidXCore
             /* If the App is backgrounded, store the action for later execution.
              * NOTE: The flag should be initialized in DialogUtility.
              */
-            if (AppDelegateBase.Instance.AppIsBackgrounded)
+            if (MelviTec.AppDelegateBase.Instance.AppIsBackgrounded)
             {
                 // The flag is raised here again on the background path, so it stays up until the
                 // held action runs, even for a caller that did not mark itself first.
@@ -146,10 +146,10 @@ namespace MelviTec.DroidXCore
                 // The stored login name is cleared whatever the application mode is.
                 AppSettings.LoggedInLoginName = null;
 
-                // In StandardActivity mode the current screen is left alone and only the session
+                // In kiosk mode the current screen is left alone and only the session
                 // data above is cleared. In every other mode a fresh login task replaces the whole
                 // back stack.
-                if (AppConfig.CurrentApplicationMode != AppConfig.ApplicationMode.StandardActivity)
+                if (AppConfig.CurrentApplicationMode != AppConfig.ApplicationMode.OnlineLearningKiosk)
                 {
                     Intent launchLoginView = null;
                     launchLoginView = new Intent(AppDelegateBase.CurrentActivity, typeof(LoginView));
@@ -947,7 +947,7 @@ namespace MelviTec.DroidXCore
             {
                 // The tablet split screen uses a list view model with no filter type. It can
                 // preselect a question by ID, and isAssessment is passed through as given.
-                AndroidStateActivity.Instance.ExamQuestionListViewModel = new ExamQuestionListViewModel(aUserExam, aUserQuiz, aCategoryFilter, Constant.QuestionListFilterType.None, aSelectedUserQuestionID, isAssessment);
+                AndroidStateActivity.Instance.ExamQuestionListViewModel = new ExamQuestionListViewModel(aUserExam, aUserQuiz, aCategoryFilter, Constant.QuestionListFilterType.AllQuestions, aSelectedUserQuestionID, isAssessment);
 
                 Intent launchActivityQuestionListView_iPad = new Intent(AppDelegateBase.CurrentActivity, typeof(ExamQuestionSplitActivity_Tablet));
                 launchActivityQuestionListView_iPad.AddFlags(ActivityFlags.ClearTop);
@@ -1060,13 +1060,13 @@ namespace MelviTec.DroidXCore
                     aMessage: "This asset cannot be viewed on your mobile device, please log on to the website to view this asset instead.",
                     aPositiveButtonTitle: "Go To Website",
                     aNegativeButtonTitle: "Close",
-                    aPositiveButtonAction: () =>
+                    aPositiveAction: () =>
                     {
                         // The positive button goes through NavigationUtility.OpenBrowser, so the
                         // browser launch is also deferred while the app is backgrounded.
                         NavigationUtility.OpenBrowser(AppConfig.BaseSiteURL);
                     },
-                    aNegativeButtonAction: null
+                    aNegativeAction: null
                 );
             }
         }
@@ -1320,9 +1320,9 @@ namespace MelviTec.DroidXCore
 
                     Intent courseCatalogInterestIntent = new Intent(AppDelegateBase.CurrentActivity, typeof(ActivityCourseListView));
                     AndroidStateActivity.Instance.UserID = user.UserID;
-                    // The catalog type is set to Interests so the list that sits under the catalog
+                    // The catalog type is set to MyCourses so the list that sits under the catalog
                     // in the stack opens on that category.
-                    AndroidStateActivity.Instance.CourseCatalogType = ActivityCourseCatalogViewModel.CourseCatalogType.Interests;
+                    AndroidStateActivity.Instance.CourseCatalogType = ActivityCourseCatalogViewModel.CourseCatalogType.MyCourses;
                     stackBuilder.AddNextIntent(courseCatalogInterestIntent);
                 }
 
@@ -1340,7 +1340,7 @@ namespace MelviTec.DroidXCore
                 if (Utility.GetUserInterfaceIdiomIsPhone())
                 {
                     //create intent to question detail activity               
-                    ExamQuestionDetailViewModel viewModel = new ExamQuestionDetailViewModel(new ExamQuestionListViewModel(aUserExam, null, null, Constant.QuestionListFilterType.None, aSelectedUserQuestionID, false));
+                    ExamQuestionDetailViewModel viewModel = new ExamQuestionDetailViewModel(new ExamQuestionListViewModel(aUserExam, null, null, Constant.QuestionListFilterType.AllQuestions, aSelectedUserQuestionID, false));
 
                     AndroidStateActivity.Instance.ExamQuestionDetailViewModel = viewModel;
 
@@ -1350,7 +1350,7 @@ namespace MelviTec.DroidXCore
                 }
                 else
                 {
-                    AndroidStateActivity.Instance.ExamQuestionListViewModel = new ExamQuestionListViewModel(aUserExam, null, null, Constant.QuestionListFilterType.None, aSelectedUserQuestionID, true);
+                    AndroidStateActivity.Instance.ExamQuestionListViewModel = new ExamQuestionListViewModel(aUserExam, null, null, Constant.QuestionListFilterType.AllQuestions, aSelectedUserQuestionID, true);
 
                     Intent questionDetailActivityIntent = new Intent(AppDelegateBase.CurrentActivity, typeof(ExamQuestionSplitActivity_Tablet));
 
@@ -1450,7 +1450,7 @@ namespace MelviTec.DroidXCore
 
                     Intent courseCatalogInterestIntent = new Intent(AppDelegateBase.CurrentActivity, typeof(ActivityCourseListView));
                     AndroidStateActivity.Instance.UserID = user.UserID;
-                    AndroidStateActivity.Instance.CourseCatalogType = ActivityCourseCatalogViewModel.CourseCatalogType.Interests;
+                    AndroidStateActivity.Instance.CourseCatalogType = ActivityCourseCatalogViewModel.CourseCatalogType.MyCourses;
                     stackBuilder.AddNextIntent(courseCatalogInterestIntent);
                 }
                                               

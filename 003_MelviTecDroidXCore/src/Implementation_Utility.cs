@@ -24,7 +24,7 @@ namespace MelviTec.DroidXCore
 
         public bool CheckIsAppBackgrounded()
         {
-            return AppDelegateBase.Instance.AppIsBackgrounded;
+            return MelviTec.AppDelegateBase.Instance.AppIsBackgrounded;
         }
 
         private bool? m_userInterfaceIdiomIsPhone = null;

@@ -10,6 +10,7 @@ using Android.Widget;
 
 using System.IO;
 using Android.Graphics;
+using Path = System.IO.Path;
 
 namespace MelviTec.DroidXCore
 {

@@ -17,6 +17,7 @@ using Android.Widget;
 using MelviTec.ViewModel;
 using App=Android.App;
 using Android.Graphics;
+using Path = System.IO.Path;
 
 namespace MelviTec.DroidXCore
 {

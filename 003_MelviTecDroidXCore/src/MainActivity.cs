@@ -66,7 +66,7 @@ namespace MelviTec.DroidXCore
 				// The home screen is opened before the payload is handled, so the notification
 				// target opens over home.
 				NavigationUtility.NavigateToHomeScreen();
-				AppDelegateBase.Instance.HandlePushNotification(m_extrasDictionary);
+				MelviTec.AppDelegateBase.Instance.HandlePushNotification(m_extrasDictionary);
 			}
         }
 

@@ -45,7 +45,7 @@ namespace MelviTec.DroidXCore
                 m_messageContentTextView = FindViewById<TextView>(Resource.Id.messageStatusTV);
                 m_containerCardView = FindViewById<AndroidX.CardView.Widget.CardView>(Resource.Id.contentCardView);
 
-                btnOK.SetBackgroundColor(ViewModel.BtnOKBackgroundColor.ParseHexStringToColor());
+                btnOK.SetBackgroundColor(AndroidUtility.ParseHexStringToColor(ViewModel.BtnOKBackgroundColor));
 
                 btnOK.Click += BtnOK_Click;
                 

@@ -53,7 +53,7 @@ namespace MelviTec.DroidXCore
             catch (System.Exception ex)
             {
                 AndroidStateActivity.Instance.IsCrashEncounter = true;
-                AppDelegateBase.Instance.SendExceptionLog(ex, handled: false);
+                MelviTec.AppDelegateBase.Instance.SendExceptionLog(ex, waitSendLogFinish: false);
 
                 // The error view can only be reached from MainActivity. Anywhere else, only a
                 // dialog is shown, and the current screen stays open without content.
@@ -63,7 +63,7 @@ namespace MelviTec.DroidXCore
                 }
                 else // If anywhere else, only show the error dialog since the NavigateToErrorView function will not work
                 {
-                    AppDelegateBase.Instance.ShowNavigationErrorDialog();
+                    MelviTec.AppDelegateBase.Instance.ShowNavigationErrorDialog();
                 }
             }
         }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Android.Content;
 using Android.Graphics;
+using Android.Util;
 using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;

@@ -70,7 +70,7 @@ namespace MelviTec.DroidXCore
                 // initialize the loading view if it isn't already shown
                 if (vwProgressOverlayView == null)
                 {
-                    vwProgressOverlayView = new ProgressOverlayView(this, DialogUtility.LoadingProgressOverlayStyle.Normal);
+                    vwProgressOverlayView = new ProgressOverlayView(this, DialogUtility.LoadingProgressOverlayStyle.SemiTransparentBackground);
                 }
                 FrameLayout.LayoutParams progressViewLayoutParams = new FrameLayout.LayoutParams(Android.Views.ViewGroup.LayoutParams.MatchParent, Android.Views.ViewGroup.LayoutParams.MatchParent);
                 vwProgressOverlayView.LayoutParameters = progressViewLayoutParams;

@@ -68,7 +68,7 @@ namespace MelviTec.DroidXCore
 
                 if (vwProgressOverlayView == null)
                 {
-                    vwProgressOverlayView = new ProgressOverlayView(wvLoginView.Context, LoadingProgressOverlayStyle.Dots, null, null);
+                    vwProgressOverlayView = new ProgressOverlayView(wvLoginView.Context, LoadingProgressOverlayStyle.SemiTransparentBackground, null, null);
                 }
 
                 var layoutParams = new FrameLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);

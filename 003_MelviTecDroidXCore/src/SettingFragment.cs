@@ -351,7 +351,7 @@ namespace MelviTec.DroidXCore
 
             // Cast assumes AppSettings.TextSize values run 0, 1, 2 in the same order as the
             // segments.
-            AppSettings.TextSizePreference = (AppSettings.TextSize)currentRadioButtonIndex;
+            AppSettings.TextSizePreference = (Constant.AppSettings.TextSize)currentRadioButtonIndex;
         }
         #endregion
 

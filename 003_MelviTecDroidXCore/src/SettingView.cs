@@ -155,7 +155,7 @@ namespace MelviTec.DroidXCore
                     ((TextView)m_textSizeSegmentedControl.SegmentButtonList[i]).GetCompoundDrawables()[0].ClearColorFilter();
                 }
             }
-            AppSettings.TextSizePreference = (AppSettings.TextSize)_index;
+            AppSettings.TextSizePreference = (Constant.AppSettings.TextSize)_index;
             Toast.MakeText(BaseContext, "UnChecked: " + _index, ToastLength.Short).Show();
         }
 
