@@ -65,7 +65,7 @@ namespace MelviTec.DroidXCore
 
                 if (vwProgressOverlayView == null)
                 {
-                    vwProgressOverlayView = new ProgressOverlayView(this, DialogUtility.LoadingProgressOverlayStyle.BottomProgressBar);
+                    vwProgressOverlayView = new ProgressOverlayView(this, DialogUtility.LoadingProgressOverlayStyle.SemiTransparentBackground);
                 }
 
                 FrameLayout.LayoutParams progressViewLayoutParams = new FrameLayout.LayoutParams(ActionBar.LayoutParams.MatchParent, ActionBar.LayoutParams.MatchParent);

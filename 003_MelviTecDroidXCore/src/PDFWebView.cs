@@ -89,7 +89,7 @@ namespace MelviTec.DroidXCore
                         // initialize the loading view if it isn't already shown
                         if (vwLoadingView == null)
                         {
-                            vwLoadingView = new ProgressOverlayView(this, DialogUtility.LoadingProgressOverlayStyle.Normal);
+                            vwLoadingView = new ProgressOverlayView(this, DialogUtility.LoadingProgressOverlayStyle.SemiTransparentBackground);
                         }
                         FrameLayout.LayoutParams loadingViewLayoutParams = new FrameLayout.LayoutParams(Android.Views.ViewGroup.LayoutParams.MatchParent, Android.Views.ViewGroup.LayoutParams.MatchParent);
                         vwLoadingView.LayoutParameters = loadingViewLayoutParams;
