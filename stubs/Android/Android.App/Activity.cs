@@ -231,6 +231,7 @@ namespace Android.App
             {
                 return;
             }
+            Fragments.ExecutePendingActions();
             OnStart();
             State = 2;
             Fragments.DispatchState(2);

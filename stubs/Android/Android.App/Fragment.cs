@@ -207,7 +207,7 @@ namespace Android.App
         // Not added to a back stack: the result is -1, as on Android.
         public int Commit()
         {
-            Looper.MainLooper.Post(() => m_operations.ForEach(o => o()));
+            m_controller.Enqueue(m_operations);
             return -1;
         }
     }

@@ -4,6 +4,7 @@
 // and resumed; removing it runs the same steps back.
 using System.Collections.Generic;
 using System.Linq;
+using Android.OS;
 using Android.Views;
 
 namespace Android.App
@@ -47,6 +48,7 @@ namespace Android.App
         private readonly Activity m_host;
         private readonly List<IHostedFragment> m_fragments = new List<IHostedFragment>();
         private readonly Dictionary<IHostedFragment, ViewGroup> m_containers = new Dictionary<IHostedFragment, ViewGroup>();
+        private readonly List<System.Action> m_pending = new List<System.Action>();
         private int m_state;
 
         internal FragmentController(Activity host)
@@ -86,6 +88,24 @@ namespace Android.App
             MoveToState(fragment, -1);
             m_fragments.Remove(fragment);
             m_containers.Remove(fragment);
+        }
+
+        // A committed transaction runs on the next message, or when its activity starts, whichever
+        // comes first (as Android runs pending transactions in the activity's start).
+        internal void Enqueue(List<System.Action> operations)
+        {
+            m_pending.AddRange(operations);
+            Looper.MainLooper.Post(ExecutePendingActions);
+        }
+
+        internal void ExecutePendingActions()
+        {
+            while (m_pending.Count > 0)
+            {
+                System.Action lOperation = m_pending[0];
+                m_pending.RemoveAt(0);
+                lOperation();
+            }
         }
 
         internal void DispatchState(int state)
