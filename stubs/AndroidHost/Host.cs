@@ -1,0 +1,256 @@
+// Stands in for an Android device's launcher and its user (no Android here): finds the app's
+// [Application] class and its MainLauncher activity, has the Android stand-in (stubs/Android) start
+// them as Android does, and then reads the screen and acts on it as a user would: taps, typing,
+// dialog buttons, menu items, the back key. The app's own classes are created and joined by the
+// app's own code; this only plays the platform's part.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Metadata;
+using System.Reflection.PortableExecutable;
+using System.Text;
+using Android.App;
+using Android.Views;
+using Android.Widget;
+
+namespace AndroidHost
+{
+    public static class Host
+    {
+        public const string Commands = "screen | tap <id> | type <id> <text> | press <positive|negative|neutral|button text|item number> | menu <id|title> | back | wait [seconds] | quit";
+
+        // How long an action's work may take before the host answers (background work can go on).
+        private static readonly TimeSpan s_actionTimeout = TimeSpan.FromSeconds(30);
+
+        // The app's assembly: the one in the program's folder that is built on the Android stand-in
+        // and holds the [Application] class, as a device finds it from the installed package.
+        public static Assembly FindAppAssembly()
+        {
+            foreach (string lFile in Directory.GetFiles(AppContext.BaseDirectory, "*.dll").OrderBy(f => f))
+            {
+                if (ReferencesAndroid(lFile))
+                {
+                    Assembly lAssembly = Assembly.Load(AssemblyName.GetAssemblyName(lFile));
+                    if (lAssembly.GetTypes().Any(t => t.IsDefined(typeof(ApplicationAttribute), false)))
+                    {
+                        return lAssembly;
+                    }
+                }
+            }
+            throw new InvalidOperationException("No assembly with an [Application] class in " + AppContext.BaseDirectory);
+        }
+
+        // Starts the app with its data (database, settings, files) in dataFolder (null: beside the
+        // program) and waits until the start's work is done.
+        public static void Start(string dataFolder)
+        {
+            if (dataFolder != null)
+            {
+                ActivityThread.DataFolder = dataFolder;
+            }
+            Assembly lApp = FindAppAssembly();
+            ActivityThread.Start(ActivityThread.FindApplicationType(lApp), ActivityThread.FindLauncherActivity(lApp));
+            ActivityThread.WaitForIdle(s_actionTimeout);
+        }
+
+        // One typed command; the answer is what the user learns from it.
+        public static string Execute(string commandLine)
+        {
+            string[] lParts = commandLine.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            string lArgument = lParts.Length > 1 ? lParts[1].Trim() : "";
+            switch (lParts.FirstOrDefault())
+            {
+                case "screen":
+                    return Screen();
+                case "tap":
+                    return Act(() => ActivityThread.Tap(ViewOrFail(lArgument)) ? "tapped " + lArgument : lArgument + " takes no taps");
+                case "type":
+                    string[] lIdAndText = lArgument.Split(' ', 2);
+                    return Act(() =>
+                    {
+                        ActivityThread.Type(ViewOrFail(lIdAndText[0]), lIdAndText.Length > 1 ? lIdAndText[1] : "");
+                        return "typed into " + lIdAndText[0];
+                    });
+                case "press":
+                    return Act(() => Press(lArgument));
+                case "menu":
+                    return Act(() => ActivityThread.SelectMenuItem(MenuItemOrFail(lArgument).ItemId) ? "chose " + lArgument : "nothing handled " + lArgument);
+                case "back":
+                    return Act(() =>
+                    {
+                        ActivityThread.PressBack();
+                        return "pressed back";
+                    });
+                case "wait":
+                    double lSeconds = double.TryParse(lArgument, out double lGiven) ? lGiven : 60;
+                    return ActivityThread.WaitForIdle(TimeSpan.FromSeconds(lSeconds)) ? "idle" : "still busy after " + lSeconds + " s";
+                default:
+                    return "commands: " + Commands;
+            }
+        }
+
+        // The current screen: the activity, its shown views (id, type, text or hint), the menu items
+        // that can be chosen, an open dialog, and the toasts shown since the last look.
+        public static string Screen()
+        {
+            return ActivityThread.Run(() =>
+            {
+                StringBuilder lText = new StringBuilder();
+                Activity lActivity = ActivityThread.CurrentActivity;
+                lText.AppendLine(lActivity == null ? "no activity" : "activity " + lActivity.GetType().FullName + " " + Quote(lActivity.Title));
+                foreach (KeyValuePair<string, View> lEntry in ShownViews())
+                {
+                    TextView lTextView = lEntry.Value as TextView;
+                    if (lEntry.Key == null && string.IsNullOrEmpty(lTextView?.Text))
+                    {
+                        continue;
+                    }
+                    lText.Append("  " + lEntry.Value.GetType().Name + " " + (lEntry.Key ?? "-"));
+                    if (lTextView != null)
+                    {
+                        lText.Append(string.IsNullOrEmpty(lTextView.Text) && !string.IsNullOrEmpty(lTextView.Hint) ? " hint " + Quote(lTextView.Hint) : " " + Quote(lTextView.Text));
+                    }
+                    lText.Append(lEntry.Value is CompoundButton lCheckable && lCheckable.Checked ? " checked" : "");
+                    lText.AppendLine(lEntry.Value.Enabled ? "" : " disabled");
+                }
+                foreach (IMenuItem lItem in ActivityThread.MenuItems())
+                {
+                    lText.AppendLine("  menu " + MenuItemName(lItem) + " " + Quote(((MenuItem)lItem).Title));
+                }
+                Dialog lDialog = ActivityThread.ShownDialog;
+                if (lDialog != null)
+                {
+                    lText.AppendLine("dialog " + Quote(lDialog.Title) + " " + Quote(lDialog.Message));
+                    foreach (KeyValuePair<int, string> lButton in lDialog.Buttons)
+                    {
+                        lText.AppendLine("  button " + ButtonName(lButton.Key) + " " + Quote(lButton.Value));
+                    }
+                    for (int i = 0; lDialog.Items != null && i < lDialog.Items.Length; i++)
+                    {
+                        lText.AppendLine("  item " + i + " " + Quote(lDialog.Items[i]));
+                    }
+                }
+                foreach (Toast lToast in ActivityThread.TakeToasts())
+                {
+                    lText.AppendLine("toast " + Quote(lToast.Text));
+                }
+                return lText.ToString().TrimEnd();
+            });
+        }
+
+        // Runs a user's action and waits for the work it starts; a failure is told, as a crash would be.
+        private static string Act(Func<string> action)
+        {
+            string lAnswer;
+            try
+            {
+                lAnswer = action();
+            }
+            catch (NotOnScreenException ex)
+            {
+                return ex.Message;
+            }
+            catch (Exception ex)
+            {
+                return "failed: " + ex;
+            }
+            return ActivityThread.WaitForIdle(s_actionTimeout) ? lAnswer : lAnswer + " (still busy)";
+        }
+
+        private static string Press(string button)
+        {
+            Dialog lDialog = ActivityThread.ShownDialog ?? throw new NotOnScreenException("no dialog is open");
+            int lWhich = ActivityThread.Run(() =>
+            {
+                KeyValuePair<int, string> lButton = lDialog.Buttons.FirstOrDefault(b => ButtonName(b.Key) == button || string.Equals(b.Value, button, StringComparison.OrdinalIgnoreCase));
+                if (lButton.Value != null)
+                {
+                    return lButton.Key;
+                }
+                int lItem = lDialog.Items == null ? -1 : int.TryParse(button, out int lNumber) ? lNumber : Array.FindIndex(lDialog.Items, i => string.Equals(i, button, StringComparison.OrdinalIgnoreCase));
+                return lItem >= 0 && lItem < lDialog.Items.Length ? lItem : throw new NotOnScreenException("the dialog has no button or item " + button);
+            });
+            ActivityThread.Run(() => lDialog.Press(lWhich));
+            return "pressed " + button;
+        }
+
+        // The shown views of the current activity by their id names; a repeated id (a list's rows)
+        // is named id#2, id#3 ... after its first view.
+        private static List<KeyValuePair<string, View>> ShownViews()
+        {
+            return ActivityThread.Run(() =>
+            {
+                List<KeyValuePair<string, View>> lViews = new List<KeyValuePair<string, View>>();
+                Dictionary<string, int> lCounts = new Dictionary<string, int>();
+                foreach (View lView in ActivityThread.CurrentActivity?.Window.Decor.ShownDescendants() ?? Enumerable.Empty<View>())
+                {
+                    string lName = IdName(lView.Id);
+                    if (lName != null)
+                    {
+                        lCounts[lName] = lCounts.TryGetValue(lName, out int lCount) ? lCount + 1 : 1;
+                        lName = lCounts[lName] > 1 ? lName + "#" + lCounts[lName] : lName;
+                    }
+                    lViews.Add(new KeyValuePair<string, View>(lName, lView));
+                }
+                return lViews;
+            });
+        }
+
+        private static View ViewOrFail(string name)
+        {
+            return ShownViews().FirstOrDefault(v => v.Key == name).Value ?? throw new NotOnScreenException("no shown view " + name);
+        }
+
+        private static IMenuItem MenuItemOrFail(string name)
+        {
+            return ActivityThread.MenuItems().FirstOrDefault(i => MenuItemName(i) == name || string.Equals(((MenuItem)i).Title, name, StringComparison.OrdinalIgnoreCase))
+                ?? throw new NotOnScreenException("no menu item " + name);
+        }
+
+        // "loginForm_BtnLogin" for the app's ids, "android:Home" for the platform's, null for none.
+        private static string IdName(int id)
+        {
+            string lName = ActivityThread.ResourceName(id);
+            return lName?.Replace("Id/", "");
+        }
+
+        private static string MenuItemName(IMenuItem item)
+        {
+            return IdName(item.ItemId) ?? item.ItemId.ToString();
+        }
+
+        private static string ButtonName(int which)
+        {
+            return which == Dialog.ButtonPositive ? "positive" : which == Dialog.ButtonNegative ? "negative" : "neutral";
+        }
+
+        private static string Quote(string text)
+        {
+            return "\"" + (text ?? "").Replace("\n", "\\n") + "\"";
+        }
+
+        // True when the file is a .NET assembly built against the Android stand-in.
+        private static bool ReferencesAndroid(string file)
+        {
+            using (PEReader lReader = new PEReader(File.OpenRead(file)))
+            {
+                if (!lReader.HasMetadata)
+                {
+                    return false;
+                }
+                MetadataReader lMetadata = lReader.GetMetadataReader();
+                return lMetadata.IsAssembly && lMetadata.AssemblyReferences.Any(r => lMetadata.GetString(lMetadata.GetAssemblyReference(r).Name) == "Android");
+            }
+        }
+
+        // A command names what the screen does not show: told to the user, not a crash.
+        private sealed class NotOnScreenException : Exception
+        {
+            public NotOnScreenException(string message) : base(message)
+            {
+            }
+        }
+    }
+}
