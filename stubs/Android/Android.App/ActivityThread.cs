@@ -203,6 +203,12 @@ namespace Android.App
                 {
                     view.RequestFocus();
                 }
+                // The one gesture a pull-to-refresh layout takes is the pull.
+                if (view is AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout lSwipe)
+                {
+                    lSwipe.Pull();
+                    return true;
+                }
                 for (View lView = view; lView != null; lView = lView.Parent as View)
                 {
                     if (lView.HasClickHandler || lView is CompoundButton)

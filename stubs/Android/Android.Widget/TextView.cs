@@ -30,6 +30,7 @@ namespace Android.Widget
 
         public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
         {
+            m_text = attrs?.GetAttributeValue(null, "text") ?? m_text;
             string lInputType = attrs?.GetAttributeValue(null, "inputType");
             if (lInputType != null)
             {
