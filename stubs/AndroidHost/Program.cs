@@ -17,6 +17,9 @@ namespace AndroidHost
                 Console.Error.WriteLine("usage: AndroidHost [--data <folder>]");
                 return 2;
             }
+            // The app's own console lines are its log (logcat on a device): they go to stderr, the screen to stdout.
+            var lScreen = Console.Out;
+            Console.SetOut(Console.Error);
             try
             {
                 Host.Start(lData >= 0 ? args[lData + 1] : null);
@@ -26,13 +29,13 @@ namespace AndroidHost
                 Console.Error.WriteLine("The app did not start: " + ex);
                 return 1;
             }
-            Console.WriteLine(Host.Screen());
-            Console.WriteLine("commands: " + Host.Commands);
+            lScreen.WriteLine(Host.Screen());
+            lScreen.WriteLine("commands: " + Host.Commands);
             for (string lLine = Console.ReadLine(); lLine != null && lLine.Trim() != "quit"; lLine = Console.ReadLine())
             {
                 if (lLine.Trim().Length > 0)
                 {
-                    Console.WriteLine(Host.Execute(lLine));
+                    lScreen.WriteLine(Host.Execute(lLine));
                 }
             }
             return 0;

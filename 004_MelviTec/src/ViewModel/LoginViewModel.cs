@@ -170,7 +170,8 @@ namespace MelviTec.ViewModel
 		}
 
 		/// <summary>
-		/// Reads the setting from the server and stores it; a failed read keeps the stored value.
+		/// Reads the setting from the server; a failed read keeps the stored value. Storing it is the
+		/// client-setting sync's part, which may be writing the same row at this moment.
 		/// </summary>
 		private async void RefreshPasswordRecoveryUrl()
 		{
@@ -179,7 +180,6 @@ namespace MelviTec.ViewModel
 			               ?? new ClientSetting((int)lSettingCode, Constant.ClientSetting.GetClientSettingNameBySettingCode(lSettingCode), string.Empty);
 			if (await SyncManager.UpdateClientSettingFromServer(lSetting))
 			{
-				lSetting.Save();
 				PasswordRecoveryUrl = lSetting.SettingValue;
 			}
 		}

@@ -1,0 +1,96 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+
+namespace App.Tests
+{
+    /// <summary>
+    /// The replacement server on a free local port with a fresh store, for one test class.
+    /// </summary>
+    public sealed class ServerFixture : IDisposable
+    {
+        private readonly Process m_server;
+
+        public string Url { get; }
+
+        public ServerFixture()
+        {
+            var lListener = new TcpListener(IPAddress.Loopback, 0);
+            lListener.Start();
+            int lPort = ((IPEndPoint)lListener.LocalEndpoint).Port;
+            lListener.Stop();
+            Url = "http://127.0.0.1:" + lPort + "/";
+            string lStore = Path.Combine(AppRun.NewFolder(), "server.db");
+            m_server = AppRun.Dotnet("stubs/Server", "MelviTec.Server.dll", "--urls " + Url.TrimEnd('/') + " --Database " + lStore);
+            m_server.Start();
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    using var lClient = new TcpClient("127.0.0.1", lPort);
+                    return;
+                }
+                catch (SocketException)
+                {
+                    System.Threading.Thread.Sleep(200);
+                }
+            }
+            throw new Exception("The server did not start");
+        }
+
+        public void Dispose()
+        {
+            m_server.Kill(true);
+            m_server.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// One start of the app in the host: the typed commands go in, the screens it prints come out.
+    /// </summary>
+    public static class AppRun
+    {
+        public static string Host(ServerFixture aServer, string aDataFolder, params string[] aCommands)
+        {
+            using Process lHost = Dotnet("stubs/AndroidHost", "AndroidHost.dll", "--data " + aDataFolder);
+            lHost.StartInfo.Environment["ELMETOR_SERVER_URL"] = aServer.Url;
+            lHost.StartInfo.RedirectStandardInput = true;
+            lHost.Start();
+            lHost.BeginErrorReadLine();
+            foreach (string lCommand in aCommands)
+            {
+                lHost.StandardInput.WriteLine(lCommand);
+            }
+            lHost.StandardInput.WriteLine("quit");
+            string lScreens = lHost.StandardOutput.ReadToEnd();
+            lHost.WaitForExit();
+            return lScreens;
+        }
+
+        public static string NewFolder()
+        {
+            return Directory.CreateTempSubdirectory("elmetor-").FullName;
+        }
+
+        // A program of the solution, from its build output beside this test's (same configuration).
+        internal static Process Dotnet(string aProject, string aAssembly, string aArguments)
+        {
+            var lOwnOutput = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            string lConfiguration = lOwnOutput.Parent.Name;
+            string lRoot = lOwnOutput.Parent.Parent.Parent.Parent.Parent.FullName;
+            string lProgram = Path.Combine(lRoot, aProject, "bin", lConfiguration, lOwnOutput.Name, aAssembly);
+            var lProcess = new Process();
+            lProcess.StartInfo = new ProcessStartInfo("dotnet", "\"" + lProgram + "\" " + aArguments)
+            {
+                WorkingDirectory = Path.GetDirectoryName(lProgram),
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+            };
+            lProcess.ErrorDataReceived += (s, e) => { };
+            return lProcess;
+        }
+    }
+}
