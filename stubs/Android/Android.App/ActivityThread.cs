@@ -226,7 +226,8 @@ namespace Android.App
             });
         }
 
-        // Typing into a field: it takes the focus and its text (or a search view's query) becomes the text.
+        // Typing into a field: it takes the focus and its text (or a search view's query) becomes the text;
+        // a number picker turns to the value typed into its field (one of its shown values, or the number).
         internal static void Type(View view, string text)
         {
             Run(() =>
@@ -235,6 +236,10 @@ namespace Android.App
                 if (view is SearchView lSearch)
                 {
                     lSearch.SetQuery(text, false);
+                }
+                else if (view is NumberPicker lPicker)
+                {
+                    lPicker.Pick(lPicker.DisplayedValues == null ? int.Parse(text) : lPicker.MinValue + Array.IndexOf(lPicker.DisplayedValues, text));
                 }
                 else
                 {
