@@ -209,11 +209,12 @@ namespace AndroidHost
                 ?? throw new NotOnScreenException("no menu item " + name);
         }
 
-        // "loginForm_BtnLogin" for the app's ids, "android:Home" for the platform's, null for none.
+        // "loginForm_BtnLogin" for the app's ids, "android:Home" for the platform's, the number for
+        // one set in code (View.GenerateViewId), null for none.
         private static string IdName(int id)
         {
             string lName = ActivityThread.ResourceName(id);
-            return lName?.Replace("Id/", "");
+            return lName?.Replace("Id/", "") ?? (id > 0 ? id.ToString() : null);
         }
 
         private static string MenuItemName(IMenuItem item)
