@@ -91,7 +91,7 @@ namespace AndroidHost
             }
         }
 
-        // The current screen: the activity, its shown views (id, type, text or hint), the menu items
+        // The current screen: the activity, its shown views (id, type, text or hint, a web view's address), the menu items
         // that can be chosen, an open dialog, and the toasts shown since the last look.
         public static string Screen()
         {
@@ -112,6 +112,7 @@ namespace AndroidHost
                     {
                         lText.Append(string.IsNullOrEmpty(lTextView.Text) && !string.IsNullOrEmpty(lTextView.Hint) ? " hint " + Quote(lTextView.Hint) : " " + Quote(lTextView.Text));
                     }
+                    lText.Append(lEntry.Value is Android.Webkit.WebView lWeb ? " " + Quote(lWeb.Url) : "");
                     lText.Append(lEntry.Value is CompoundButton lCheckable && lCheckable.Checked ? " checked" : "");
                     lText.AppendLine(lEntry.Value.Enabled ? "" : " disabled");
                 }
