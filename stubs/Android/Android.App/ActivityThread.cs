@@ -213,7 +213,10 @@ namespace Android.App
                 {
                     if (lView.HasClickHandler || lView is CompoundButton)
                     {
-                        lView.PerformClick();
+                        // The click is its own message, as input is on Android, so an exception from
+                        // its handler is an uncaught one of the UI thread.
+                        View lClicked = lView;
+                        Looper.MainLooper.Post(() => lClicked.PerformClick());
                         return true;
                     }
                     if (lView.Parent is AdapterView lList)
