@@ -130,14 +130,24 @@ namespace MelviTec.Server
                 });
             });
 
-            // The user's course list: enrolments, live session registrations, access and catalogue flags.
-            aSecure.MapGet("/UserLearningActivityAndAccessWithCatalogByUserID/{aUserID:long}", (long aUserID) => Api.Json(new Dictionary<string, object>
+            // The user's course list: enrolments, live session registrations, access and catalogue flags. Each course
+            // the user has access to has its catalogue row (the app keeps the favourite mark there), made plain when
+            // first asked for.
+            aSecure.MapGet("/UserLearningActivityAndAccessWithCatalogByUserID/{aUserID:long}", (long aUserID) =>
             {
-                ["UserActivityList"] = aStore.Rows("UserLearningActivity", "UserID = ?", aUserID),
-                ["UserLiveLearningActivitySessionRegistrationList"] = aStore.Rows("UserLiveLearningActivitySessionRegistration", "UserID = ?", aUserID),
-                ["UserActivityAccessList"] = Rules.UserAccess(aStore, aUserID),
-                ["UserActivityCatalogList"] = aStore.Rows("UserLearningActivityCatalog", "UserID = ?", aUserID),
-            }));
+                List<Row> lAccess = Rules.UserAccess(aStore, aUserID);
+                foreach (Row lCourse in lAccess.Where(x => aStore.First("UserLearningActivityCatalog", "UserID = ? AND LearningActivityID = ?", aUserID, x.Int("LearningActivityID")) == null))
+                {
+                    aStore.Insert("UserLearningActivityCatalog", new Row { ["UserID"] = aUserID, ["LearningActivityID"] = (long)lCourse.Int("LearningActivityID") });
+                }
+                return Api.Json(new Dictionary<string, object>
+                {
+                    ["UserActivityList"] = aStore.Rows("UserLearningActivity", "UserID = ?", aUserID),
+                    ["UserLiveLearningActivitySessionRegistrationList"] = aStore.Rows("UserLiveLearningActivitySessionRegistration", "UserID = ?", aUserID),
+                    ["UserActivityAccessList"] = lAccess,
+                    ["UserActivityCatalogList"] = aStore.Rows("UserLearningActivityCatalog", "UserID = ?", aUserID),
+                });
+            });
 
             aSecure.MapGet("/GetUserLearningActivityData/{aUserID:long}/{aLearningActivityID:long}", (long aUserID, long aLearningActivityID) =>
             {
