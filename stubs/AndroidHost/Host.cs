@@ -91,7 +91,7 @@ namespace AndroidHost
             }
         }
 
-        // The current screen: the activity, its shown views (id, type, text or hint, a web view's address), the menu items
+        // The current screen: the activity, its shown views (id, type, text or hint, a web view's page), the menu items
         // that can be chosen, an open dialog, and the toasts shown since the last look.
         public static string Screen()
         {
@@ -112,7 +112,8 @@ namespace AndroidHost
                     {
                         lText.Append(string.IsNullOrEmpty(lTextView.Text) && !string.IsNullOrEmpty(lTextView.Hint) ? " hint " + Quote(lTextView.Hint) : " " + Quote(lTextView.Text));
                     }
-                    lText.Append(lEntry.Value is Android.Webkit.WebView lWeb ? " " + Quote(lWeb.Url) : "");
+                    string lPage = (lEntry.Value as Android.Webkit.WebView)?.Url;
+                    lText.Append(lPage != null ? " page " + Quote(lPage) : "");
                     lText.Append(lEntry.Value is CompoundButton lCheckable && lCheckable.Checked ? " checked" : "");
                     lText.AppendLine(lEntry.Value.Enabled ? "" : " disabled");
                 }
@@ -215,7 +216,7 @@ namespace AndroidHost
         private static string IdName(int id)
         {
             string lName = ActivityThread.ResourceName(id);
-            return lName?.Replace("Id/", "") ?? (id > 0 ? id.ToString() : null);
+            return lName != null && lName.Contains("Id/") ? lName.Replace("Id/", "") : id > 0 ? id.ToString() : null;
         }
 
         private static string MenuItemName(IMenuItem item)
