@@ -15,6 +15,9 @@ namespace App.Tests
 
         public string Url { get; }
 
+        // The server's store (SQLite); its uploaded files lie in Uploads/ beside it.
+        public string Database { get; }
+
         public ServerFixture()
         {
             var lListener = new TcpListener(IPAddress.Loopback, 0);
@@ -22,8 +25,8 @@ namespace App.Tests
             int lPort = ((IPEndPoint)lListener.LocalEndpoint).Port;
             lListener.Stop();
             Url = "http://127.0.0.1:" + lPort + "/";
-            string lStore = Path.Combine(AppRun.NewFolder(), "server.db");
-            m_server = AppRun.Dotnet("stubs/Server", "MelviTec.Server.dll", "--urls " + Url.TrimEnd('/') + " --Database " + lStore);
+            Database = Path.Combine(AppRun.NewFolder(), "server.db");
+            m_server = AppRun.Dotnet("stubs/Server", "MelviTec.Server.dll", "--urls " + Url.TrimEnd('/') + " --Database " + Database);
             m_server.Start();
             for (int i = 0; i < 100; i++)
             {
