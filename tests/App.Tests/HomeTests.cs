@@ -1,0 +1,203 @@
+using System;
+using System.IO;
+using System.Linq;
+using SQLite;
+using Xunit;
+
+namespace App.Tests
+{
+    /// <summary>
+    /// The home course list and its drawer (favourites, filter, sort, search, settings, support, messages, developer
+    /// tools), the login screen's web pages, the version checks and the crash report, run as a user runs them.
+    /// </summary>
+    public class HomeTests : IClassFixture<ServerFixture>
+    {
+        private readonly ServerFixture m_server;
+
+        public HomeTests(ServerFixture aServer)
+        {
+            m_server = aServer;
+        }
+
+        private static string[] Login(string aUser, params string[] aThen)
+        {
+            return new[] { "type loginForm_ETUsername " + aUser, "type loginForm_ETPassword " + aUser + "-pass", "tap loginForm_BtnLogin", "wait 3", "tap okBtn" }.Concat(aThen).ToArray();
+        }
+
+        // The screen shown after the given answer line of the host.
+        private static string After(string aScreens, string aAnswer)
+        {
+            int lAt = aScreens.IndexOf(aAnswer, StringComparison.Ordinal);
+            Assert.True(lAt >= 0, "the host did not answer " + aAnswer + " in:\n" + aScreens);
+            string lRest = aScreens.Substring(lAt + aAnswer.Length);
+            int lNext = lRest.IndexOf("\nactivity ", lRest.IndexOf("activity ", StringComparison.Ordinal) + 1, StringComparison.Ordinal);
+            return lNext < 0 ? lRest : lRest.Substring(0, lNext);
+        }
+
+        private long Count(string aSql, params object[] aArgs)
+        {
+            using var lStore = new SQLiteConnection(m_server.Database);
+            return lStore.ExecuteScalar<long>(aSql, aArgs);
+        }
+
+        [Fact]
+        public void AHeartMakesAFavouriteThatTheDrawerListsAndLeavingTheAppSyncs()
+        {
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), Login("alice", "tap favorite_course_iv#2", "menu home", "screen",
+                "menu action_favorites", "screen", "menu home", "menu action_myactivities", "screen", "back", "wait 3"));
+
+            Assert.Contains("menu action_favorites \"Favorites\"", After(lScreens, "chose home"));
+            string lFavourites = After(lScreens, "chose action_favorites");
+            Assert.Contains("course_title_tv \"ECG Rhythm Assessment\"", lFavourites);
+            Assert.DoesNotContain("Cardiac Basics", lFavourites);
+            Assert.DoesNotContain("menu 99 \"Filter\"", lFavourites);
+            string lMyCourses = After(lScreens, "chose action_myactivities");
+            Assert.Contains("course_title_tv \"Cardiac Basics\"", lMyCourses);
+            Assert.Contains("menu 99 \"Filter\"", lMyCourses);
+            // Leaving the app (back on its first screen) pushes the marked row.
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM UserLearningActivityCatalog WHERE UserID = 1 AND LearningActivityID = 2 AND IsFavorite = 1"));
+            Assert.Equal(0, Count("SELECT COUNT(*) FROM UserLearningActivityCatalog WHERE UserID = 1 AND LearningActivityID <> 2 AND IsFavorite = 1"));
+        }
+
+        [Fact]
+        public void SortFilterAndSearchReorderAndNarrowTheList()
+        {
+            // carol has started the ECG assessment, not Cardiac Basics. A search starts after a 500 ms pause in the
+            // typing, longer than the host's wait for quiet: two waits outlast it.
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), Login("carol", "screen", "menu Sort", "press Name", "screen",
+                "menu Filter", "screen", "tap 12", "screen", "type activitylist_searchview card", "wait 1", "wait 1", "screen",
+                "type activitylist_searchview ecg", "wait 1", "wait 1", "screen"));
+
+            string lLastVisitedFirst = After(lScreens, "tapped okBtn");
+            Assert.True(lLastVisitedFirst.IndexOf("\"ECG Rhythm Assessment\"") < lLastVisitedFirst.IndexOf("\"Cardiac Basics\""), lLastVisitedFirst);
+            string lByName = After(lScreens, "pressed Name");
+            Assert.True(lByName.IndexOf("\"Cardiac Basics\"") < lByName.IndexOf("\"ECG Rhythm Assessment\""), lByName);
+            string lFilter = After(lScreens, "chose Filter");
+            Assert.Contains("activity MelviTec.DroidXCore.ActivityFilterCourseView", lFilter);
+            Assert.Contains("TextView 10 \"Not Started\\n 1 of 2 Courses\"", lFilter);
+            Assert.Contains("TextView 12 \"In Progress\\n 1 of 2 Courses\"", lFilter);
+            string lInProgress = After(lScreens, "tapped 12");
+            Assert.Contains("activity MelviTec.DroidXCore.ActivityCourseListView", lInProgress);
+            Assert.Contains("course_title_tv \"ECG Rhythm Assessment\"", lInProgress);
+            Assert.DoesNotContain("Cardiac Basics", lInProgress);
+            // The search looks in the filtered list.
+            Assert.Contains("search_instruction_tv \"No Course Found\"", After(lScreens, "typed into activitylist_searchview"));
+            string lFound = lScreens.Substring(lScreens.LastIndexOf("typed into activitylist_searchview"));
+            Assert.Contains("RecyclerView search_result_rv", lFound);
+            Assert.Contains("course_title_tv \"ECG Rhythm Assessment\"", lFound);
+        }
+
+        [Fact]
+        public void SettingsSyncNowUploadLogsAndKeepLanguageTextSizeAndLoginChoices()
+        {
+            string lData = AppRun.NewFolder();
+            string lScreens = AppRun.Host(m_server, lData, Login("bob", "tap favorite_course_iv#2", "menu home", "menu action_settings", "screen",
+                "tap syncdata_btn", "wait 3", "tap uploadlog_btn", "wait 3", "tap managedownload_btn", "screen", "press positive",
+                "tap 8", "tap keeplogin", "tap changeLanguage_btn", "type languageListNP Spanish", "tap selectLanguageBtn",
+                "menu home", "menu action_support", "screen"));
+
+            string lSettings = After(lScreens, "chose action_settings");
+            Assert.Contains("Switch keeplogin \"Keep Me Logged In\" checked", lSettings);
+            Assert.Contains("SegmentItem 8", lSettings);
+            Assert.Contains("dialog \"Not Available\"", After(lScreens, "tapped managedownload_btn"));
+            // Sync Data pushed the heart before the app was left.
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM UserLearningActivityCatalog WHERE UserID = 2 AND LearningActivityID = 2 AND IsFavorite = 1"));
+            string lSupport = After(lScreens, "chose action_support");
+            string lDevice = lSupport.Substring(lSupport.IndexOf("Device ID ") + "Device ID ".Length, 36);
+            Assert.NotEmpty(Directory.GetFiles(Path.Combine(Path.GetDirectoryName(m_server.Database), "Uploads", "Logs", lDevice)));
+
+            // Keep Me Logged In is off: the next start asks for the login, in the chosen language; the text size stays.
+            string lRestart = AppRun.Host(m_server, lData, Login("bob", "menu home", "menu action_settings", "screen"));
+            Assert.StartsWith("activity MelviTec.DroidXCore.LoginView", lRestart);
+            Assert.Contains("language_name_tv \"Spanish\"", lRestart);
+            lSettings = After(lRestart, "chose action_settings");
+            Assert.EndsWith("checked", lSettings.Split('\n').First(l => l.Contains("SegmentItem 8")).TrimEnd());
+            Assert.DoesNotMatch("SegmentItem 7 .*checked", lSettings);
+        }
+
+        [Fact]
+        public void ResetAppLogsOffAndEmptiesTheDatabase()
+        {
+            string lData = AppRun.NewFolder();
+            string lScreens = AppRun.Host(m_server, lData, Login("alice", "menu home", "menu action_settings", "tap resetApp_btn", "wait 3", "screen"));
+
+            Assert.Contains("activity MelviTec.DroidXCore.LoginView", After(lScreens, "tapped resetApp_btn"));
+            Assert.StartsWith("activity MelviTec.DroidXCore.LoginView", AppRun.Host(m_server, lData));
+            using var lDatabase = new SQLiteConnection(Path.Combine(lData, "Library", "Learning.db3"));
+            Assert.Equal(0, lDatabase.ExecuteScalar<long>("SELECT COUNT(*) FROM tblUser"));
+            Assert.Equal(0, lDatabase.ExecuteScalar<long>("SELECT COUNT(*) FROM tblLearningActivity"));
+        }
+
+        [Fact]
+        public void MessagesPopUpUnreadAndTheMessageCenterReopensThem()
+        {
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), "type loginForm_ETUsername alice", "type loginForm_ETPassword alice-pass",
+                "tap loginForm_BtnLogin", "wait 3", "screen", "tap okBtn", "menu home", "menu action_messageCenter", "screen", "tap messageTitleTV", "screen");
+
+            string lPopUp = After(lScreens, "idle");
+            Assert.Contains("activity MelviTec.DroidXCore.MessageAppModalView", lPopUp);
+            Assert.Contains("messageStatusTV \"Welcome! New cardiology courses are available.\"", lPopUp);
+            string lCenter = After(lScreens, "chose action_messageCenter");
+            Assert.Contains("messageTitleTV \"Welcome! New cardiology courses are available.\"", lCenter);
+            Assert.Contains("messageStatusTV \"Read on ", lCenter);
+            string lReopened = After(lScreens, "tapped messageTitleTV");
+            Assert.Contains("activity MelviTec.DroidXCore.MessageAppModalView", lReopened);
+            Assert.Contains("messageStatusTV \"Welcome! New cardiology courses are available.\"", lReopened);
+        }
+
+        [Fact]
+        public void SupportSendsFeedbackSevenVersionTapsOpenDeveloperToolsAndACrashIsReported()
+        {
+            string[] lSevenTaps = Enumerable.Repeat("tap version_tv", 7).ToArray();
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), Login("alice", new[] { "menu home", "menu action_support", "tap submit_btn", "screen", "press positive",
+                "type feedback_et Please add a pacing course.", "tap submit_btn", "screen", "press positive" }
+                .Concat(lSevenTaps).Concat(new[] { "screen", "tap showLog_btn", "screen", "tap close_btn", "tap exitScreen_btn",
+                "type feedback_et Crash and burn baby!", "tap submit_btn", "screen" }).ToArray()));
+
+            Assert.Contains("dialog \"Message Required\" \"Please enter your message.\"", After(lScreens, "tapped submit_btn"));
+            Assert.Contains("dialog \"Message Sent\" \"Your message has been sent.\"", After(lScreens, "typed into feedback_et"));
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM Feedback WHERE UserID = 1 AND Message = ?", "Please add a pacing course."));
+            Assert.Contains("activity MelviTec.DroidXCore.DeveloperToolsView", lScreens.Substring(lScreens.LastIndexOf("tapped version_tv")));
+            string lLog = After(lScreens, "tapped showLog_btn");
+            Assert.Contains("activity MelviTec.DroidXCore.DebugLogFileView", lLog);
+            Assert.Contains("App version 2.7.2 launched.", lLog);
+            // The crash ends the app after its report reached the server: the error, the log files and the database.
+            Assert.DoesNotContain("activity", lScreens.Substring(lScreens.LastIndexOf("typed into feedback_et")));
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM AppLog WHERE IsError = 1 AND LogDescription LIKE ?", "%Intentionally generated exception with message Crash and burn baby!%"));
+            string lDevice = lScreens.Substring(lScreens.IndexOf("Device ID ") + "Device ID ".Length, 36);
+            Assert.NotEmpty(Directory.GetFiles(Path.Combine(Path.GetDirectoryName(m_server.Database), "Uploads", "Databases", lDevice)));
+        }
+
+        [Fact]
+        public void ForgotPasswordAndCreateAccountOpenTheServersPages()
+        {
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), "tap loginForm_TVForgotPassword", "screen", "back", "tap loginForm_CreateAccountBtn", "screen");
+
+            Assert.Contains("page \"" + m_server.Url + "Public/PasswordRecovery.aspx?MobileApp=1&Language=en-US\"", After(lScreens, "tapped loginForm_TVForgotPassword"));
+            Assert.Contains("page \"" + m_server.Url + "Public/Registration.aspx?MobileApp=1&Language=en-US\"", After(lScreens, "tapped loginForm_CreateAccountBtn"));
+        }
+
+        [Fact]
+        public void TheServersVersionSettingsOfferAnUpgradeOrBlockTheApp()
+        {
+            using var lServer = new ServerFixture();
+            using (var lStore = new SQLiteConnection(lServer.Database))
+            {
+                lStore.Execute("UPDATE SystemSetting SET SettingValue = ? WHERE SettingName = ?", "2.8", "AndroidLatestAppVersion");
+            }
+            string lUpgrade = AppRun.Host(lServer, AppRun.NewFolder(), "wait 3", "screen");
+            Assert.Contains("dialog \"Upgrade Available\"", lUpgrade);
+            Assert.Contains("activity MelviTec.DroidXCore.LoginView", After(lUpgrade, "idle"));
+
+            using (var lStore = new SQLiteConnection(lServer.Database))
+            {
+                lStore.Execute("UPDATE SystemSetting SET SettingValue = ? WHERE SettingName = ?", "2.8", "AndroidLastSupportedAppVersion");
+            }
+            string lBlocked = After(AppRun.Host(lServer, AppRun.NewFolder(), "wait 3", "screen", "back", "screen"), "idle");
+            Assert.StartsWith("\nactivity MelviTec.DroidXCore.UnSupportVersionView", lBlocked);
+            Assert.Contains("unsupported_title \"Unsupported Version\"", lBlocked);
+            Assert.Contains("Button upgrade_btn \"Upgrade Now\"", lBlocked);
+            Assert.DoesNotContain("Upgrade Available", lBlocked);
+        }
+    }
+}
