@@ -46,6 +46,8 @@ namespace App.Tests
             string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), Login("alice", "tap favorite_course_iv#2", "menu home", "screen",
                 "menu action_favorites", "screen", "menu home", "menu action_myactivities", "screen", "back", "wait 3"));
 
+            // ELMETOR's home is the course list with its drawer: the catalog screens stay closed (DoCourseCatalog).
+            Assert.DoesNotContain("ActivityCourseCatalogView", lScreens);
             Assert.Contains("menu action_favorites \"Favorites\"", After(lScreens, "chose home"));
             string lFavourites = After(lScreens, "chose action_favorites");
             Assert.Contains("course_title_tv \"ECG Rhythm Assessment\"", lFavourites);
