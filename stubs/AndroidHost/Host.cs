@@ -91,7 +91,7 @@ namespace AndroidHost
             }
         }
 
-        // The current screen: the activity, its shown views (id, type, text or hint), the menu items
+        // The current screen: the activity, its shown views (id, type, text or hint; a toolbar's title, a web view's page), the menu items
         // that can be chosen, an open dialog, and the toasts shown since the last look.
         public static string Screen()
         {
@@ -103,11 +103,15 @@ namespace AndroidHost
                 foreach (KeyValuePair<string, View> lEntry in ShownViews())
                 {
                     TextView lTextView = lEntry.Value as TextView;
-                    if (lEntry.Key == null && string.IsNullOrEmpty(lTextView?.Text))
+                    string lPage = (lEntry.Value as Android.Webkit.WebView)?.Url;
+                    if (lEntry.Key == null && string.IsNullOrEmpty(lTextView?.Text) && lPage == null)
                     {
                         continue;
                     }
                     lText.Append("  " + lEntry.Value.GetType().Name + " " + (lEntry.Key ?? "-"));
+                    lText.Append(lPage != null ? " page " + Quote(lPage) : "");
+                    string lTitle = (lEntry.Value as AndroidX.AppCompat.Widget.Toolbar)?.Title;
+                    lText.Append(string.IsNullOrEmpty(lTitle) ? "" : " " + Quote(lTitle));
                     if (lTextView != null)
                     {
                         lText.Append(string.IsNullOrEmpty(lTextView.Text) && !string.IsNullOrEmpty(lTextView.Hint) ? " hint " + Quote(lTextView.Hint) : " " + Quote(lTextView.Text));
