@@ -19,7 +19,10 @@ namespace AndroidHost
 {
     public static class Host
     {
-        public const string Commands = "screen | tap <id> | type <id> <text> | press <positive|negative|neutral|button text|item number> | menu <id|title> | back | wait [seconds] | quit";
+        public const string Commands = "screen | tap <id|\"text\"> | type <id> <text> | press <positive|negative|neutral|button text|item number> | menu <id|title> | back | wait [seconds] | quit";
+
+        // The intents for other apps (a browser, a file viewer) told on the screen so far.
+        private static int s_toldIntents;
 
         // How long an action's work may take before the host answers (background work can go on).
         private static readonly TimeSpan s_actionTimeout = TimeSpan.FromSeconds(30);
@@ -92,7 +95,7 @@ namespace AndroidHost
         }
 
         // The current screen: the activity, its shown views (id, type, text or hint; a toolbar's title, a web view's page), the menu items
-        // that can be chosen, an open dialog, and the toasts shown since the last look.
+        // that can be chosen, an open dialog, and the toasts shown and other apps started since the last look.
         public static string Screen()
         {
             return ActivityThread.Run(() =>
@@ -139,6 +142,11 @@ namespace AndroidHost
                 foreach (Toast lToast in ActivityThread.TakeToasts())
                 {
                     lText.AppendLine("toast " + Quote(lToast.Text));
+                }
+                IReadOnlyList<Android.Content.Intent> lIntents = ActivityThread.ExternalIntents;
+                for (; s_toldIntents < lIntents.Count; s_toldIntents++)
+                {
+                    lText.AppendLine("intent " + lIntents[s_toldIntents].Action + " " + Quote(lIntents[s_toldIntents].DataString) + " " + Quote(lIntents[s_toldIntents].Type));
                 }
                 return lText.ToString().TrimEnd();
             });
@@ -202,9 +210,11 @@ namespace AndroidHost
             });
         }
 
+        // A view by its id name, or "text": the first shown text view that reads so.
         private static View ViewOrFail(string name)
         {
-            return ShownViews().FirstOrDefault(v => v.Key == name).Value ?? throw new NotOnScreenException("no shown view " + name);
+            string lText = name.Length > 1 && name.StartsWith("\"") && name.EndsWith("\"") ? name.Substring(1, name.Length - 2) : null;
+            return ShownViews().FirstOrDefault(v => lText == null ? v.Key == name : (v.Value as TextView)?.Text == lText).Value ?? throw new NotOnScreenException("no shown view " + name);
         }
 
         private static IMenuItem MenuItemOrFail(string name)
