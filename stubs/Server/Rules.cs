@@ -16,6 +16,7 @@ namespace MelviTec.Server
         public const int c_userActivityStatusCompleted = 2;
         public const int c_userActivityStatusFailed = 4;
         public const int c_activityTypeBundle = 8;
+        public const int c_assetTypeHTML = 9;
 
         /// <summary>
         /// A seeded text starting with ~/ is relative to this server's own address.
@@ -89,6 +90,11 @@ namespace MelviTec.Server
             if (lAsset.Str("AssetCoverDownloadFullURL") == "")
             {
                 lAsset["AssetCoverDownloadFullURL"] = MediaUrl(aContext, lAsset.Str("IconImageFilePath"));
+            }
+            // An HTML asset is a page the app opens at its address.
+            if (lAsset.Int("LearningActivityAssetTypeID") == c_assetTypeHTML && !lAsset.Str("AssetPath").StartsWith("http"))
+            {
+                lAsset["AssetPath"] = lAsset["AssetDownloadFullURL"];
             }
             return lAsset;
         }
