@@ -97,6 +97,7 @@ namespace MelviTec.DroidXCore
                 m_legalInfoWV.LoadData(this.ViewModel.SingleHTMLLegalInfo, "text/html; charset=utf-8", "UTF-8");
 
                 m_acceptBtn = FindViewById<Android.Widget.Button>(Resource.Id.accept_btn);
+                m_acceptBtn.Text = this.ViewModel.AcceptAndContinueText;
                 // Removing before adding keeps one handler even if this block runs again on the
                 // same button.
                 m_acceptBtn.Click -= HandleAcceptClicked;
