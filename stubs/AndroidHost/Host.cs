@@ -19,7 +19,7 @@ namespace AndroidHost
 {
     public static class Host
     {
-        public const string Commands = "screen | tap <id|\"text\"> | type <id> <text> | press <positive|negative|neutral|button text|item number> | menu <id|title> | back | wait [seconds] | quit";
+        public const string Commands = "screen | tap <id|\"text\"> | swipe <id|\"text\"> [left|right] | type <id> <text> | press <positive|negative|neutral|button text|item number> | menu <id|title> | back | wait [seconds] | quit";
 
         // The intents for other apps (a browser, a file viewer) told on the screen so far.
         private static int s_toldIntents;
@@ -69,6 +69,11 @@ namespace AndroidHost
                     return Screen();
                 case "tap":
                     return Act(() => ActivityThread.Tap(ViewOrFail(lArgument)) ? "tapped " + lArgument : lArgument + " takes no taps");
+                case "swipe":
+                    string[] lIdAndSide = lArgument.Split(' ');
+                    int lSide = lIdAndSide.Last() == "right" ? AndroidX.RecyclerView.Widget.ItemTouchHelper.Right : AndroidX.RecyclerView.Widget.ItemTouchHelper.Left;
+                    string lTarget = lIdAndSide.Last() == "right" || lIdAndSide.Last() == "left" ? lArgument.Substring(0, lArgument.LastIndexOf(' ')) : lArgument;
+                    return Act(() => ActivityThread.Swipe(ViewOrFail(lTarget), lSide) ? "swiped " + lArgument : lTarget + " takes no swipes");
                 case "type":
                     string[] lIdAndText = lArgument.Split(' ', 2);
                     return Act(() =>

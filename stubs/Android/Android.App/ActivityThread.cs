@@ -5,7 +5,7 @@
 // answers a host program: the current screen, taps, menu items, the back key, waiting for quiet.
 // A host sets DataFolder, calls Start with FindApplicationType/FindLauncherActivity, and then reads
 // CurrentActivity (its Window.Decor.ShownDescendants() are the views a user sees), ShownDialog
-// (Title, Message, Buttons, Items; Press(which)), TakeToasts(), MenuItems(), and acts with Tap, Type,
+// (Title, Message, Buttons, Items; Press(which)), TakeToasts(), MenuItems(), and acts with Tap, Swipe, Type,
 // SelectMenuItem, PressBack and WaitForIdle; the internal members are open to stubs/AndroidHost.
 using System;
 using System.Collections.Generic;
@@ -223,6 +223,24 @@ namespace Android.App
                     }
                 }
                 return view.Focusable;
+            });
+        }
+
+        // A swipe on a list item (ItemTouchHelper.Left or Right): the touch helper attached to the list hears it.
+        internal static bool Swipe(View view, int direction)
+        {
+            return Looper.MainLooper.Invoke(() =>
+            {
+                for (View lView = view; lView != null; lView = lView.Parent as View)
+                {
+                    if (lView.Parent is AndroidX.RecyclerView.Widget.RecyclerView lList)
+                    {
+                        AndroidX.RecyclerView.Widget.ItemTouchHelper lHelper = lList.Decorations.OfType<AndroidX.RecyclerView.Widget.ItemTouchHelper>().FirstOrDefault();
+                        lHelper?.Swipe(lList.GetChildAdapterPosition(lView), direction);
+                        return lHelper != null;
+                    }
+                }
+                return false;
             });
         }
 

@@ -73,6 +73,11 @@ namespace AndroidX.RecyclerView.Widget
         {
         }
 
+        internal IReadOnlyList<ItemDecoration> Decorations
+        {
+            get { return m_decorations; }
+        }
+
         internal int HolderCount
         {
             get { return m_holders.Count; }
