@@ -83,5 +83,39 @@ namespace App.Tests
             Assert.StartsWith("activity MelviTec.DroidXCore.GenericWebView", lPage);
             Assert.Contains("WebView - page \"" + m_server.Url + "Media/Courses/1/conduction.html\"", lPage);
         }
+        [Fact]
+        public void MediaAndFilesOpenInTheirViewersAndTheViewsAndProgressReachAnotherDevice()
+        {
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), s_alice.Concat(new[]
+            {
+                "tap \"Heart Sounds and Rhythms\"", "wait 3", "screen",
+                "tap \"Normal sinus rhythm\"", "screen", "back", "tap \"Heart sounds S1 and S2\"", "screen", "back",
+                "tap \"Pacing demonstration\"", "screen", "back", "tap \"Rhythm strip worksheet\"", "wait 1", "screen",
+                "tap \"Strip archive\"", "screen", "press OK", "back", "tap activitylist_swiperefresh", "wait 3",
+            }).ToArray());
+
+            Assert.Contains("SegmentItem - \"Not Started (5)\"", ScreenAfter(lScreens, "tapped \"Heart Sounds and Rhythms\""));
+            string lVideo = ScreenAfter(lScreens, "tapped \"Normal sinus rhythm\"");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ActivityDocumentDetailView", lVideo);
+            Assert.Contains("document_caption_tv \"A P wave before every QRS, at 60 to 100 beats per minute.\"", lVideo);
+            string lAudio = ScreenAfter(lScreens, "tapped \"Heart sounds S1 and S2\"");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ActivityDocumentDetailView", lAudio);
+            Assert.Contains("OasisAudioView audioplayer_oavPlayer", lAudio);
+            Assert.StartsWith("activity MelviTec.DroidXCore.VideoModalView", ScreenAfter(lScreens, "tapped \"Pacing demonstration\""));
+            // The worksheet goes to the device's viewer for its type; a zip is refused.
+            Assert.Matches("intent android.intent.action.VIEW \"content://[^\"]*/Courses_6_worksheet.docx\" \"application/vnd.openxmlformats-officedocument.wordprocessingml.document\"",
+                After(lScreens, "tapped \"Rhythm strip worksheet\""));
+            Assert.Contains("dialog \"Zip Download Not Supported\"", After(lScreens, "tapped \"Strip archive\""));
+
+            // After a sync (the list's pull to refresh) another device of the same user gets the views from the server;
+            // completing the course there reaches the first.
+            string lOther = AppRun.Host(m_server, AppRun.NewFolder(), s_alice.Concat(new[] { "tap \"Heart Sounds and Rhythms\"", "wait 3", "screen", "tap markAsCompleted_btn", "wait 3", "screen" }).ToArray());
+            string lList = ScreenAfter(lOther, "tapped \"Heart Sounds and Rhythms\"");
+            Assert.Contains("SegmentItem - \"Not Started (1)\"", lList);
+            Assert.Contains("document_viewstatus_tv#2 \"Listened\"", lList);
+            Assert.Contains("dialog \"Completed\"", After(lOther, "tapped markAsCompleted_btn"));
+            string lFirst = AppRun.Host(m_server, AppRun.NewFolder(), s_alice.Append("screen").ToArray());
+            Assert.Matches("course_title_tv(#\\d)? \"Heart Sounds and Rhythms\"\n.*\n.*\n.*course_progress_tv(#\\d)? \"1 of 1 completed\"", After(lFirst, "tapped okBtn"));
+        }
     }
 }
