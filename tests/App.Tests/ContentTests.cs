@@ -117,5 +117,45 @@ namespace App.Tests
             string lFirst = AppRun.Host(m_server, AppRun.NewFolder(), s_alice.Append("screen").ToArray());
             Assert.Matches("course_title_tv(#\\d)? \"Heart Sounds and Rhythms\"\n.*\n.*\n.*course_progress_tv(#\\d)? \"1 of 1 completed\"", After(lFirst, "tapped okBtn"));
         }
+        [Fact]
+        public void ABundleOpensItsCoursesAndSettingsDeleteADownloadedOne()
+        {
+            string lData = AppRun.NewFolder();
+            string lScreens = AppRun.Host(m_server, lData, s_alice.Concat(new[]
+            {
+                "tap \"Cardiology Bundle\"", "wait 3", "screen", "tap \"Heart Failure Update\"", "wait 3", "screen", "back", "back",
+                "menu home", "menu action_settings", "tap managedownload_btn", "screen", "swipe \"Heart Failure Update\" left", "screen",
+            }).ToArray());
+
+            string lBundle = ScreenAfter(lScreens, "tapped \"Cardiology Bundle\"");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ActivityChildContentListView", lBundle);
+            Assert.Contains("course_title_tv \"Heart Failure Update\"", lBundle);
+            Assert.Contains("course_title_tv#2 \"Patient Safety Refresher\"", lBundle);
+            Assert.Contains("module_title_tv \"Guidelines\"", ScreenAfter(lScreens, "tapped \"Heart Failure Update\""));
+            string lDownloads = ScreenAfter(lScreens, "tapped managedownload_btn");
+            Assert.StartsWith("activity MelviTec.DroidXCore.DownloadedActivityView", lDownloads);
+            Assert.Contains("course_title_tv \"Heart Failure Update\"", lDownloads);
+            Assert.DoesNotContain("course_title_tv", ScreenAfter(lScreens, "swiped \"Heart Failure Update\" left"));
+            Assert.Empty(Directory.GetFiles(lData, "Courses_4_guideline.pdf", SearchOption.AllDirectories));
+        }
+        [Fact]
+        public void GatesKeepCoursesClosed()
+        {
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), s_bob.Concat(new[]
+            {
+                "tap \"Legacy Rhythm Simulator\"", "screen", "press OK", "tap \"Retired Protocols\"", "screen", "press OK",
+                "tap \"Coming Soon: Pacing\"", "screen", "press OK", "tap \"Cardiology Bundle\"", "screen", "press OK", "wait 1", "screen",
+            }).ToArray());
+
+            Assert.Contains("dialog \"Some selected courses are not compatible with this version\" \"Legacy Rhythm Simulator is not compatible with this version of the app.\"",
+                After(lScreens, "tapped \"Legacy Rhythm Simulator\""));
+            Assert.Contains("dialog \"Access Restricted\" \"This course expired on Jan 1, 2024\"", After(lScreens, "tapped \"Retired Protocols\""));
+            Assert.Contains("dialog \"Access Restricted\" \"Available on Jan 1, 2099\"", After(lScreens, "tapped \"Coming Soon: Pacing\""));
+            // ELMETOR sells nothing in the app: a course bob has not bought stays closed, and the list stays.
+            Assert.Contains("dialog \"Purchase Required\" \"A purchase is required.\"", After(lScreens, "tapped \"Cardiology Bundle\""));
+            string lLast = After(lScreens, "pressed OK\nidle");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ActivityCourseListView", lLast.Substring(lLast.IndexOf("activity ")));
+            Assert.DoesNotContain("dialog", lLast);
+        }
     }
 }
