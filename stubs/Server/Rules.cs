@@ -59,8 +59,8 @@ namespace MelviTec.Server
         }
 
         /// <summary>
-        /// A catalogue entry with its counts taken from the stored modules, assets, evaluation, assignments and
-        /// bundle contents, and its cover's download address.
+        /// A catalogue entry with its counts taken from the stored modules, assets, evaluation, assignments,
+        /// bundle contents and child courses, and its cover's download address.
         /// </summary>
         public static Row LearningActivity(Store aStore, HttpContext aContext, Row aActivity)
         {
@@ -72,7 +72,7 @@ namespace MelviTec.Server
             lActivity["Phase2LearningAssetCount"] = lAssets.Count(x => x.Bool("IsInPhase2"));
             lActivity["EvaluationQuestionCount"] = aStore.Count("EvaluationQuestion", "LearningActivityID = ?", lID);
             lActivity["AssignmentCount"] = aStore.Count("Assignment", "LearningActivityID = ?", lID);
-            lActivity["ChildActivityCount"] = aStore.Count("LearningActivityBundle", "BundleParentID = ?", lID);
+            lActivity["ChildActivityCount"] = aStore.Count("LearningActivityBundle", "BundleParentID = ?", lID) + aStore.Count("LearningActivity", "ParentID = ?", lID);
             lActivity["CoverImageDownloadURL"] = MediaUrl(aContext, lActivity.Str("CoverImageRelativePath"));
             double lSize = PackageFiles(aStore, lID, false).Sum(x => (double)x.Value.Length) / (1024 * 1024);
             lActivity["FullDownloadMBSize"] = Math.Round(lSize, 4);
