@@ -55,7 +55,7 @@ namespace App.Tests
 
             string lLegal = ScreenAfter(lScreens, "tapped \"Cardiac Basics\"");
             Assert.StartsWith("activity MelviTec.DroidXCore.ActivityLegalInfoView", lLegal);
-            Assert.Contains("<h3>Author</h3> </div><div class=\"contentDiv\"><p>Dr. C. Heart</p>", lLegal);
+            Assert.Matches("WebView legalinfo_webview page \".*Author.*Dr. C. Heart.*Duration.*45 minutes", lLegal);
             Assert.Contains("Button accept_btn \"Accept and Continue\"", lLegal);
             string lDetail = ScreenAfter(lScreens, "tapped accept_btn");
             Assert.StartsWith("activity MelviTec.DroidXCore.ActivityDetailView", lDetail);
@@ -63,7 +63,7 @@ namespace App.Tests
             Assert.Contains("activity_title_tv#2 \"Course Modules\"", lDetail);
             string lOverview = ScreenAfter(lScreens, "tapped \"Overview\"");
             Assert.StartsWith("activity MelviTec.DroidXCore.ActivityOverviewView", lOverview);
-            Assert.Contains("<h3>Overview</h3>A first tour of the heart's structure and its electrical system.", lOverview);
+            Assert.Matches("WebView activityOverviewContentWV page \".*Overview.*A first tour of the heart's structure and its electrical system.", lOverview);
             string lModules = ScreenAfter(lScreens, "tapped \"Course Modules\"");
             Assert.Contains("module_title_tv \"Anatomy\"", lModules);
             Assert.Contains("module_title_tv#2 \"Conduction\"", lModules);
@@ -81,7 +81,7 @@ namespace App.Tests
             Assert.StartsWith("activity MelviTec.DroidXCore.ImageModalView", ScreenAfter(lScreens, "tapped \"Valve diagram\""));
             string lPage = ScreenAfter(lScreens, "tapped \"Conduction summary\"");
             Assert.StartsWith("activity MelviTec.DroidXCore.GenericWebView", lPage);
-            Assert.Contains("WebView - page \"" + m_server.Url + "Media/Courses/1/conduction.html\"", lPage);
+            Assert.Matches("WebView \\S+ page \"" + m_server.Url + "Media/Courses/1/conduction.html\"", lPage);
         }
         [Fact]
         public void MediaAndFilesOpenInTheirViewersAndTheViewsAndProgressReachAnotherDevice()
@@ -156,6 +156,24 @@ namespace App.Tests
             string lLast = After(lScreens, "pressed OK\nidle");
             Assert.StartsWith("activity MelviTec.DroidXCore.ActivityCourseListView", lLast.Substring(lLast.IndexOf("activity ")));
             Assert.DoesNotContain("dialog", lLast);
+        }
+        [Fact]
+        public void APrerequisiteOpensTheCourseItWaitsOnAndFinishingThatUnlocksTheNextPart()
+        {
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), s_alice.Concat(new[]
+            {
+                "tap \"Arrhythmia Pathway\"", "wait 3", "screen", "tap \"Before you start\"", "screen",
+                "tap \"Arrhythmia Pathway - Recognition\"", "wait 3", "screen", "back", "wait 1", "back", "wait 1", "screen",
+            }).ToArray());
+
+            string lParts = ScreenAfter(lScreens, "tapped \"Arrhythmia Pathway\"");
+            Assert.Matches("activity_title_tv#3 \"Management\"\n.*\n.*activity_action_tv#3 \"Locked\"", lParts);
+            string lPrerequisite = ScreenAfter(lScreens, "tapped \"Before you start\"");
+            Assert.StartsWith("activity MelviTec.DroidXCore.PrerequisiteDetailView", lPrerequisite);
+            Assert.Contains("\"Finish the recognition part first.\"", lPrerequisite);
+            Assert.Matches("\"Arrhythmia Pathway - Recognition\"\n.*\"0% Completed\"", lPrerequisite);
+            Assert.Contains("document_content_tv \"A QRS under 120 ms is narrow: the rhythm starts above the ventricles.\"", ScreenAfter(lScreens, "tapped \"Arrhythmia Pathway - Recognition\""));
+            Assert.Matches("activity_title_tv#3 \"Management\"\n.*\n.*activity_action_tv#3 \"Start\"", ScreenAfter(lScreens, "pressed back\nidle\npressed back\nidle"));
         }
     }
 }
