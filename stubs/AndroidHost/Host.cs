@@ -19,7 +19,7 @@ namespace AndroidHost
 {
     public static class Host
     {
-        public const string Commands = "screen | tap <id|\"text\"> | swipe <id|\"text\"> [left|right] | type <id> <text> | press <positive|negative|neutral|button text|item number> | menu <id|title> | back | wait [seconds] | quit";
+        public const string Commands = "screen | tap <id|\"text\"> | swipe <id|\"text\"> [left|right] | type <id> <text> | press <positive|negative|neutral|button text|item number> | menu <id|title> | back | call <object.method> <argument> | wait [seconds] | quit";
 
         // The intents for other apps (a browser, a file viewer) told on the screen so far.
         private static int s_toldIntents;
@@ -74,6 +74,11 @@ namespace AndroidHost
                     int lSide = lIdAndSide.Last() == "right" ? AndroidX.RecyclerView.Widget.ItemTouchHelper.Right : AndroidX.RecyclerView.Widget.ItemTouchHelper.Left;
                     string lTarget = lIdAndSide.Last() == "right" || lIdAndSide.Last() == "left" ? lArgument.Substring(0, lArgument.LastIndexOf(' ')) : lArgument;
                     return Act(() => ActivityThread.Swipe(ViewOrFail(lTarget), lSide) ? "swiped " + lArgument : lTarget + " takes no swipes");
+                case "call":
+                    string[] lCallAndArgument = lArgument.Split(' ', 2);
+                    string[] lObjectAndMethod = lCallAndArgument[0].Split('.', 2);
+                    return Act(() => lObjectAndMethod.Length == 2 && ActivityThread.CallFromPage(lObjectAndMethod[0], lObjectAndMethod[1], lCallAndArgument.Length > 1 ? lCallAndArgument[1] : "")
+                        ? "called " + lCallAndArgument[0] : "no page offers " + lCallAndArgument[0]);
                 case "type":
                     string[] lIdAndText = lArgument.Split(' ', 2);
                     return Act(() =>

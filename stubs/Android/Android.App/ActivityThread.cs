@@ -6,7 +6,7 @@
 // A host sets DataFolder, calls Start with FindApplicationType/FindLauncherActivity, and then reads
 // CurrentActivity (its Window.Decor.ShownDescendants() are the views a user sees), ShownDialog
 // (Title, Message, Buttons, Items; Press(which)), TakeToasts(), MenuItems(), and acts with Tap, Swipe, Type,
-// SelectMenuItem, PressBack and WaitForIdle; the internal members are open to stubs/AndroidHost.
+// SelectMenuItem, PressBack, CallFromPage (a web page's script calling the app) and WaitForIdle; the internal members are open to stubs/AndroidHost.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -242,6 +242,12 @@ namespace Android.App
                 }
                 return false;
             });
+        }
+
+        // The page a shown web view has loaded calls object.method(argument) of the app (a JavaScript interface).
+        internal static bool CallFromPage(string objectName, string method, string argument)
+        {
+            return Run(() => CurrentActivity?.Window.Decor.ShownDescendants().OfType<Android.Webkit.WebView>().Any(w => w.CallFromPage(objectName, method, argument)) == true);
         }
 
         // Typing into a field: it takes the focus and its text (or a search view's query) becomes the text.

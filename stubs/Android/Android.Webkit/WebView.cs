@@ -1,7 +1,9 @@
 // Stand-in for the Android platform (no Android here): WebView. There is no browser engine: the view
 // records what it is asked to load or run, and reports each load to its clients (page started,
-// progress 100, page finished) after the current message, as a quick page load would.
+// progress 100, page finished) after the current message, as a quick page load would. A host may
+// play the page's part in calling the objects the app gives it (CallFromPage).
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
@@ -107,6 +109,24 @@ namespace Android.Webkit
         public void AddJavascriptInterface(Java.Lang.Object @object, string name)
         {
             m_javascriptInterfaces[name] = @object;
+        }
+
+        // The loaded page calling a method of an object the app gave it with AddJavascriptInterface, on a
+        // background thread as on Android; false when the page has no such object or method.
+        internal bool CallFromPage(string objectName, string method, string argument)
+        {
+            if (Url == null || !m_javascriptInterfaces.TryGetValue(objectName, out Java.Lang.Object lObject))
+            {
+                return false;
+            }
+            System.Reflection.MethodInfo lMethod = lObject.GetType().GetMethods().FirstOrDefault(m =>
+                (System.Reflection.CustomAttributeExtensions.GetCustomAttribute<Java.Interop.ExportAttribute>(m)?.Name ?? m.Name) == method && m.GetParameters().Length == 1);
+            if (lMethod == null)
+            {
+                return false;
+            }
+            System.Threading.Tasks.Task.Run(() => lMethod.Invoke(lObject, new object[] { argument }));
+            return true;
         }
 
         public void RemoveJavascriptInterface(string name)
