@@ -42,18 +42,18 @@ namespace MelviTec.Server
             {
                 ["UserLearningActivityModules"] = lModules,
                 ["UserLearningActivityModuleSections"] = aStore.In("UserLearningActivityModuleSection", "UserLearningActivityModuleID", lModules.Select(x => (long)x.Int("UserLearningActivityModuleID"))),
-                ["UserSCORMModuleList"] = lScormModules,
-                ["UserSCORMItemList"] = lScormItems,
-                ["UserScormItemInteractionList"] = lInteractions,
-                ["UserScormItemObjectiveList"] = aStore.In("UserSCORMItemObjective", "UserSCORMItemID", lScormItemIDs),
-                ["UserScormItemInteractionObjectiveList"] = aStore.In("UserSCORMItemInteractionObjective", "UserSCORMItemInteractionID", lInteractions.Select(x => (long)x.Int("UserSCORMItemInteractionID"))),
+                ["UserSCORMModules"] = lScormModules,
+                ["UserSCORMItems"] = lScormItems,
+                ["UserSCORMItemInteractions"] = lInteractions,
+                ["UserSCORMItemObjectives"] = aStore.In("UserSCORMItemObjective", "UserSCORMItemID", lScormItemIDs),
+                ["UserSCORMItemInteractionObjectives"] = aStore.In("UserSCORMItemInteractionObjective", "UserSCORMItemInteractionID", lInteractions.Select(x => (long)x.Int("UserSCORMItemInteractionID"))),
             };
         }
 
         public static void Map(WebApplication aApp, RouteGroupBuilder aSecure, Store aStore)
         {
-            // Enrols the user: the enrolment, its module and section rows, and a user exam for each exam of the
-            // activity. An existing enrolment is kept and only given the exams it lacks.
+            // Enrols the user: the enrolment, its module and section rows, its SCORM tracking rows (a module per
+            // package, an item per SCORM item), and a user exam for each exam of the activity. An existing enrolment is kept and only given the exams it lacks.
             aSecure.MapPost("/GenerateUserLearningActivity", async (HttpContext aContext) =>
             {
                 JsonElement lBody = await Api.Body(aContext);
@@ -83,6 +83,15 @@ namespace MelviTec.Server
                         foreach (Row lSection in aStore.Rows("LearningActivityModuleSection", "LearningActivityModuleID = ?", lModule.Int("LearningActivityModuleID")))
                         {
                             aStore.Insert("UserLearningActivityModuleSection", new Row { ["UserLearningActivityModuleID"] = lUserModuleID, ["LearningActivityModuleSectionID"] = lSection.Int("LearningActivityModuleSectionID") });
+                        }
+                    }
+                    List<long> lAssetIDs = aStore.Rows("LearningActivityAsset", "LearningActivityID = ?", lActivityID).Select(x => (long)x.Int("LearningActivityAssetID")).ToList();
+                    foreach (Row lScormModule in aStore.In("SCORMModule", "LearningActivityAssetID", lAssetIDs))
+                    {
+                        long lUserScormModuleID = aStore.Insert("UserSCORMModule", new Row { ["UserLearningActivityID"] = lEnrolmentID, ["SCORMModuleID"] = lScormModule.Int("SCORMModuleID") });
+                        foreach (Row lScormItem in aStore.Rows("SCORMItem", "SCORMModuleID = ?", lScormModule.Int("SCORMModuleID")))
+                        {
+                            aStore.Insert("UserSCORMItem", new Row { ["UserSCORMModuleID"] = lUserScormModuleID, ["SCORMItemID"] = lScormItem.Int("SCORMItemID") });
                         }
                     }
                     lEnrolment = aStore.Find("UserLearningActivity", lEnrolmentID);

@@ -685,7 +685,8 @@ namespace MelviTec.Server
                 Row lValues = new Row();
                 foreach (JsonProperty lProperty in lRecord.EnumerateObject().Where(x => !x.Name.StartsWith("Server") && !x.Name.StartsWith("Mobile")))
                 {
-                    lValues[lProperty.Name] = Store.ToValue(lProperty.Value);
+                    // The app sends the SCORM module and item as ScormModuleID and ScormItemID.
+                    lValues[lProperty.Name.Replace("Scorm", "SCORM")] = Store.ToValue(lProperty.Value);
                 }
                 if (aParentIDName != null)
                 {
