@@ -16,6 +16,10 @@ namespace App.Tests
 
         private static readonly string[] s_bob = { "type loginForm_ETUsername bob", "type loginForm_ETPassword bob-pass", "tap loginForm_BtnLogin", "wait 3", "tap okBtn" };
 
+        // What the SCORM viewer page sends when its lesson reports passed with a full score.
+        private const string s_scormPassed = "{\"action\":\"CommitScoApiData\",\"scoId\":1,\"apiData\":{\"cmi\":{\"core\":{\"lesson_location\":\"\",\"lesson_status\":\"passed\","
+            + "\"score\":{\"raw\":\"100\",\"min\":\"\",\"max\":\"\"},\"exit\":\"\",\"session_time\":\"0000:00:30\"},\"suspend_data\":\"\",\"comments\":\"\",\"objectives\":{},\"interactions\":{}}}}";
+
         private readonly ServerFixture m_server;
 
         public ContentTests(ServerFixture aServer)
@@ -84,17 +88,20 @@ namespace App.Tests
             Assert.Matches("WebView \\S+ page \"" + m_server.Url + "Media/Courses/1/conduction.html\"", lPage);
         }
         [Fact]
-        public void MediaAndFilesOpenInTheirViewersAndTheViewsAndProgressReachAnotherDevice()
+        public void MediaFilesAndScormOpenInTheirViewersAndTheViewsAndProgressReachAnotherDevice()
         {
-            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), s_alice.Concat(new[]
+            string lData = AppRun.NewFolder();
+            string lScreens = AppRun.Host(m_server, lData, s_alice.Concat(new[]
             {
                 "tap \"Heart Sounds and Rhythms\"", "wait 3", "screen",
                 "tap \"Normal sinus rhythm\"", "screen", "back", "tap \"Heart sounds S1 and S2\"", "screen", "back",
                 "tap \"Pacing demonstration\"", "screen", "back", "tap \"Rhythm strip worksheet\"", "wait 1", "screen",
-                "tap \"Strip archive\"", "screen", "press OK", "back", "tap activitylist_swiperefresh", "wait 3",
+                "tap \"Strip archive\"", "screen", "press OK", "tap \"Rhythm drill\"", "wait 2", "screen",
+                "call scormBridge.postMessage " + s_scormPassed, "wait 1", "call scormBridge.postMessage {\"action\":\"CloseViewer\"}", "wait 2", "screen",
+                "back", "tap activitylist_swiperefresh", "wait 3",
             }).ToArray());
 
-            Assert.Contains("SegmentItem - \"Not Started (5)\"", ScreenAfter(lScreens, "tapped \"Heart Sounds and Rhythms\""));
+            Assert.Contains("SegmentItem - \"Not Started (6)\"", ScreenAfter(lScreens, "tapped \"Heart Sounds and Rhythms\""));
             string lVideo = ScreenAfter(lScreens, "tapped \"Normal sinus rhythm\"");
             Assert.StartsWith("activity MelviTec.DroidXCore.ActivityDocumentDetailView", lVideo);
             Assert.Contains("document_caption_tv \"A P wave before every QRS, at 60 to 100 beats per minute.\"", lVideo);
@@ -106,6 +113,14 @@ namespace App.Tests
             Assert.Matches("intent android.intent.action.VIEW \"content://[^\"]*/Courses_6_worksheet.docx\" \"application/vnd.openxmlformats-officedocument.wordprocessingml.document\"",
                 After(lScreens, "tapped \"Rhythm strip worksheet\""));
             Assert.Contains("dialog \"Zip Download Not Supported\"", After(lScreens, "tapped \"Strip archive\""));
+            // The SCORM package is fetched and unpacked, and the viewer page of the app's local web server shows it; the
+            // page's commit of a passed lesson completes it.
+            string lScorm = ScreenAfter(lScreens, "tapped \"Rhythm drill\"");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ScormViewer", lScorm);
+            Assert.Contains("page \"http://127.0.0.1:8080/scorm/ScormViewer.html\"", lScorm);
+            Assert.True(File.Exists(Path.Combine(AppContext.BaseDirectory, "Assets", "MainBundle", "WebPartResources", "ScormViewer.html")));
+            Assert.NotEmpty(Directory.GetFiles(lData, "index.html", SearchOption.AllDirectories));
+            Assert.Matches("document_title_tv#6 \"Rhythm drill\"\n.*document_viewstatus_tv(#\\d)? \"Completed\"", ScreenAfter(lScreens, "called scormBridge.postMessage\nidle"));
 
             // After a sync (the list's pull to refresh) another device of the same user gets the views from the server;
             // completing the course there reaches the first.
@@ -113,6 +128,7 @@ namespace App.Tests
             string lList = ScreenAfter(lOther, "tapped \"Heart Sounds and Rhythms\"");
             Assert.Contains("SegmentItem - \"Not Started (1)\"", lList);
             Assert.Contains("document_viewstatus_tv#2 \"Listened\"", lList);
+            Assert.Matches("document_title_tv#6 \"Rhythm drill\"\n.*document_viewstatus_tv(#\\d)? \"Completed\"", lList);
             Assert.Contains("dialog \"Completed\"", After(lOther, "tapped markAsCompleted_btn"));
             string lFirst = AppRun.Host(m_server, AppRun.NewFolder(), s_alice.Append("screen").ToArray());
             Assert.Matches("course_title_tv(#\\d)? \"Heart Sounds and Rhythms\"\n.*\n.*\n.*course_progress_tv(#\\d)? \"1 of 1 completed\"", After(lFirst, "tapped okBtn"));
