@@ -74,9 +74,13 @@ namespace MelviTec.Server
             lActivity["AssignmentCount"] = aStore.Count("Assignment", "LearningActivityID = ?", lID);
             lActivity["ChildActivityCount"] = aStore.Count("LearningActivityBundle", "BundleParentID = ?", lID) + aStore.Count("LearningActivity", "ParentID = ?", lID);
             lActivity["CoverImageDownloadURL"] = MediaUrl(aContext, lActivity.Str("CoverImageRelativePath"));
-            double lSize = PackageFiles(aStore, lID, false).Sum(x => (double)x.Value.Length) / (1024 * 1024);
-            lActivity["FullDownloadMBSize"] = Math.Round(lSize, 4);
-            lActivity["MinimumDownloadMBSize"] = Math.Round(lSize, 4);
+            // The sizes are the package's unless the catalogue states them (a course with media to stream).
+            if (lActivity.Double("FullDownloadMBSize") == 0)
+            {
+                double lSize = PackageFiles(aStore, lID, false).Sum(x => (double)x.Value.Length) / (1024 * 1024);
+                lActivity["FullDownloadMBSize"] = Math.Round(lSize, 4);
+                lActivity["MinimumDownloadMBSize"] = Math.Round(lSize, 4);
+            }
             return lActivity;
         }
 
