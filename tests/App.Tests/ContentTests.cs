@@ -93,7 +93,7 @@ namespace App.Tests
             string lData = AppRun.NewFolder();
             string lScreens = AppRun.Host(m_server, lData, s_alice.Concat(new[]
             {
-                "tap \"Heart Sounds and Rhythms\"", "wait 3", "screen",
+                "tap \"Heart Sounds and Rhythms\"", "screen", "press Stream", "wait 3", "screen",
                 "tap \"Normal sinus rhythm\"", "screen", "back", "tap \"Heart sounds S1 and S2\"", "screen", "back",
                 "tap \"Pacing demonstration\"", "screen", "back", "tap \"Rhythm strip worksheet\"", "wait 1", "screen",
                 "tap \"Strip archive\"", "screen", "press OK", "tap \"Rhythm drill\"", "wait 2", "screen",
@@ -101,7 +101,9 @@ namespace App.Tests
                 "back", "tap activitylist_swiperefresh", "wait 3",
             }).ToArray());
 
-            Assert.Contains("SegmentItem - \"Not Started (6)\"", ScreenAfter(lScreens, "tapped \"Heart Sounds and Rhythms\""));
+            // The course offers to stream its media or download all 40 MB.
+            Assert.Contains("dialog \"Download Option\" \"Download or stream Heart Sounds and Rhythms?\"", After(lScreens, "tapped \"Heart Sounds and Rhythms\""));
+            Assert.Contains("SegmentItem - \"Not Started (6)\"", ScreenAfter(lScreens, "pressed Stream"));
             string lVideo = ScreenAfter(lScreens, "tapped \"Normal sinus rhythm\"");
             Assert.StartsWith("activity MelviTec.DroidXCore.ActivityDocumentDetailView", lVideo);
             Assert.Contains("document_caption_tv \"A P wave before every QRS, at 60 to 100 beats per minute.\"", lVideo);
@@ -109,8 +111,8 @@ namespace App.Tests
             Assert.StartsWith("activity MelviTec.DroidXCore.ActivityDocumentDetailView", lAudio);
             Assert.Contains("OasisAudioView audioplayer_oavPlayer", lAudio);
             Assert.StartsWith("activity MelviTec.DroidXCore.VideoModalView", ScreenAfter(lScreens, "tapped \"Pacing demonstration\""));
-            // The worksheet goes to the device's viewer for its type; a zip is refused.
-            Assert.Matches("intent android.intent.action.VIEW \"content://[^\"]*/Courses_6_worksheet.docx\" \"application/vnd.openxmlformats-officedocument.wordprocessingml.document\"",
+            // The worksheet is fetched and goes to the device's viewer for its type; a zip is refused.
+            Assert.Matches("intent android.intent.action.VIEW \"content://[^\"]*\\.docx\" \"application/vnd.openxmlformats-officedocument.wordprocessingml.document\"",
                 After(lScreens, "tapped \"Rhythm strip worksheet\""));
             Assert.Contains("dialog \"Zip Download Not Supported\"", After(lScreens, "tapped \"Strip archive\""));
             // The SCORM package is fetched and unpacked, and the viewer page of the app's local web server shows it; the
@@ -124,8 +126,8 @@ namespace App.Tests
 
             // After a sync (the list's pull to refresh) another device of the same user gets the views from the server;
             // completing the course there reaches the first.
-            string lOther = AppRun.Host(m_server, AppRun.NewFolder(), s_alice.Concat(new[] { "tap \"Heart Sounds and Rhythms\"", "wait 3", "screen", "tap markAsCompleted_btn", "wait 3", "screen" }).ToArray());
-            string lList = ScreenAfter(lOther, "tapped \"Heart Sounds and Rhythms\"");
+            string lOther = AppRun.Host(m_server, AppRun.NewFolder(), s_alice.Concat(new[] { "tap \"Heart Sounds and Rhythms\"", "press Stream", "wait 3", "screen", "tap markAsCompleted_btn", "wait 3", "screen" }).ToArray());
+            string lList = ScreenAfter(lOther, "pressed Stream");
             Assert.Contains("SegmentItem - \"Not Started (1)\"", lList);
             Assert.Contains("document_viewstatus_tv#2 \"Listened\"", lList);
             Assert.Matches("document_title_tv#6 \"Rhythm drill\"\n.*document_viewstatus_tv(#\\d)? \"Completed\"", lList);
