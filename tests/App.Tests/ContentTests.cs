@@ -94,7 +94,7 @@ namespace App.Tests
             string lScreens = AppRun.Host(m_server, lData, s_alice.Concat(new[]
             {
                 "tap \"Heart Sounds and Rhythms\"", "screen", "press Stream", "wait 3", "screen",
-                "tap \"Normal sinus rhythm\"", "screen", "back", "tap \"Heart sounds S1 and S2\"", "screen", "back",
+                "tap \"Normal sinus rhythm\"", "screen", "tap playicon_iv", "screen", "back", "back", "tap \"Heart sounds S1 and S2\"", "screen", "back",
                 "tap \"Pacing demonstration\"", "screen", "back", "tap \"Rhythm strip worksheet\"", "wait 1", "screen",
                 "tap \"Strip archive\"", "screen", "press OK", "tap \"Rhythm drill\"", "wait 2", "screen",
                 "call scormBridge.postMessage " + s_scormPassed, "wait 1", "call scormBridge.postMessage {\"action\":\"CloseViewer\"}", "wait 2", "screen",
@@ -107,6 +107,7 @@ namespace App.Tests
             string lVideo = ScreenAfter(lScreens, "tapped \"Normal sinus rhythm\"");
             Assert.StartsWith("activity MelviTec.DroidXCore.ActivityDocumentDetailView", lVideo);
             Assert.Contains("document_caption_tv \"A P wave before every QRS, at 60 to 100 beats per minute.\"", lVideo);
+            Assert.StartsWith("activity MelviTec.DroidXCore.VideoModalView", ScreenAfter(lScreens, "tapped playicon_iv"));
             string lAudio = ScreenAfter(lScreens, "tapped \"Heart sounds S1 and S2\"");
             Assert.StartsWith("activity MelviTec.DroidXCore.ActivityDocumentDetailView", lAudio);
             Assert.Contains("OasisAudioView audioplayer_oavPlayer", lAudio);
