@@ -96,6 +96,7 @@ namespace App.Tests
                 "tap \"Heart Sounds and Rhythms\"", "screen", "press Stream", "wait 3", "screen",
                 "tap \"Normal sinus rhythm\"", "screen", "tap playicon_iv", "screen", "back", "back", "tap \"Heart sounds S1 and S2\"", "screen", "back",
                 "tap \"Pacing demonstration\"", "screen", "back", "tap \"Rhythm strip worksheet\"", "wait 1", "screen",
+                "tap \"Rhythm reference card\"", "wait 1", "screen", "back",
                 "tap \"Strip archive\"", "screen", "press OK", "tap \"Rhythm drill\"", "wait 2", "screen",
                 "call scormBridge.postMessage " + s_scormPassed, "wait 1", "call scormBridge.postMessage {\"action\":\"CloseViewer\"}", "wait 2", "screen",
                 "back", "tap activitylist_swiperefresh", "wait 3",
@@ -103,7 +104,7 @@ namespace App.Tests
 
             // The course offers to stream its media or download all 40 MB.
             Assert.Contains("dialog \"Download Option\" \"Download or stream Heart Sounds and Rhythms?\"", After(lScreens, "tapped \"Heart Sounds and Rhythms\""));
-            Assert.Contains("SegmentItem - \"Not Started (6)\"", ScreenAfter(lScreens, "pressed Stream"));
+            Assert.Contains("SegmentItem - \"Not Started (7)\"", ScreenAfter(lScreens, "pressed Stream"));
             string lVideo = ScreenAfter(lScreens, "tapped \"Normal sinus rhythm\"");
             Assert.StartsWith("activity MelviTec.DroidXCore.ActivityDocumentDetailView", lVideo);
             Assert.Contains("document_caption_tv \"A P wave before every QRS, at 60 to 100 beats per minute.\"", lVideo);
@@ -115,6 +116,11 @@ namespace App.Tests
             // The worksheet is fetched and goes to the device's viewer for its type; a zip is refused.
             Assert.Matches("intent android.intent.action.VIEW \"content://[^\"]*\\.docx\" \"application/vnd.openxmlformats-officedocument.wordprocessingml.document\"",
                 After(lScreens, "tapped \"Rhythm strip worksheet\""));
+            // A PDF that is not on the device is fetched for the viewer.
+            string lPdfScreen = ScreenAfter(lScreens, "tapped \"Rhythm reference card\"");
+            Match lPdf = Regex.Match(lPdfScreen, "page \"file:///android_asset/PdfWebView/web/viewer.html\\?file=(.*)\"");
+            Assert.True(lPdfScreen.StartsWith("activity MelviTec.DroidXCore.PDFWebView") && lPdf.Success, lPdfScreen);
+            Assert.StartsWith("%PDF", File.ReadAllText(lPdf.Groups[1].Value));
             Assert.Contains("dialog \"Zip Download Not Supported\"", After(lScreens, "tapped \"Strip archive\""));
             // The SCORM package is fetched and unpacked, and the viewer page of the app's local web server shows it; the
             // page's commit of a passed lesson completes it.
