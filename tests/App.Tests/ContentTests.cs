@@ -87,6 +87,7 @@ namespace App.Tests
             Assert.StartsWith("activity MelviTec.DroidXCore.GenericWebView", lPage);
             Assert.Matches("WebView \\S+ page \"" + m_server.Url + "Media/Courses/1/conduction.html\"", lPage);
         }
+
         [Fact]
         public void MediaFilesAndScormOpenInTheirViewersAndTheViewsAndProgressReachAnotherDevice()
         {
@@ -142,6 +143,7 @@ namespace App.Tests
             string lFirst = AppRun.Host(m_server, AppRun.NewFolder(), s_alice.Append("screen").ToArray());
             Assert.Matches("course_title_tv(#\\d)? \"Heart Sounds and Rhythms\"\n.*\n.*\n.*course_progress_tv(#\\d)? \"1 of 1 completed\"", After(lFirst, "tapped okBtn"));
         }
+
         [Fact]
         public void ABundleOpensItsCoursesAndSettingsDeleteADownloadedOne()
         {
@@ -163,6 +165,7 @@ namespace App.Tests
             Assert.DoesNotContain("course_title_tv", ScreenAfter(lScreens, "swiped \"Heart Failure Update\" left"));
             Assert.Empty(Directory.GetFiles(lData, "Courses_4_guideline.pdf", SearchOption.AllDirectories));
         }
+
         [Fact]
         public void GatesKeepCoursesClosed()
         {
@@ -182,6 +185,7 @@ namespace App.Tests
             Assert.StartsWith("activity MelviTec.DroidXCore.ActivityCourseListView", lLast.Substring(lLast.IndexOf("activity ")));
             Assert.DoesNotContain("dialog", lLast);
         }
+
         [Fact]
         public void APrerequisiteOpensTheCourseItWaitsOnAndFinishingThatUnlocksTheNextPart()
         {
