@@ -19,7 +19,10 @@ namespace AndroidHost
 {
     public static class Host
     {
-        public const string Commands = "screen | tap <id> | type <id> <text> | press <positive|negative|neutral|button text|item number> | menu <id|title> | back | wait [seconds] | quit";
+        public const string Commands = "screen | tap <id|\"text\"> | swipe <id|\"text\"> [left|right] | type <id> <text> | press <positive|negative|neutral|button text|item number> | menu <id|title> | back | call <object.method> <argument> | wait [seconds] | quit";
+
+        // The intents for other apps (a browser, a file viewer) told on the screen so far.
+        private static int s_toldIntents;
 
         // How long an action's work may take before the host answers (background work can go on).
         private static readonly TimeSpan s_actionTimeout = TimeSpan.FromSeconds(30);
@@ -66,6 +69,16 @@ namespace AndroidHost
                     return Screen();
                 case "tap":
                     return Act(() => ActivityThread.Tap(ViewOrFail(lArgument)) ? "tapped " + lArgument : lArgument + " takes no taps");
+                case "swipe":
+                    string[] lIdAndSide = lArgument.Split(' ');
+                    int lSide = lIdAndSide.Last() == "right" ? AndroidX.RecyclerView.Widget.ItemTouchHelper.Right : AndroidX.RecyclerView.Widget.ItemTouchHelper.Left;
+                    string lTarget = lIdAndSide.Last() == "right" || lIdAndSide.Last() == "left" ? lArgument.Substring(0, lArgument.LastIndexOf(' ')) : lArgument;
+                    return Act(() => ActivityThread.Swipe(ViewOrFail(lTarget), lSide) ? "swiped " + lArgument : lTarget + " takes no swipes");
+                case "call":
+                    string[] lCallAndArgument = lArgument.Split(' ', 2);
+                    string[] lObjectAndMethod = lCallAndArgument[0].Split('.', 2);
+                    return Act(() => lObjectAndMethod.Length == 2 && ActivityThread.CallFromPage(lObjectAndMethod[0], lObjectAndMethod[1], lCallAndArgument.Length > 1 ? lCallAndArgument[1] : "")
+                        ? "called " + lCallAndArgument[0] : "no page offers " + lCallAndArgument[0]);
                 case "type":
                     string[] lIdAndText = lArgument.Split(' ', 2);
                     return Act(() =>
@@ -91,8 +104,8 @@ namespace AndroidHost
             }
         }
 
-        // The current screen: the activity, its shown views (id, type, text or hint, a web view's page), the menu items
-        // that can be chosen, an open dialog, and the toasts shown since the last look.
+        // The current screen: the activity, its shown views (id, type, text or hint; a toolbar's title, a web view's page), the menu items
+        // that can be chosen, an open dialog, and the toasts shown and other apps started since the last look.
         public static string Screen()
         {
             return ActivityThread.Run(() =>
@@ -103,17 +116,19 @@ namespace AndroidHost
                 foreach (KeyValuePair<string, View> lEntry in ShownViews())
                 {
                     TextView lTextView = lEntry.Value as TextView;
-                    if (lEntry.Key == null && string.IsNullOrEmpty(lTextView?.Text))
+                    string lPage = (lEntry.Value as Android.Webkit.WebView)?.Url;
+                    if (lEntry.Key == null && string.IsNullOrEmpty(lTextView?.Text) && lPage == null)
                     {
                         continue;
                     }
                     lText.Append("  " + lEntry.Value.GetType().Name + " " + (lEntry.Key ?? "-"));
+                    lText.Append(lPage != null ? " page " + Quote(lPage) : "");
+                    string lTitle = (lEntry.Value as AndroidX.AppCompat.Widget.Toolbar)?.Title;
+                    lText.Append(string.IsNullOrEmpty(lTitle) ? "" : " " + Quote(lTitle));
                     if (lTextView != null)
                     {
                         lText.Append(string.IsNullOrEmpty(lTextView.Text) && !string.IsNullOrEmpty(lTextView.Hint) ? " hint " + Quote(lTextView.Hint) : " " + Quote(lTextView.Text));
                     }
-                    string lPage = (lEntry.Value as Android.Webkit.WebView)?.Url;
-                    lText.Append(lPage != null ? " page " + Quote(lPage) : "");
                     lText.Append(lEntry.Value is CompoundButton lCheckable && lCheckable.Checked ? " checked" : "");
                     lText.AppendLine(lEntry.Value.Enabled ? "" : " disabled");
                 }
@@ -137,6 +152,11 @@ namespace AndroidHost
                 foreach (Toast lToast in ActivityThread.TakeToasts())
                 {
                     lText.AppendLine("toast " + Quote(lToast.Text));
+                }
+                IReadOnlyList<Android.Content.Intent> lIntents = ActivityThread.ExternalIntents;
+                for (; s_toldIntents < lIntents.Count; s_toldIntents++)
+                {
+                    lText.AppendLine("intent " + lIntents[s_toldIntents].Action + " " + Quote(lIntents[s_toldIntents].DataString) + " " + Quote(lIntents[s_toldIntents].Type));
                 }
                 return lText.ToString().TrimEnd();
             });
@@ -200,9 +220,11 @@ namespace AndroidHost
             });
         }
 
+        // A view by its id name, or "text": the first shown text view that reads so (as the screen quotes it).
         private static View ViewOrFail(string name)
         {
-            return ShownViews().FirstOrDefault(v => v.Key == name).Value ?? throw new NotOnScreenException("no shown view " + name);
+            string lText = name.Length > 1 && name.StartsWith("\"") && name.EndsWith("\"") ? name : null;
+            return ShownViews().FirstOrDefault(v => lText == null ? v.Key == name : v.Value is TextView lView && Quote(lView.Text) == lText).Value ?? throw new NotOnScreenException("no shown view " + name);
         }
 
         private static IMenuItem MenuItemOrFail(string name)
@@ -211,12 +233,11 @@ namespace AndroidHost
                 ?? throw new NotOnScreenException("no menu item " + name);
         }
 
-        // "loginForm_BtnLogin" for the app's ids, "android:Home" for the platform's, the number for
-        // one set in code (View.GenerateViewId), null for none.
+        // "loginForm_BtnLogin" for the app's ids, "android:Home" for the platform's, null for none.
         private static string IdName(int id)
         {
             string lName = ActivityThread.ResourceName(id);
-            return lName != null && lName.Contains("Id/") ? lName.Replace("Id/", "") : id > 0 ? id.ToString() : null;
+            return lName?.Replace("Id/", "");
         }
 
         private static string MenuItemName(IMenuItem item)

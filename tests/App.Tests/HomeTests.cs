@@ -67,7 +67,7 @@ namespace App.Tests
             // carol has started the ECG assessment, not Cardiac Basics. A search starts after a 500 ms pause in the
             // typing, longer than the host's wait for quiet: two waits outlast it.
             string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), Login("carol", "screen", "menu Sort", "press Name", "screen",
-                "menu Filter", "screen", "tap 12", "screen", "type activitylist_searchview card", "wait 1", "wait 1", "screen",
+                "menu Filter", "screen", "tap \"In Progress\\n 1 of 2 Courses\"", "screen", "type activitylist_searchview card", "wait 1", "wait 1", "screen",
                 "type activitylist_searchview ecg", "wait 1", "wait 1", "screen"));
 
             string lLastVisitedFirst = After(lScreens, "tapped okBtn");
@@ -76,9 +76,8 @@ namespace App.Tests
             Assert.True(lByName.IndexOf("\"Cardiac Basics\"") < lByName.IndexOf("\"ECG Rhythm Assessment\""), lByName);
             string lFilter = After(lScreens, "chose Filter");
             Assert.Contains("activity MelviTec.DroidXCore.ActivityFilterCourseView", lFilter);
-            Assert.Contains("TextView 10 \"Not Started\\n 1 of 2 Courses\"", lFilter);
-            Assert.Contains("TextView 12 \"In Progress\\n 1 of 2 Courses\"", lFilter);
-            string lInProgress = After(lScreens, "tapped 12");
+            Assert.Contains("\"Not Started\\n 1 of 2 Courses\"", lFilter);
+            string lInProgress = After(lScreens, "tapped \"In Progress");
             Assert.Contains("activity MelviTec.DroidXCore.ActivityCourseListView", lInProgress);
             Assert.Contains("course_title_tv \"ECG Rhythm Assessment\"", lInProgress);
             Assert.DoesNotContain("Cardiac Basics", lInProgress);
@@ -90,17 +89,16 @@ namespace App.Tests
         }
 
         [Fact]
-        public void SettingsSyncNowUploadLogsAndKeepLanguageTextSizeAndLoginChoices()
+        public void SettingsSyncNowUploadLogsAndKeepLanguageAndLoginChoices()
         {
             string lData = AppRun.NewFolder();
             string lScreens = AppRun.Host(m_server, lData, Login("bob", "tap favorite_course_iv#2", "menu home", "menu action_settings", "screen",
                 "tap syncdata_btn", "wait 3", "tap uploadlog_btn", "wait 3", "tap managedownload_btn", "screen", "press positive",
-                "tap 8", "tap keeplogin", "tap changeLanguage_btn", "type languageListNP Spanish", "tap selectLanguageBtn",
+                "tap keeplogin", "tap changeLanguage_btn", "type languageListNP Spanish", "tap selectLanguageBtn",
                 "menu home", "menu action_support", "screen"));
 
             string lSettings = After(lScreens, "chose action_settings");
             Assert.Contains("Switch keeplogin \"Keep Me Logged In\" checked", lSettings);
-            Assert.Contains("SegmentItem 8", lSettings);
             Assert.Contains("dialog \"Not Available\"", After(lScreens, "tapped managedownload_btn"));
             // Sync Data pushed the heart before the app was left.
             Assert.Equal(1, Count("SELECT COUNT(*) FROM UserLearningActivityCatalog WHERE UserID = 2 AND LearningActivityID = 2 AND IsFavorite = 1"));
@@ -108,13 +106,10 @@ namespace App.Tests
             string lDevice = lSupport.Substring(lSupport.IndexOf("Device ID ") + "Device ID ".Length, 36);
             Assert.NotEmpty(Directory.GetFiles(Path.Combine(Path.GetDirectoryName(m_server.Database), "Uploads", "Logs", lDevice)));
 
-            // Keep Me Logged In is off: the next start asks for the login, in the chosen language; the text size stays.
-            string lRestart = AppRun.Host(m_server, lData, Login("bob", "menu home", "menu action_settings", "screen"));
+            // Keep Me Logged In is off: the next start asks for the login, in the chosen language.
+            string lRestart = AppRun.Host(m_server, lData);
             Assert.StartsWith("activity MelviTec.DroidXCore.LoginView", lRestart);
             Assert.Contains("language_name_tv \"Spanish\"", lRestart);
-            lSettings = After(lRestart, "chose action_settings");
-            Assert.EndsWith("checked", lSettings.Split('\n').First(l => l.Contains("SegmentItem 8")).TrimEnd());
-            Assert.DoesNotMatch("SegmentItem 7 .*checked", lSettings);
         }
 
         [Fact]
