@@ -50,6 +50,7 @@ namespace App.Tests
             Assert.DoesNotContain("ActivityCourseCatalogView", lScreens);
             Assert.Contains("menu action_favorites \"Favorites\"", After(lScreens, "chose home"));
             string lFavourites = After(lScreens, "chose action_favorites");
+            Assert.Contains("Toolbar toolbar \"Favorites\"", lFavourites);
             Assert.Contains("course_title_tv \"ECG Rhythm Assessment\"", lFavourites);
             Assert.DoesNotContain("Cardiac Basics", lFavourites);
             Assert.DoesNotContain("menu 99 \"Filter\"", lFavourites);
@@ -190,11 +191,12 @@ namespace App.Tests
             {
                 lStore.Execute("UPDATE SystemSetting SET SettingValue = ? WHERE SettingName = ?", "2.8", "AndroidLastSupportedAppVersion");
             }
-            string lBlocked = After(AppRun.Host(lServer, AppRun.NewFolder(), "wait 3", "screen", "back", "screen"), "idle");
-            Assert.StartsWith("\nactivity MelviTec.DroidXCore.UnSupportVersionView", lBlocked);
+            string lBlocked = AppRun.Host(lServer, AppRun.NewFolder(), "wait 3", "screen", "tap upgrade_btn", "screen");
+            Assert.StartsWith("\nactivity MelviTec.DroidXCore.UnSupportVersionView", After(lBlocked, "idle"));
             Assert.Contains("unsupported_title \"Unsupported Version\"", lBlocked);
-            Assert.Contains("Button upgrade_btn \"Upgrade Now\"", lBlocked);
             Assert.DoesNotContain("Upgrade Available", lBlocked);
+            // Upgrade Now opens the download page the server names.
+            Assert.Contains("intent android.intent.action.VIEW \"" + lServer.Url + "Public/AppDownload.aspx\"", After(lBlocked, "tapped upgrade_btn"));
         }
     }
 }
