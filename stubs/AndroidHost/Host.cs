@@ -19,7 +19,7 @@ namespace AndroidHost
 {
     public static class Host
     {
-        public const string Commands = "screen | tap <id> | type <id> <text> | press <positive|negative|neutral|button text|item number> | menu <id|title> | back | wait [seconds] | quit";
+        public const string Commands = "screen | tap <id|\"text\"> | type <id> <text> | press <positive|negative|neutral|button text|item number> | menu <id|title> | back | wait [seconds] | quit";
 
         // How long an action's work may take before the host answers (background work can go on).
         private static readonly TimeSpan s_actionTimeout = TimeSpan.FromSeconds(30);
@@ -103,15 +103,17 @@ namespace AndroidHost
                 foreach (KeyValuePair<string, View> lEntry in ShownViews())
                 {
                     TextView lTextView = lEntry.Value as TextView;
-                    if (lEntry.Key == null && string.IsNullOrEmpty(lTextView?.Text))
+                    string lImage = ImageName(lEntry.Value);
+                    if (lEntry.Key == null && string.IsNullOrEmpty(lTextView?.Text) && lImage == null)
                     {
                         continue;
                     }
                     lText.Append("  " + lEntry.Value.GetType().Name + " " + (lEntry.Key ?? "-"));
-                    if (lTextView != null)
+                    if (lTextView != null && (lImage == null || !string.IsNullOrEmpty(lTextView.Text)))
                     {
                         lText.Append(string.IsNullOrEmpty(lTextView.Text) && !string.IsNullOrEmpty(lTextView.Hint) ? " hint " + Quote(lTextView.Hint) : " " + Quote(lTextView.Text));
                     }
+                    lText.Append(lImage != null ? " image " + Quote(lImage) : "");
                     lText.Append(lEntry.Value is CompoundButton lCheckable && lCheckable.Checked ? " checked" : "");
                     lText.AppendLine(lEntry.Value.Enabled ? "" : " disabled");
                 }
@@ -198,9 +200,18 @@ namespace AndroidHost
             });
         }
 
+        // A view by its id name, or "text": the first shown view with that text or image.
         private static View ViewOrFail(string name)
         {
-            return ShownViews().FirstOrDefault(v => v.Key == name).Value ?? throw new NotOnScreenException("no shown view " + name);
+            string lText = name.Length > 1 && name.StartsWith("\"") && name.EndsWith("\"") ? name.Substring(1, name.Length - 2) : null;
+            return ShownViews().FirstOrDefault(v => lText == null ? v.Key == name : ActivityThread.Run(() => (v.Value as TextView)?.Text == lText || ImageName(v.Value) == lText)).Value
+                ?? throw new NotOnScreenException("no shown view " + name);
+        }
+
+        // The name of the image file a button shows in place of text (null for none).
+        private static string ImageName(View view)
+        {
+            return ((view as CompoundButton)?.ButtonDrawable as Android.Graphics.Drawables.BitmapDrawable)?.Bitmap?.Name;
         }
 
         private static IMenuItem MenuItemOrFail(string name)

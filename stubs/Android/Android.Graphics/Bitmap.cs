@@ -1,5 +1,6 @@
 // Stand-in for the Android platform (no Android here): Bitmap and BitmapFactory. Nothing is drawn,
-// so a bitmap is only its size; decoding reads the size from a PNG, GIF or JPEG file's header.
+// so a bitmap is only its size (and the name of the file it came from, which the host shows); decoding
+// reads the size from a PNG, GIF or JPEG file's header.
 using System.IO;
 using System.Threading.Tasks;
 using Android.Content.Res;
@@ -20,9 +21,11 @@ namespace Android.Graphics
 
         public int Density { get; set; }
 
+        internal string Name { get; set; }
+
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
         {
-            return new Bitmap(dstWidth, dstHeight);
+            return new Bitmap(dstWidth, dstHeight) { Name = src.Name };
         }
     }
 
@@ -51,7 +54,7 @@ namespace Android.Graphics
                     return null;
                 }
             }
-            return new Bitmap(lSize[0] / lSample, lSize[1] / lSample);
+            return new Bitmap(lSize[0] / lSample, lSize[1] / lSample) { Name = System.IO.Path.GetFileNameWithoutExtension(pathName) };
         }
 
         public static Task<Bitmap> DecodeFileAsync(string pathName, Options opts)

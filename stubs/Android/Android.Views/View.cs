@@ -101,7 +101,7 @@ namespace Android.Views
 
         public int PaddingBottom { get; private set; }
 
-        // No layout is done, so a view has no size.
+        // No layout is done, so a view has no size, but for a height its layout parameters fix.
         public int Width
         {
             get { return 0; }
@@ -109,7 +109,7 @@ namespace Android.Views
 
         public int Height
         {
-            get { return 0; }
+            get { return LayoutParameters != null && LayoutParameters.Height > 0 ? LayoutParameters.Height : 0; }
         }
 
         public IViewParent Parent { get; internal set; }

@@ -1,6 +1,7 @@
 // Stand-in for the Android platform (no Android here): WebView. There is no browser engine: the view
 // records what it is asked to load or run, and reports each load to its clients (page started,
-// progress 100, page finished) after the current message, as a quick page load would.
+// progress 100, page finished) after the current message, as a quick page load would. A loaded page
+// has a nominal content height (nothing is laid out).
 using System.Collections.Generic;
 using Android.Content;
 using Android.OS;
@@ -34,7 +35,7 @@ namespace Android.Webkit
 
         public int ContentHeight
         {
-            get { return 0; }
+            get { return Url == null ? 0 : 100; }
         }
 
         // Every URL (or data: URL) loaded, and every script run, in order.

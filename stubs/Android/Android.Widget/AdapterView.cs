@@ -1,7 +1,8 @@
 // Stand-in for the Android platform (no Android here): adapter views and BaseAdapter. On a layout
 // pass after the adapter is set or reports a change, ListView and GridView ask the adapter for the
-// view of every item (there is no scrolling, so all items are there) and keep them as children; a
-// tap on an item raises ItemClick with its position.
+// view of every item (there is no scrolling, so all items are there; an item's old view of the same
+// type is handed back for reuse, as Android recycles it) and keep them as children; a tap on an item
+// raises ItemClick with its position.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -89,6 +90,8 @@ namespace Android.Widget
     public abstract class AdapterView : ViewGroup
     {
         private readonly List<View> m_itemViews = new List<View>();
+        private readonly List<int> m_itemTypes = new List<int>();
+        private IAdapter m_boundAdapter;
         private bool m_dataChanged;
 
         protected AdapterView(Context context) : base(context)
@@ -162,18 +165,25 @@ namespace Android.Widget
                 return false;
             }
             m_dataChanged = false;
+            List<View> lOldViews = m_itemViews.ToList();
+            List<int> lOldTypes = m_itemTypes.ToList();
             foreach (View lOld in m_itemViews)
             {
                 RemoveView(lOld);
             }
             m_itemViews.Clear();
+            m_itemTypes.Clear();
             IAdapter lAdapter = RawAdapter;
             for (int lPosition = 0; lAdapter != null && lPosition < lAdapter.Count; lPosition++)
             {
-                View lItem = lAdapter.GetView(lPosition, null, this);
+                int lType = lAdapter.GetItemViewType(lPosition);
+                bool lIsReusable = lAdapter == m_boundAdapter && lPosition < lOldViews.Count && lOldTypes[lPosition] == lType;
+                View lItem = lAdapter.GetView(lPosition, lIsReusable ? lOldViews[lPosition] : null, this);
                 m_itemViews.Add(lItem);
+                m_itemTypes.Add(lType);
                 AddView(lItem);
             }
+            m_boundAdapter = lAdapter;
             return true;
         }
 

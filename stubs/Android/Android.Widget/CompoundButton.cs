@@ -58,7 +58,10 @@ namespace Android.Widget
 
         public void SetButtonDrawable(Drawable drawable)
         {
+            ButtonDrawable = drawable;
         }
+
+        internal Drawable ButtonDrawable { get; private set; }
 
         public virtual void Toggle()
         {
