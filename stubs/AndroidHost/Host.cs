@@ -104,7 +104,8 @@ namespace AndroidHost
                 {
                     TextView lTextView = lEntry.Value as TextView;
                     string lImage = ImageName(lEntry.Value);
-                    if (lEntry.Key == null && string.IsNullOrEmpty(lTextView?.Text) && lImage == null)
+                    string lPage = PageText(lEntry.Value as Android.Webkit.WebView);
+                    if (lEntry.Key == null && string.IsNullOrEmpty(lTextView?.Text) && lImage == null && lPage == null)
                     {
                         continue;
                     }
@@ -114,6 +115,7 @@ namespace AndroidHost
                         lText.Append(string.IsNullOrEmpty(lTextView.Text) && !string.IsNullOrEmpty(lTextView.Hint) ? " hint " + Quote(lTextView.Hint) : " " + Quote(lTextView.Text));
                     }
                     lText.Append(lImage != null ? " image " + Quote(lImage) : "");
+                    lText.Append(lPage != null ? " page " + Quote(lPage) : "");
                     lText.Append(lEntry.Value is CompoundButton lCheckable && lCheckable.Checked ? " checked" : "");
                     lText.AppendLine(lEntry.Value.Enabled ? "" : " disabled");
                 }
@@ -208,6 +210,18 @@ namespace AndroidHost
                 ?? throw new NotOnScreenException("no shown view " + name);
         }
 
+        // What a web view shows: the text of the page it was given, or the address it loaded (null for none).
+        private static string PageText(Android.Webkit.WebView view)
+        {
+            if (view?.Url == null || !view.Url.StartsWith("data:"))
+            {
+                return view?.Url;
+            }
+            string lHtml = view.Url.Substring(view.Url.IndexOf(',') + 1);
+            lHtml = System.Text.RegularExpressions.Regex.Replace(lHtml, "<(script|style)[^>]*>.*?</\\1>|<[^>]*>", " ", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            return System.Text.RegularExpressions.Regex.Replace(System.Net.WebUtility.HtmlDecode(lHtml), "\\s+", " ").Trim();
+        }
+
         // The name of the image file a button shows in place of text (null for none).
         private static string ImageName(View view)
         {
@@ -220,11 +234,12 @@ namespace AndroidHost
                 ?? throw new NotOnScreenException("no menu item " + name);
         }
 
-        // "loginForm_BtnLogin" for the app's ids, "android:Home" for the platform's, null for none.
+        // "loginForm_BtnLogin" for the app's ids, "android:Home" for the platform's, null for none (a
+        // small number such as a menu item's is no id, though it may be a styleable's index).
         private static string IdName(int id)
         {
             string lName = ActivityThread.ResourceName(id);
-            return lName?.Replace("Id/", "");
+            return lName != null && lName.Contains("Id/") ? lName.Replace("Id/", "") : null;
         }
 
         private static string MenuItemName(IMenuItem item)
