@@ -63,11 +63,13 @@ namespace MelviTec.DroidXCore
 
                 var headerView = this.LayoutInflater.Inflate(Resource.Layout.ExamReport_Cell_Header, m_examreport_listview, false);
                 m_yourscoreTV = headerView.FindViewById<TextView>(Resource.Id.yourscore_tv);
+                m_yourscoreTV.Text = this.ViewModel.ScoreLabel;
                 m_yourscoreColorIcon = headerView.FindViewById<LinearLayout>(Resource.Id.yourscore_color_icon);
                 // Relies on ViewModel already being set by CreateViewModel; this line throws if
                 // the view model is missing.
                 m_yourscoreColorIcon.SetBackgroundColor(AndroidUtility.ParseHexStringToColor(this.ViewModel.ScoreLegendColor));
                 m_classaverageTV = headerView.FindViewById<TextView>(Resource.Id.classaverage_tv);
+                m_classaverageTV.Text = this.ViewModel.ClassAverageLabel;
                 classaverageColorIcon = headerView.FindViewById<LinearLayout>(Resource.Id.classaverage_color_icon);
                 // The class-average legend colour must stay the same as the bar colour set in
                 // GenerateReportChartSeries.
