@@ -94,15 +94,16 @@ namespace MelviTec.Server
         }
 
         /// <summary>
-        /// A user exam with its progress counted from the stored user questions. IsInteractiveMode is the learning
-        /// mode flag, also given as IsLearningMode.
+        /// A user exam with its progress counted from the stored user questions (it is completed when every
+        /// question is answered, submitted or not). IsInteractiveMode is the learning mode flag, also given as
+        /// IsLearningMode.
         /// </summary>
         public static Row UserExam(Store aStore, Row aUserExam)
         {
             Row lUserExam = new Row(aUserExam);
             List<Row> lUserQuestions = aStore.Rows("UserQuestion", "UserExamMapID = ?", lUserExam.Int("UserExamMapID"));
             lUserExam["UserExamID"] = lUserExam.Int("UserExamMapID");
-            lUserExam["IsCompleted"] = lUserExam.Bool("IsSubmitted");
+            lUserExam["IsCompleted"] = lUserQuestions.Count > 0 && lUserQuestions.All(x => x.Bool("HasAnswered"));
             lUserExam["IsLearningMode"] = lUserExam.Bool("IsInteractiveMode");
             lUserExam["TotalQuestionCount"] = lUserQuestions.Count;
             lUserExam["AnsweredQuestionCount"] = lUserQuestions.Count(x => x.Bool("HasAnswered"));

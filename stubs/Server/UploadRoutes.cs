@@ -558,7 +558,9 @@ namespace MelviTec.Server
         }
 
         /// <summary>
-        /// Clears all answers, or only the wrong ones, and counts the reset against the exam's limit.
+        /// Clears all answers, or only the wrong ones, and counts the reset. Before submission (a failing score
+        /// refused) the exam's MaxExamReset limits the resets; once the exam is submitted (failed with no resets
+        /// left), only AllowResetPostSubmission decides.
         /// </summary>
         private static IResult Reset(Store aStore, long aUserExamID, bool aIsIncorrectOnly)
         {
@@ -568,7 +570,7 @@ namespace MelviTec.Server
                 return Api.Message(false, "The exam was not found.");
             }
             Row lExam = aStore.Find("Exam", lUserExam.Int("ExamID"));
-            if (lExam.NInt("MaxExamReset") != null && lUserExam.Int("ExamResetCount") >= lExam.Int("MaxExamReset"))
+            if (!lUserExam.Bool("IsSubmitted") && lExam.NInt("MaxExamReset") != null && lUserExam.Int("ExamResetCount") >= lExam.Int("MaxExamReset"))
             {
                 return Api.Message(false, "No resets are left for this exam.");
             }
