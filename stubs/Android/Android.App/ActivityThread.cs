@@ -171,7 +171,8 @@ namespace Android.App
             return Android.Content.Res.ResourceTable.IdOf(className, name);
         }
 
-        // The back key: an open dialog is cancelled when it may be, else the top activity hears it.
+        // The back key: an open dialog is cancelled when it may be; a shown soft keyboard is hidden
+        // (the focused field sees the key first, OnKeyPreIme); else the top activity hears it.
         public static void PressBack()
         {
             Looper.MainLooper.Post(() =>
@@ -185,8 +186,23 @@ namespace Android.App
                     }
                     return;
                 }
-                s_activities.LastOrDefault(a => !a.IsFinishing)?.OnBackPressed();
+                Activity lActivity = s_activities.LastOrDefault(a => !a.IsFinishing);
+                if (lActivity?.Window?.IsSoftInputShown == true)
+                {
+                    lActivity.Window.IsSoftInputShown = false;
+                    lActivity.Window.FocusedView?.OnKeyPreIme(Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back));
+                    return;
+                }
+                lActivity?.OnBackPressed();
             });
+        }
+
+        internal static void HideSoftInput(Android.OS.IBinder windowToken)
+        {
+            foreach (Activity lActivity in s_activities.Where(a => a.Window != null && a.Window.Token == windowToken))
+            {
+                lActivity.Window.IsSoftInputShown = false;
+            }
         }
 
         // A tap on a view: the nearest view up the tree that takes clicks gets it (a field takes the
@@ -226,12 +242,17 @@ namespace Android.App
             });
         }
 
-        // Typing into a field: it takes the focus and its text (or a search view's query) becomes the text.
+        // Typing into a field: it takes the focus, the soft keyboard shows, and its text (or a search
+        // view's query) becomes the text.
         internal static void Type(View view, string text)
         {
             Run(() =>
             {
                 view.RequestFocus();
+                if (view.Window != null)
+                {
+                    view.Window.IsSoftInputShown = true;
+                }
                 if (view is SearchView lSearch)
                 {
                     lSearch.SetQuery(text, false);

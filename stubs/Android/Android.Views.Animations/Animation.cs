@@ -87,11 +87,12 @@ namespace Android.Views.Animations
 
 namespace Android.Views.InputMethods
 {
-    // There is no soft keyboard, so hiding it always succeeds.
+    // The soft keyboard is a window's flag (see ActivityThread.Type and PressBack); hiding it always succeeds.
     public sealed class InputMethodManager : Java.Lang.Object
     {
         public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, [GeneratedEnum] HideSoftInputFlags flags)
         {
+            Android.App.ActivityThread.HideSoftInput(windowToken);
             return windowToken != null;
         }
     }

@@ -21,6 +21,9 @@ namespace Android.Views
 
         internal View FocusedView { get; set; }
 
+        // The soft keyboard is up: typing into a field shows it, the back key or the app hides it.
+        internal bool IsSoftInputShown { get; set; }
+
         internal bool TraversalScheduled { get; set; }
 
         internal WindowManagerFlags Flags { get; private set; }
