@@ -36,6 +36,7 @@ namespace MelviTec.DroidXCore
 				m_evaluationPromptTV.SetText(AndroidUtility.ConvertHTMLtoSpanned(ViewModel.EvaluationPrompt, Android.Text.FromHtmlOptions.ModeLegacy), TextView.BufferType.Normal);
 
 				m_goToEvaluationBtn = FindViewById<Android.Widget.Button>(Resource.Id.gotoEvaluation_btn);
+				m_goToEvaluationBtn.Text = ViewModel.BtnGoToEvaluationTitle;
 				// The button click goes straight to the view model handler.
 				m_goToEvaluationBtn.Click += this.ViewModel.BtnGoToEvaluationClicked;
 			}
