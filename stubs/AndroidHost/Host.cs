@@ -67,10 +67,12 @@ namespace AndroidHost
                 case "tap":
                     return Act(() => ActivityThread.Tap(ViewOrFail(lArgument)) ? "tapped " + lArgument : lArgument + " takes no taps");
                 case "type":
-                    string[] lIdAndText = lArgument.Split(' ', 2);
+                    // The field: an id, or "its text" (a quoted target may hold spaces; "" is an empty field).
+                    int lEnd = lArgument.StartsWith("\"") ? lArgument.IndexOf('"', 1) + 1 : 0;
+                    string[] lIdAndText = lEnd > 1 ? new[] { lArgument.Substring(0, lEnd), lArgument.Substring(lEnd).Trim() } : lArgument.Split(' ', 2);
                     return Act(() =>
                     {
-                        ActivityThread.Type(ViewOrFail(lIdAndText[0]), lIdAndText.Length > 1 ? lIdAndText[1] : "");
+                        ActivityThread.Type(ViewOrFail(lIdAndText[0], true), lIdAndText.Length > 1 ? lIdAndText[1] : "");
                         return "typed into " + lIdAndText[0];
                     });
                 case "press":
@@ -105,7 +107,7 @@ namespace AndroidHost
                     TextView lTextView = lEntry.Value as TextView;
                     string lImage = ImageName(lEntry.Value);
                     string lPage = PageText(lEntry.Value as Android.Webkit.WebView);
-                    if (lEntry.Key == null && string.IsNullOrEmpty(lTextView?.Text) && lImage == null && lPage == null)
+                    if (lEntry.Key == null && string.IsNullOrEmpty(lTextView?.Text) && lImage == null && lPage == null && !(lEntry.Value is EditText))
                     {
                         continue;
                     }
@@ -202,11 +204,12 @@ namespace AndroidHost
             });
         }
 
-        // A view by its id name, or "text": the first shown view with that text or image.
-        private static View ViewOrFail(string name)
+        // A view by its id name, or "text": the first shown view (field) with that text (as the screen quotes it) or image.
+        private static View ViewOrFail(string name, bool isField = false)
         {
             string lText = name.Length > 1 && name.StartsWith("\"") && name.EndsWith("\"") ? name.Substring(1, name.Length - 2) : null;
-            return ShownViews().FirstOrDefault(v => lText == null ? v.Key == name : ActivityThread.Run(() => (v.Value as TextView)?.Text == lText || ImageName(v.Value) == lText)).Value
+            return ShownViews().Where(v => !isField || lText == null || v.Value is EditText)
+                .FirstOrDefault(v => lText == null ? v.Key == name : ActivityThread.Run(() => (v.Value as TextView)?.Text?.Replace("\n", "\\n") == lText || ImageName(v.Value) == lText)).Value
                 ?? throw new NotOnScreenException("no shown view " + name);
         }
 
