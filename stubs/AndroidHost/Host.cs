@@ -225,10 +225,10 @@ namespace AndroidHost
             return System.Text.RegularExpressions.Regex.Replace(System.Net.WebUtility.HtmlDecode(lHtml), "\\s+", " ").Trim();
         }
 
-        // The name of the image file a button shows in place of text (null for none).
+        // The name of the image file an image view, or a button in place of text, shows (null for none).
         private static string ImageName(View view)
         {
-            return ((view as CompoundButton)?.ButtonDrawable as Android.Graphics.Drawables.BitmapDrawable)?.Bitmap?.Name;
+            return (((view as CompoundButton)?.ButtonDrawable ?? (view as ImageView)?.Drawable) as Android.Graphics.Drawables.BitmapDrawable)?.Bitmap?.Name;
         }
 
         private static IMenuItem MenuItemOrFail(string name)

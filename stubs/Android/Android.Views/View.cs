@@ -1,7 +1,7 @@
 // Stand-in for the Android platform (no Android here): Android.Views.View. A view holds its state and
 // raises the events the app subscribes to (a click from PerformClick, focus changes, attachment to
-// the window); nothing is measured or drawn. A view made from layout XML reads its id in its
-// (Context, IAttributeSet) constructor, as on Android.
+// the window); nothing is measured or drawn. A view made from layout XML reads its id and visibility
+// in its (Context, IAttributeSet) constructor, as on Android.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,6 +36,8 @@ namespace Android.Views
             {
                 Id = Android.Content.Res.ResourceTable.IdOfReference(lId);
             }
+            string lVisibility = attrs?.GetAttributeValue(null, "visibility");
+            Visibility = lVisibility == "gone" ? ViewStates.Gone : lVisibility == "invisible" ? ViewStates.Invisible : Visibility;
         }
 
         public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs)
