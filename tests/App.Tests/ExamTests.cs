@@ -1,0 +1,107 @@
+using System.Linq;
+using Xunit;
+
+namespace App.Tests
+{
+    /// <summary>
+    /// The assessment course, run as a user runs it: start, answer, submit, the report; a failing score
+    /// refused until the resets run out, then the failed exam reset.
+    /// </summary>
+    public class ExamTests : IClassFixture<ServerFixture>
+    {
+        // The rhythm questions' options as the question screen shows them (A is right for 1 and 5, B for 2 and 3, C for 4).
+        private static readonly string[] s_rightAnswers = { "tap \"A. Atrial flutter with 2:1 block\"", "tap \"B. Atrial fibrillation\"", "tap \"B. Mobitz I\"", "tap \"C. Left anterior descending artery\"", "tap \"A. Inferior\"" };
+        private static readonly string[] s_threeWrongAnswers = { "tap \"B. Sinus tachycardia\"", "tap \"A. Multifocal atrial tachycardia\"", "tap \"A. First-degree block\"" };
+
+        private readonly ServerFixture m_server;
+
+        public ExamTests(ServerFixture aServer)
+        {
+            m_server = aServer;
+        }
+
+        internal static string[] Login(string aUser)
+        {
+            return new[] { "type loginForm_ETUsername " + aUser, "type loginForm_ETPassword " + aUser + "-pass", "tap loginForm_BtnLogin", "wait 3", "tap okBtn" };
+        }
+
+        // What the host answered after the first line that reads aMarker, up to its answer to the next action.
+        internal static string After(string aScreens, string aMarker)
+        {
+            int lIndex = aScreens.IndexOf(aMarker + "\n");
+            Assert.True(lIndex >= 0, "no \"" + aMarker + "\" in:\n" + aScreens);
+            string lAfter = aScreens.Substring(lIndex + aMarker.Length + 1);
+            int lNext = new[] { "\ntapped ", "\npressed ", "\nchose ", "\ntyped " }.Select(x => lAfter.IndexOf(x)).Where(x => x >= 0).DefaultIfEmpty(lAfter.Length).Min();
+            return lAfter.Substring(0, lNext);
+        }
+
+        [Fact]
+        public void AnAssessmentIsTakenSubmittedAndReported()
+        {
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), Login("alice").Concat(new[]
+            {
+                "tap \"ECG Rhythm Assessment\"", "tap accept_btn", "tap \"Got It\"", "screen",
+                "tap \"button_image_start\"", "screen", "tap \"Question 1\"", "screen",
+                "tap \"Questions_flutter-strip\"", "screen", "back",
+                "menu Feedback", "tap \"Other\"", "type \"\" The strip is small", "back", "tap \"Submit\"", "screen", "press OK",
+                s_rightAnswers[0], "menu Bookmark",
+            }).Concat(s_rightAnswers.Skip(1)).Concat(new[]
+            {
+                "tap \"Got It\"", "tap \"button_image_submit\"", "screen", "press OK", "tap \"Bookmarks\"", "screen", "tap \"button_image_report\"", "screen",
+            }).ToArray());
+
+            string lDetail = After(lScreens, "tapped \"Got It\"");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ActivityAssessmentDetailView", lDetail);
+            Assert.Contains("TextView detail_value_tv \"Answered 0 of 5 Questions\"", lDetail);
+            Assert.StartsWith("activity MelviTec.DroidXCore.ExamQuestionListActivity_Phone", After(lScreens, "tapped \"button_image_start\""));
+            string lQuestion = After(lScreens, "tapped \"Question 1\"");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ExamQuestionDetailActivity_Phone", lQuestion);
+            Assert.Contains("page \"What is the rhythm?\"", lQuestion);
+            Assert.Contains("TextView - \"D. Ventricular tachycardia\"", lQuestion);
+            Assert.StartsWith("activity MelviTec.DroidXCore.ImageModalView", After(lScreens, "tapped \"Questions_flutter-strip\""));
+            Assert.Contains("dialog \"Feedback Sent\"", After(lScreens, "tapped \"Submit\""));
+            string lSubmitted = After(lScreens, "tapped \"button_image_submit\"");
+            Assert.Contains("dialog \"Exam submitted successfully\" \"You passed with a score of 100%.\"", lSubmitted);
+            Assert.Contains("TextView detail_value_tv \"Answered Correctly 5 of 5 Questions\"", lSubmitted);
+            Assert.Contains("TextView assessment_title_tv \"Question 2\"", After(lScreens, "tapped \"Bookmarks\""));
+            string lReport = After(lScreens, "tapped \"button_image_report\"");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ExamReportView", lReport);
+            Assert.Contains("TextView yourscore_tv \"Your Score\"", lReport);
+            Assert.Contains("TextView category_tv#2 \"Arrhythmias\"", lReport);
+            Assert.Contains("participant_statistic_tv#2 \"You got 3 of 3 questions correct", lReport);
+        }
+
+        [Fact]
+        public void AFailingScoreIsRefusedUntilTheResetsRunOutThenTheFailedExamResets()
+        {
+            string[] lAnswerWrongAgain = new[] { "tap \"Question 1\"" }.Concat(s_threeWrongAnswers).ToArray();
+            string lData = AppRun.NewFolder();
+            string lRefused = After(AppRun.Host(m_server, lData, Login("bob").Concat(new[]
+            {
+                "tap \"ECG Rhythm Assessment\"", "tap accept_btn", "tap \"Got It\"", "tap \"button_image_start\"", "tap \"Question 1\"",
+            }).Concat(s_threeWrongAnswers).Concat(s_rightAnswers.Skip(3)).Concat(new[] { "tap \"Got It\"", "tap \"button_image_submit\"", "screen" }).ToArray()),
+                "tapped \"button_image_submit\"");
+            // A second start: the refused exam is still complete (all answered), so Submit is enabled.
+            string lScreens = AppRun.Host(m_server, lData, new[]
+            {
+                "tap \"ECG Rhythm Assessment\"", "screen", "tap \"button_image_submit\"", "tap reset_btn", "screen", "press OK",
+            }.Concat(lAnswerWrongAgain).Concat(new[] { "tap \"button_image_submit\"", "tap reset_btn", "press OK" }).Concat(lAnswerWrongAgain).Concat(new[]
+            {
+                "tap \"button_image_submit\"", "screen", "press OK", "tap \"button_image_reset\"", "screen",
+            }).ToArray());
+
+            Assert.StartsWith("activity MelviTec.DroidXCore.MinimumScoreWarningView", lRefused);
+            Assert.Contains("is 40.000%; the passing score is 60.", lRefused);
+            Assert.Contains("SegmentItem - image \"button_image_submit\"\n", After(lScreens, "tapped \"ECG Rhythm Assessment\""));
+            string lReset = After(lScreens, "tapped reset_btn");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ExamQuestionListActivity_Phone", lReset);
+            Assert.Contains("dialog \"Reset Successful\"", lReset);
+            string lFailed = lScreens.Substring(lScreens.LastIndexOf("tapped \"button_image_submit\""));
+            Assert.Contains("dialog \"Exam Failed\" \"You did not pass this exam.\"", lFailed);
+            Assert.DoesNotContain("MinimumScoreWarningView", lFailed);
+            string lResetAfterFailing = After(lScreens, "tapped \"button_image_reset\"");
+            Assert.Contains("dialog \"Reset Successful\"", lResetAfterFailing);
+            Assert.Contains("SegmentItem - image \"button_image_start\"", lResetAfterFailing);
+        }
+    }
+}
