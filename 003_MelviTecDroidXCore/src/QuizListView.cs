@@ -110,6 +110,7 @@ namespace MelviTec.DroidXCore
                 m_noCourseTextView = FindViewById<TextView>(Resource.Id.nocourse_tv);
                 m_noCourseTextView.SetText(ViewModel.NoQuizAlertText, TextView.BufferType.Normal);
                 m_createQuizGuideTextView = FindViewById<TextView>(Resource.Id.createquizguide_tv);
+                m_createQuizGuideTextView.SetText(ViewModel.CreateQuizGuideText, TextView.BufferType.Normal);
 
                 m_createCourseFAB = FindViewById<FloatingActionButton>(Resource.Id.createcourse_fab);
                 m_createCourseFAB.Click += (sender, e) =>
