@@ -104,4 +104,97 @@ namespace App.Tests
             Assert.Contains("SegmentItem - image \"button_image_start\"", lResetAfterFailing);
         }
     }
+
+    /// <summary>
+    /// A course's evaluation and the credit claimed after it, practice quizzes built in the wizard, and a
+    /// post-test submitted from its summary screen.
+    /// </summary>
+    public class EvaluationAndQuizTests : IClassFixture<ServerFixture>
+    {
+        private readonly ServerFixture m_server;
+
+        public EvaluationAndQuizTests(ServerFixture aServer)
+        {
+            m_server = aServer;
+        }
+
+        [Fact]
+        public void ACourseEvaluationIsFilledInAndTheCreditClaimed()
+        {
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), ExamTests.Login("alice").Concat(new[]
+            {
+                "tap \"Patient Safety Refresher\"", "tap activity_title_tv", "tap module_title_tv", "tap markAsCompleted_btn", "back",
+                "tap activity_title_tv#2", "screen", "tap gotoEvaluation_btn", "screen", "tap \"Very useful\"", "type edittext_answer More case studies", "back",
+                "tap submitEvaluation_btn", "screen", "press OK", "tap activitydetail_swiperefresh", "wait 3", "screen",
+                "tap activity_creditclaim_btn", "screen", "tap \"Claim\"", "screen",
+            }).ToArray());
+
+            string lIntro = After("tapped activity_title_tv#2");
+            Assert.StartsWith("activity MelviTec.DroidXCore.EvaluationIntroView", lIntro);
+            Assert.Contains("Button gotoEvaluation_btn \"Get Started\"", lIntro);
+            string lForm = After("tapped gotoEvaluation_btn");
+            Assert.StartsWith("activity MelviTec.DroidXCore.EvaluationView", lForm);
+            Assert.Contains("TextView instructure_question_tv#2 \"Question 2 (Optional)\"", lForm);
+            Assert.Contains("dialog \"Evaluation Submitted\" \"Your response has been recorded.\"", After("tapped submitEvaluation_btn"));
+            // The server's completion (and the credit it offers) reaches the course on its next sync.
+            Assert.Contains("Button activity_creditclaim_btn \"Claim Credit\"", After("tapped activitydetail_swiperefresh"));
+            string lCredit = After("tapped activity_creditclaim_btn");
+            Assert.StartsWith("activity MelviTec.DroidXCore.RequestCreditView", lCredit);
+            Assert.Contains("TextView - \"Maximum 0.5 credits\"", lCredit);
+            string lClaimed = After("tapped \"Claim\"");
+            Assert.Contains("TextView - \"Claimed\"", lClaimed);
+            Assert.Contains("dialog \"Request Successful\"", lClaimed);
+
+            string After(string aMarker)
+            {
+                return ExamTests.After(lScreens, aMarker);
+            }
+        }
+
+        [Fact]
+        public void APracticeQuizIsBuiltInLearningModeAnsweredListedAndDiscarded()
+        {
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), ExamTests.Login("alice").Concat(new[]
+            {
+                "tap \"ECG Practice\"", "screen", "tap learning_btn", "press Yes", "screen",
+                "tap \"Study Mode\"", "tap nexticon_iv", "tap \"Cardiology\"", "tap nexticon_iv", "tap nexticon_iv", "tap nexticon_iv", "tap nexticon_iv", "screen",
+                "tap generatequiz_btn", "tap \"Question 1\"", "tap \"A. Atrial flutter with 2:1 block\"", "tap \"Check Answer\"", "screen", "back", "back",
+                "tap \"ECG Practice\"", "screen", "tap quiz_title_tv", "menu Delete", "press Yes", "screen",
+            }).ToArray());
+
+            string lModes = ExamTests.After(lScreens, "tapped \"ECG Practice\"");
+            Assert.StartsWith("activity MelviTec.DroidXCore.GenerateNewExamView", lModes);
+            Assert.Contains("Button learning_btn \"Start Learning Mode\"", lModes);
+            Assert.StartsWith("activity MelviTec.DroidXCore.CreateQuizView", ExamTests.After(lScreens, "pressed Yes"));
+            string lReview = ExamTests.After(lScreens.Substring(lScreens.LastIndexOf("tapped nexticon_iv")), "tapped nexticon_iv");
+            Assert.Contains("EditText - \"Cardiology - 1\"", lReview);
+            Assert.Contains("TextView - \"Study Mode\"", lReview);
+            string lChecked = ExamTests.After(lScreens, "tapped \"Check Answer\"");
+            Assert.Contains("SegmentItem - \"Commentary\" checked", lChecked);
+            Assert.Contains("TextView - \"Flutter waves at 300/min with 2:1 block give a ventricular rate of 150.\"", lChecked);
+            string lList = lScreens.Substring(lScreens.LastIndexOf("tapped \"ECG Practice\""));
+            Assert.StartsWith("tapped \"ECG Practice\"\nactivity MelviTec.DroidXCore.QuizListView", lList);
+            Assert.Contains("TextView quiz_title_tv \"Cardiology - 1\"", lList);
+            Assert.Contains("TextView quiz_progress_tv \"1 of 5 completed\"", lList);
+            string lDiscarded = lScreens.Substring(lScreens.LastIndexOf("pressed Yes"));
+            Assert.Contains("TextView nocourse_tv \"You don't have any practice quiz right now.\"", lDiscarded);
+            Assert.Contains("TextView createquizguide_tv \"Create a new practice quiz here.\"", lDiscarded);
+        }
+
+        [Fact]
+        public void ACompletedPostTestIsSubmittedFromItsSummary()
+        {
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), ExamTests.Login("alice").Concat(new[]
+            {
+                "tap \"Conduction Check\"", "tap \"Question 1\"", "tap \"B. Mobitz I\"", "tap \"A. Right coronary artery\"", "screen", "tap submit_btn", "screen",
+            }).ToArray());
+
+            string lSummary = ExamTests.After(lScreens, "tapped \"A. Right coronary artery\"");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ActivityExamSubmissionView", lSummary);
+            Assert.Contains("TextView submissiontext_tv \"Submit the Post-Test for Conduction Check.\"", lSummary);
+            string lSubmitted = ExamTests.After(lScreens, "tapped submit_btn");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ActivityDetailView", lSubmitted);
+            Assert.Contains("dialog \"Exam submitted successfully\" \"You passed with a score of 50%.\"", lSubmitted);
+        }
+    }
 }
