@@ -182,12 +182,17 @@ namespace App.Tests
         }
 
         [Fact]
-        public void ACompletedPostTestIsSubmittedFromItsSummary()
+        public void ATimedPostTestCountsDownAndIsSubmittedFromItsSummary()
         {
             string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), ExamTests.Login("alice").Concat(new[]
             {
-                "tap \"Conduction Check\"", "tap \"Question 1\"", "tap \"B. Mobitz I\"", "tap \"A. Right coronary artery\"", "screen", "tap submit_btn", "screen",
+                "tap \"Conduction Check\"", "tap \"Question 1\"", "screen", "tap \"B. Mobitz I\"", "tap \"A. Right coronary artery\"", "screen", "tap submit_btn", "screen",
             }).ToArray());
+
+            // 30 minutes from the start, counting down.
+            string lQuestion = ExamTests.After(lScreens, "tapped \"Question 1\"");
+            Assert.Contains("TextView - \"29:", lQuestion);
+            Assert.Contains("TextView - \"2 Questions Remaining\"", lQuestion);
 
             string lSummary = ExamTests.After(lScreens, "tapped \"A. Right coronary artery\"");
             Assert.StartsWith("activity MelviTec.DroidXCore.ActivityExamSubmissionView", lSummary);
