@@ -19,7 +19,10 @@ namespace AndroidHost
 {
     public static class Host
     {
-        public const string Commands = "screen | tap <id|\"text\"> | type <id> <text> | press <positive|negative|neutral|button text|item number> | menu <id|title> | back | wait [seconds] | quit";
+        public const string Commands = "screen | tap <id|\"text\"> | swipe <id|\"text\"> [left|right] | type <id|\"text\"> <text> | press <positive|negative|neutral|button text|item number> | menu <id|title> | back | call <object.method> <argument> | wait [seconds] | quit";
+
+        // The intents for other apps (a browser, a file viewer) told on the screen so far.
+        private static int s_toldIntents;
 
         // How long an action's work may take before the host answers (background work can go on).
         private static readonly TimeSpan s_actionTimeout = TimeSpan.FromSeconds(30);
@@ -66,6 +69,16 @@ namespace AndroidHost
                     return Screen();
                 case "tap":
                     return Act(() => ActivityThread.Tap(ViewOrFail(lArgument)) ? "tapped " + lArgument : lArgument + " takes no taps");
+                case "swipe":
+                    string[] lIdAndSide = lArgument.Split(' ');
+                    int lSide = lIdAndSide.Last() == "right" ? AndroidX.RecyclerView.Widget.ItemTouchHelper.Right : AndroidX.RecyclerView.Widget.ItemTouchHelper.Left;
+                    string lTarget = lIdAndSide.Last() == "right" || lIdAndSide.Last() == "left" ? lArgument.Substring(0, lArgument.LastIndexOf(' ')) : lArgument;
+                    return Act(() => ActivityThread.Swipe(ViewOrFail(lTarget), lSide) ? "swiped " + lArgument : lTarget + " takes no swipes");
+                case "call":
+                    string[] lCallAndArgument = lArgument.Split(' ', 2);
+                    string[] lObjectAndMethod = lCallAndArgument[0].Split('.', 2);
+                    return Act(() => lObjectAndMethod.Length == 2 && ActivityThread.CallFromPage(lObjectAndMethod[0], lObjectAndMethod[1], lCallAndArgument.Length > 1 ? lCallAndArgument[1] : "")
+                        ? "called " + lCallAndArgument[0] : "no page offers " + lCallAndArgument[0]);
                 case "type":
                     // The field: an id, or "its text" (a quoted target may hold spaces; "" is an empty field).
                     int lEnd = lArgument.StartsWith("\"") ? lArgument.IndexOf('"', 1) + 1 : 0;
@@ -93,8 +106,8 @@ namespace AndroidHost
             }
         }
 
-        // The current screen: the activity, its shown views (id, type, text or hint), the menu items
-        // that can be chosen, an open dialog, and the toasts shown since the last look.
+        // The current screen: the activity, its shown views (id, type, text or hint; a toolbar's title, a web view's page, an image), the menu items
+        // that can be chosen, an open dialog, and the toasts shown and other apps started since the last look.
         public static string Screen()
         {
             return ActivityThread.Run(() =>
@@ -112,12 +125,14 @@ namespace AndroidHost
                         continue;
                     }
                     lText.Append("  " + lEntry.Value.GetType().Name + " " + (lEntry.Key ?? "-"));
+                    lText.Append(lPage != null ? " page " + Quote(lPage) : "");
+                    string lTitle = (lEntry.Value as AndroidX.AppCompat.Widget.Toolbar)?.Title;
+                    lText.Append(string.IsNullOrEmpty(lTitle) ? "" : " " + Quote(lTitle));
                     if (lTextView != null && (lImage == null || !string.IsNullOrEmpty(lTextView.Text)))
                     {
                         lText.Append(string.IsNullOrEmpty(lTextView.Text) && !string.IsNullOrEmpty(lTextView.Hint) ? " hint " + Quote(lTextView.Hint) : " " + Quote(lTextView.Text));
                     }
                     lText.Append(lImage != null ? " image " + Quote(lImage) : "");
-                    lText.Append(lPage != null ? " page " + Quote(lPage) : "");
                     lText.Append(lEntry.Value is CompoundButton lCheckable && lCheckable.Checked ? " checked" : "");
                     lText.AppendLine(lEntry.Value.Enabled ? "" : " disabled");
                 }
@@ -141,6 +156,11 @@ namespace AndroidHost
                 foreach (Toast lToast in ActivityThread.TakeToasts())
                 {
                     lText.AppendLine("toast " + Quote(lToast.Text));
+                }
+                IReadOnlyList<Android.Content.Intent> lIntents = ActivityThread.ExternalIntents;
+                for (; s_toldIntents < lIntents.Count; s_toldIntents++)
+                {
+                    lText.AppendLine("intent " + lIntents[s_toldIntents].Action + " " + Quote(lIntents[s_toldIntents].DataString) + " " + Quote(lIntents[s_toldIntents].Type));
                 }
                 return lText.ToString().TrimEnd();
             });

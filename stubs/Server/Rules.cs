@@ -16,6 +16,7 @@ namespace MelviTec.Server
         public const int c_userActivityStatusCompleted = 2;
         public const int c_userActivityStatusFailed = 4;
         public const int c_activityTypeBundle = 8;
+        public const int c_assetTypeHTML = 9;
 
         /// <summary>
         /// A seeded text starting with ~/ is relative to this server's own address.
@@ -58,8 +59,8 @@ namespace MelviTec.Server
         }
 
         /// <summary>
-        /// A catalogue entry with its counts taken from the stored modules, assets, evaluation, assignments and
-        /// bundle contents, and its cover's download address.
+        /// A catalogue entry with its counts taken from the stored modules, assets, evaluation, assignments,
+        /// bundle contents and child courses, and its cover's download address.
         /// </summary>
         public static Row LearningActivity(Store aStore, HttpContext aContext, Row aActivity)
         {
@@ -71,11 +72,15 @@ namespace MelviTec.Server
             lActivity["Phase2LearningAssetCount"] = lAssets.Count(x => x.Bool("IsInPhase2"));
             lActivity["EvaluationQuestionCount"] = aStore.Count("EvaluationQuestion", "LearningActivityID = ?", lID);
             lActivity["AssignmentCount"] = aStore.Count("Assignment", "LearningActivityID = ?", lID);
-            lActivity["ChildActivityCount"] = aStore.Count("LearningActivityBundle", "BundleParentID = ?", lID);
+            lActivity["ChildActivityCount"] = aStore.Count("LearningActivityBundle", "BundleParentID = ?", lID) + aStore.Count("LearningActivity", "ParentID = ?", lID);
             lActivity["CoverImageDownloadURL"] = MediaUrl(aContext, lActivity.Str("CoverImageRelativePath"));
-            double lSize = PackageFiles(aStore, lID, false).Sum(x => (double)x.Value.Length) / (1024 * 1024);
-            lActivity["FullDownloadMBSize"] = Math.Round(lSize, 4);
-            lActivity["MinimumDownloadMBSize"] = Math.Round(lSize, 4);
+            // The sizes are the package's unless the catalogue states them (a course with media to stream).
+            if (lActivity.Double("FullDownloadMBSize") == 0)
+            {
+                double lSize = PackageFiles(aStore, lID, false).Sum(x => (double)x.Value.Length) / (1024 * 1024);
+                lActivity["FullDownloadMBSize"] = Math.Round(lSize, 4);
+                lActivity["MinimumDownloadMBSize"] = Math.Round(lSize, 4);
+            }
             return lActivity;
         }
 
@@ -89,6 +94,11 @@ namespace MelviTec.Server
             if (lAsset.Str("AssetCoverDownloadFullURL") == "")
             {
                 lAsset["AssetCoverDownloadFullURL"] = MediaUrl(aContext, lAsset.Str("IconImageFilePath"));
+            }
+            // An HTML asset is a page the app opens at its address.
+            if (lAsset.Int("LearningActivityAssetTypeID") == c_assetTypeHTML && !lAsset.Str("AssetPath").StartsWith("http"))
+            {
+                lAsset["AssetPath"] = lAsset["AssetDownloadFullURL"];
             }
             return lAsset;
         }

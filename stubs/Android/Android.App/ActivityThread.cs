@@ -5,8 +5,8 @@
 // answers a host program: the current screen, taps, menu items, the back key, waiting for quiet.
 // A host sets DataFolder, calls Start with FindApplicationType/FindLauncherActivity, and then reads
 // CurrentActivity (its Window.Decor.ShownDescendants() are the views a user sees), ShownDialog
-// (Title, Message, Buttons, Items; Press(which)), TakeToasts(), MenuItems(), and acts with Tap, Type,
-// SelectMenuItem, PressBack and WaitForIdle; the internal members are open to stubs/AndroidHost.
+// (Title, Message, Buttons, Items; Press(which)), TakeToasts(), MenuItems(), and acts with Tap, Swipe, Type,
+// SelectMenuItem, PressBack, CallFromPage (a web page's script calling the app) and WaitForIdle; the internal members are open to stubs/AndroidHost.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -240,6 +240,30 @@ namespace Android.App
                 }
                 return view.Focusable;
             });
+        }
+
+        // A swipe on a list item (ItemTouchHelper.Left or Right): the touch helper attached to the list hears it.
+        internal static bool Swipe(View view, int direction)
+        {
+            return Looper.MainLooper.Invoke(() =>
+            {
+                for (View lView = view; lView != null; lView = lView.Parent as View)
+                {
+                    if (lView.Parent is AndroidX.RecyclerView.Widget.RecyclerView lList)
+                    {
+                        AndroidX.RecyclerView.Widget.ItemTouchHelper lHelper = lList.Decorations.OfType<AndroidX.RecyclerView.Widget.ItemTouchHelper>().FirstOrDefault();
+                        lHelper?.Swipe(lList.GetChildAdapterPosition(lView), direction);
+                        return lHelper != null;
+                    }
+                }
+                return false;
+            });
+        }
+
+        // The page a shown web view has loaded calls object.method(argument) of the app (a JavaScript interface).
+        internal static bool CallFromPage(string objectName, string method, string argument)
+        {
+            return Run(() => CurrentActivity?.Window.Decor.ShownDescendants().OfType<Android.Webkit.WebView>().Any(w => w.CallFromPage(objectName, method, argument)) == true);
         }
 
         // Typing into a field: it takes the focus, the soft keyboard shows, and its text (or a search
