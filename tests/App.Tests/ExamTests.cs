@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace App.Tests
@@ -23,6 +24,12 @@ namespace App.Tests
         internal static string[] Login(string aUser)
         {
             return new[] { "type loginForm_ETUsername " + aUser, "type loginForm_ETPassword " + aUser + "-pass", "tap loginForm_BtnLogin", "wait 3", "tap okBtn" };
+        }
+
+        // The screen lists a view of that type (named by an id, a generated id's number or "-") reading so.
+        internal static void Shows(string aScreen, string aView, string aShown)
+        {
+            Assert.Matches(new Regex("  " + aView + " \\S+ " + Regex.Escape(aShown)), aScreen);
         }
 
         // What the host answered after the first line that reads aMarker, up to its answer to the next action.
@@ -57,7 +64,7 @@ namespace App.Tests
             string lQuestion = After(lScreens, "tapped \"Question 1\"");
             Assert.StartsWith("activity MelviTec.DroidXCore.ExamQuestionDetailActivity_Phone", lQuestion);
             Assert.Contains("page \"What is the rhythm?\"", lQuestion);
-            Assert.Contains("TextView - \"D. Ventricular tachycardia\"", lQuestion);
+            Shows(lQuestion, "TextView", "\"D. Ventricular tachycardia\"");
             Assert.StartsWith("activity MelviTec.DroidXCore.ImageModalView", After(lScreens, "tapped \"Questions_flutter-strip\""));
             Assert.Contains("dialog \"Feedback Sent\"", After(lScreens, "tapped \"Submit\""));
             string lSubmitted = After(lScreens, "tapped \"button_image_submit\"");
@@ -92,7 +99,7 @@ namespace App.Tests
 
             Assert.StartsWith("activity MelviTec.DroidXCore.MinimumScoreWarningView", lRefused);
             Assert.Contains("is 40.000%; the passing score is 60.", lRefused);
-            Assert.Contains("SegmentItem - image \"button_image_submit\"\n", After(lScreens, "tapped \"ECG Rhythm Assessment\""));
+            Shows(After(lScreens, "tapped \"ECG Rhythm Assessment\""), "SegmentItem", "image \"button_image_submit\"\n");
             string lReset = After(lScreens, "tapped reset_btn");
             Assert.StartsWith("activity MelviTec.DroidXCore.ExamQuestionListActivity_Phone", lReset);
             Assert.Contains("dialog \"Reset Successful\"", lReset);
@@ -101,7 +108,7 @@ namespace App.Tests
             Assert.DoesNotContain("MinimumScoreWarningView", lFailed);
             string lResetAfterFailing = After(lScreens, "tapped \"button_image_reset\"");
             Assert.Contains("dialog \"Reset Successful\"", lResetAfterFailing);
-            Assert.Contains("SegmentItem - image \"button_image_start\"", lResetAfterFailing);
+            Shows(lResetAfterFailing, "SegmentItem", "image \"button_image_start\"");
         }
     }
 
@@ -140,9 +147,9 @@ namespace App.Tests
             Assert.Contains("Button activity_creditclaim_btn \"Claim Credit\"", After("tapped activitydetail_swiperefresh"));
             string lCredit = After("tapped activity_creditclaim_btn");
             Assert.StartsWith("activity MelviTec.DroidXCore.RequestCreditView", lCredit);
-            Assert.Contains("TextView - \"Maximum 0.5 credits\"", lCredit);
+            ExamTests.Shows(lCredit, "TextView", "\"Maximum 0.5 credits\"");
             string lClaimed = After("tapped \"Claim\"");
-            Assert.Contains("TextView - \"Claimed\"", lClaimed);
+            ExamTests.Shows(lClaimed, "TextView", "\"Claimed\"");
             Assert.Contains("dialog \"Request Successful\"", lClaimed);
 
             string After(string aMarker)
@@ -167,11 +174,11 @@ namespace App.Tests
             Assert.Contains("Button learning_btn \"Start Learning Mode\"", lModes);
             Assert.StartsWith("activity MelviTec.DroidXCore.CreateQuizView", ExamTests.After(lScreens, "pressed Yes"));
             string lReview = ExamTests.After(lScreens.Substring(lScreens.LastIndexOf("tapped nexticon_iv")), "tapped nexticon_iv");
-            Assert.Contains("EditText - \"Cardiology - 1\"", lReview);
-            Assert.Contains("TextView - \"Study Mode\"", lReview);
+            ExamTests.Shows(lReview, "EditText", "\"Cardiology - 1\"");
+            ExamTests.Shows(lReview, "TextView", "\"Study Mode\"");
             string lChecked = ExamTests.After(lScreens, "tapped \"Check Answer\"");
-            Assert.Contains("SegmentItem - \"Commentary\" checked", lChecked);
-            Assert.Contains("TextView - \"Flutter waves at 300/min with 2:1 block give a ventricular rate of 150.\"", lChecked);
+            ExamTests.Shows(lChecked, "SegmentItem", "\"Commentary\" checked");
+            ExamTests.Shows(lChecked, "TextView", "\"Flutter waves at 300/min with 2:1 block give a ventricular rate of 150.\"");
             string lList = lScreens.Substring(lScreens.LastIndexOf("tapped \"ECG Practice\""));
             Assert.StartsWith("tapped \"ECG Practice\"\nactivity MelviTec.DroidXCore.QuizListView", lList);
             Assert.Contains("TextView quiz_title_tv \"Cardiology - 1\"", lList);
@@ -191,8 +198,8 @@ namespace App.Tests
 
             // 30 minutes from the start, counting down.
             string lQuestion = ExamTests.After(lScreens, "tapped \"Question 1\"");
-            Assert.Contains("TextView - \"29:", lQuestion);
-            Assert.Contains("TextView - \"2 Questions Remaining\"", lQuestion);
+            ExamTests.Shows(lQuestion, "TextView", "\"29:");
+            ExamTests.Shows(lQuestion, "TextView", "\"2 Questions Remaining\"");
 
             string lSummary = ExamTests.After(lScreens, "tapped \"A. Right coronary artery\"");
             Assert.StartsWith("activity MelviTec.DroidXCore.ActivityExamSubmissionView", lSummary);

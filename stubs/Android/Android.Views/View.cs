@@ -37,7 +37,10 @@ namespace Android.Views
                 Id = Android.Content.Res.ResourceTable.IdOfReference(lId);
             }
             string lVisibility = attrs?.GetAttributeValue(null, "visibility");
-            Visibility = lVisibility == "gone" ? ViewStates.Gone : lVisibility == "invisible" ? ViewStates.Invisible : Visibility;
+            if (lVisibility != null)
+            {
+                Visibility = Enum.Parse<ViewStates>(lVisibility, true);
+            }
         }
 
         public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs)
