@@ -19,7 +19,7 @@ namespace AndroidHost
 {
     public static class Host
     {
-        public const string Commands = "screen | tap <id|\"text\"> | swipe <id|\"text\"> [left|right] | type <id> <text> | press <positive|negative|neutral|button text|item number> | menu <id|title> | back | call <object.method> <argument> | wait [seconds] | quit";
+        public const string Commands = "screen | tap <id|\"text\"> | swipe <id|\"text\"> [left|right] | type <id|\"text\"> <text> | press <positive|negative|neutral|button text|item number> | menu <id|title> | back | call <object.method> <argument> | wait [seconds] | quit";
 
         // The intents for other apps (a browser, a file viewer) told on the screen so far.
         private static int s_toldIntents;
@@ -80,10 +80,12 @@ namespace AndroidHost
                     return Act(() => lObjectAndMethod.Length == 2 && ActivityThread.CallFromPage(lObjectAndMethod[0], lObjectAndMethod[1], lCallAndArgument.Length > 1 ? lCallAndArgument[1] : "")
                         ? "called " + lCallAndArgument[0] : "no page offers " + lCallAndArgument[0]);
                 case "type":
-                    string[] lIdAndText = lArgument.Split(' ', 2);
+                    // The field: an id, or "its text" (a quoted target may hold spaces; "" is an empty field).
+                    int lEnd = lArgument.StartsWith("\"") ? lArgument.IndexOf('"', 1) + 1 : 0;
+                    string[] lIdAndText = lEnd > 1 ? new[] { lArgument.Substring(0, lEnd), lArgument.Substring(lEnd).Trim() } : lArgument.Split(' ', 2);
                     return Act(() =>
                     {
-                        ActivityThread.Type(ViewOrFail(lIdAndText[0]), lIdAndText.Length > 1 ? lIdAndText[1] : "");
+                        ActivityThread.Type(ViewOrFail(lIdAndText[0], true), lIdAndText.Length > 1 ? lIdAndText[1] : "");
                         return "typed into " + lIdAndText[0];
                     });
                 case "press":
@@ -104,7 +106,7 @@ namespace AndroidHost
             }
         }
 
-        // The current screen: the activity, its shown views (id, type, text or hint; a toolbar's title, a web view's page), the menu items
+        // The current screen: the activity, its shown views (id, type, text or hint; a toolbar's title, a web view's page, an image), the menu items
         // that can be chosen, an open dialog, and the toasts shown and other apps started since the last look.
         public static string Screen()
         {
@@ -116,8 +118,9 @@ namespace AndroidHost
                 foreach (KeyValuePair<string, View> lEntry in ShownViews())
                 {
                     TextView lTextView = lEntry.Value as TextView;
-                    string lPage = (lEntry.Value as Android.Webkit.WebView)?.Url;
-                    if (lEntry.Key == null && string.IsNullOrEmpty(lTextView?.Text) && lPage == null)
+                    string lImage = ImageName(lEntry.Value);
+                    string lPage = PageText(lEntry.Value as Android.Webkit.WebView);
+                    if (lEntry.Key == null && string.IsNullOrEmpty(lTextView?.Text) && lImage == null && lPage == null && !(lEntry.Value is EditText))
                     {
                         continue;
                     }
@@ -125,10 +128,11 @@ namespace AndroidHost
                     lText.Append(lPage != null ? " page " + Quote(lPage) : "");
                     string lTitle = (lEntry.Value as AndroidX.AppCompat.Widget.Toolbar)?.Title;
                     lText.Append(string.IsNullOrEmpty(lTitle) ? "" : " " + Quote(lTitle));
-                    if (lTextView != null)
+                    if (lTextView != null && (lImage == null || !string.IsNullOrEmpty(lTextView.Text)))
                     {
                         lText.Append(string.IsNullOrEmpty(lTextView.Text) && !string.IsNullOrEmpty(lTextView.Hint) ? " hint " + Quote(lTextView.Hint) : " " + Quote(lTextView.Text));
                     }
+                    lText.Append(lImage != null ? " image " + Quote(lImage) : "");
                     lText.Append(lEntry.Value is CompoundButton lCheckable && lCheckable.Checked ? " checked" : "");
                     lText.AppendLine(lEntry.Value.Enabled ? "" : " disabled");
                 }
@@ -220,11 +224,31 @@ namespace AndroidHost
             });
         }
 
-        // A view by its id name, or "text": the first shown text view that reads so (as the screen quotes it).
-        private static View ViewOrFail(string name)
+        // A view by its id name, or "text": the first shown view (field) with that text (as the screen quotes it) or image.
+        private static View ViewOrFail(string name, bool isField = false)
         {
-            string lText = name.Length > 1 && name.StartsWith("\"") && name.EndsWith("\"") ? name : null;
-            return ShownViews().FirstOrDefault(v => lText == null ? v.Key == name : v.Value is TextView lView && Quote(lView.Text) == lText).Value ?? throw new NotOnScreenException("no shown view " + name);
+            string lText = name.Length > 1 && name.StartsWith("\"") && name.EndsWith("\"") ? name.Substring(1, name.Length - 2) : null;
+            return ShownViews().Where(v => !isField || lText == null || v.Value is EditText)
+                .FirstOrDefault(v => lText == null ? v.Key == name : ActivityThread.Run(() => (v.Value as TextView)?.Text?.Replace("\n", "\\n") == lText || ImageName(v.Value) == lText)).Value
+                ?? throw new NotOnScreenException("no shown view " + name);
+        }
+
+        // What a web view shows: the text of the page it was given, or the address it loaded (null for none).
+        private static string PageText(Android.Webkit.WebView view)
+        {
+            if (view?.Url == null || !view.Url.StartsWith("data:"))
+            {
+                return view?.Url;
+            }
+            string lHtml = view.Url.Substring(view.Url.IndexOf(',') + 1);
+            lHtml = System.Text.RegularExpressions.Regex.Replace(lHtml, "<(script|style)[^>]*>.*?</\\1>|<[^>]*>", " ", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            return System.Text.RegularExpressions.Regex.Replace(System.Net.WebUtility.HtmlDecode(lHtml), "\\s+", " ").Trim();
+        }
+
+        // The name of the image file an image view, or a button in place of text, shows (null for none).
+        private static string ImageName(View view)
+        {
+            return (((view as CompoundButton)?.ButtonDrawable ?? (view as ImageView)?.Drawable) as Android.Graphics.Drawables.BitmapDrawable)?.Bitmap?.Name;
         }
 
         private static IMenuItem MenuItemOrFail(string name)
@@ -233,11 +257,12 @@ namespace AndroidHost
                 ?? throw new NotOnScreenException("no menu item " + name);
         }
 
-        // "loginForm_BtnLogin" for the app's ids, "android:Home" for the platform's, null for none.
+        // "loginForm_BtnLogin" for the app's ids, "android:Home" for the platform's, null for none (a
+        // small number such as a menu item's is no id, though it may be a styleable's index).
         private static string IdName(int id)
         {
             string lName = ActivityThread.ResourceName(id);
-            return lName?.Replace("Id/", "");
+            return lName != null && lName.Contains("Id/") ? lName.Replace("Id/", "") : null;
         }
 
         private static string MenuItemName(IMenuItem item)

@@ -90,15 +90,16 @@ namespace App.Tests
         }
 
         [Fact]
-        public void SettingsSyncNowUploadLogsAndKeepLanguageAndLoginChoices()
+        public void SettingsSyncNowUploadLogsAndKeepLanguageTextSizeAndLoginChoices()
         {
             string lData = AppRun.NewFolder();
             string lScreens = AppRun.Host(m_server, lData, Login("bob", "tap favorite_course_iv#2", "menu home", "menu action_settings", "screen",
                 "tap syncdata_btn", "wait 3", "tap uploadlog_btn", "wait 3", "tap managedownload_btn", "screen", "press positive",
-                "tap keeplogin", "tap changeLanguage_btn", "type languageListNP Spanish", "tap selectLanguageBtn",
-                "menu home", "menu action_support", "screen"));
+                "tap \"buttonimage_textsize_larger\"", "tap keeplogin", "tap changeLanguage_btn", "type languageListNP Spanish", "tap selectLanguageBtn",
+                "menu home", "menu action_support", "screen", "menu home", "menu action_settings", "screen"));
 
             string lSettings = After(lScreens, "chose action_settings");
+            Assert.Contains("SegmentItem - image \"buttonimage_textsize_normal\" checked", lSettings);
             Assert.Contains("Switch keeplogin \"Keep Me Logged In\" checked", lSettings);
             Assert.Contains("dialog \"Not Available\"", After(lScreens, "tapped managedownload_btn"));
             // Sync Data pushed the heart before the app was left.
@@ -106,6 +107,11 @@ namespace App.Tests
             string lSupport = After(lScreens, "chose action_support");
             string lDevice = lSupport.Substring(lSupport.IndexOf("Device ID ") + "Device ID ".Length, 36);
             Assert.NotEmpty(Directory.GetFiles(Path.Combine(Path.GetDirectoryName(m_server.Database), "Uploads", "Logs", lDevice)));
+
+            // The chosen text size is kept (the settings show it when opened again).
+            lSettings = lScreens.Substring(lScreens.LastIndexOf("chose action_settings"));
+            Assert.Contains("SegmentItem - image \"buttonimage_textsize_larger\" checked", lSettings);
+            Assert.DoesNotContain("\"buttonimage_textsize_normal\" checked", lSettings);
 
             // Keep Me Logged In is off: the next start asks for the login, in the chosen language.
             string lRestart = AppRun.Host(m_server, lData);

@@ -1,7 +1,8 @@
 // Stand-in for the Android platform (no Android here): WebView. There is no browser engine: the view
 // records what it is asked to load or run, and reports each load to its clients (page started,
-// progress 100, page finished) after the current message, as a quick page load would. A host may
-// play the page's part in calling the objects the app gives it (CallFromPage).
+// progress 100, page finished) after the current message, as a quick page load would. A loaded page
+// has a nominal content height (nothing is laid out). A host may play the page's part in calling the
+// objects the app gives it (CallFromPage).
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
@@ -36,7 +37,7 @@ namespace Android.Webkit
 
         public int ContentHeight
         {
-            get { return 0; }
+            get { return Url == null ? 0 : 100; }
         }
 
         // Every URL (or data: URL) loaded, and every script run, in order.

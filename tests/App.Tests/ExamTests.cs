@@ -1,0 +1,212 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace App.Tests
+{
+    /// <summary>
+    /// The assessment course, run as a user runs it: start, answer, submit, the report; a failing score
+    /// refused until the resets run out, then the failed exam reset.
+    /// </summary>
+    public class ExamTests : IClassFixture<ServerFixture>
+    {
+        // The rhythm questions' options as the question screen shows them (A is right for 1 and 5, B for 2 and 3, C for 4).
+        private static readonly string[] s_rightAnswers = { "tap \"A. Atrial flutter with 2:1 block\"", "tap \"B. Atrial fibrillation\"", "tap \"B. Mobitz I\"", "tap \"C. Left anterior descending artery\"", "tap \"A. Inferior\"" };
+        private static readonly string[] s_threeWrongAnswers = { "tap \"B. Sinus tachycardia\"", "tap \"A. Multifocal atrial tachycardia\"", "tap \"A. First-degree block\"" };
+
+        private readonly ServerFixture m_server;
+
+        public ExamTests(ServerFixture aServer)
+        {
+            m_server = aServer;
+        }
+
+        internal static string[] Login(string aUser)
+        {
+            return new[] { "type loginForm_ETUsername " + aUser, "type loginForm_ETPassword " + aUser + "-pass", "tap loginForm_BtnLogin", "wait 3", "tap okBtn" };
+        }
+
+        // The screen lists a view of that type (named by an id, a generated id's number or "-") reading so.
+        internal static void Shows(string aScreen, string aView, string aShown)
+        {
+            Assert.Matches(new Regex("  " + aView + " \\S+ " + Regex.Escape(aShown)), aScreen);
+        }
+
+        // What the host answered after the first line that reads aMarker, up to its answer to the next action.
+        internal static string After(string aScreens, string aMarker)
+        {
+            int lIndex = aScreens.IndexOf(aMarker + "\n");
+            Assert.True(lIndex >= 0, "no \"" + aMarker + "\" in:\n" + aScreens);
+            string lAfter = aScreens.Substring(lIndex + aMarker.Length + 1);
+            int lNext = new[] { "\ntapped ", "\npressed ", "\nchose ", "\ntyped " }.Select(x => lAfter.IndexOf(x)).Where(x => x >= 0).DefaultIfEmpty(lAfter.Length).Min();
+            return lAfter.Substring(0, lNext);
+        }
+
+        [Fact]
+        public void AnAssessmentIsTakenSubmittedAndReported()
+        {
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), Login("alice").Concat(new[]
+            {
+                "tap \"ECG Rhythm Assessment\"", "tap accept_btn", "tap \"Got It\"", "screen",
+                "tap \"button_image_start\"", "screen", "tap \"Question 1\"", "screen",
+                "tap \"Questions_flutter-strip\"", "screen", "back",
+                "menu Feedback", "tap \"Other\"", "type \"\" The strip is small", "back", "tap \"Submit\"", "screen", "press OK",
+                s_rightAnswers[0], "menu Bookmark",
+            }).Concat(s_rightAnswers.Skip(1)).Concat(new[]
+            {
+                "tap \"Got It\"", "tap \"button_image_submit\"", "screen", "press OK", "tap \"Bookmarks\"", "screen", "tap \"button_image_report\"", "screen",
+            }).ToArray());
+
+            string lDetail = After(lScreens, "tapped \"Got It\"");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ActivityAssessmentDetailView", lDetail);
+            Assert.Contains("TextView detail_value_tv \"Answered 0 of 5 Questions\"", lDetail);
+            Assert.StartsWith("activity MelviTec.DroidXCore.ExamQuestionListActivity_Phone", After(lScreens, "tapped \"button_image_start\""));
+            string lQuestion = After(lScreens, "tapped \"Question 1\"");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ExamQuestionDetailActivity_Phone", lQuestion);
+            Assert.Contains("page \"What is the rhythm?\"", lQuestion);
+            Shows(lQuestion, "TextView", "\"D. Ventricular tachycardia\"");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ImageModalView", After(lScreens, "tapped \"Questions_flutter-strip\""));
+            Assert.Contains("dialog \"Feedback Sent\"", After(lScreens, "tapped \"Submit\""));
+            string lSubmitted = After(lScreens, "tapped \"button_image_submit\"");
+            Assert.Contains("dialog \"Exam submitted successfully\" \"You passed with a score of 100%.\"", lSubmitted);
+            Assert.Contains("TextView detail_value_tv \"Answered Correctly 5 of 5 Questions\"", lSubmitted);
+            Assert.Contains("TextView assessment_title_tv \"Question 2\"", After(lScreens, "tapped \"Bookmarks\""));
+            string lReport = After(lScreens, "tapped \"button_image_report\"");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ExamReportView", lReport);
+            Assert.Contains("TextView yourscore_tv \"Your Score\"", lReport);
+            Assert.Contains("TextView category_tv#2 \"Arrhythmias\"", lReport);
+            Assert.Contains("participant_statistic_tv#2 \"You got 3 of 3 questions correct", lReport);
+        }
+
+        [Fact]
+        public void AFailingScoreIsRefusedUntilTheResetsRunOutThenTheFailedExamResets()
+        {
+            string[] lAnswerWrongAgain = new[] { "tap \"Question 1\"" }.Concat(s_threeWrongAnswers).ToArray();
+            string lData = AppRun.NewFolder();
+            string lRefused = After(AppRun.Host(m_server, lData, Login("bob").Concat(new[]
+            {
+                "tap \"ECG Rhythm Assessment\"", "tap accept_btn", "tap \"Got It\"", "tap \"button_image_start\"", "tap \"Question 1\"",
+            }).Concat(s_threeWrongAnswers).Concat(s_rightAnswers.Skip(3)).Concat(new[] { "tap \"Got It\"", "tap \"button_image_submit\"", "screen" }).ToArray()),
+                "tapped \"button_image_submit\"");
+            // A second start: the refused exam is still complete (all answered), so Submit is enabled.
+            string lScreens = AppRun.Host(m_server, lData, new[]
+            {
+                "tap \"ECG Rhythm Assessment\"", "screen", "tap \"button_image_submit\"", "tap reset_btn", "screen", "press OK",
+            }.Concat(lAnswerWrongAgain).Concat(new[] { "tap \"button_image_submit\"", "tap reset_btn", "press OK" }).Concat(lAnswerWrongAgain).Concat(new[]
+            {
+                "tap \"button_image_submit\"", "screen", "press OK", "tap \"button_image_reset\"", "screen",
+            }).ToArray());
+
+            Assert.StartsWith("activity MelviTec.DroidXCore.MinimumScoreWarningView", lRefused);
+            Assert.Contains("is 40.000%; the passing score is 60.", lRefused);
+            Shows(After(lScreens, "tapped \"ECG Rhythm Assessment\""), "SegmentItem", "image \"button_image_submit\"\n");
+            string lReset = After(lScreens, "tapped reset_btn");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ExamQuestionListActivity_Phone", lReset);
+            Assert.Contains("dialog \"Reset Successful\"", lReset);
+            string lFailed = lScreens.Substring(lScreens.LastIndexOf("tapped \"button_image_submit\""));
+            Assert.Contains("dialog \"Exam Failed\" \"You did not pass this exam.\"", lFailed);
+            Assert.DoesNotContain("MinimumScoreWarningView", lFailed);
+            string lResetAfterFailing = After(lScreens, "tapped \"button_image_reset\"");
+            Assert.Contains("dialog \"Reset Successful\"", lResetAfterFailing);
+            Shows(lResetAfterFailing, "SegmentItem", "image \"button_image_start\"");
+        }
+    }
+
+    /// <summary>
+    /// A course's evaluation and the credit claimed after it, practice quizzes built in the wizard, and a
+    /// post-test submitted from its summary screen.
+    /// </summary>
+    public class EvaluationAndQuizTests : IClassFixture<ServerFixture>
+    {
+        private readonly ServerFixture m_server;
+
+        public EvaluationAndQuizTests(ServerFixture aServer)
+        {
+            m_server = aServer;
+        }
+
+        [Fact]
+        public void ACourseEvaluationIsFilledInAndTheCreditClaimed()
+        {
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), ExamTests.Login("alice").Concat(new[]
+            {
+                "tap \"Patient Safety Refresher\"", "tap activity_title_tv", "tap module_title_tv", "tap markAsCompleted_btn", "back",
+                "tap activity_title_tv#2", "screen", "tap gotoEvaluation_btn", "screen", "tap \"Very useful\"", "type edittext_answer More case studies", "back",
+                "tap submitEvaluation_btn", "screen", "press OK", "tap activitydetail_swiperefresh", "wait 3", "screen",
+                "tap activity_creditclaim_btn", "screen", "tap \"Claim\"", "screen",
+            }).ToArray());
+
+            string lIntro = After("tapped activity_title_tv#2");
+            Assert.StartsWith("activity MelviTec.DroidXCore.EvaluationIntroView", lIntro);
+            Assert.Contains("Button gotoEvaluation_btn \"Get Started\"", lIntro);
+            string lForm = After("tapped gotoEvaluation_btn");
+            Assert.StartsWith("activity MelviTec.DroidXCore.EvaluationView", lForm);
+            Assert.Contains("TextView instructure_question_tv#2 \"Question 2 (Optional)\"", lForm);
+            Assert.Contains("dialog \"Evaluation Submitted\" \"Your response has been recorded.\"", After("tapped submitEvaluation_btn"));
+            // The server's completion (and the credit it offers) reaches the course on its next sync.
+            Assert.Contains("Button activity_creditclaim_btn \"Claim Credit\"", After("tapped activitydetail_swiperefresh"));
+            string lCredit = After("tapped activity_creditclaim_btn");
+            Assert.StartsWith("activity MelviTec.DroidXCore.RequestCreditView", lCredit);
+            ExamTests.Shows(lCredit, "TextView", "\"Maximum 0.5 credits\"");
+            string lClaimed = After("tapped \"Claim\"");
+            ExamTests.Shows(lClaimed, "TextView", "\"Claimed\"");
+            Assert.Contains("dialog \"Request Successful\"", lClaimed);
+
+            string After(string aMarker)
+            {
+                return ExamTests.After(lScreens, aMarker);
+            }
+        }
+
+        [Fact]
+        public void APracticeQuizIsBuiltInLearningModeAnsweredListedAndDiscarded()
+        {
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), ExamTests.Login("alice").Concat(new[]
+            {
+                "tap \"ECG Practice\"", "screen", "tap learning_btn", "press Yes", "screen",
+                "tap \"Study Mode\"", "tap nexticon_iv", "tap \"Cardiology\"", "tap nexticon_iv", "tap nexticon_iv", "tap nexticon_iv", "tap nexticon_iv", "screen",
+                "tap generatequiz_btn", "tap \"Question 1\"", "tap \"A. Atrial flutter with 2:1 block\"", "tap \"Check Answer\"", "screen", "back", "back",
+                "tap \"ECG Practice\"", "screen", "tap quiz_title_tv", "menu Delete", "press Yes", "screen",
+            }).ToArray());
+
+            string lModes = ExamTests.After(lScreens, "tapped \"ECG Practice\"");
+            Assert.StartsWith("activity MelviTec.DroidXCore.GenerateNewExamView", lModes);
+            Assert.Contains("Button learning_btn \"Start Learning Mode\"", lModes);
+            Assert.StartsWith("activity MelviTec.DroidXCore.CreateQuizView", ExamTests.After(lScreens, "pressed Yes"));
+            string lReview = ExamTests.After(lScreens.Substring(lScreens.LastIndexOf("tapped nexticon_iv")), "tapped nexticon_iv");
+            ExamTests.Shows(lReview, "EditText", "\"Cardiology - 1\"");
+            ExamTests.Shows(lReview, "TextView", "\"Study Mode\"");
+            string lChecked = ExamTests.After(lScreens, "tapped \"Check Answer\"");
+            ExamTests.Shows(lChecked, "SegmentItem", "\"Commentary\" checked");
+            ExamTests.Shows(lChecked, "TextView", "\"Flutter waves at 300/min with 2:1 block give a ventricular rate of 150.\"");
+            string lList = lScreens.Substring(lScreens.LastIndexOf("tapped \"ECG Practice\""));
+            Assert.StartsWith("tapped \"ECG Practice\"\nactivity MelviTec.DroidXCore.QuizListView", lList);
+            Assert.Contains("TextView quiz_title_tv \"Cardiology - 1\"", lList);
+            Assert.Contains("TextView quiz_progress_tv \"1 of 5 completed\"", lList);
+            string lDiscarded = lScreens.Substring(lScreens.LastIndexOf("pressed Yes"));
+            Assert.Contains("TextView nocourse_tv \"You don't have any practice quiz right now.\"", lDiscarded);
+            Assert.Contains("TextView createquizguide_tv \"Create a new practice quiz here.\"", lDiscarded);
+        }
+
+        [Fact]
+        public void ATimedPostTestCountsDownAndIsSubmittedFromItsSummary()
+        {
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), ExamTests.Login("alice").Concat(new[]
+            {
+                "tap \"Conduction Check\"", "tap \"Question 1\"", "screen", "tap \"B. Mobitz I\"", "tap \"A. Right coronary artery\"", "screen", "tap submit_btn", "screen",
+            }).ToArray());
+
+            // 30 minutes from the start, counting down.
+            string lQuestion = ExamTests.After(lScreens, "tapped \"Question 1\"");
+            ExamTests.Shows(lQuestion, "TextView", "\"29:");
+            ExamTests.Shows(lQuestion, "TextView", "\"2 Questions Remaining\"");
+
+            string lSummary = ExamTests.After(lScreens, "tapped \"A. Right coronary artery\"");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ActivityExamSubmissionView", lSummary);
+            Assert.Contains("TextView submissiontext_tv \"Submit the Post-Test for Conduction Check.\"", lSummary);
+            string lSubmitted = ExamTests.After(lScreens, "tapped submit_btn");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ActivityDetailView", lSubmitted);
+            Assert.Contains("dialog \"Exam submitted successfully\" \"You passed with a score of 50%.\"", lSubmitted);
+        }
+    }
+}
