@@ -173,12 +173,13 @@ namespace App.Tests
         }
 
         [Fact]
-        public void ForgotPasswordAndCreateAccountOpenTheServersPages()
+        public void ForgotPasswordAndCreateAccountOpenTheirPages()
         {
             string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), "tap loginForm_TVForgotPassword", "screen", "back", "tap loginForm_CreateAccountBtn", "screen");
 
             Assert.Contains("page \"" + m_server.Url + "Public/PasswordRecovery.aspx?MobileApp=1&Language=en-US\"", After(lScreens, "tapped loginForm_TVForgotPassword"));
-            Assert.Contains("page \"" + m_server.Url + "Public/Registration.aspx?MobileApp=1&Language=en-US\"", After(lScreens, "tapped loginForm_CreateAccountBtn"));
+            // The sign-up page is the app's own fixed address (its config), not the server's.
+            Assert.Contains("page \"https://site.portal.example/Public/Registration.aspx?MobileApp=1&Language=en-US\"", After(lScreens, "tapped loginForm_CreateAccountBtn"));
         }
 
         [Fact]
