@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 
@@ -70,6 +71,12 @@ namespace App.Tests
             string lScreens = lHost.StandardOutput.ReadToEnd();
             lHost.WaitForExit();
             return lScreens;
+        }
+
+        // A seeded user's typed login (password <user>-pass), closing the unread-message pop-up, then the given commands.
+        public static string[] Login(string aUser, params string[] aThen)
+        {
+            return new[] { "type loginForm_ETUsername " + aUser, "type loginForm_ETPassword " + aUser + "-pass", "tap loginForm_BtnLogin", "wait 3", "tap okBtn" }.Concat(aThen).ToArray();
         }
 
         public static string NewFolder()

@@ -12,10 +12,6 @@ namespace App.Tests
     /// </summary>
     public class ContentTests : IClassFixture<ServerFixture>
     {
-        private static readonly string[] s_alice = { "type loginForm_ETUsername alice", "type loginForm_ETPassword alice-pass", "tap loginForm_BtnLogin", "wait 3", "tap okBtn" };
-
-        private static readonly string[] s_bob = { "type loginForm_ETUsername bob", "type loginForm_ETPassword bob-pass", "tap loginForm_BtnLogin", "wait 3", "tap okBtn" };
-
         // What the SCORM viewer page sends when its lesson reports passed with a full score.
         private const string s_scormPassed = "{\"action\":\"CommitScoApiData\",\"scoId\":1,\"apiData\":{\"cmi\":{\"core\":{\"lesson_location\":\"\",\"lesson_status\":\"passed\","
             + "\"score\":{\"raw\":\"100\",\"min\":\"\",\"max\":\"\"},\"exit\":\"\",\"session_time\":\"0000:00:30\"},\"suspend_data\":\"\",\"comments\":\"\",\"objectives\":{},\"interactions\":{}}}}";
@@ -48,7 +44,7 @@ namespace App.Tests
         public void ACourseDownloadsShowsItsLegalInfoAndOpensItsPartsAndDocuments()
         {
             string lData = AppRun.NewFolder();
-            string lScreens = AppRun.Host(m_server, lData, s_alice.Concat(new[]
+            string lScreens = AppRun.Host(m_server, lData, AppRun.Login("alice").Concat(new[]
             {
                 "tap \"Cardiac Basics\"", "wait 5", "screen", "tap accept_btn", "wait 2", "screen",
                 "tap \"Overview\"", "screen", "back",
@@ -92,7 +88,7 @@ namespace App.Tests
         public void MediaFilesAndScormOpenInTheirViewersAndTheViewsAndProgressReachAnotherDevice()
         {
             string lData = AppRun.NewFolder();
-            string lScreens = AppRun.Host(m_server, lData, s_alice.Concat(new[]
+            string lScreens = AppRun.Host(m_server, lData, AppRun.Login("alice").Concat(new[]
             {
                 "tap \"Heart Sounds and Rhythms\"", "screen", "press Stream", "wait 3", "screen",
                 "tap \"Normal sinus rhythm\"", "screen", "tap playicon_iv", "screen", "back", "back", "tap \"Heart sounds S1 and S2\"", "screen", "back",
@@ -134,13 +130,13 @@ namespace App.Tests
 
             // After a sync (the list's pull to refresh) another device of the same user gets the views from the server;
             // completing the course there reaches the first.
-            string lOther = AppRun.Host(m_server, AppRun.NewFolder(), s_alice.Concat(new[] { "tap \"Heart Sounds and Rhythms\"", "press Stream", "wait 3", "screen", "tap markAsCompleted_btn", "wait 3", "screen" }).ToArray());
+            string lOther = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice").Concat(new[] { "tap \"Heart Sounds and Rhythms\"", "press Stream", "wait 3", "screen", "tap markAsCompleted_btn", "wait 3", "screen" }).ToArray());
             string lList = ScreenAfter(lOther, "pressed Stream");
             Assert.Contains("SegmentItem - \"Not Started (1)\"", lList);
             Assert.Contains("document_viewstatus_tv#2 \"Listened\"", lList);
             Assert.Matches("document_title_tv#6 \"Rhythm drill\"\n.*document_viewstatus_tv(#\\d)? \"Completed\"", lList);
             Assert.Contains("dialog \"Completed\"", After(lOther, "tapped markAsCompleted_btn"));
-            string lFirst = AppRun.Host(m_server, AppRun.NewFolder(), s_alice.Append("screen").ToArray());
+            string lFirst = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice").Append("screen").ToArray());
             Assert.Matches("course_title_tv(#\\d)? \"Heart Sounds and Rhythms\"\n.*\n.*\n.*course_progress_tv(#\\d)? \"1 of 1 completed\"", After(lFirst, "tapped okBtn"));
         }
 
@@ -148,7 +144,7 @@ namespace App.Tests
         public void ABundleOpensItsCoursesAndSettingsDeleteADownloadedOne()
         {
             string lData = AppRun.NewFolder();
-            string lScreens = AppRun.Host(m_server, lData, s_alice.Concat(new[]
+            string lScreens = AppRun.Host(m_server, lData, AppRun.Login("alice").Concat(new[]
             {
                 "tap \"Cardiology Bundle\"", "wait 3", "screen", "tap \"Heart Failure Update\"", "wait 3", "screen", "back", "back",
                 "menu home", "menu action_settings", "tap managedownload_btn", "screen", "swipe \"Heart Failure Update\" left", "screen",
@@ -169,7 +165,7 @@ namespace App.Tests
         [Fact]
         public void GatesKeepCoursesClosed()
         {
-            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), s_bob.Concat(new[]
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("bob").Concat(new[]
             {
                 "tap \"Legacy Rhythm Simulator\"", "screen", "press OK", "tap \"Retired Protocols\"", "screen", "press OK",
                 "tap \"Coming Soon: Pacing\"", "screen", "press OK", "tap \"Cardiology Bundle\"", "screen", "press OK", "wait 1", "screen",
@@ -189,7 +185,7 @@ namespace App.Tests
         [Fact]
         public void APrerequisiteOpensTheCourseItWaitsOnAndFinishingThatUnlocksTheNextPart()
         {
-            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), s_alice.Concat(new[]
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice").Concat(new[]
             {
                 "tap \"Arrhythmia Pathway\"", "wait 3", "screen", "tap \"Before you start\"", "screen",
                 "tap \"Arrhythmia Pathway - Recognition\"", "wait 3", "screen", "back", "wait 1", "back", "wait 1", "screen",

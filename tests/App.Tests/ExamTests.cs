@@ -21,11 +21,6 @@ namespace App.Tests
             m_server = aServer;
         }
 
-        internal static string[] Login(string aUser)
-        {
-            return new[] { "type loginForm_ETUsername " + aUser, "type loginForm_ETPassword " + aUser + "-pass", "tap loginForm_BtnLogin", "wait 3", "tap okBtn" };
-        }
-
         // The screen lists a view of that type (named by an id, a generated id's number or "-") reading so.
         internal static void Shows(string aScreen, string aView, string aShown)
         {
@@ -45,7 +40,7 @@ namespace App.Tests
         [Fact]
         public void AnAssessmentIsTakenSubmittedAndReported()
         {
-            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), Login("alice").Concat(new[]
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice").Concat(new[]
             {
                 "tap \"ECG Rhythm Assessment\"", "tap accept_btn", "tap \"Got It\"", "screen",
                 "tap \"button_image_start\"", "screen", "tap \"Question 1\"", "screen",
@@ -83,7 +78,7 @@ namespace App.Tests
         {
             string[] lAnswerWrongAgain = new[] { "tap \"Question 1\"" }.Concat(s_threeWrongAnswers).ToArray();
             string lData = AppRun.NewFolder();
-            string lRefused = After(AppRun.Host(m_server, lData, Login("bob").Concat(new[]
+            string lRefused = After(AppRun.Host(m_server, lData, AppRun.Login("bob").Concat(new[]
             {
                 "tap \"ECG Rhythm Assessment\"", "tap accept_btn", "tap \"Got It\"", "tap \"button_image_start\"", "tap \"Question 1\"",
             }).Concat(s_threeWrongAnswers).Concat(s_rightAnswers.Skip(3)).Concat(new[] { "tap \"Got It\"", "tap \"button_image_submit\"", "screen" }).ToArray()),
@@ -128,7 +123,7 @@ namespace App.Tests
         [Fact]
         public void ACourseEvaluationIsFilledInAndTheCreditClaimed()
         {
-            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), ExamTests.Login("alice").Concat(new[]
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice").Concat(new[]
             {
                 "tap \"Patient Safety Refresher\"", "tap activity_title_tv", "tap module_title_tv", "tap markAsCompleted_btn", "back",
                 "tap activity_title_tv#2", "screen", "tap gotoEvaluation_btn", "screen", "tap \"Very useful\"", "type edittext_answer More case studies", "back",
@@ -161,7 +156,7 @@ namespace App.Tests
         [Fact]
         public void APracticeQuizIsBuiltInLearningModeAnsweredListedAndDiscarded()
         {
-            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), ExamTests.Login("alice").Concat(new[]
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice").Concat(new[]
             {
                 "tap \"ECG Practice\"", "screen", "tap learning_btn", "press Yes", "screen",
                 "tap \"Study Mode\"", "tap nexticon_iv", "tap \"Cardiology\"", "tap nexticon_iv", "tap nexticon_iv", "tap nexticon_iv", "tap nexticon_iv", "screen",
@@ -191,7 +186,7 @@ namespace App.Tests
         [Fact]
         public void ATimedPostTestCountsDownAndIsSubmittedFromItsSummary()
         {
-            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), ExamTests.Login("alice").Concat(new[]
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice").Concat(new[]
             {
                 "tap \"Conduction Check\"", "tap \"Question 1\"", "screen", "tap \"B. Mobitz I\"", "tap \"A. Right coronary artery\"", "screen", "tap submit_btn", "screen",
             }).ToArray());

@@ -19,11 +19,6 @@ namespace App.Tests
             m_server = aServer;
         }
 
-        private static string[] Login(string aUser, params string[] aThen)
-        {
-            return new[] { "type loginForm_ETUsername " + aUser, "type loginForm_ETPassword " + aUser + "-pass", "tap loginForm_BtnLogin", "wait 3", "tap okBtn" }.Concat(aThen).ToArray();
-        }
-
         // The screen shown after the given answer line of the host.
         private static string After(string aScreens, string aAnswer)
         {
@@ -43,7 +38,7 @@ namespace App.Tests
         [Fact]
         public void AHeartMakesAFavouriteThatTheDrawerListsAndLeavingTheAppSyncs()
         {
-            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), Login("alice", "tap favorite_course_iv#2", "menu home", "screen",
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice", "tap favorite_course_iv#2", "menu home", "screen",
                 "menu action_favorites", "screen", "menu home", "menu action_myactivities", "screen", "back", "wait 3"));
 
             // ELMETOR's home is the course list with its drawer: the catalog screens stay closed (DoCourseCatalog).
@@ -67,7 +62,7 @@ namespace App.Tests
         {
             // carol has started the ECG assessment, not Cardiac Basics. A search starts after a 500 ms pause in the
             // typing, longer than the host's wait for quiet: two waits outlast it.
-            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), Login("carol", "screen", "menu Sort", "press Name", "screen",
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("carol", "screen", "menu Sort", "press Name", "screen",
                 "menu Filter", "screen", "tap \"In Progress\\n 1 of 2 Courses\"", "screen", "type activitylist_searchview card", "wait 1", "wait 1", "screen",
                 "type activitylist_searchview ecg", "wait 1", "wait 1", "screen"));
 
@@ -93,7 +88,7 @@ namespace App.Tests
         public void SettingsSyncNowUploadLogsAndKeepLanguageTextSizeAndLoginChoices()
         {
             string lData = AppRun.NewFolder();
-            string lScreens = AppRun.Host(m_server, lData, Login("bob", "tap favorite_course_iv#2", "menu home", "menu action_settings", "screen",
+            string lScreens = AppRun.Host(m_server, lData, AppRun.Login("bob", "tap favorite_course_iv#2", "menu home", "menu action_settings", "screen",
                 "tap syncdata_btn", "wait 3", "tap uploadlog_btn", "wait 3", "tap managedownload_btn", "screen", "press positive",
                 "tap \"buttonimage_textsize_larger\"", "tap keeplogin", "tap changeLanguage_btn", "type languageListNP Spanish", "tap selectLanguageBtn",
                 "menu home", "menu action_support", "screen", "menu home", "menu action_settings", "screen"));
@@ -123,7 +118,7 @@ namespace App.Tests
         public void ResetAppLogsOffAndEmptiesTheDatabase()
         {
             string lData = AppRun.NewFolder();
-            string lScreens = AppRun.Host(m_server, lData, Login("alice", "menu home", "menu action_settings", "tap resetApp_btn", "wait 3", "screen"));
+            string lScreens = AppRun.Host(m_server, lData, AppRun.Login("alice", "menu home", "menu action_settings", "tap resetApp_btn", "wait 3", "screen"));
 
             Assert.Contains("activity MelviTec.DroidXCore.LoginView", After(lScreens, "tapped resetApp_btn"));
             Assert.StartsWith("activity MelviTec.DroidXCore.LoginView", AppRun.Host(m_server, lData));
@@ -153,7 +148,7 @@ namespace App.Tests
         public void SupportSendsFeedbackSevenVersionTapsOpenDeveloperToolsAndACrashIsReported()
         {
             string[] lSevenTaps = Enumerable.Repeat("tap version_tv", 7).ToArray();
-            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), Login("alice", new[] { "menu home", "menu action_support", "tap submit_btn", "screen", "press positive",
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice", new[] { "menu home", "menu action_support", "tap submit_btn", "screen", "press positive",
                 "type feedback_et Please add a pacing course.", "tap submit_btn", "screen", "press positive" }
                 .Concat(lSevenTaps).Concat(new[] { "screen", "tap showLog_btn", "screen", "tap close_btn", "tap exitScreen_btn",
                 "type feedback_et Crash and burn baby!", "tap submit_btn", "screen" }).ToArray()));

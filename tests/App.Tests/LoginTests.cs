@@ -9,8 +9,6 @@ namespace App.Tests
     /// </summary>
     public class LoginTests : IClassFixture<ServerFixture>
     {
-        private static readonly string[] s_login = { "type loginForm_ETUsername alice", "type loginForm_ETPassword alice-pass", "tap loginForm_BtnLogin", "wait 3", "tap okBtn" };
-
         private readonly ServerFixture m_server;
 
         public LoginTests(ServerFixture aServer)
@@ -35,7 +33,7 @@ namespace App.Tests
         [Fact]
         public void GoodCredentialsReachTheCourseList()
         {
-            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), s_login.Append("screen").ToArray());
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice").Append("screen").ToArray());
             string lAfterLogin = lScreens.Substring(lScreens.IndexOf("tapped okBtn"));
             Assert.Contains("activity MelviTec.DroidXCore.ActivityCourseListView", lAfterLogin);
             Assert.Contains("course_title_tv \"Cardiac Basics\"", lAfterLogin);
@@ -58,7 +56,7 @@ namespace App.Tests
         public void APersistedLoginRestartsOnTheCourseListUntilLogOff()
         {
             string lData = AppRun.NewFolder();
-            AppRun.Host(m_server, lData, s_login);
+            AppRun.Host(m_server, lData, AppRun.Login("alice"));
             string lRestart = AppRun.Host(m_server, lData, "screen", "menu home", "menu action_logoff", "screen");
             Assert.StartsWith("activity MelviTec.DroidXCore.ActivityCourseListView", lRestart);
             Assert.Contains("toast \"Sync Successful\"", lRestart);
