@@ -99,8 +99,10 @@ namespace AndroidHost
                         return "pressed back";
                     });
                 case "wait":
-                    double lSeconds = double.TryParse(lArgument, out double lGiven) ? lGiven : 60;
-                    return ActivityThread.WaitForIdle(TimeSpan.FromSeconds(lSeconds)) ? "idle" : "still busy after " + lSeconds + " s";
+                    // "wait N": N seconds pass (the app's timers run on), then its work settles as after an action; "wait": until its work is done (up to a minute).
+                    bool lTimed = double.TryParse(lArgument, out double lSeconds);
+                    System.Threading.Thread.Sleep(TimeSpan.FromSeconds(lTimed ? lSeconds : 0));
+                    return ActivityThread.WaitForIdle(lTimed ? s_actionTimeout : TimeSpan.FromSeconds(60)) ? "idle" : "still busy";
                 default:
                     return "commands: " + Commands;
             }
@@ -133,6 +135,8 @@ namespace AndroidHost
                         lText.Append(string.IsNullOrEmpty(lTextView.Text) && !string.IsNullOrEmpty(lTextView.Hint) ? " hint " + Quote(lTextView.Hint) : " " + Quote(lTextView.Text));
                     }
                     lText.Append(lImage != null ? " image " + Quote(lImage) : "");
+                    lText.Append(lEntry.Value is NumberPicker lPicker ? " " + Quote(lPicker.DisplayedValues?[lPicker.Value - lPicker.MinValue] ?? lPicker.Value.ToString()) : "");
+                    lText.Append(lEntry.Value is SeekBar lSeekBar ? " " + Quote(lSeekBar.Progress + " of " + lSeekBar.Max) : "");
                     lText.Append(lEntry.Value is CompoundButton lCheckable && lCheckable.Checked ? " checked" : "");
                     lText.AppendLine(lEntry.Value.Enabled ? "" : " disabled");
                 }
@@ -202,8 +206,8 @@ namespace AndroidHost
             return "pressed " + button;
         }
 
-        // The shown views of the current activity by their id names; a repeated id (a list's rows)
-        // is named id#2, id#3 ... after its first view.
+        // The shown views of the current activity by their id names (a number picker or seek bar made
+        // without an id by its type); a repeated name (a list's rows) is named id#2, id#3 ... after its first view.
         private static List<KeyValuePair<string, View>> ShownViews()
         {
             return ActivityThread.Run(() =>
@@ -212,7 +216,7 @@ namespace AndroidHost
                 Dictionary<string, int> lCounts = new Dictionary<string, int>();
                 foreach (View lView in ActivityThread.CurrentActivity?.Window.Decor.ShownDescendants() ?? Enumerable.Empty<View>())
                 {
-                    string lName = IdName(lView.Id);
+                    string lName = IdName(lView.Id) ?? (lView is NumberPicker || lView is SeekBar ? lView.GetType().Name : null);
                     if (lName != null)
                     {
                         lCounts[lName] = lCounts.TryGetValue(lName, out int lCount) ? lCount + 1 : 1;
@@ -248,7 +252,7 @@ namespace AndroidHost
         // The name of the image file an image view, or a button in place of text, shows (null for none).
         private static string ImageName(View view)
         {
-            return (((view as CompoundButton)?.ButtonDrawable ?? (view as ImageView)?.Drawable) as Android.Graphics.Drawables.BitmapDrawable)?.Bitmap?.Name;
+            return (((view as CompoundButton)?.ButtonDrawable ?? (view as ImageView)?.Drawable ?? (view as ImageButton)?.Background) as Android.Graphics.Drawables.BitmapDrawable)?.Bitmap?.Name;
         }
 
         private static IMenuItem MenuItemOrFail(string name)

@@ -58,7 +58,13 @@ namespace App.Tests
     {
         public static string Host(ServerFixture aServer, string aDataFolder, params string[] aCommands)
         {
-            using Process lHost = Dotnet("stubs/AndroidHost", "AndroidHost.dll", "--data " + aDataFolder);
+            return Host(aServer, aDataFolder, false, aCommands);
+        }
+
+        // The same on a tablet (the host's --tablet) when aTablet is set.
+        public static string Host(ServerFixture aServer, string aDataFolder, bool aTablet, params string[] aCommands)
+        {
+            using Process lHost = Dotnet("stubs/AndroidHost", "AndroidHost.dll", "--data " + aDataFolder + (aTablet ? " --tablet" : ""));
             lHost.StartInfo.Environment["ELMETOR_SERVER_URL"] = aServer.Url;
             lHost.StartInfo.RedirectStandardInput = true;
             lHost.Start();

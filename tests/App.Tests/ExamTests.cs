@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Text.RegularExpressions;
+using SQLite;
 using Xunit;
 
 namespace App.Tests
@@ -33,7 +34,7 @@ namespace App.Tests
             int lIndex = aScreens.IndexOf(aMarker + "\n");
             Assert.True(lIndex >= 0, "no \"" + aMarker + "\" in:\n" + aScreens);
             string lAfter = aScreens.Substring(lIndex + aMarker.Length + 1);
-            int lNext = new[] { "\ntapped ", "\npressed ", "\nchose ", "\ntyped " }.Select(x => lAfter.IndexOf(x)).Where(x => x >= 0).DefaultIfEmpty(lAfter.Length).Min();
+            int lNext = new[] { "\ntapped ", "\npressed ", "\nchose ", "\ntyped ", "\nswiped " }.Select(x => lAfter.IndexOf(x)).Where(x => x >= 0).DefaultIfEmpty(lAfter.Length).Min();
             return lAfter.Substring(0, lNext);
         }
 
@@ -108,8 +109,8 @@ namespace App.Tests
     }
 
     /// <summary>
-    /// A course's evaluation and the credit claimed after it, practice quizzes built in the wizard, and a
-    /// post-test submitted from its summary screen.
+    /// A course's evaluation and the credit claimed after it, practice quizzes built in the wizard, a
+    /// post-test submitted from its summary screen, and the assessment's questions on a tablet.
     /// </summary>
     public class EvaluationAndQuizTests : IClassFixture<ServerFixture>
     {
@@ -126,9 +127,9 @@ namespace App.Tests
             string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice").Concat(new[]
             {
                 "tap \"Patient Safety Refresher\"", "tap activity_title_tv", "tap module_title_tv", "tap markAsCompleted_btn", "back",
-                "tap activity_title_tv#2", "screen", "tap gotoEvaluation_btn", "screen", "tap \"Very useful\"", "type edittext_answer More case studies", "back",
+                "tap activity_title_tv#2", "screen", "tap gotoEvaluation_btn", "screen", "tap \"Very useful\"", "type edittext_answer More case studies", "back", "type SeekBar 3",
                 "tap submitEvaluation_btn", "screen", "press OK", "tap activitydetail_swiperefresh", "wait 3", "screen",
-                "tap activity_creditclaim_btn", "screen", "tap \"Claim\"", "screen",
+                "tap activity_creditclaim_btn", "screen", "tap \"icon_chevron_left\"", "tap \"Claim\"", "screen",
             }).ToArray());
 
             string lIntro = After("tapped activity_title_tv#2");
@@ -138,6 +139,9 @@ namespace App.Tests
             Assert.StartsWith("activity MelviTec.DroidXCore.EvaluationView", lForm);
             Assert.Contains("TextView instructure_question_tv#2 \"Question 2 (Optional)\"", lForm);
             Assert.Contains("dialog \"Evaluation Submitted\" \"Your response has been recorded.\"", After("tapped submitEvaluation_btn"));
+            using var lStore = new SQLiteConnection(m_server.Database);
+            // The matrix row's seek bar at 3 of 3 is its third column, "Good" (matrix item 3).
+            Assert.Equal(3, lStore.ExecuteScalar<long>("SELECT EvalQuestionMatrixItemID FROM EvaluationResponse WHERE EvaluationQuestionID = 3"));
             // The server's completion (and the credit it offers) reaches the course on its next sync.
             Assert.Contains("Button activity_creditclaim_btn \"Claim Credit\"", After("tapped activitydetail_swiperefresh"));
             string lCredit = After("tapped activity_creditclaim_btn");
@@ -145,6 +149,8 @@ namespace App.Tests
             ExamTests.Shows(lCredit, "TextView", "\"Maximum 0.5 credits\"");
             string lClaimed = After("tapped \"Claim\"");
             ExamTests.Shows(lClaimed, "TextView", "\"Claimed\"");
+            ExamTests.Shows(lClaimed, "TextView", "\"0.25\"");
+            Assert.Equal(0.25, lStore.ExecuteScalar<double>("SELECT RequestedCreditAmount FROM CreditRequest WHERE CreditTypeID = 2"));
             Assert.Contains("dialog \"Request Successful\"", lClaimed);
 
             string After(string aMarker)
@@ -159,8 +165,10 @@ namespace App.Tests
             string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice").Concat(new[]
             {
                 "tap \"ECG Practice\"", "screen", "tap learning_btn", "press Yes", "screen",
-                "tap \"Study Mode\"", "tap nexticon_iv", "tap \"Cardiology\"", "tap nexticon_iv", "tap nexticon_iv", "tap nexticon_iv", "tap nexticon_iv", "screen",
-                "tap generatequiz_btn", "tap \"Question 1\"", "tap \"A. Atrial flutter with 2:1 block\"", "tap \"Check Answer\"", "screen", "back", "back",
+                "tap \"Study Mode\"", "tap nexticon_iv", "tap \"Cardiology\"", "tap nexticon_iv", "tap nexticon_iv", "tap nexticon_iv",
+                "tap \"Set Time Limit\"", "type NumberPicker 1", "type NumberPicker#2 30", "tap nexticon_iv", "screen",
+                "tap generatequiz_btn", "tap \"Question 1\"", "tap \"A. Atrial flutter with 2:1 block\"", "tap \"Check Answer\"", "screen",
+                "swipe \"A. Atrial flutter with 2:1 block\" left", "screen", "swipe \"B. Atrial fibrillation\" right", "screen", "back", "back",
                 "tap \"ECG Practice\"", "screen", "tap quiz_title_tv", "menu Delete", "press Yes", "screen",
             }).ToArray());
 
@@ -171,9 +179,17 @@ namespace App.Tests
             string lReview = ExamTests.After(lScreens.Substring(lScreens.LastIndexOf("tapped nexticon_iv")), "tapped nexticon_iv");
             ExamTests.Shows(lReview, "EditText", "\"Cardiology - 1\"");
             ExamTests.Shows(lReview, "TextView", "\"Study Mode\"");
+            ExamTests.Shows(lReview, "TextView", "\"90 Minutes\"");
             string lChecked = ExamTests.After(lScreens, "tapped \"Check Answer\"");
             ExamTests.Shows(lChecked, "SegmentItem", "\"Commentary\" checked");
             ExamTests.Shows(lChecked, "TextView", "\"Flutter waves at 300/min with 2:1 block give a ventricular rate of 150.\"");
+            // The quiz's 1 h 30 min limit counts down.
+            ExamTests.Shows(lChecked, "TextView", "\"1:29:");
+            // A swipe to the left brings the next question, one to the right the previous.
+            string lNext = ExamTests.After(lScreens, "swiped \"A. Atrial flutter with 2:1 block\" left");
+            Assert.Contains("Toolbar toolbar \"2 of 5", lNext);
+            Assert.Contains("page \"An irregularly irregular rhythm with no discernible P waves.\"", lNext);
+            Assert.Contains("Toolbar toolbar \"1 of 5", ExamTests.After(lScreens, "swiped \"B. Atrial fibrillation\" right"));
             string lList = lScreens.Substring(lScreens.LastIndexOf("tapped \"ECG Practice\""));
             Assert.StartsWith("tapped \"ECG Practice\"\nactivity MelviTec.DroidXCore.QuizListView", lList);
             Assert.Contains("TextView quiz_title_tv \"Cardiology - 1\"", lList);
@@ -202,6 +218,21 @@ namespace App.Tests
             string lSubmitted = ExamTests.After(lScreens, "tapped submit_btn");
             Assert.StartsWith("activity MelviTec.DroidXCore.ActivityDetailView", lSubmitted);
             Assert.Contains("dialog \"Exam submitted successfully\" \"You passed with a score of 50%.\"", lSubmitted);
+        }
+
+        [Fact]
+        public void OnATabletTheQuestionsAreListedBesideTheQuestionAndAnsweredThere()
+        {
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), true, AppRun.Login("alice").Concat(new[]
+            {
+                "tap \"ECG Rhythm Assessment\"", "tap accept_btn", "tap \"Got It\"", "tap \"button_image_start\"", "screen", "tap \"Question 2\"", "tap \"B. Atrial fibrillation\"", "back", "screen",
+            }).ToArray());
+
+            string lSplit = ExamTests.After(lScreens, "tapped \"button_image_start\"");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ExamQuestionSplitActivity_Tablet", lSplit);
+            ExamTests.Shows(lSplit, "TextView", "\"Question 5\"");
+            Assert.Contains("page \"What is the rhythm?\"", lSplit);
+            Assert.Contains("TextView detail_value_tv \"Answered 1 of 5 Questions\"", ExamTests.After(lScreens, "pressed back"));
         }
     }
 }

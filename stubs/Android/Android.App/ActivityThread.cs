@@ -206,7 +206,8 @@ namespace Android.App
         }
 
         // A tap on a view: the nearest view up the tree that takes clicks gets it (a field takes the
-        // focus as well); an item of a list or grid raises the list's item click.
+        // focus as well); an item of a list or grid raises the list's item click. A disabled view on
+        // the way takes the tap and does nothing with it.
         internal static bool Tap(View view)
         {
             return Looper.MainLooper.Invoke(() =>
@@ -227,6 +228,10 @@ namespace Android.App
                 }
                 for (View lView = view; lView != null; lView = lView.Parent as View)
                 {
+                    if (!lView.Enabled)
+                    {
+                        return false;
+                    }
                     if (lView.HasClickHandler || lView is CompoundButton)
                     {
                         // The click is its own message, as input is on Android, so an exception from
@@ -245,13 +250,19 @@ namespace Android.App
             });
         }
 
-        // A swipe on a list item (ItemTouchHelper.Left or Right): the touch helper attached to the list hears it.
+        // A swipe on a list item (ItemTouchHelper.Left or Right): the touch helper attached to the list hears it;
+        // on a pager's page, the pager turns to the next page (left) or the previous one (right).
         internal static bool Swipe(View view, int direction)
         {
             return Looper.MainLooper.Invoke(() =>
             {
                 for (View lView = view; lView != null; lView = lView.Parent as View)
                 {
+                    if (lView is AndroidX.ViewPager.Widget.ViewPager lPager)
+                    {
+                        lPager.CurrentItem += direction == AndroidX.RecyclerView.Widget.ItemTouchHelper.Left ? 1 : -1;
+                        return true;
+                    }
                     if (lView.Parent is AndroidX.RecyclerView.Widget.RecyclerView lList)
                     {
                         AndroidX.RecyclerView.Widget.ItemTouchHelper lHelper = lList.Decorations.OfType<AndroidX.RecyclerView.Widget.ItemTouchHelper>().FirstOrDefault();
@@ -271,7 +282,7 @@ namespace Android.App
 
         // Typing into a field: it takes the focus, the soft keyboard shows, and its text (or a search
         // view's query) becomes the text; a number picker turns to the value typed into its field (one
-        // of its shown values, or the number).
+        // of its shown values, or the number), a seek bar's thumb is dragged to the number.
         internal static void Type(View view, string text)
         {
             Run(() =>
@@ -288,6 +299,10 @@ namespace Android.App
                 else if (view is NumberPicker lPicker)
                 {
                     lPicker.Pick(lPicker.DisplayedValues == null ? int.Parse(text) : lPicker.MinValue + Array.IndexOf(lPicker.DisplayedValues, text));
+                }
+                else if (view is SeekBar lSeekBar)
+                {
+                    lSeekBar.Drag(int.Parse(text));
                 }
                 else
                 {

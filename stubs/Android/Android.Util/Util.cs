@@ -1,5 +1,6 @@
 // Stand-in for the Android platform (no Android here): the Android.Util types the app uses. The
-// display is a fixed phone: 1080 x 1920 pixels at 420 dpi (density 2.625).
+// display is a fixed phone: 1080 x 1920 pixels at 420 dpi (density 2.625), or with Tablet set (by the
+// host) a 10-inch tablet: 1600 x 2560 pixels at 320 dpi (density 2).
 using System;
 
 namespace Android.Util
@@ -19,12 +20,14 @@ namespace Android.Util
 
         public int WidthPixels { get; set; }
 
+        internal static bool Tablet { get; set; }
+
         internal void SetToDefaults()
         {
-            WidthPixels = 1080;
-            HeightPixels = 1920;
-            DensityDpi = 420;
-            Density = 2.625f;
+            WidthPixels = Tablet ? 1600 : 1080;
+            HeightPixels = Tablet ? 2560 : 1920;
+            DensityDpi = Tablet ? 320 : 420;
+            Density = Tablet ? 2f : 2.625f;
         }
     }
 

@@ -35,8 +35,13 @@ namespace Android.Widget
 
         public void SetProgress(int progress, bool animate)
         {
+            SetProgress(progress, animate, false);
+        }
+
+        internal void SetProgress(int progress, bool animate, bool fromUser)
+        {
             m_progress = Math.Max(0, Math.Min(progress, Max));
-            OnProgressSet(false);
+            OnProgressSet(fromUser);
         }
 
         internal virtual void OnProgressSet(bool fromUser)
@@ -80,7 +85,7 @@ namespace Android.Widget
         internal void Drag(int progress)
         {
             StartTrackingTouch?.Invoke(this, new StartTrackingTouchEventArgs(this));
-            Progress = progress;
+            SetProgress(progress, false, true);
             StopTrackingTouch?.Invoke(this, new StopTrackingTouchEventArgs(this));
         }
 
