@@ -6,8 +6,8 @@ namespace ELMETOR.Droid
 {
     /// <summary>
     /// Fixed settings for this client. Properties return constants, except the three base
-    /// addresses (see ServerURL), the two themes, which are built once and cached, and the
-    /// language list, which is rebuilt on each read.
+    /// addresses and the sign-up page (see ServerURL), the two themes, which are built once and
+    /// cached, and the language list, which is rebuilt on each read.
     /// </summary>
     public class Implementation_AppConfig : IAppConfig
     {
@@ -31,7 +31,7 @@ namespace ELMETOR.Droid
 
         /// <summary>
         /// The environment variable ELMETOR_SERVER_URL (e.g. "http://127.0.0.1:5080/") points the
-        /// three base addresses at another server; unset, they stay at the fixed addresses.
+        /// three base addresses (and so the sign-up page on the site) at another server; unset, they stay at the fixed addresses.
         /// </summary>
         string ServerURL { get { return Environment.GetEnvironmentVariable("ELMETOR_SERVER_URL"); } }
 
@@ -57,7 +57,7 @@ namespace ELMETOR.Droid
 
         public string PasswordRecoveryURL { get { return "https://site.portal.example/Public/PasswordRecovery.aspx"; } }
 
-        public string SignUpURL { get { return "https://site.portal.example/Public/Registration.aspx"; } }
+        public string SignUpURL { get { return BaseSiteURL + "Public/Registration.aspx"; } }
 
         public string SSOLoginURL { get { return ""; } }
 

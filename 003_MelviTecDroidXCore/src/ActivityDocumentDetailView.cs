@@ -123,6 +123,9 @@ namespace MelviTec.DroidXCore
                 // event is counted once.
                 m_audioPlayer.AssetElapsedTimeChanged -= HandleAudioElapsedTimeChanged;
                 m_audioPlayer.AssetElapsedTimeChanged += HandleAudioElapsedTimeChanged;
+                // Engagement time counts while the audio plays.
+                MediaPlayerService.PlaybackStatusChanged -= HandleAudioPlaybackStatusChanged;
+                MediaPlayerService.PlaybackStatusChanged += HandleAudioPlaybackStatusChanged;
             }
         }
 
@@ -258,6 +261,18 @@ namespace MelviTec.DroidXCore
             if (audioElapsedTime > ViewModel.TimeElapsed)
             {
                 ViewModel.SetTimeElapsed(audioElapsedTime);
+            }
+        }
+
+        private void HandleAudioPlaybackStatusChanged(object sender, MediaPlayerService.PlaybackStatusChangedEventArgs e)
+        {
+            if (e.NewStatus == MediaPlayerService.PlaybackStatus.Playing)
+            {
+                ViewModel.StartTrackingEngagementTime();
+            }
+            else
+            {
+                ViewModel.StopTrackingEngagementTime();
             }
         }
 

@@ -535,7 +535,7 @@ namespace MelviTec.DroidXCore
                 // Otherwise it shows only OK.
                 if (lAndroidAppLinkSetting != null && string.IsNullOrEmpty(lAndroidAppLinkSetting.SettingValue) == false)
                 {
-                    DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.UpgradeAvailable, LanguageManager.LocalizedInstruction.UpgradeApp, LanguageManager.LocalizedWord.Upgrade, LanguageManager.LocalizedWord.Later, null, null);
+                    DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.UpgradeAvailable, LanguageManager.LocalizedInstruction.UpgradeApp, LanguageManager.LocalizedWord.Upgrade, LanguageManager.LocalizedWord.Later, () => NavigationUtility.OpenBrowser(lAndroidAppLinkSetting.SettingValue), null);
                 }
                 else {
                     DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.UpgradeAvailable, LanguageManager.LocalizedInstruction.UpgradeApp, LanguageManager.LocalizedButton.OK);

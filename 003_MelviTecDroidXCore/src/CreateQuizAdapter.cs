@@ -1655,7 +1655,7 @@ namespace MelviTec.DroidXCore
                 m_title = new TextView(Activity);
                 // The title gets a generated id like the other pages.
                 m_title.Id = GenerateViewId();
-                m_title.SetText(m_parentActivity.ViewModel.QuestionCountPart_TitleText, TextView.BufferType.Normal);
+                m_title.SetText(m_parentActivity.ViewModel.TimerPart_TitleText, TextView.BufferType.Normal);
                 m_title.SetMaxLines(2);
                 m_title.SetTypeface(m_title.Typeface, TypefaceStyle.Bold);
                 m_title.SetTextSize(Android.Util.ComplexUnitType.Sp, 24);

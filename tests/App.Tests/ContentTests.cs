@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using SQLite;
 using Xunit;
 
 namespace App.Tests
@@ -91,7 +92,7 @@ namespace App.Tests
             string lScreens = AppRun.Host(m_server, lData, AppRun.Login("alice").Concat(new[]
             {
                 "tap \"Heart Sounds and Rhythms\"", "screen", "press Stream", "wait 3", "screen",
-                "tap \"Normal sinus rhythm\"", "screen", "tap playicon_iv", "screen", "back", "back", "tap \"Heart sounds S1 and S2\"", "screen", "back",
+                "tap \"Normal sinus rhythm\"", "screen", "tap playicon_iv", "screen", "back", "back", "tap \"Heart sounds S1 and S2\"", "screen", "tap \"icon_multimedia_circle_play\"", "back",
                 "tap \"Pacing demonstration\"", "screen", "back", "tap \"Rhythm strip worksheet\"", "wait 1", "screen",
                 "tap \"Rhythm reference card\"", "wait 1", "screen", "back",
                 "tap \"Strip archive\"", "screen", "press OK", "tap \"Rhythm drill\"", "wait 2", "screen",
@@ -127,6 +128,12 @@ namespace App.Tests
             Assert.True(File.Exists(Path.Combine(AppContext.BaseDirectory, "Assets", "MainBundle", "WebPartResources", "ScormViewer.html")));
             Assert.NotEmpty(Directory.GetFiles(lData, "index.html", SearchOption.AllDirectories));
             Assert.Matches("document_title_tv#6 \"Rhythm drill\"\n.*document_viewstatus_tv(#\\d)? \"Completed\"", ScreenAfter(lScreens, "called scormBridge.postMessage\nidle"));
+
+            // The time the audio played counts as its engagement time; the list's pull to refresh took it to the server.
+            using (var lStore = new SQLiteConnection(m_server.Database))
+            {
+                Assert.True(lStore.ExecuteScalar<long>("SELECT EngagementTimeInSeconds FROM LearningActivityAssetViewHistory WHERE LearningActivityAssetID = 8") > 0);
+            }
 
             // After a sync (the list's pull to refresh) another device of the same user gets the views from the server;
             // completing the course there reaches the first.

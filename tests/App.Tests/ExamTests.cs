@@ -71,6 +71,15 @@ namespace App.Tests
             Assert.Contains("TextView yourscore_tv \"Your Score\"", lReport);
             Assert.Contains("TextView category_tv#2 \"Arrhythmias\"", lReport);
             Assert.Contains("participant_statistic_tv#2 \"You got 3 of 3 questions correct", lReport);
+
+            // carol's started assessment has no user exam yet: one question, and the exam generated for it opens.
+            string lCarol = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("carol", "tap \"ECG Rhythm Assessment\"", "screen", "press Yes", "wait 3", "screen",
+                "tap accept_btn", "tap \"Got It\"", "screen"));
+            Assert.Contains("dialog \"Information\" \"We need to download configuration data", After(lCarol, "tapped \"ECG Rhythm Assessment\""));
+            string lOpened = After(lCarol, "pressed Yes");
+            Assert.Contains("activity MelviTec.DroidXCore.ActivityLegalInfoView", lOpened);
+            Assert.DoesNotContain("dialog", lOpened);
+            Assert.Contains("TextView detail_value_tv \"Answered 0 of 5 Questions\"", After(lCarol, "tapped \"Got It\""));
         }
 
         [Fact]
@@ -159,7 +168,7 @@ namespace App.Tests
             string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice").Concat(new[]
             {
                 "tap \"ECG Practice\"", "screen", "tap learning_btn", "press Yes", "screen",
-                "tap \"Study Mode\"", "tap nexticon_iv", "tap \"Cardiology\"", "tap nexticon_iv", "tap nexticon_iv", "tap nexticon_iv", "tap nexticon_iv", "screen",
+                "tap \"Study Mode\"", "tap nexticon_iv", "tap \"Cardiology\"", "tap nexticon_iv", "tap nexticon_iv", "tap nexticon_iv", "screen", "tap nexticon_iv", "screen",
                 "tap generatequiz_btn", "tap \"Question 1\"", "tap \"A. Atrial flutter with 2:1 block\"", "tap \"Check Answer\"", "screen", "back", "back",
                 "tap \"ECG Practice\"", "screen", "tap quiz_title_tv", "menu Delete", "press Yes", "screen",
             }).ToArray());
@@ -168,6 +177,9 @@ namespace App.Tests
             Assert.StartsWith("activity MelviTec.DroidXCore.GenerateNewExamView", lModes);
             Assert.Contains("Button learning_btn \"Start Learning Mode\"", lModes);
             Assert.StartsWith("activity MelviTec.DroidXCore.CreateQuizView", ExamTests.After(lScreens, "pressed Yes"));
+            string lTimer = ExamTests.After(lScreens, "tapped nexticon_iv\ntapped nexticon_iv\ntapped nexticon_iv");
+            ExamTests.Shows(lTimer, "TextView", "\"Set Timer Option\"");
+            ExamTests.Shows(lTimer, "SegmentItem", "\"No Time Limit\" checked");
             string lReview = ExamTests.After(lScreens.Substring(lScreens.LastIndexOf("tapped nexticon_iv")), "tapped nexticon_iv");
             ExamTests.Shows(lReview, "EditText", "\"Cardiology - 1\"");
             ExamTests.Shows(lReview, "TextView", "\"Study Mode\"");

@@ -168,13 +168,12 @@ namespace App.Tests
         }
 
         [Fact]
-        public void ForgotPasswordAndCreateAccountOpenTheirPages()
+        public void ForgotPasswordAndCreateAccountOpenTheServersPages()
         {
             string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), "tap loginForm_TVForgotPassword", "screen", "back", "tap loginForm_CreateAccountBtn", "screen");
 
             Assert.Contains("page \"" + m_server.Url + "Public/PasswordRecovery.aspx?MobileApp=1&Language=en-US\"", After(lScreens, "tapped loginForm_TVForgotPassword"));
-            // The sign-up page is the app's own fixed address (its config), not the server's.
-            Assert.Contains("page \"https://site.portal.example/Public/Registration.aspx?MobileApp=1&Language=en-US\"", After(lScreens, "tapped loginForm_CreateAccountBtn"));
+            Assert.Contains("page \"" + m_server.Url + "Public/Registration.aspx?MobileApp=1&Language=en-US\"", After(lScreens, "tapped loginForm_CreateAccountBtn"));
         }
 
         [Fact]
@@ -185,9 +184,11 @@ namespace App.Tests
             {
                 lStore.Execute("UPDATE SystemSetting SET SettingValue = ? WHERE SettingName = ?", "2.8", "AndroidLatestAppVersion");
             }
-            string lUpgrade = AppRun.Host(lServer, AppRun.NewFolder(), "wait 3", "screen");
+            string lUpgrade = AppRun.Host(lServer, AppRun.NewFolder(), "wait 3", "screen", "press Upgrade", "screen");
             Assert.Contains("dialog \"Upgrade Available\"", lUpgrade);
             Assert.Contains("activity MelviTec.DroidXCore.LoginView", After(lUpgrade, "idle"));
+            // Upgrade opens the download page the server names.
+            Assert.Contains("intent android.intent.action.VIEW \"" + lServer.Url + "Public/AppDownload.aspx\"", After(lUpgrade, "pressed Upgrade"));
 
             using (var lStore = new SQLiteConnection(lServer.Database))
             {

@@ -904,6 +904,8 @@ namespace MelviTec.InterfaceModel
                 DialogUtility.CreatePageLoadProcess(DialogUtility.LoadingProgressOverlayStyle.SemiTransparentBackground, "Retrieving configuration data");
                 DialogUtility.ShowPageLoadProcess();
                 bool isSuccessful = await ActivityHelper.GenerateMissingUserExam(aUserLearningActivity, isLearningMode);
+                // The generated user exam is fetched before the course opens; its check would find it missing otherwise.
+                isSuccessful = isSuccessful && await SyncManager.SyncUserExamDataFromServer(BusinessModel.User.GetUserByUserID(UserID));
                 DialogUtility.HidePageLoadProgress();
 
                 if (isSuccessful)
