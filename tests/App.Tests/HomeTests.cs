@@ -99,19 +99,23 @@ namespace App.Tests
             Assert.Contains("dialog \"Not Available\"", After(lScreens, "tapped managedownload_btn"));
             // Sync Data pushed the heart before the app was left.
             Assert.Equal(1, Count("SELECT COUNT(*) FROM UserLearningActivityCatalog WHERE UserID = 2 AND LearningActivityID = 2 AND IsFavorite = 1"));
+            // Spanish is chosen before Support opens: its screens read the Spanish language file.
             string lSupport = After(lScreens, "chose action_support");
-            string lDevice = lSupport.Substring(lSupport.IndexOf("Device ID ") + "Device ID ".Length, 36);
+            Assert.Contains("Toolbar toolbar \"Asistencia\"", lSupport);
+            string lDevice = lSupport.Substring(lSupport.IndexOf("ID del dispositivo ") + "ID del dispositivo ".Length, 36);
             Assert.NotEmpty(Directory.GetFiles(Path.Combine(Path.GetDirectoryName(m_server.Database), "Uploads", "Logs", lDevice)));
 
             // The chosen text size is kept (the settings show it when opened again).
             lSettings = lScreens.Substring(lScreens.LastIndexOf("chose action_settings"));
             Assert.Contains("SegmentItem - image \"buttonimage_textsize_larger\" checked", lSettings);
             Assert.DoesNotContain("\"buttonimage_textsize_normal\" checked", lSettings);
+            Assert.Contains("Button changeLanguage_btn \"Cambiar idioma\"", lSettings);
 
             // Keep Me Logged In is off: the next start asks for the login, in the chosen language.
             string lRestart = AppRun.Host(m_server, lData);
             Assert.StartsWith("activity MelviTec.DroidXCore.LoginView", lRestart);
             Assert.Contains("language_name_tv \"Spanish\"", lRestart);
+            Assert.Contains("Button loginForm_BtnLogin \"Iniciar sesión\"", lRestart);
         }
 
         [Fact]
