@@ -234,6 +234,8 @@ namespace MelviTec.DroidXCore
                 // courses.
                 if (ViewModel.FilteredCourseList.Select(x => x.ActivityDataListCount).Sum() > 0)
                 {
+                    m_swipeRefreshLayout.Visibility = ViewStates.Visible;
+                    m_NoCourseTV.Visibility = ViewStates.Gone;
                     if (m_courseActivityRVAdapter != null && m_courseActivityRV.Visibility == ViewStates.Visible)
                     {
                         m_courseActivityRVAdapter.UpdateData(this.ViewModel.FilteredCourseList, this.ViewModel.ActivityProgressDataList);

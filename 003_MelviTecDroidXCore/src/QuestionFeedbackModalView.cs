@@ -136,11 +136,10 @@ namespace MelviTec.DroidXCore
             btnSubmit.SetTextColor(Android.Graphics.Color.White);
             btnSubmit.Click += (sender, e) =>
             {
-                // Throws if no option has been picked yet, because FeedbackSelectedIndex is
-                // nullable and .Value is read without a check. Text is copied only when the picked
-                // option requires it and is not blank, so an earlier value set on focus loss can
-                // remain.
-                if (this.ViewModel.FeedbackOptionList[this.ViewModel.FeedbackSelectedIndex.Value].DoRequireTextResponse && !String.IsNullOrWhiteSpace(etFeedback.Text))
+                // With no option picked yet the view model's own check reports it. Text is copied
+                // only when the picked option requires it and is not blank, so an earlier value set
+                // on focus loss can remain.
+                if (this.ViewModel.FeedbackSelectedIndex.HasValue && this.ViewModel.FeedbackOptionList[this.ViewModel.FeedbackSelectedIndex.Value].DoRequireTextResponse && !String.IsNullOrWhiteSpace(etFeedback.Text))
                 {
                     this.ViewModel.UserTextResponse = etFeedback.Text;
                 }

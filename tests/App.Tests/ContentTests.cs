@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using SQLite;
 using Xunit;
 
 namespace App.Tests
@@ -50,7 +51,8 @@ namespace App.Tests
                 "tap \"Overview\"", "screen", "back",
                 "tap \"Course Modules\"", "screen", "tap \"Anatomy\"", "tap \"Chambers\"", "screen", "tap \"Heart chambers handout\"", "screen", "back", "back",
                 "tap \"Valves\"", "tap \"Valve diagram\"", "screen", "back", "back", "back",
-                "tap \"Conduction\"", "tap \"Learning Material\"", "tap \"Conduction summary\"", "screen",
+                "tap \"Conduction\"", "tap \"Learning Material\"", "tap \"Conduction summary\"", "screen", "back", "back",
+                "tap \"Pacemaker cells\"", "back", "screen", "back", "back", "tap activitydetail_swiperefresh", "wait 3",
             }).ToArray());
 
             string lLegal = ScreenAfter(lScreens, "tapped \"Cardiac Basics\"");
@@ -82,6 +84,11 @@ namespace App.Tests
             string lPage = ScreenAfter(lScreens, "tapped \"Conduction summary\"");
             Assert.StartsWith("activity MelviTec.DroidXCore.GenericWebView", lPage);
             Assert.Matches("WebView \\S+ page \"" + m_server.Url + "Media/Courses/1/conduction.html\"", lPage);
+            // The section's text is read once shown, and the view reaches the server on the next sync.
+            Assert.Matches("image \"icon_checkmark\"\n.*module_title_tv#2 \"Pacemaker cells\"", ScreenAfter(lScreens, "tapped \"Pacemaker cells\""));
+            using var lStore = new SQLiteConnection(m_server.Database);
+            Assert.Equal(1, lStore.ExecuteScalar<long>("SELECT COUNT(*) FROM LearningActivityAssetViewHistory h JOIN UserLearningActivity u ON u.UserLearningActivityID = h.UserLearningActivityID"
+                + " WHERE u.UserID = 1 AND h.LearningActivityAssetID = 3"));
         }
 
         [Fact]
@@ -188,7 +195,8 @@ namespace App.Tests
             string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice").Concat(new[]
             {
                 "tap \"Arrhythmia Pathway\"", "wait 3", "screen", "tap \"Before you start\"", "screen",
-                "tap \"Arrhythmia Pathway - Recognition\"", "wait 3", "screen", "back", "wait 1", "back", "wait 1", "screen",
+                "tap \"Arrhythmia Pathway - Recognition\"", "wait 3", "screen", "back", "wait 1", "back", "wait 1", "screen", "back", "wait 1", "screen",
+                "tap \"Arrhythmia Pathway\"", "wait 1", "tap \"Management\"", "wait 3", "back", "wait 1", "back", "wait 1", "screen", "back", "wait 3",
             }).ToArray());
 
             string lParts = ScreenAfter(lScreens, "tapped \"Arrhythmia Pathway\"");
@@ -199,6 +207,14 @@ namespace App.Tests
             Assert.Matches("\"Arrhythmia Pathway - Recognition\"\n.*\"0% Completed\"", lPrerequisite);
             Assert.Contains("document_content_tv \"A QRS under 120 ms is narrow: the rhythm starts above the ventricles.\"", ScreenAfter(lScreens, "tapped \"Arrhythmia Pathway - Recognition\""));
             Assert.Matches("activity_title_tv#3 \"Management\"\n.*\n.*activity_action_tv#3 \"Start\"", ScreenAfter(lScreens, "pressed back\nidle\npressed back\nidle"));
+            // The pathway has two parts: it is completed only once both are.
+            string lOnePart = lScreens.Substring(0, lScreens.IndexOf("tapped \"Management\""));
+            Assert.Matches("course_title_tv(#\\d)? \"Arrhythmia Pathway\"\n.*\n.*\n.*course_progress_tv(#\\d)? \"1 of 2 completed\"\n.*course_status_tv(#\\d)? \"Continue\"",
+                lOnePart.Substring(lOnePart.LastIndexOf("activity ")));
+            Assert.Matches("course_title_tv(#\\d)? \"Arrhythmia Pathway\"\n.*\n.*\n.*course_progress_tv(#\\d)? \"2 of 2 completed\"\n.*course_status_tv(#\\d)? \"Review\"",
+                ScreenAfter(lScreens, "tapped \"Management\""));
+            using var lStore = new SQLiteConnection(m_server.Database);
+            Assert.Equal(1, lStore.ExecuteScalar<long>("SELECT COUNT(*) FROM UserLearningActivity WHERE UserID = 1 AND LearningActivityID = 10 AND ActivityCompletionTime IS NOT NULL"));
         }
     }
 }

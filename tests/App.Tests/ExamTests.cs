@@ -45,11 +45,13 @@ namespace App.Tests
                 "tap \"ECG Rhythm Assessment\"", "tap accept_btn", "tap \"Got It\"", "screen",
                 "tap \"button_image_start\"", "screen", "tap \"Question 1\"", "screen",
                 "tap \"Questions_flutter-strip\"", "screen", "back",
-                "menu Feedback", "tap \"Other\"", "type \"\" The strip is small", "back", "tap \"Submit\"", "screen", "press OK",
+                "menu Feedback", "tap \"Submit\"", "screen", "press OK", "tap \"Other\"", "type \"\" The strip is small", "back", "tap \"Submit\"", "screen", "press OK",
                 s_rightAnswers[0], "menu Bookmark",
             }).Concat(s_rightAnswers.Skip(1)).Concat(new[]
             {
-                "tap \"Got It\"", "tap \"button_image_submit\"", "screen", "press OK", "tap \"Bookmarks\"", "screen", "tap \"button_image_report\"", "screen",
+                "tap \"Got It\"", "tap \"button_image_review\"", "screen", "tap \"Question 1\"", "screen", "back", "back",
+                "tap \"button_image_submit\"", "screen", "press OK", "tap \"Bookmarks\"", "screen", "tap \"button_image_report\"", "screen",
+                "back", "tap \"button_image_review\"", "screen",
             }).ToArray());
 
             string lDetail = After(lScreens, "tapped \"Got It\"");
@@ -61,7 +63,15 @@ namespace App.Tests
             Assert.Contains("page \"What is the rhythm?\"", lQuestion);
             Shows(lQuestion, "TextView", "\"D. Ventricular tachycardia\"");
             Assert.StartsWith("activity MelviTec.DroidXCore.ImageModalView", After(lScreens, "tapped \"Questions_flutter-strip\""));
-            Assert.Contains("dialog \"Feedback Sent\"", After(lScreens, "tapped \"Submit\""));
+            // Submit with no reason picked asks for one.
+            Assert.Contains("dialog \"Feedback Required\" \"Please select the question issue before submitting.\"", After(lScreens, "tapped \"Submit\""));
+            Assert.Contains("dialog \"Feedback Sent\"", After(lScreens.Substring(lScreens.IndexOf("tapped \"Other\"")), "tapped \"Submit\""));
+            // Examination mode marks nothing before the exam is submitted, and marks the answers after.
+            string lReview = lScreens.Substring(lScreens.IndexOf("tapped \"button_image_review\""));
+            string lUnsubmitted = After(lReview, "tapped \"button_image_review\"") + After(lReview, "tapped \"Question 1\"");
+            Assert.DoesNotContain("icon_yes", lUnsubmitted);
+            Assert.DoesNotContain("Commentary", lUnsubmitted);
+            Assert.Contains("image \"icon_yes\"", lScreens.Substring(lScreens.LastIndexOf("tapped \"button_image_review\"")));
             string lSubmitted = After(lScreens, "tapped \"button_image_submit\"");
             Assert.Contains("dialog \"Exam submitted successfully\" \"You passed with a score of 100%.\"", lSubmitted);
             Assert.Contains("TextView detail_value_tv \"Answered Correctly 5 of 5 Questions\"", lSubmitted);
@@ -70,7 +80,7 @@ namespace App.Tests
             Assert.StartsWith("activity MelviTec.DroidXCore.ExamReportView", lReport);
             Assert.Contains("TextView yourscore_tv \"Your Score\"", lReport);
             Assert.Contains("TextView category_tv#2 \"Arrhythmias\"", lReport);
-            Assert.Contains("participant_statistic_tv#2 \"You got 3 of 3 questions correct", lReport);
+            Assert.Matches("participant_statistic_tv#2 \"You got 3 of 3 questions correct and your score is 100[.,]0+ ?% out of 100%\"", lReport);
         }
 
         [Fact]
@@ -125,7 +135,7 @@ namespace App.Tests
         {
             string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice").Concat(new[]
             {
-                "tap \"Patient Safety Refresher\"", "tap activity_title_tv", "tap module_title_tv", "tap markAsCompleted_btn", "back",
+                "tap \"Patient Safety Refresher\"", "tap activity_title_tv", "tap module_title_tv", "back", "back",
                 "tap activity_title_tv#2", "screen", "tap gotoEvaluation_btn", "screen", "tap \"Very useful\"", "type edittext_answer More case studies", "back",
                 "tap submitEvaluation_btn", "screen", "press OK", "tap activitydetail_swiperefresh", "wait 3", "screen",
                 "tap activity_creditclaim_btn", "screen", "tap \"Claim\"", "screen",

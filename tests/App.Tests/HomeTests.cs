@@ -63,8 +63,8 @@ namespace App.Tests
             // carol has started the ECG assessment, not Cardiac Basics. A search starts after a 500 ms pause in the
             // typing, longer than the host's wait for quiet: two waits outlast it.
             string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("carol", "screen", "menu Sort", "press Name", "screen",
-                "menu Filter", "screen", "tap \"In Progress\\n 1 of 2 Courses\"", "screen", "type activitylist_searchview card", "wait 1", "wait 1", "screen",
-                "type activitylist_searchview ecg", "wait 1", "wait 1", "screen"));
+                "menu Filter", "screen", "tap \"Completed\\n 0 of 2 Courses\"", "screen", "menu Filter", "tap \"In Progress\\n 1 of 2 Courses\"", "screen",
+                "type activitylist_searchview card", "wait 1", "wait 1", "screen", "type activitylist_searchview ecg", "wait 1", "wait 1", "screen"));
 
             string lLastVisitedFirst = After(lScreens, "tapped okBtn");
             Assert.True(lLastVisitedFirst.IndexOf("\"ECG Rhythm Assessment\"") < lLastVisitedFirst.IndexOf("\"Cardiac Basics\""), lLastVisitedFirst);
@@ -73,6 +73,8 @@ namespace App.Tests
             string lFilter = After(lScreens, "chose Filter");
             Assert.Contains("activity MelviTec.DroidXCore.ActivityFilterCourseView", lFilter);
             Assert.Contains("\"Not Started\\n 1 of 2 Courses\"", lFilter);
+            Assert.Contains("no_course_tv \"You do not have access to any course.\"", After(lScreens, "tapped \"Completed"));
+            // After the empty filter the list shows again.
             string lInProgress = After(lScreens, "tapped \"In Progress");
             Assert.Contains("activity MelviTec.DroidXCore.ActivityCourseListView", lInProgress);
             Assert.Contains("course_title_tv \"ECG Rhythm Assessment\"", lInProgress);

@@ -83,7 +83,8 @@ namespace MelviTec.Tests
             Answer(lUserQuestionList[3], true);
             lUserExam.UpdateUserExamProgress(saveNow: true);
             Assert.True(lStored.IsCompleted);
-            Assert.True(lStored.DoGradeExam);
+            // Examination mode grades only once the attempt is submitted.
+            Assert.False(lStored.DoGradeExam);
             Assert.Equal(0.75f, lStored.CalculateUserExamScore());
 
             lUserExam.ResetUserAnswers();

@@ -91,8 +91,8 @@ namespace MelviTec.BusinessModel
 		}
 
 		/// <summary>
-		/// Learning mode grades answers as they come; otherwise grading waits until every question is
-		/// answered.
+		/// Learning mode grades answers as they come; otherwise grading waits until the attempt is
+		/// submitted or its time is out.
 		/// </summary>
 		[Ignore]
 		public bool DoGradeExam
@@ -103,7 +103,7 @@ namespace MelviTec.BusinessModel
 				{
 					return true;
 				}
-				return IsCompleted;
+				return IsSubmitted || IsTimedOut;
 			}
 		}
 

@@ -390,9 +390,8 @@ namespace MelviTec.ViewModel
         {
             var allAssetViewHistoryForUserActivity = LearningActivityAssetViewHistory.GetLearningActivityAssetViewHistorysByUserLearningActivityID(ManagedUserLearningActivity.UserLearningActivityID);
             int assetMarkedComplete = 0;
-            // This always uses the activity-level asset list, not the module or section list, even
-            // when the screen shows a module or section.
-            var allAssetDisplayed = GetLearningActivityAssetToDisplayList();
+            // The list the screen shows: the activity's, or the module's or section's.
+            var allAssetDisplayed = ActivityAssetList;
 
             foreach (LearningActivityAsset _activityAsset in allAssetDisplayed)
             {
