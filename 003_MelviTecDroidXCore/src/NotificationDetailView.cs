@@ -163,10 +163,10 @@ namespace MelviTec.DroidXCore
         {
             base.CreateViewModel();
 
+            // The exam and the user exam are null when they are not yet on the device; the view model
+            // then fetches them from the server.
             if (AndroidStateActivity.Instance.UserExamMainSystemID != null
-                  && AndroidStateActivity.Instance.SelectedUserQuestionMainSystemID != null
-                  && AndroidStateActivity.Instance.Exam != null
-                  && AndroidStateActivity.Instance.UserExam != null)
+                  && AndroidStateActivity.Instance.SelectedUserQuestionMainSystemID != null)
             {
                 m_userExamMainSystemID = (int)AndroidStateActivity.Instance.UserExamMainSystemID;
                 m_selectedUserQuestionMainSystemID = (int)AndroidStateActivity.Instance.SelectedUserQuestionMainSystemID;

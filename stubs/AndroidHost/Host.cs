@@ -1,7 +1,8 @@
 // Stands in for an Android device's launcher and its user (no Android here): finds the app's
 // [Application] class and its MainLauncher activity, has the Android stand-in (stubs/Android) start
 // them as Android does, and then reads the screen and acts on it as a user would: taps, typing,
-// dialog buttons, menu items, the back key. The app's own classes are created and joined by the
+// dialog buttons, menu items, the back and home keys, the launcher icon, notifications and push
+// notifications. The app's own classes are created and joined by the
 // app's own code; this only plays the platform's part.
 using System;
 using System.Collections.Generic;
@@ -19,13 +20,16 @@ namespace AndroidHost
 {
     public static class Host
     {
-        public const string Commands = "screen | tap <id|\"text\"> | swipe <id|\"text\"> [left|right] | type <id|\"text\"> <text> | press <positive|negative|neutral|button text|item number> | menu <id|title> | back | call <object.method> <argument> | wait [seconds] | quit";
+        public const string Commands = "screen | tap <id|\"text\"> | swipe <id|\"text\"> [left|right] | type <id|\"text\"> <text> | press <positive|negative|neutral|button text|item number> | menu <id|title> | back | call <object.method> <argument> | wait [seconds] | home | launcher | notification <id> | push <name=value ...> | quit (<command> & answers once another screen shows)";
 
         // The intents for other apps (a browser, a file viewer) told on the screen so far.
         private static int s_toldIntents;
 
         // How long an action's work may take before the host answers (background work can go on).
         private static readonly TimeSpan s_actionTimeout = TimeSpan.FromSeconds(30);
+
+        // The command ended in " &": it is answered once another activity shows, while the work it started goes on.
+        private static bool s_atOnce;
 
         // The app's assembly: the one in the program's folder that is built on the Android stand-in
         // and holds the [Application] class, as a device finds it from the installed package.
@@ -61,7 +65,9 @@ namespace AndroidHost
         // One typed command; the answer is what the user learns from it.
         public static string Execute(string commandLine)
         {
-            string[] lParts = commandLine.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            string lLine = commandLine.Trim();
+            s_atOnce = lLine.EndsWith(" &");
+            string[] lParts = (s_atOnce ? lLine.Substring(0, lLine.Length - 2) : lLine).Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
             string lArgument = lParts.Length > 1 ? lParts[1].Trim() : "";
             switch (lParts.FirstOrDefault())
             {
@@ -98,6 +104,27 @@ namespace AndroidHost
                         ActivityThread.PressBack();
                         return "pressed back";
                     });
+                case "home":
+                    return Act(() =>
+                    {
+                        ActivityThread.PressHome();
+                        return "pressed home";
+                    });
+                case "launcher":
+                    return Act(() =>
+                    {
+                        ActivityThread.PressLauncherIcon();
+                        return "tapped the launcher icon";
+                    });
+                case "notification":
+                    return Act(() => ActivityThread.TapNotification(int.TryParse(lArgument, out int lId) ? lId : -1) ? "tapped notification " + lArgument : "no notification " + lArgument);
+                case "push":
+                    // A push notification tapped: its data, name=value pairs, as the launcher activity's extras.
+                    return Act(() =>
+                    {
+                        ActivityThread.OpenPush(lArgument.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=', 2)).Select(p => new KeyValuePair<string, string>(p[0], p.Length > 1 ? p[1] : "")));
+                        return "opened the push " + lArgument;
+                    });
                 case "wait":
                     double lSeconds = double.TryParse(lArgument, out double lGiven) ? lGiven : 60;
                     return ActivityThread.WaitForIdle(TimeSpan.FromSeconds(lSeconds)) ? "idle" : "still busy after " + lSeconds + " s";
@@ -107,14 +134,15 @@ namespace AndroidHost
         }
 
         // The current screen: the activity, its shown views (id, type, text or hint; a toolbar's title, a web view's page, an image), the menu items
-        // that can be chosen, an open dialog, and the toasts shown and other apps started since the last look.
+        // that can be chosen, an open dialog, the notifications posted, and the toasts shown and other apps started since the last look
+        // ("home screen" in place of the activity while the app is in the background).
         public static string Screen()
         {
             return ActivityThread.Run(() =>
             {
                 StringBuilder lText = new StringBuilder();
                 Activity lActivity = ActivityThread.CurrentActivity;
-                lText.AppendLine(lActivity == null ? "no activity" : "activity " + lActivity.GetType().FullName + " " + Quote(lActivity.Title));
+                lText.AppendLine(lActivity == null ? (ActivityThread.AtHome ? "home screen" : "no activity") : "activity " + lActivity.GetType().FullName + " " + Quote(lActivity.Title));
                 foreach (KeyValuePair<string, View> lEntry in ShownViews())
                 {
                     TextView lTextView = lEntry.Value as TextView;
@@ -153,6 +181,10 @@ namespace AndroidHost
                         lText.AppendLine("  item " + i + " " + Quote(lDialog.Items[i]));
                     }
                 }
+                foreach (KeyValuePair<int, Notification> lNotification in ActivityThread.Notifications)
+                {
+                    lText.AppendLine("notification " + lNotification.Key + " " + Quote(lNotification.Value.Title) + " " + Quote(lNotification.Value.Text));
+                }
                 foreach (Toast lToast in ActivityThread.TakeToasts())
                 {
                     lText.AppendLine("toast " + Quote(lToast.Text));
@@ -169,6 +201,7 @@ namespace AndroidHost
         // Runs a user's action and waits for the work it starts; a failure is told, as a crash would be.
         private static string Act(Func<string> action)
         {
+            Activity lShown = ActivityThread.CurrentActivity;
             string lAnswer;
             try
             {
@@ -182,7 +215,8 @@ namespace AndroidHost
             {
                 return "failed: " + ex;
             }
-            return ActivityThread.WaitForIdle(s_actionTimeout) ? lAnswer : lAnswer + " (still busy)";
+            bool lDone = s_atOnce ? System.Threading.SpinWait.SpinUntil(() => ActivityThread.CurrentActivity != lShown, s_actionTimeout) : ActivityThread.WaitForIdle(s_actionTimeout);
+            return lDone ? lAnswer : lAnswer + " (still busy)";
         }
 
         private static string Press(string button)

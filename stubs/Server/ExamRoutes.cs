@@ -1,5 +1,5 @@
 // Stand-in for the learning platform's web service: the exam content calls (questions, answer options, media
-// records and their packages) and the user's copy of an exam.
+// records and their packages), the user's copy of an exam, and the time release of a user's question.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -83,8 +83,29 @@ namespace MelviTec.Server
             return lDocument;
         }
 
-        public static void Map(RouteGroupBuilder aSecure, Store aStore)
+        public static void Map(WebApplication aApp, RouteGroupBuilder aSecure, Store aStore)
         {
+            // The platform releases a time-released question (as it does on its date): it opens now, and the answer is the data of
+            // the push notification that tells the user's devices (Firebase is not here to send it).
+            aApp.MapPost("/TimeRelease/{aUserQuestionID:long}", (long aUserQuestionID) =>
+            {
+                Row lUserQuestion = aStore.Find("UserQuestion", aUserQuestionID);
+                Row lUserExam = lUserQuestion == null ? null : aStore.Find("UserExam", lUserQuestion.Int("UserExamMapID"));
+                if (lUserExam == null)
+                {
+                    return Results.NotFound();
+                }
+                string lNow = Store.Now();
+                aStore.Update("UserQuestion", aUserQuestionID, new Row { ["AvailableStartDate"] = lNow, ["LastModifiedDate"] = lNow });
+                return Api.Json(new Dictionary<string, object>
+                {
+                    ["pn-type"] = "time-release",
+                    ["examID"] = lUserExam.Int("ExamID").ToString(),
+                    ["userexamID"] = lUserExam.Int("UserExamMapID").ToString(),
+                    ["userquestionID"] = aUserQuestionID.ToString(),
+                });
+            });
+
             foreach ((string lRoute, string lKind) in new[] { ("QuestionSeriesDocumentPackageUrlByExamID", "SeriesDocument"), ("ImagePackageUrlByExamID", "Image"), ("VideoPackageUrlByExamID", "Video"), ("AudioPackageUrlByExamID", "Audio") })
             {
                 aSecure.MapGet("/" + lRoute + "/{aExamID:long}", (HttpContext aContext, long aExamID) =>

@@ -39,7 +39,7 @@ namespace MelviTec.Server
             });
             SyncRoutes.Map(lOpen, lSecure, lStore);
             ActivityRoutes.Map(lApp, lSecure, lStore);
-            ExamRoutes.Map(lSecure, lStore);
+            ExamRoutes.Map(lApp, lSecure, lStore);
             UploadRoutes.Map(lOpen, lSecure, lStore);
             PageRoutes.Map(lApp, lStore);
             lApp.Run();

@@ -85,6 +85,24 @@ namespace App.Tests
         }
 
         [Fact]
+        public void ADownloadLeftForTheHomeScreenIsNotifiedAndTheCourseOpensOnReturnOrFromTheNotification()
+        {
+            // The home key comes as soon as the download screen shows (the tap answered at once, " &").
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice",
+                "tap \"Cardiac Basics\" &", "home", "wait 3", "screen", "launcher", "screen", "back", "home", "notification 1", "screen", "back", "screen"));
+
+            // The download ends in the background: its notification is posted.
+            Assert.Contains("\nhome screen\nnotification 1 \"Cardiac Basics\" \"Your course has been downloaded.\"\n", After(lScreens, "pressed home"));
+            // Back from the launcher, the download screen opens the course it held back.
+            Assert.StartsWith("activity MelviTec.DroidXCore.ActivityLegalInfoView", ScreenAfter(lScreens, "tapped the launcher icon"));
+            // The notification's tap opens the course over the course list, and the notification is gone.
+            string lFromNotification = ScreenAfter(lScreens, "tapped notification 1");
+            Assert.StartsWith("activity MelviTec.DroidXCore.ActivityLegalInfoView", lFromNotification);
+            Assert.DoesNotContain("notification 1", lFromNotification);
+            Assert.StartsWith("activity MelviTec.DroidXCore.ActivityCourseListView", ScreenAfter(lScreens.Substring(lScreens.LastIndexOf("pressed back")), "pressed back"));
+        }
+
+        [Fact]
         public void MediaFilesAndScormOpenInTheirViewersAndTheViewsAndProgressReachAnotherDevice()
         {
             string lData = AppRun.NewFolder();

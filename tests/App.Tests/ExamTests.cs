@@ -73,6 +73,48 @@ namespace App.Tests
             Assert.Contains("participant_statistic_tv#2 \"You got 3 of 3 questions correct", lReport);
         }
 
+        // The server releases a user's time-released question: the push command with the data its devices are sent.
+        private static string Release(ServerFixture aServer, int aUserQuestionID)
+        {
+            using var lClient = new System.Net.Http.HttpClient();
+            string lData = lClient.PostAsync(aServer.Url + "TimeRelease/" + aUserQuestionID, null).Result.Content.ReadAsStringAsync().Result;
+            return "push " + string.Join(" ", System.Text.Json.JsonDocument.Parse(lData).RootElement.EnumerateObject().Select(x => x.Name + "=" + x.Value.GetString()));
+        }
+
+        [Fact]
+        public void APushOpensTheQuestionItReleasedInADownloadedExamOverItsCourse()
+        {
+            using var lServer = new ServerFixture();
+            string lData = AppRun.NewFolder();
+            string lLocked = AppRun.Host(lServer, lData, AppRun.Login("dave", "tap \"Weekly Rhythm Challenge\"", "tap \"Got It\"", "tap \"button_image_start\"", "tap \"Question 2\"", "screen"));
+            Shows(After(lLocked, "tapped \"Question 2\""), "TextView", "\"This question is available on Jan 5, 2099.\"");
+
+            string lPush = Release(lServer, 2);
+            string lScreens = AppRun.Host(lServer, lData, "home", lPush, "screen", "back", "screen", "back", "screen");
+            string lQuestion = After(lScreens, "opened the " + lPush);
+            Assert.StartsWith("activity MelviTec.DroidXCore.ExamQuestionDetailActivity_Phone", lQuestion);
+            Assert.Contains("page \"Which wall is affected?\"", lQuestion);
+            Shows(lQuestion, "TextView", "\"A. Inferior\"");
+            // Under it, the exam's course and the course list.
+            Assert.Contains("activity_title_iv \"Weekly Rhythm Challenge\"", After(lScreens, "pressed back"));
+            Assert.StartsWith("activity MelviTec.DroidXCore.ActivityCourseListView", lScreens.Substring(lScreens.LastIndexOf("pressed back") + "pressed back\n".Length));
+        }
+
+        [Fact]
+        public void APushForAnExamNotDownloadedOffersItsDownloadThenOpensTheReleasedQuestion()
+        {
+            string lPush = Release(m_server, 2);
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("dave", "home", lPush, "screen", "tap downloadBtn", "wait 3", "screen"));
+
+            string lOffer = After(lScreens, "opened the " + lPush);
+            Assert.StartsWith("activity MelviTec.DroidXCore.NotificationDetailView", lOffer);
+            Assert.Contains("Toolbar toolbar \"Download Course\"", lOffer);
+            Assert.Contains("TextView activityTitleTV \"Weekly Rhythm Challenge\"", lOffer);
+            string lQuestion = After(lScreens, "tapped downloadBtn");
+            Assert.Contains("activity MelviTec.DroidXCore.ExamQuestionDetailActivity_Phone", lQuestion);
+            Assert.Contains("page \"Which wall is affected?\"", lQuestion);
+        }
+
         [Fact]
         public void AFailingScoreIsRefusedUntilTheResetsRunOutThenTheFailedExamResets()
         {

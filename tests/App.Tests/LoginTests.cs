@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using SQLite;
 using Xunit;
 
 namespace App.Tests
@@ -33,12 +34,18 @@ namespace App.Tests
         [Fact]
         public void GoodCredentialsReachTheCourseList()
         {
-            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice").Append("screen").ToArray());
+            string lData = AppRun.NewFolder();
+            string lScreens = AppRun.Host(m_server, lData, AppRun.Login("alice").Append("screen").ToArray());
             string lAfterLogin = lScreens.Substring(lScreens.IndexOf("tapped okBtn"));
             Assert.Contains("activity MelviTec.DroidXCore.ActivityCourseListView", lAfterLogin);
             Assert.Contains("course_title_tv \"Cardiac Basics\"", lAfterLogin);
             Assert.Contains("\"ECG Rhythm Assessment\"", lAfterLogin);
             Assert.Contains("\"Cardiology Bundle\"", lAfterLogin);
+            // The login sent the install's push token: the server keeps it in the device's row.
+            using var lDevice = new SQLiteConnection(Path.Combine(lData, "Library", "Learning.db3"));
+            using var lStore = new SQLiteConnection(m_server.Database);
+            Assert.NotEmpty(lStore.ExecuteScalar<string>("SELECT PushNotificationToken FROM Device WHERE DeviceGuid = ? AND UserID = 1",
+                lDevice.ExecuteScalar<string>("SELECT DeviceGuid FROM tblApplicationState")));
         }
 
         [Fact]

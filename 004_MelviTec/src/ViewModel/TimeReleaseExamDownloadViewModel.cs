@@ -93,9 +93,7 @@ namespace MelviTec.ViewModel
                     CurrentExam = Exam.GetExamByExamID((int)lObject["ExamID"]);
                     CurrentLearningActivity = LearningActivity.GetLearningActivityByLearningActivityID((int)lObject["LearningActivityID"]);
                     CurrentUserExam = UserExam.GetUserExamByUserExamID((int)lObject["UserExamID"]);
-                    // The user learning activity is looked up with the UserExamID value from the
-                    // response.
-                    CurrentUserLearningActivity = UserLearningActivity.GetUserLearningActivityByUserLearningActivityID((int)lObject["UserExamID"]);
+                    CurrentUserLearningActivity = UserLearningActivity.GetUserLearningActivityByUserLearningActivityID((int)lObject["UserLearningActivityID"]);
                     CurrentActivityData = new ActivityData(CurrentLearningActivity, CurrentUser.UserID, CurrentUserLearningActivity, UserLearningActivityCatalog.GetFirstUserLearningActivityCatalogByUserIDAndLearningActivityID(CurrentUser.UserID, CurrentLearningActivity.LearningActivityID));
 
                     return true;

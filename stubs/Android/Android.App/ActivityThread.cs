@@ -7,6 +7,7 @@
 // CurrentActivity (its Window.Decor.ShownDescendants() are the views a user sees), ShownDialog
 // (Title, Message, Buttons, Items; Press(which)), TakeToasts(), MenuItems(), and acts with Tap, Swipe, Type,
 // SelectMenuItem, PressBack, CallFromPage (a web page's script calling the app) and WaitForIdle; the internal members are open to stubs/AndroidHost.
+// PressHome, PressLauncherIcon, TapNotification and OpenPush send the app to the background and bring it back.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -30,6 +31,8 @@ namespace Android.App
         private static readonly List<Intent> s_externalIntents = new List<Intent>();
         private static readonly Dictionary<Type, Service> s_services = new Dictionary<Type, Service>();
         private static string s_dataFolder;
+        private static Type s_launcherActivityType;
+        private static bool s_atHome;
 
         // The app's data folder (files/, cache/, shared_prefs/, external/); set before Start.
         public static string DataFolder
@@ -65,10 +68,22 @@ namespace Android.App
         // The last exception that escaped a message of the UI thread (Android would end the app).
         public static System.Exception LastUncaughtException { get; private set; }
 
-        // The activity on top of the task that is not finishing, or null when none is left.
+        // The activity on top of the task that is not finishing, or null when none is left or the home screen shows.
         public static Activity CurrentActivity
         {
-            get { return Looper.MainLooper.Invoke(() => s_activities.LastOrDefault(a => !a.IsFinishing)); }
+            get { return Looper.MainLooper.Invoke(ShownActivity); }
+        }
+
+        // True while the home screen shows, the app's task behind it.
+        public static bool AtHome
+        {
+            get { return Looper.MainLooper.Invoke(() => s_atHome); }
+        }
+
+        // The notifications posted and not yet cancelled, by id.
+        internal static IReadOnlyDictionary<int, Notification> Notifications
+        {
+            get { return Looper.MainLooper.Invoke(() => ((NotificationManager)AppContextImpl.GetSystemService(Context.NotificationService)).Notifications.ToDictionary(n => n.Key, n => n.Value)); }
         }
 
         public static IReadOnlyList<Activity> Activities
@@ -79,7 +94,7 @@ namespace Android.App
         // The dialog shown on top, or null.
         public static Dialog ShownDialog
         {
-            get { return Looper.MainLooper.Invoke(() => s_dialogs.LastOrDefault()); }
+            get { return Looper.MainLooper.Invoke(() => s_atHome ? null : s_dialogs.LastOrDefault()); }
         }
 
         // Intents for other apps (a browser, a mail or store app): recorded, as none is installed here.
@@ -117,8 +132,8 @@ namespace Android.App
                 AppContextImpl = new ContextImpl();
                 Application = (Application)Activator.CreateInstance(applicationType, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
                 Application.OnCreate();
-                Intent lIntent = new Intent(Application, launcherActivityType).SetAction("android.intent.action.MAIN");
-                StartActivity(Application, lIntent, -1);
+                s_launcherActivityType = launcherActivityType;
+                StartActivity(Application, LauncherIntent(), -1);
                 return Application;
             });
         }
@@ -172,12 +187,12 @@ namespace Android.App
         }
 
         // The back key: an open dialog is cancelled when it may be; a shown soft keyboard is hidden
-        // (the focused field sees the key first, OnKeyPreIme); else the top activity hears it.
+        // (the focused field sees the key first, OnKeyPreIme); else the top activity hears it (not the app behind the home screen).
         public static void PressBack()
         {
             Looper.MainLooper.Post(() =>
             {
-                Dialog lDialog = s_dialogs.LastOrDefault();
+                Dialog lDialog = s_atHome ? null : s_dialogs.LastOrDefault();
                 if (lDialog != null)
                 {
                     if (lDialog.Cancelable)
@@ -186,7 +201,7 @@ namespace Android.App
                     }
                     return;
                 }
-                Activity lActivity = s_activities.LastOrDefault(a => !a.IsFinishing);
+                Activity lActivity = ShownActivity();
                 if (lActivity?.Window?.IsSoftInputShown == true)
                 {
                     lActivity.Window.IsSoftInputShown = false;
@@ -438,7 +453,7 @@ namespace Android.App
                 if (lWasTop)
                 {
                     Activity lNext = s_activities.LastOrDefault(a => !a.IsFinishing);
-                    if (lNext != null)
+                    if (lNext != null && !s_atHome)
                     {
                         lNext.PerformStart();
                         lNext.PerformResume();
@@ -509,7 +524,7 @@ namespace Android.App
         {
             return Looper.MainLooper.Invoke(() =>
             {
-                Activity lActivity = s_activities.LastOrDefault(a => !a.IsFinishing);
+                Activity lActivity = ShownActivity();
                 return lActivity == null ? new List<IMenuItem>() : lActivity.ChoosableMenuItems();
             });
         }
@@ -519,8 +534,86 @@ namespace Android.App
         {
             return Looper.MainLooper.Invoke(() =>
             {
-                Activity lActivity = s_activities.LastOrDefault(a => !a.IsFinishing);
+                Activity lActivity = ShownActivity();
                 return lActivity != null && lActivity.SelectMenuItem(itemId);
+            });
+        }
+
+        private static Activity ShownActivity()
+        {
+            return s_atHome ? null : s_activities.LastOrDefault(a => !a.IsFinishing);
+        }
+
+        private static Intent LauncherIntent()
+        {
+            return new Intent(Application, s_launcherActivityType).SetAction("android.intent.action.MAIN");
+        }
+
+        // The home key: the activity on the screen pauses and stops; the app's task stays behind the home screen.
+        internal static void PressHome()
+        {
+            Looper.MainLooper.Post(() =>
+            {
+                Activity lActivity = ShownActivity();
+                s_atHome = true;
+                lActivity?.PerformPause();
+                lActivity?.PerformStop();
+            });
+        }
+
+        // The launcher icon: the app's task comes back with the activity on its top, or the launcher activity starts when none is left.
+        internal static void PressLauncherIcon()
+        {
+            Looper.MainLooper.Post(() =>
+            {
+                s_atHome = false;
+                Activity lActivity = s_activities.LastOrDefault(a => !a.IsFinishing);
+                if (lActivity == null)
+                {
+                    StartActivity(Application, LauncherIntent(), -1);
+                    return;
+                }
+                lActivity.PerformStart();
+                lActivity.PerformResume();
+            });
+        }
+
+        // A tap on a posted notification: the intents the app gave it start in order (the last on top), and an
+        // auto-cancel one is removed. False when no such notification is shown.
+        internal static bool TapNotification(int id)
+        {
+            return Looper.MainLooper.Invoke(() =>
+            {
+                NotificationManager lManager = (NotificationManager)AppContextImpl.GetSystemService(Context.NotificationService);
+                if (!lManager.Notifications.TryGetValue(id, out Notification lNotification))
+                {
+                    return false;
+                }
+                if (lNotification.AutoCancel)
+                {
+                    lManager.Cancel(id);
+                }
+                s_atHome = false;
+                foreach (Intent lIntent in lNotification.ContentIntent?.Intents ?? new Intent[0])
+                {
+                    StartActivity(Application, lIntent, -1);
+                }
+                return true;
+            });
+        }
+
+        // A tap on a push notification: the launcher activity starts with the push's data as its extras.
+        internal static void OpenPush(IEnumerable<KeyValuePair<string, string>> data)
+        {
+            Looper.MainLooper.Post(() =>
+            {
+                s_atHome = false;
+                Intent lIntent = LauncherIntent();
+                foreach (KeyValuePair<string, string> lValue in data)
+                {
+                    lIntent.PutExtra(lValue.Key, lValue.Value);
+                }
+                StartActivity(Application, lIntent, -1);
             });
         }
     }

@@ -1,5 +1,6 @@
 // Stand-in for the Android platform (no Android here): notifications. There is no status bar: the
-// notification manager keeps the channels and the notifications posted to it.
+// notification manager keeps the channels and the notifications posted to it, which a host shows and
+// taps (ActivityThread.TapNotification sends the notification's PendingIntent).
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -11,6 +12,10 @@ namespace Android.App
         internal string Title { get; set; }
 
         internal string Text { get; set; }
+
+        internal PendingIntent ContentIntent { get; set; }
+
+        internal bool AutoCancel { get; set; }
     }
 
     public sealed class NotificationChannel : Java.Lang.Object
@@ -64,6 +69,11 @@ namespace Android.App
         public void Notify(int id, Notification notification)
         {
             m_notifications[id] = notification;
+        }
+
+        internal void Cancel(int id)
+        {
+            m_notifications.Remove(id);
         }
 
         public void CancelAll()

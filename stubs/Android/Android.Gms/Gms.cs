@@ -1,5 +1,6 @@
 // Stand-in for Google Play services on the Android platform (no Android here): there are no Play
-// services on this machine, so the availability check answers SERVICE_MISSING and tasks fail.
+// services on this machine, so the availability check answers SERVICE_MISSING; a task is one that
+// has completed with its result (Firebase's push token).
 using System;
 using Android.Content;
 using Android.OS;
@@ -61,28 +62,28 @@ namespace Android.Gms.Tasks
         }
     }
 
-    internal sealed class FailedTask : Task
+    internal sealed class CompletedTask : Task
     {
-        private readonly Java.Lang.Exception m_exception;
+        private readonly Java.Lang.Object m_result;
 
-        internal FailedTask(string message)
+        internal CompletedTask(Java.Lang.Object result)
         {
-            m_exception = new Java.Lang.Exception(message);
+            m_result = result;
         }
 
         public override bool IsSuccessful
         {
-            get { return false; }
+            get { return true; }
         }
 
         public override Java.Lang.Object Result
         {
-            get { throw new InvalidOperationException("The task failed.", m_exception); }
+            get { return m_result; }
         }
 
         public override Java.Lang.Exception Exception
         {
-            get { return m_exception; }
+            get { return null; }
         }
     }
 }

@@ -25,11 +25,13 @@ namespace AndroidX.Core.App
 
             public Builder SetAutoCancel(bool autoCancel)
             {
+                m_notification.AutoCancel = autoCancel;
                 return this;
             }
 
             public Builder SetContentIntent(PendingIntent intent)
             {
+                m_notification.ContentIntent = intent;
                 return this;
             }
 
