@@ -52,6 +52,7 @@ namespace MelviTec.DroidXCore
                 wvUpdateUserInfoView.SetWebChromeClient(new PurchaseWebChromeViewClient(this));
                 wvUpdateUserInfoView.Settings.JavaScriptEnabled = true;
                 wvUpdateUserInfoView.AddJavascriptInterface(new JSObjectHandle(this), "interceptComplete");
+                ViewModel.NewInterceptURLEvent += HandleNewInterceptURL;
 
 #if DEBUG
                 WebView.SetWebContentsDebuggingEnabled(true);
@@ -122,6 +123,15 @@ namespace MelviTec.DroidXCore
                 {
                     wvUpdateUserInfoView.LoadUrl(ViewModel.InterceptURL);
                 }
+            }
+        }
+
+        // Raised off the UI thread; an empty answer (no page pending, or the request failed) keeps the shown page.
+        private void HandleNewInterceptURL(object sender, UpdateUserInfoViewModel.NewInterceptURLEventArgs e)
+        {
+            if (!string.IsNullOrEmpty(e.NewInterceptURL))
+            {
+                Utility.InvokeOnMainThread(() => wvUpdateUserInfoView.LoadUrl(e.NewInterceptURL));
             }
         }
 

@@ -1,6 +1,6 @@
-// Stand-in for the learning platform's public web pages that the app opens in its web view: password recovery
-// and sign-up. Each answers the app's page bridge (closeMobileAppBrowser) with returnValue, returnTitle and
-// returnMessage when done.
+// Stand-in for the learning platform's public web pages that the app opens in its web view: password recovery,
+// sign-up and the profile page asked for after login. Each answers the app's page bridge (closeMobileAppBrowser, or
+// interceptComplete for the profile page) with returnValue, returnTitle and returnMessage when done.
 using System.Net;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
@@ -50,6 +50,30 @@ namespace MelviTec.Server
                 });
                 return Done("Success", "Sign up", "Your account is ready. You can log in now.");
             });
+
+            // A profile page pending for a user (SyncRoutes' PendingUserInterceptUrl), addressed by its key.
+            aApp.MapGet("/Public/UpdateProfile.aspx", (HttpRequest aRequest) =>
+            {
+                Row lPage = aStore.First("UserInterceptPage", "PageKey = ? AND CompletedDate IS NULL", aRequest.Query["Key"].ToString());
+                Row lUser = lPage == null ? null : aStore.Find("User", lPage.Int("UserID"));
+                return lUser == null ? Results.NotFound() : Page("Update your details", $"<form method='post'><label>Name <input name='UserName' value='{WebUtility.HtmlEncode(lUser.Str("UserName"))}'></label><br>"
+                    + $"<label>E-mail <input name='UserEmail' value='{WebUtility.HtmlEncode(lUser.Str("UserEmail"))}'></label><br><button type='submit'>Save</button></form>");
+            });
+
+            // The sent form updates the user and marks the page done; the app goes home on Success, or asks for the
+            // user's next pending page.
+            aApp.MapPost("/Public/UpdateProfile.aspx", (HttpRequest aRequest) =>
+            {
+                Row lPage = aStore.First("UserInterceptPage", "PageKey = ? AND CompletedDate IS NULL", aRequest.Query["Key"].ToString());
+                if (lPage == null)
+                {
+                    return Results.NotFound();
+                }
+                aStore.Update("User", lPage.Int("UserID"), new Row { ["UserName"] = aRequest.Form["UserName"].ToString(), ["UserEmail"] = aRequest.Form["UserEmail"].ToString() });
+                aStore.Update("UserInterceptPage", lPage.Int("UserInterceptPageID"), new Row { ["CompletedDate"] = Store.Now() });
+                bool lIsLast = aStore.First("UserInterceptPage", "UserID = ? AND CompletedDate IS NULL", lPage.Int("UserID")) == null;
+                return Done(lIsLast ? "Success" : "Next", "Update your details", "Your details are saved.", "interceptComplete.postMessage");
+            });
         }
 
         private static IResult Page(string aTitle, string aBody)
@@ -57,10 +81,10 @@ namespace MelviTec.Server
             return Results.Content($"<!DOCTYPE html><html><head><meta charset='utf-8'><title>{WebUtility.HtmlEncode(aTitle)}</title></head><body><h1>{WebUtility.HtmlEncode(aTitle)}</h1>{aBody}</body></html>", "text/html; charset=utf-8");
         }
 
-        private static IResult Done(string aReturnValue, string aTitle, string aMessage)
+        private static IResult Done(string aReturnValue, string aTitle, string aMessage, string aBridgeCall = "closeMobileAppBrowser.closeMobileAppBrowser")
         {
             string lResult = JsonSerializer.Serialize(new { returnValue = aReturnValue, returnTitle = aTitle, returnMessage = aMessage });
-            return Page(aTitle, $"<p>{WebUtility.HtmlEncode(aMessage)}</p><script>if (window.closeMobileAppBrowser) {{ closeMobileAppBrowser.closeMobileAppBrowser({JsonSerializer.Serialize(lResult)}); }}</script>");
+            return Page(aTitle, $"<p>{WebUtility.HtmlEncode(aMessage)}</p><script>if (window.{aBridgeCall.Split('.')[0]}) {{ {aBridgeCall}({JsonSerializer.Serialize(lResult)}); }}</script>");
         }
     }
 }

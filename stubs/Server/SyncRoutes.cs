@@ -63,8 +63,12 @@ namespace MelviTec.Server
                 return Api.Message(true);
             });
 
-            // No profile update is pending for any user here.
-            aSecure.MapGet("/PendingUserInterceptUrl/{aUserID:long}", (long aUserID) => Api.Json(null));
+            // The user's first profile page not yet sent (PageRoutes' UpdateProfile.aspx), or null.
+            aSecure.MapGet("/PendingUserInterceptUrl/{aUserID:long}", (HttpContext aContext, long aUserID) =>
+            {
+                Row lPage = aStore.First("UserInterceptPage", "UserID = ? AND CompletedDate IS NULL", aUserID);
+                return Api.Json(lPage == null ? null : Rules.Expand(aContext, "~/Public/UpdateProfile.aspx?Key=" + lPage.Str("PageKey")));
+            });
 
             // The exams the device lacks or holds at an older modification date.
             aSecure.MapPost("/ModifiedPublishedAndExpiredExams", async (HttpContext aContext) =>

@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 
 namespace App.Tests
 {
@@ -56,21 +58,47 @@ namespace App.Tests
     /// </summary>
     public static class AppRun
     {
-        public static string Host(ServerFixture aServer, string aDataFolder, params string[] aCommands)
+        // Each command is typed; a step (When) is the test's own part, played once the screen shows its text.
+        public static string Host(ServerFixture aServer, string aDataFolder, params object[] aCommands)
         {
             using Process lHost = Dotnet("stubs/AndroidHost", "AndroidHost.dll", "--data " + aDataFolder);
             lHost.StartInfo.Environment["ELMETOR_SERVER_URL"] = aServer.Url;
             lHost.StartInfo.RedirectStandardInput = true;
             lHost.Start();
             lHost.BeginErrorReadLine();
-            foreach (string lCommand in aCommands)
+            var lScreens = new StringBuilder();
+            foreach (object lCommand in aCommands)
             {
-                lHost.StandardInput.WriteLine(lCommand);
+                if (lCommand is ValueTuple<string, Action> lStep)
+                {
+                    for (string lLine = ""; !lLine.Contains(lStep.Item1); lScreens.Append(lLine).Append('\n'))
+                    {
+                        // A screen that never shows the text ends the run there.
+                        Task<string> lRead = lHost.StandardOutput.ReadLineAsync();
+                        if (!lRead.Wait(60000) || lRead.Result == null)
+                        {
+                            lHost.Kill(true);
+                            return lScreens.ToString();
+                        }
+                        lLine = lRead.Result;
+                    }
+                    lStep.Item2();
+                }
+                else
+                {
+                    lHost.StandardInput.WriteLine(lCommand);
+                }
             }
             lHost.StandardInput.WriteLine("quit");
-            string lScreens = lHost.StandardOutput.ReadToEnd();
+            lScreens.Append(lHost.StandardOutput.ReadToEnd());
             lHost.WaitForExit();
-            return lScreens;
+            return lScreens.ToString();
+        }
+
+        // A step of the test's own between typed commands, e.g. a shown page's form sent as its browser sends it.
+        public static object When(string aShown, Action aStep)
+        {
+            return (aShown, aStep);
         }
 
         // A seeded user's typed login (password <user>-pass), closing the unread-message pop-up, then the given commands.

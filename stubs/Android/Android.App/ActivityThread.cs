@@ -444,9 +444,22 @@ namespace Android.App
                         lNext.PerformResume();
                     }
                 }
-                activity.PerformStop();
-                activity.PerformDestroy();
-                s_dialogs.RemoveAll(d => d.OwnerActivity == activity);
+                Action lStop = () =>
+                {
+                    activity.PerformStop();
+                    activity.PerformDestroy();
+                    s_dialogs.RemoveAll(d => d.OwnerActivity == activity);
+                };
+                // With none of the app's activities left, Android stops the last one only once the home screen has come
+                // up (here a second later), so an activity the app starts meanwhile keeps it in the foreground.
+                if (s_activities.All(a => a.IsFinishing))
+                {
+                    Looper.MainLooper.Post(lStop, 1000);
+                }
+                else
+                {
+                    lStop();
+                }
             });
         }
 
