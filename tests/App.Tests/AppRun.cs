@@ -65,7 +65,7 @@ namespace App.Tests
         }
 
         // The same on a tablet (the host's --tablet) when aTablet is set.
-        public static string Host(ServerFixture aServer, string aDataFolder, bool aTablet, params string[] aCommands)
+        public static string Host(ServerFixture aServer, string aDataFolder, bool aTablet, params object[] aCommands)
         {
             using Process lHost = Dotnet("stubs/AndroidHost", "AndroidHost.dll", "--data " + aDataFolder + (aTablet ? " --tablet" : ""));
             lHost.StartInfo.Environment["ELMETOR_SERVER_URL"] = aServer.Url;
