@@ -124,8 +124,11 @@ namespace App.Tests
         public void APushForAnExamNotDownloadedOffersItsDownloadThenOpensTheReleasedQuestion()
         {
             string lPush = Release(m_server, 2);
-            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("dave", "home", lPush, "screen", "tap downloadBtn", "wait 3", "screen"));
+            // The unread-message pop-up is left open: the push replaces the whole task.
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), "type loginForm_ETUsername dave", "type loginForm_ETPassword dave-pass", "tap loginForm_BtnLogin", "wait 3", "screen", "home", lPush, "screen", "tap downloadBtn", "wait 3", "screen");
 
+            Assert.Contains("messageTitleTV \"New Message\"", After(lScreens, "tapped loginForm_BtnLogin"));
+            Assert.DoesNotContain("Uh-oh", lScreens);
             string lOffer = After(lScreens, "opened the " + lPush);
             Assert.StartsWith("activity MelviTec.DroidXCore.NotificationDetailView", lOffer);
             Assert.Contains("Toolbar toolbar \"Download Course\"", lOffer);

@@ -26,6 +26,10 @@ namespace Android.App
     public static class ActivityThread
     {
         private static readonly List<Activity> s_activities = new List<Activity>();
+        // Intents under the task's bottom activity whose activities are not created yet (TaskStackBuilder); the last is created when Back reaches it.
+        private static readonly List<Intent> s_unlaunched = new List<Intent>();
+        // Counts the task's clearings: an activity started before one is never created, as Android drops its record then.
+        private static int s_taskClears;
         private static readonly List<Dialog> s_dialogs = new List<Dialog>();
         private static readonly List<Toast> s_toasts = new List<Toast>();
         private static readonly List<Intent> s_externalIntents = new List<Intent>();
@@ -380,7 +384,14 @@ namespace Android.App
                 throw new ActivityNotFoundException("Unable to find explicit activity class " + intent.ComponentType.FullName);
             }
             Activity lCaller = caller as Activity;
-            Looper.MainLooper.Post(() => Launch(lCaller, intent, requestCode));
+            int lTaskClears = s_taskClears;
+            Looper.MainLooper.Post(() =>
+            {
+                if (lTaskClears == s_taskClears)
+                {
+                    Launch(lCaller, intent, requestCode);
+                }
+            });
         }
 
         private static void Launch(Activity caller, Intent intent, int requestCode)
@@ -390,6 +401,7 @@ namespace Android.App
             if (intent.Flags.HasFlag(ActivityFlags.NewTask) && intent.Flags.HasFlag(ActivityFlags.ClearTask))
             {
                 lToFinish.AddRange(s_activities);
+                s_unlaunched.Clear();
             }
             else if (intent.Flags.HasFlag(ActivityFlags.ClearTop) || intent.Flags.HasFlag(ActivityFlags.ReorderToFront))
             {
@@ -435,6 +447,41 @@ namespace Android.App
             }
         }
 
+        // TaskStackBuilder.StartActivities: as on Android, the task is cleared and only the last intent's activity is created;
+        // those under it are created when Back reaches them.
+        internal static void StartTaskStack(Context caller, IList<Intent> intents)
+        {
+            Activity lCaller = caller as Activity;
+            int lTaskClears = ++s_taskClears;
+            Looper.MainLooper.Post(() =>
+            {
+                if (lTaskClears != s_taskClears)
+                {
+                    return;
+                }
+                foreach (Activity lOld in s_activities.ToList())
+                {
+                    lOld.Finish();
+                }
+                s_unlaunched.Clear();
+                s_unlaunched.AddRange(intents.Take(intents.Count - 1));
+                Launch(lCaller, intents.Last(), -1);
+            });
+        }
+
+        // The activity under a finished one that is not created yet: as on Android, it is created only if it is still
+        // on top once the messages sent meanwhile (an activity the finished one started) have run.
+        private static void LaunchUnlaunched()
+        {
+            if (s_atHome || s_unlaunched.Count == 0 || s_activities.Any(a => !a.IsFinishing))
+            {
+                return;
+            }
+            Intent lIntent = s_unlaunched.Last();
+            s_unlaunched.RemoveAt(s_unlaunched.Count - 1);
+            Launch(null, lIntent, -1);
+        }
+
         private static void StopIfHidden(Activity activity)
         {
             if (activity == null || activity.IsFinishing || s_activities.LastOrDefault() == activity)
@@ -472,6 +519,10 @@ namespace Android.App
                     {
                         lNext.PerformStart();
                         lNext.PerformResume();
+                    }
+                    else if (lNext == null && s_unlaunched.Count > 0)
+                    {
+                        Looper.MainLooper.Post(LaunchUnlaunched);
                     }
                 }
                 Action lStop = () =>

@@ -106,12 +106,10 @@ namespace AndroidX.Core.App
             return this;
         }
 
+        // As on Android: the task is cleared, and only the last intent's activity is created now.
         public void StartActivities()
         {
-            foreach (Intent lIntent in m_intents)
-            {
-                m_context.StartActivity(lIntent);
-            }
+            Android.App.ActivityThread.StartTaskStack(m_context, new List<Intent>(m_intents));
         }
     }
 }
