@@ -364,8 +364,10 @@ namespace MelviTec.DroidCore
 			if (this == AppDelegateBase.CurrentActivity)
 			{
 				int checkedId = actionSegmentedControl.IndexOfChild(FindViewById(actionSegmentedControl.CheckedRadioButtonId));
+				actionSegmentedControl.CheckedChange -= ActionSegmentedControl_CheckedChange;
 				actionSegmentedControl.SegmentButtonList[checkedId].Checked = false;
-				ViewModel.HandleDetailActionSegment(actionSegmentedControl.IndexOfChild(FindViewById(actionSegmentedControl.CheckedRadioButtonId)));
+				actionSegmentedControl.CheckedChange += ActionSegmentedControl_CheckedChange;
+				ViewModel.HandleDetailActionSegment(checkedId);
 			}
 		}
 
