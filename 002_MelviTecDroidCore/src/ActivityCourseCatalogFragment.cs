@@ -254,10 +254,10 @@ namespace MelviTec.DroidCore
         /// </summary>
         public bool OnQueryTextChange(string newText)
         {
-            if (timer != null)
+            var previousTimer = Interlocked.Exchange(ref timer, null);
+            if (previousTimer != null)
             {
-                timer.Stop();
-                timer = null;
+                previousTimer.Stop();
             }
 
             timer = new System.Timers.Timer(500);
@@ -267,6 +267,9 @@ namespace MelviTec.DroidCore
             // the main thread.
             timer.Elapsed += (object sender, System.Timers.ElapsedEventArgs e) =>
             {
+                // Clears the shared timer only while it is still the one that fired, so that
+                // OnScrollStateChanged can tell no search is pending and a newer timer is kept.
+                Interlocked.CompareExchange(ref timer, null, (System.Timers.Timer)sender);
                 if (this.PerformSearch != null)
                 {
                     this.PerformSearch(this, new PerformSearchEventArgs(newText));
@@ -288,9 +291,6 @@ namespace MelviTec.DroidCore
         /// </summary>
         void HandlePerformSearch(object sender, PerformSearchEventArgs e)
         {
-            // Clears the shared timer so that OnScrollStateChanged can tell no search is pending.
-            timer.Stop();
-            timer = null;
             var searchQuery = e.QuerySearch;
 
             m_performSearchLock.WaitOne();
