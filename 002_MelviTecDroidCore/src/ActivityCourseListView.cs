@@ -236,7 +236,7 @@ namespace MelviTec.DroidCore
                 m_searchResultView = FindViewById<LinearLayout>(Resource.Id.search_result_view);
 
                 // The list counts as empty when the activity counts summed over all sections are
-                // zero, even if sections exist. In that case the adapter is never created, and
+                // zero, even if sections exist. In that case the adapter is not created here, and
                 // every later use of m_courseActivityRVAdapter must allow for null.
                 if (ViewModel.FilteredCourseList.Select(x => x.ActivityDataListCount).Sum() > 0)
                 {
@@ -524,6 +524,15 @@ namespace MelviTec.DroidCore
 
             if (ViewModel.FilteredCourseList.Select(x => x.ActivityDataListCount).Sum() > 0)
             {
+                if (m_courseActivityRVAdapter == null)
+                {
+                    m_courseActivityRVAdapter = new CourseListRVAdapter(this, ViewModel.FilteredCourseList, ViewModel.ActivityProgressDataList);
+                    m_courseActivityRVAdapter.ItemClicked += HandleAssetClicked;
+                    m_courseActivityRV.SetAdapter(m_courseActivityRVAdapter);
+                }
+                m_swipeRefreshLayout.Visibility = ViewStates.Visible;
+                m_NoCourseTV.Visibility = ViewStates.Gone;
+
                 if (m_courseActivityRVAdapter != null && m_courseActivityRV.Visibility == ViewStates.Visible)
                 {
                     m_courseActivityRVAdapter.UpdateData(ViewModel.FilteredCourseList, ViewModel.ActivityProgressDataList);
@@ -536,7 +545,7 @@ namespace MelviTec.DroidCore
             else
             {
                 // An empty result hides the refresh layout, so pull to refresh is no longer
-                // possible until the screen is rebuilt.
+                // possible until a later refresh brings courses back.
                 m_swipeRefreshLayout.Visibility = ViewStates.Gone;
                 m_searchResultRV.Visibility = ViewStates.Gone;
 
@@ -701,9 +710,11 @@ namespace MelviTec.DroidCore
             ViewModel.ApplyCourseListFilter(aSelectedFilter);
             UpdateFilterIcon(aSelectedFilter);
 
-            // Expects the course adapter to exist. When the list was empty at load it is null and
-            // this call throws.
-            m_courseActivityRVAdapter.UpdateData(ViewModel.FilteredCourseList, ViewModel.ActivityProgressDataList);
+            // The course adapter is null when the list was empty at load, so it is checked first.
+            if (m_courseActivityRVAdapter != null)
+            {
+                m_courseActivityRVAdapter.UpdateData(ViewModel.FilteredCourseList, ViewModel.ActivityProgressDataList);
+            }
             if (m_searchResultRV.Visibility == ViewStates.Visible)
             {
                 ViewModel.ApplySearchCourseListFilter(aSelectedFilter);
@@ -847,9 +858,9 @@ namespace MelviTec.DroidCore
 
 
 		/// <summary>
-		/// Runs off the UI thread after the debounce delay. The mutex must be released on every
-		/// path, so an exception thrown between WaitOne and ReleaseMutex would leave later searches
-		/// blocked.
+		/// Runs off the UI thread after the debounce delay. The mutex is released in a finally
+		/// block, so an exception thrown between WaitOne and ReleaseMutex does not leave later
+		/// searches blocked.
 		/// </summary>
 		private void HandlePerformSearch(object sender, PerformSearchEventArgs e)
 		{
@@ -863,6 +874,8 @@ namespace MelviTec.DroidCore
 
 			string _keyword = e.QuerySearch;
 			m_performSearchLock.WaitOne();
+			try
+			{
 
 			// Searches only run while the search box still has focus, so a search arriving after
 			// Cancel or after focus moves away changes nothing but the progress bar.
@@ -1007,7 +1020,11 @@ namespace MelviTec.DroidCore
                     }
                 });	
 			}
-			m_performSearchLock.ReleaseMutex();
+			}
+			finally
+			{
+				m_performSearchLock.ReleaseMutex();
+			}
 		}
 
 		bool SearchView.IOnQueryTextListener.OnQueryTextSubmit(string query)
