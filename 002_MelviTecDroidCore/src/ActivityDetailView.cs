@@ -305,9 +305,9 @@ namespace MelviTec.DroidCore
             // The list has a header view at position 0, so data index = position − 1. Clicks on
             // the header, on parts whose action is None, and clicks that arrive when this is not
             // the current activity are ignored.
-            if (AppDelegateBase.CurrentActivity == this && e.Position > 0 && ViewModel.ActivityPartDataList[e.Position - 1].Action != InterfaceModel.ActivityPartDetailListData.PartAction.None)
+            if (AppDelegateBase.CurrentActivity == this && e.Position > 0 && ViewModel.VisibleActivityPartDataList.ElementAt(e.Position - 1).Action != InterfaceModel.ActivityPartDetailListData.PartAction.None)
             {
-                var assetData = ViewModel.ActivityPartDataList[e.Position - 1];
+                var assetData = ViewModel.VisibleActivityPartDataList.ElementAt(e.Position - 1);
                 ViewModel.HandleActionButtonClicked(assetData);
             }
         }
