@@ -237,6 +237,7 @@ namespace MelviTec.DroidCore
         protected override void OnDestroy()
         {
             base.OnDestroy();
+            MediaPlayerService.PlaybackStatusChanged -= HandleAudioPlaybackStatusChanged;
             // Tracking stops before the history record is updated, so the record includes the time
             // tracked up to this point.
             ViewModel.StopTrackingEngagementTime();
