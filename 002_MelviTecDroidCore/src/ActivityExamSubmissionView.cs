@@ -9,6 +9,7 @@ using Android.Widget;
 using Android.Support.V7.Widget;
 using Android.Support.V7.App;
 using Android.Util;
+using Toolbar = Android.Support.V7.Widget.Toolbar;
 
 using MelviTec.ViewModel;
 using Newtonsoft.Json;
@@ -20,7 +21,7 @@ namespace MelviTec.DroidCore
     /// Same as the other exam screens: config changes are handled in place because the view model
     /// inputs are consumed once in CreateViewModel.
     /// </summary>
-    [Activity(Label = "ActivityExamSubmissionView", ConfigurationChanges = (ConfigChanges.Locale | ConfigChanges.Orientation), Theme = "@style/OasisTheme.Activity")]
+    [Activity(Label = "ActivityExamSubmissionView", ConfigurationChanges = (ConfigChanges.Locale | ConfigChanges.Orientation | ConfigChanges.ScreenSize), Theme = "@style/OasisTheme.Activity")]
     public class ActivityExamSubmissionView : OasisAppCompatActivityBase
     { 
         private Toolbar toolbar;
