@@ -28,7 +28,7 @@ namespace MelviTec.DroidCore
     {
         /// <summary>
         /// Created in CreateViewModel only when shared state holds section data. If it is left
-        /// null, the first ViewModel access in OnCreate throws.
+        /// null, OnCreate finishes the activity without building the view.
         /// </summary>
         public ActivityCourseListFilterViewModel ViewModel { get; private set; }
         private GridLayout coursefilter_gridlayout;
@@ -50,6 +50,9 @@ namespace MelviTec.DroidCore
 
             // Clear the view if App crash and we are in the new instance.
             if (AndroidStateActivity.Instance.IsCrashEncounter) { return; }
+
+            // No section data was handed over to this instance, so there is nothing to show.
+            if (ViewModel == null) { Finish(); return; }
 
             SetContentView(Resource.Layout.ActivityFilterLayout);
             coursefilter_gridlayout = FindViewById<GridLayout>(Resource.Id.coursefilter_gridlayout);
