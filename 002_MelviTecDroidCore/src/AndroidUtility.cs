@@ -244,7 +244,7 @@ namespace MelviTec.DroidCore
 
 			int lScaleFactor = 1;
 
-			if ((aTargetWidth > 0) || (aTargetHeight > 0))
+			if ((aTargetWidth > 0) && (aTargetHeight > 0))
 			{
 				// Find the correct scale value. It should be the power of 2.
 				lScaleFactor = Math.Min(lDecodedHeight / aTargetWidth, lDecodedWidth / aTargetHeight);
@@ -275,7 +275,7 @@ namespace MelviTec.DroidCore
 
 			int lScaleFactor = 1;
 
-			if ((aTargetWidth > 0) || (aTargetHeight > 0))
+			if ((aTargetWidth > 0) && (aTargetHeight > 0))
 			{
 				// Find the correct scale value. It should be the power of 2.
 				lScaleFactor = Math.Min(lDecodedHeight / aTargetWidth, lDecodedWidth / aTargetHeight);
