@@ -91,8 +91,10 @@ namespace MelviTec.DroidCore
                 {
                     if (InfoState == ActivityAssessmentDetailViewModel.AssessmentExamInfoState.Content)
                         return m_viewModel.ExamCategoryProgressList.Count;
-                    else
+                    else if (InfoState == ActivityAssessmentDetailViewModel.AssessmentExamInfoState.NoPermissionToSee)
                         return 1;
+                    else
+                        return 0;
                 }
                 else
                     return 0;
@@ -141,8 +143,8 @@ namespace MelviTec.DroidCore
                 if (InfoState == ActivityAssessmentDetailViewModel.AssessmentExamInfoState.NoPermissionToSee)
                     return (int)CellType.CellBookMarkEmpty;
             }
-            // Reached for a topic tab in NoContent or any unlisted state; Count still reports one
-            // row there, and GetView returns null for it.
+            // Reached for a topic tab in NoContent or any unlisted state; Count reports no topic
+            // rows there, so it is not called for them.
             return base.GetItemViewType(position);
         }
 
