@@ -166,13 +166,15 @@ namespace MelviTec.DroidCore
 			_holder.courseStatusTV = view.FindViewById<TextView>(Resource.Id.course_status_tv);
 			_holder.courseIconIV = view.FindViewById<ImageView>(Resource.Id.icon_course_iv);
 			_holder.courseFavoriteIconIV = view.FindViewById<ImageView>(Resource.Id.favorite_course_iv);
+			_holder.courseFavoriteIconIV.SetTag(Resource.Id.favorite_course_iv, position);
+			if(convertView == null)
 			_holder.courseFavoriteIconIV.Click += (object sender, EventArgs e) =>
 			{
 				if(FavoriteButtonClicked != null)
 				{
-					// Position and holder are captured when the row is bound, so the event reports
-					// the row as it was bound.
-					FavoriteButtonClickedEventArgs args = new FavoriteButtonClickedEventArgs(position, _holder);
+					// The position is read from the icon's tag, so the event reports the row as it
+					// was last bound.
+					FavoriteButtonClickedEventArgs args = new FavoriteButtonClickedEventArgs((int)((View)sender).GetTag(Resource.Id.favorite_course_iv), _holder);
 					FavoriteButtonClicked(this, args);
 				}
 			};
@@ -485,8 +487,7 @@ namespace MelviTec.DroidCore
 				holder.courseProgressPB.Visibility = ViewStates.Gone;
 				holder.courseSegmentedProgressPB.Visibility = ViewStates.Gone;
 
-				// Rows without parts leave both bars hidden, and the progress text keeps whatever
-				// value it had before.
+				// Rows without parts leave both bars hidden and clear the progress text.
 				if (progressData.AssociatedActivityPartList.Count() > 0)
 				{
 					holder.courseSegmentedProgressPB.Visibility = ViewStates.Visible;
@@ -531,6 +532,10 @@ namespace MelviTec.DroidCore
 							((View)holder.courseSegmentedProgressPB.SegmentViewList[i]).SetBackgroundColor(AndroidUtility.ParseHexStringToColor("#BCD0D0D0"));
 						}
 					}
+				}
+				else
+				{
+					holder.courseProgressTV.Text = "";
 				}
 			}
 		}
