@@ -68,10 +68,16 @@ namespace MelviTec.DroidCore
             {
                 SetContentView(Resource.Layout.ActivityCreateQuizLayout);
 
-                if (AndroidStateActivity.Instance.ExamID != null)
+                if (savedInstanceState != null && savedInstanceState.ContainsKey("CreateQuizExamID"))
                 {
-                    // ExamID is a one-shot handoff: it is consumed and cleared here, so a second
-                    // creation without setting it again throws.
+                    // A recreated activity reads the exam back from its saved state.
+                    m_examID = savedInstanceState.GetInt("CreateQuizExamID");
+                    this.ViewModel = new MelviTec.ViewModel.CreateQuizViewModel(m_examID);
+                }
+                else if (AndroidStateActivity.Instance.ExamID != null)
+                {
+                    // ExamID is a one-shot handoff: it is consumed and cleared here, and kept in
+                    // the saved state for later recreation.
                     m_examID = (int)AndroidStateActivity.Instance.ExamID;
                     this.ViewModel = new MelviTec.ViewModel.CreateQuizViewModel(m_examID);
                     AndroidStateActivity.Instance.ExamID = null;
@@ -184,6 +190,15 @@ namespace MelviTec.DroidCore
         protected override void OnResume()
         {
             base.OnResume();
+        }
+
+        protected override void OnSaveInstanceState(Bundle outState)
+        {
+            base.OnSaveInstanceState(outState);
+            if (this.ViewModel != null)
+            {
+                outState.PutInt("CreateQuizExamID", m_examID);
+            }
         }
 
         public override void OnBackPressed()
