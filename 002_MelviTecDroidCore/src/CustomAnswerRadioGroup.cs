@@ -235,9 +235,9 @@ namespace MelviTec.DroidCore
             {
                 EvaluationAnswerOption currentAnswerOption = m_answerOptionList[index];
 
-                // .Value throws if the saved answer has no option id, for example the empty
-                // response ClearClassView leaves behind.
-                if (m_userAnswer == null || m_userAnswer.EvaluationAnswerOptionID.Value != currentAnswerOption.EvaluationAnswerOptionID)
+                // A saved answer with no option id, for example the empty response
+                // ClearClassView leaves behind, counts as a different option.
+                if (m_userAnswer == null || m_userAnswer.EvaluationAnswerOptionID != currentAnswerOption.EvaluationAnswerOptionID)
                 {
                     if (m_userAnswer == null)
                     {
@@ -259,8 +259,8 @@ namespace MelviTec.DroidCore
 
                 if (currentAnswerOption.DoRequireUserTextResponse)
                 {
-                    // The box is filled from _responseText, which ClearClassView sets to empty.
-                    m_userTextResponse.SetText(_responseText, TextView.BufferType.Normal);
+                    // The box is filled from the stored text response.
+                    m_userTextResponse.SetText(m_userAnswer.UserTextResponse, TextView.BufferType.Normal);
                     m_userTextResponse.Visibility = ViewStates.Visible;
                 }
                 else
