@@ -89,9 +89,9 @@ namespace MelviTec.DroidCore {
         public void UpdateChartData(List<CUIBarChartSeries> aNewSeriesData, bool aIsAnimated) {
             List<ChartDataView> _viewForDel = new List<ChartDataView>(); ;
             foreach(var _view in m_chartDataPointViewList){
-                // A view is kept only while ChartSeries still has a series of the same name
-                // containing its key.
-                var _newSerie = this.ChartSeries.Where(x => x.SeriesName == _view.SeriesName && x.SeriesData.ContainsKey(_view.PointDataKey)).FirstOrDefault();
+                // A view is kept only while the new series data still has a series of the same
+                // name containing its key.
+                var _newSerie = aNewSeriesData.Where(x => x.SeriesName == _view.SeriesName && x.SeriesData.ContainsKey(_view.PointDataKey)).FirstOrDefault();
                 if(_newSerie == null){
                     _viewForDel.Add(_view);
                 }
@@ -100,6 +100,7 @@ namespace MelviTec.DroidCore {
                 this.RemoveView(_viewToDel);
                 m_chartDataPointViewList.Remove(_viewToDel);
             }
+            this.ChartSeries = aNewSeriesData;
             // Views created here start their grow-in animation; views that are only updated keep
             // their existing animation state.
             foreach(var _newSerie in aNewSeriesData){
@@ -229,6 +230,8 @@ namespace MelviTec.DroidCore {
                 var _label = _smallestAxisValue.ToString("0.##");
                 rect.DrawText(_label, _tickMarkPointX, _axisOriginLocation.Y + AndroidUtility.ConvertDpToPixels(m_context,m_axisBotomPadding), _labelFont);
 
+                if (_tickMarkInterval == 0)
+                    break;
                 _smallestAxisValue = _smallestAxisValue + _tickMarkInterval;
             }
             System.Console.WriteLine("DrawChart");
@@ -246,6 +249,8 @@ namespace MelviTec.DroidCore {
 
             // Each category gets an equal share of the frame height. Example: height 400 with 4
             // categories gives 100 px each, 7.5 px padding on both sides, and 85 px usable.
+            if (this.AxisCategoryNames.Count == 0)
+                return;
             var separatorWidth = _chartFrame.Height() / this.AxisCategoryNames.Count();
             var interCategoryPadding = separatorWidth * m_chartInterCategoryPadding / 2;
             var _categoryActualHeight = separatorWidth - 2 * interCategoryPadding;
