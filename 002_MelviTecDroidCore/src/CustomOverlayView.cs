@@ -34,7 +34,10 @@ namespace MelviTec.DroidCore
                         RemoveView(vwOverlayIsland);
                     }
                     vwOverlayIsland = value;
-                    AddView(vwOverlayIsland);
+                    if (vwOverlayIsland != null)
+                    {
+                        AddView(vwOverlayIsland);
+                    }
                 }
             }
         }
@@ -123,10 +126,15 @@ namespace MelviTec.DroidCore
                     // System.Timers fires on a pool thread; the view work is marshalled to the
                     // main thread.
                     m_dismissTimer = new Timer(dismissAfter.Value);
+                    Timer timer = m_dismissTimer;
                     m_dismissTimer.Elapsed += new ElapsedEventHandler((sender, e) =>
                     {
                         Utility.InvokeOnMainThread(() =>
                         {
+                            if (m_dismissTimer != timer)
+                            {
+                                return;
+                            }
                             m_dismissTimer.Stop();
                             m_dismissTimer = null;
                             DismissOverlay();
