@@ -103,8 +103,8 @@ namespace MelviTec.DroidCore
             set
             {
                 m_barProgressColor = value;
-                // Rebuilds every child view. Each call adds four more views on top of the old
-                // ones, and the new ProgressBar starts from the current m_currentProgress.
+                // Rebuilds every child view, replacing the old ones, and the new ProgressBar
+                // starts from the current m_currentProgress.
                 ConstructSegments();
             }
         }
@@ -173,10 +173,11 @@ namespace MelviTec.DroidCore
 
         /// <summary>
         /// Builds the children in z-order: background, image, text, then the ring on top. Each call
-        /// adds new views without removing earlier ones.
+        /// first removes the views built by earlier calls.
         /// </summary>
         private void ConstructSegments()
         {
+            RemoveAllViews();
             #region construct background picture
             m_backgroundCenterIsland = new LinearLayout(m_context);
             LayoutParams backgroundIslandlayoutParams = new LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent);
