@@ -99,8 +99,8 @@ namespace MelviTec.DroidCore
             set
             {
                 m_textColor = value;
-                // This only re-adds the existing segments. A new colour applies only to segments
-                // created after this setter.
+                // Restyles the existing segments with the new colour and re-adds them.
+                RestyleSegments ();
                 ConstructSegments ();
             }
         }
@@ -114,6 +114,7 @@ namespace MelviTec.DroidCore
             set
             {
                 m_backgroundColor = value;
+                RestyleSegments ();
                 ConstructSegments ();
             }
         }
@@ -127,6 +128,7 @@ namespace MelviTec.DroidCore
             set
             {
                 m_selectedTextColor = value;
+                RestyleSegments ();
                 ConstructSegments ();
             }
         }
@@ -140,6 +142,7 @@ namespace MelviTec.DroidCore
             set
             {
                 m_selectedBackColor = value;
+                RestyleSegments ();
                 ConstructSegments ();
             }
         }
@@ -153,6 +156,7 @@ namespace MelviTec.DroidCore
             set
             {
                 m_pressedTextColor = value;
+                RestyleSegments ();
                 ConstructSegments ();
             }
         }
@@ -166,6 +170,7 @@ namespace MelviTec.DroidCore
             set
             {
                 m_pressedBackColor = value;
+                RestyleSegments ();
                 ConstructSegments ();
             }
         }
@@ -347,6 +352,16 @@ namespace MelviTec.DroidCore
                 AndroidUtility.ConvertDpToPixels (this, 2.0f), 
                 AndroidUtility.ConvertDpToPixels (this, 2.0f), 
                 AndroidUtility.ConvertDpToPixels (this, 2.0f));
+        }
+
+        private void RestyleSegments()
+        {
+            foreach (var _segment in m_segmentButtonList)
+            {
+                var _styled = CreateSegmentItem ();
+                _segment.Background = _styled.Background;
+                _segment.SetTextColor (_styled.TextColors);
+            }
         }
 
         /// <summary>
