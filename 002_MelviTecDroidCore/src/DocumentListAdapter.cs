@@ -42,6 +42,17 @@ namespace MelviTec.DroidCore
             return position;
         }
 
+        public override int ViewTypeCount
+        {
+            get { return 2; }
+        }
+
+        public override int GetItemViewType(int position)
+        {
+            var typeId = m_sourceData[position].LearningActivityAssetTypeID;
+            return ((typeId == 7) || (typeId == 9)) ? 0 : 1;
+        }
+
         public LearningActivityAsset Item(int position)
         {
             return m_sourceData[position];
@@ -144,6 +155,10 @@ namespace MelviTec.DroidCore
                         if (assetImage != null) 
                         {
                             holder.documentCoverIV.SetImageBitmap (assetImage);
+                        }
+                        else
+                        {
+                            holder.documentCoverIV.SetImageResource (Resource.Drawable.icon_learning);
                         }
                         break;
                     default:
