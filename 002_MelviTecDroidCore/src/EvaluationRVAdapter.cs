@@ -221,7 +221,7 @@ namespace MelviTec.DroidCore
                     {
                         // The text field allows up to 3 visible lines that wrap instead of
                         // scrolling sideways. Any longer text scrolls vertically inside the field.
-                        viewHolder.EdittextAnswer.InputType = Android.Text.InputTypes.TextFlagMultiLine;
+                        viewHolder.EdittextAnswer.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagMultiLine;
                         viewHolder.EdittextAnswer.SetMaxLines(3);
                         viewHolder.EdittextAnswer.SetSingleLine(false);
                         viewHolder.EdittextAnswer.VerticalScrollBarEnabled = true;
