@@ -556,10 +556,9 @@ namespace MelviTec.DroidCore
                         m_questionSeriesContainer.AddView(_documentView);
                         _documentView.Click += (sender, e) =>
                         {
-                            // The tap passes the document's relative path, not the checked
-                            // absolute path, so the tap handler decides by itself whether a video
-                            // can be opened.
-                            HandleVideoTapGesture(_seriesDoc.DocumentPath);
+                            // The tap passes the absolute path only when the file is on disk at
+                            // tap time, otherwise null, so the tap handler shows the not-found alert.
+                            HandleVideoTapGesture(File.Exists(_videoFullPath) ? _videoFullPath : null);
                         };
                     }
                     else if (_seriesDoc.IsAudio == true)
