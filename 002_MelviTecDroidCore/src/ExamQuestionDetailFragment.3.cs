@@ -405,14 +405,14 @@ namespace MelviTec.DroidCore
                 if (!string.IsNullOrEmpty(m_questionDetail.Question.Stem))
                 {
                     string stemText = m_questionDetail.GenerateTextSizeAwareHTML(m_questionDetail.Question.Stem, ExamQuestionDetailFragment.FontFamily, m_questionDetail.ParentViewModel.PreferredTextSize);
-                    // LoadData with a text/html MIME type and UTF-8 encoding replaces any earlier
+                    // LoadDataWithBaseURL with a text/html MIME type and UTF-8 encoding replaces any earlier
                     // content, so calling this again applies the new text size.
-                    m_stemWebView.LoadData(stemText, "text/html", "UTF-8");
+                    m_stemWebView.LoadDataWithBaseURL(null, stemText, "text/html", "UTF-8", null);
                 }
                 if (!string.IsNullOrEmpty(m_questionDetail.Question.LeadIn))
                 {
                     string leadInText = m_questionDetail.GenerateTextSizeAwareHTML(m_questionDetail.Question.LeadIn, ExamQuestionDetailFragment.FontFamily, m_questionDetail.ParentViewModel.PreferredTextSize);
-                    m_leadInWebView.LoadData(leadInText, "text/html", "UTF-8");
+                    m_leadInWebView.LoadDataWithBaseURL(null, leadInText, "text/html", "UTF-8", null);
                 }
             }
 
