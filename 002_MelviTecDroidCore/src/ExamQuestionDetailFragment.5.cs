@@ -227,10 +227,14 @@ namespace MelviTec.DroidCore
 					// 0.275, giving 220x165.
 					float scaleFactor = (0.55f * m_columnWidth) / bitmapOptions.OutWidth;
 
-					Bitmap answerImageBitmap = Android.Graphics.BitmapFactory.DecodeFile(FileUtility.GetAbsoluteFilePath(columnOne.ImageFilePath));
-					// The scaled copy replaces the full decode in the local variable. Only the
+					Bitmap fullImageBitmap = Android.Graphics.BitmapFactory.DecodeFile(FileUtility.GetAbsoluteFilePath(columnOne.ImageFilePath));
+					// The full decode is released once the scaled copy exists. Only the
 					// scaled bitmap reaches the view.
-					answerImageBitmap = Bitmap.CreateScaledBitmap(answerImageBitmap, (int)(bitmapOptions.OutWidth * scaleFactor), (int)(bitmapOptions.OutHeight * scaleFactor), false);
+					Bitmap answerImageBitmap = Bitmap.CreateScaledBitmap(fullImageBitmap, (int)(bitmapOptions.OutWidth * scaleFactor), (int)(bitmapOptions.OutHeight * scaleFactor), false);
+					if (!fullImageBitmap.Equals(answerImageBitmap))
+					{
+						fullImageBitmap.Recycle();
+					}
 
 					answerOption.LeftColumnImage.AnswerOptionImageView.SetImageBitmap(answerImageBitmap);
 
@@ -254,8 +258,12 @@ namespace MelviTec.DroidCore
 						Android.Graphics.BitmapFactory.DecodeFile(FileUtility.GetAbsoluteFilePath(columnTwo.ImageFilePath), rightBitmapOptions);
 						float rightScaleFactor = (0.55f * m_columnWidth) / rightBitmapOptions.OutWidth;
 
-						Bitmap rightAnswerImageBitmap = Android.Graphics.BitmapFactory.DecodeFile(FileUtility.GetAbsoluteFilePath(columnTwo.ImageFilePath));
-						rightAnswerImageBitmap = Bitmap.CreateScaledBitmap(rightAnswerImageBitmap, (int)(rightBitmapOptions.OutWidth * rightScaleFactor), (int)(rightBitmapOptions.OutHeight * rightScaleFactor), false);
+						Bitmap rightFullImageBitmap = Android.Graphics.BitmapFactory.DecodeFile(FileUtility.GetAbsoluteFilePath(columnTwo.ImageFilePath));
+						Bitmap rightAnswerImageBitmap = Bitmap.CreateScaledBitmap(rightFullImageBitmap, (int)(rightBitmapOptions.OutWidth * rightScaleFactor), (int)(rightBitmapOptions.OutHeight * rightScaleFactor), false);
+						if (!rightFullImageBitmap.Equals(rightAnswerImageBitmap))
+						{
+							rightFullImageBitmap.Recycle();
+						}
 
 						answerOption.RightColumnImage.AnswerOptionImageView.SetImageBitmap(rightAnswerImageBitmap);
 						// The separator is given the right picture's current measured height as
