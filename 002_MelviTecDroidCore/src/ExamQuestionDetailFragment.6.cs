@@ -443,22 +443,22 @@ namespace MelviTec.DroidCore
                 if (m_questionDetailItem.HasReference)
                 {
                     // The HTML is generated with the preferred text size because the web views do
-                    // not follow TextView sizing. LoadData replaces the whole page, so calling
+                    // not follow TextView sizing. LoadDataWithBaseURL replaces the whole page, so calling
                     // this again restyles it.
                     string _referenceHTML = m_questionDetailItem.GenerateTextSizeAwareHTML(m_questionDetailItem.Question.Reference, FontFamily, m_questionDetailItem.ParentViewModel.PreferredTextSize);
-                    m_referenceWebView.LoadData(_referenceHTML, "text/html", "utf-8");
+                    m_referenceWebView.LoadDataWithBaseURL(null, _referenceHTML, "text/html", "utf-8", null);
                 }
 
                 if (m_questionDetailItem.HasRemediationField1)
                 {
                     string _remediationField1HTML = m_questionDetailItem.GenerateTextSizeAwareHTML(m_questionDetailItem.Question.RemediationField1, FontFamily, m_questionDetailItem.ParentViewModel.PreferredTextSize);
-                    m_remediationField1WebView.LoadData(_remediationField1HTML, "text/html", "utf-8");
+                    m_remediationField1WebView.LoadDataWithBaseURL(null, _remediationField1HTML, "text/html", "utf-8", null);
                 }
 
                 if (m_questionDetailItem.HasRemediationField2)
                 {
                     string _remediationField2HTML = m_questionDetailItem.GenerateTextSizeAwareHTML(m_questionDetailItem.Question.RemediationField2, FontFamily, m_questionDetailItem.ParentViewModel.PreferredTextSize);
-                    m_remediationField2WebView.LoadData(_remediationField2HTML, "text/html", "utf-8");
+                    m_remediationField2WebView.LoadDataWithBaseURL(null, _remediationField2HTML, "text/html", "utf-8", null);
                 }
 			}
 		}
