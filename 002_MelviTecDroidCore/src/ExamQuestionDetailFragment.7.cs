@@ -439,13 +439,15 @@ namespace MelviTec.DroidCore
                         }
                     }
                 }
-                // Unlike the stem loop, every commentary clip is paused without comparing to the
-                // sender.
+                // As in the stem loop, every commentary clip except the sender is paused.
                 if (m_referenceAndCommentaryView != null && m_referenceAndCommentaryView.CommentaryView != null && m_referenceAndCommentaryView.CommentaryView.AudioViewList != null)
                 {
                     foreach (OasisCustomQuestionAudioView audioView in m_referenceAndCommentaryView.CommentaryView.AudioViewList)
                     {
-                        audioView.Pause();
+                        if (audioView != senderView)
+                        {
+                            audioView.Pause();
+                        }
                     }
                 }
             }
