@@ -143,6 +143,8 @@ namespace MelviTec.DroidCore
 			submitButton.Click += SubmitButton_Click;
 
 			vwOverlayView = new CustomOverlayView(Activity);
+			tvNoQuestionLabel = new TextView(Activity);
+			tvNoQuestionLabel.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent){Weight = 1};
 			// This call expects tvNoQuestionLabel to have been created already. When there is no
 			// current question, its Parent is read before the label is added.
 			DisplayCurrentQuestionInScrollView();
@@ -522,9 +524,8 @@ namespace MelviTec.DroidCore
 			vwOverlayView.OverlayIsland = vwTextSizeNotificationIsland;
 			vwOverlayView.ShowOverlay(Activity, false, 2000);
 
-			// The loop stops before the last child, so the last attached page is not sent
-			// HandleTextSizeUpdated here.
-			for (int i = 0; i < vpQuestionPager.ChildCount - 1; i++)
+			// Every attached page is sent HandleTextSizeUpdated here.
+			for (int i = 0; i < vpQuestionPager.ChildCount; i++)
 			{
 				var questionFragment = vpQuestionPager.GetChildAt(i);
 				if (questionFragment is QuestionDetailView)
