@@ -93,14 +93,15 @@ namespace MelviTec.DroidCore
 		}
 
 		/// <summary>
-		/// Tracking is stopped here even when the crash branch skipped building the screen, so
-		/// ViewModel must still be set by CreateViewModel.
+		/// Tracking is stopped here only when CreateViewModel handed over a view model; the crash
+		/// branch may leave it unset.
 		/// </summary>
 		protected  override void OnDestroy()
 		{
 			base.OnDestroy();
 			//End Quiz Time Tracking
-			this.ViewModel.StopQuizTimeTracking();
+			if (this.ViewModel != null)
+				this.ViewModel.StopQuizTimeTracking();
 		}
 
 		void ExamQuestionListFragment.IExamQuestionListFragmentActivity.OnQuestionSelected (object sender, ExamQuestionListFragment.ExamQuestionSelectedEventArgs e)
