@@ -28,7 +28,7 @@ namespace MelviTec.DroidCore
     /// Config changes are handled in place; a recreation would lose the consumed UserExam and throw
     /// in CreateViewModel.
     /// </summary>
-    [Activity(Label = "ExamReportView", ConfigurationChanges = (ConfigChanges.Locale | ConfigChanges.Orientation), Theme = "@style/OasisTheme.Activity")]
+    [Activity(Label = "ExamReportView", ConfigurationChanges = (ConfigChanges.Locale | ConfigChanges.Orientation | ConfigChanges.ScreenSize), Theme = "@style/OasisTheme.Activity")]
     public class ExamReportView : OasisAppCompatActivityBase
     {
         private UserExam m_userExam;
@@ -170,9 +170,8 @@ namespace MelviTec.DroidCore
         }
 
         /// <summary>
-        /// Phone: one row per category plus the overall row, e.g. 5 categories give 6. Otherwise
-        /// the count halves, rounded up, plus one: 5 categories give ceil(2.5)+1 = 4 rows. GetView
-        /// still maps one category per row, so the higher categories are not reached there.
+        /// One row per category plus the overall row on every device, e.g. 5 categories give 6,
+        /// matching GetView, which maps one category per row.
         /// </summary>
         public override int Count
         {
@@ -185,7 +184,7 @@ namespace MelviTec.DroidCore
                 }
                 else
                 {
-                    rowCount = (int)System.Math.Ceiling((double)m_viewModel.PerformanceCategoryReport.ReportItemList.Count / 2) + 1;
+                    rowCount = m_viewModel.PerformanceCategoryReport.ReportItemList.Count + 1;
                 }
                 return rowCount;
             }
