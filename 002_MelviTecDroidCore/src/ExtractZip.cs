@@ -126,10 +126,20 @@ namespace MelviTec.DroidCore
             string _destinationDirectoryPath = FileUtility.GetAbsoluteFilePath(Path.Combine("Library", "Application Support", "ExtractTest"));
             FileUtility.EnsureDirectoryExist(_destinationDirectoryPath); // delete previous content
 
-            await Task.Run(async () => {
-                await ExtractZipProcess(_overwrite, _sourceZipPath, _destinationDirectoryPath);
-            });
-            m_progress.Visibility = ViewStates.Gone;
+            try
+            {
+                await Task.Run(async () => {
+                    await ExtractZipProcess(_overwrite, _sourceZipPath, _destinationDirectoryPath);
+                });
+            }
+            catch (Exception _exception)
+            {
+                Debug.WriteLine(_exception);
+            }
+            finally
+            {
+                m_progress.Visibility = ViewStates.Gone;
+            }
         }
 
         private async Task<float> ExtractZipProcess(bool aOverwrite, string aSourceZipPath, string aDestinationDirectoryPath) {
