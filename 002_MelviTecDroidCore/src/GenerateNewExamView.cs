@@ -13,7 +13,7 @@ using static MelviTec.ViewModel.GenerateNewExamViewModel;
 
 namespace MelviTec.DroidCore
 {
-    [Activity(Label = "GenerateNewExamView", ConfigurationChanges = ConfigChanges.ScreenLayout | ConfigChanges.Orientation, Theme = "@style/OasisTheme.Activity")]
+    [Activity(Label = "GenerateNewExamView", ConfigurationChanges = ConfigChanges.ScreenLayout | ConfigChanges.Orientation | ConfigChanges.ScreenSize, Theme = "@style/OasisTheme.Activity")]
     public class GenerateNewExamView : OasisAppCompatActivityBase
     {
         Exam TargetExam;
@@ -124,6 +124,19 @@ namespace MelviTec.DroidCore
         public override long GetItemId(int position)
         {
             return position;
+        }
+
+        public override int ViewTypeCount
+        {
+            get
+            {
+                return 2;
+            }
+        }
+
+        public override int GetItemViewType(int position)
+        {
+            return position == (int)GenerateExamInterfaceSection.ExamAndLearningBtn ? 1 : 0;
         }
 
         public override View GetView(int position, View convertView, ViewGroup parent)
