@@ -37,13 +37,22 @@ namespace MelviTec.DroidCore
 
         #region Methods
         public void DismissProgressDialog() {
-            Utility.InvokeOnMainThread(() => {
+            Action _dialogAction = () => {
                 if (m_progressDialog != null && m_progressDialog.IsShowing) {
                     m_progressDialog.Dismiss();
                 } 
                 // Cleared even when the dialog was not showing, so the next ShowProgressDialog
                 // always builds a fresh dialog.
                 m_progressDialog = null;    
+            };
+            if (IsPerformingNavigation)
+            {
+                DefferedAlertActionList.Add(_dialogAction);
+                return;
+            }
+
+            Utility.InvokeOnMainThread(() => {
+                _dialogAction.Invoke();
             });
         }
 
