@@ -216,9 +216,8 @@ namespace MelviTec.DroidCore
 								var progressArgs = new ActivityDownloadManager.ActivityPartDownloadProgressUpdatedEventArgs(_partMetadata.DownloadPart);
 								progressArgs.NewBytesWritten = e.NewBytesReceived;
 								progressArgs.DownloadedBytes = e.TotalBytesReceived;
-								// Reads Value directly, so a response without a known total length
-								// throws inside the handler.
-								progressArgs.TotalPartSizeBytes = e.TotalBytesToReceive.Value;
+								// A response without a known total length reports a total of zero.
+								progressArgs.TotalPartSizeBytes = e.TotalBytesToReceive.GetValueOrDefault();
 
 								DownloadPartProgressUpdated(this, progressArgs);
 							}
