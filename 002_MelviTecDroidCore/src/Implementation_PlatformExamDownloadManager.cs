@@ -364,9 +364,9 @@ namespace MelviTec.DroidCore
                                     ExamDownloadManager.ExamPartDownloadProgressUpdatedEventArgs args = new ExamDownloadManager.ExamPartDownloadProgressUpdatedEventArgs(_partMetadata.DownloadPart);
                                     args.NewBytesWritten = e.NewBytesReceived;
                                     args.DownloadedBytes = e.TotalBytesReceived;
-                                    // Value throws if the response gives no total size. The
-                                    // exception is raised inside the progress callback.
-                                    args.TotalPartSizeBytes = e.TotalBytesToReceive.Value;
+                                    // A response that gives no total size is reported with the
+                                    // default total instead.
+                                    args.TotalPartSizeBytes = e.TotalBytesToReceive.GetValueOrDefault();
 
                                     DownloadPartProgressUpdated(this, args);
                                 }
@@ -396,6 +396,7 @@ namespace MelviTec.DroidCore
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
 
                 }
