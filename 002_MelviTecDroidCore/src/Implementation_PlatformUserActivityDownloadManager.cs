@@ -349,9 +349,9 @@ namespace MelviTec.DroidCore
                                     UserActivityDownloadManager.UserActivityPartDownloadProgressUpdatedEventArgs args = new UserActivityDownloadManager.UserActivityPartDownloadProgressUpdatedEventArgs(_partMetadata.DownloadPart);
                                     args.NewBytesWritten = e.NewBytesReceived;
                                     args.DownloadedBytes = e.TotalBytesReceived;
-                                    // Value throws when the response gives no total length, and
-                                    // the exception surfaces inside the progress callback.
-                                    args.TotalPartSizeBytes = e.TotalBytesToReceive.Value;
+                                    // When the response gives no total length, the part size
+                                    // is reported as zero.
+                                    args.TotalPartSizeBytes = e.TotalBytesToReceive.GetValueOrDefault();
 
                                     DownloadPartProgressUpdated(this, args);
                                 }
@@ -379,8 +379,14 @@ namespace MelviTec.DroidCore
                             }, ProgressHttpClient.DownloadCompletionOption.ResponseContentRead, m_cancellationToken.Token);
 
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        AppLogger.Error("Failed to download user activity part with error " + ex.ToString());
+
+                        if (DownloadPartFailed != null)
+                        {
+                            DownloadPartFailed(this, new UserActivityDownloadManager.UserActivityPartDownloadProgressFailedEventArgs(_partMetadata.DownloadPart));
+                        }
                     }
 
                 }
