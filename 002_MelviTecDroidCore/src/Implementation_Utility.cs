@@ -61,13 +61,14 @@ namespace MelviTec.DroidCore
 		{
 			if (Looper.MyLooper() == Looper.MainLooper)
 			{
-				// Blocks the calling thread until the task ends; if the task needs the UI thread
-				// to continue, this call waits on itself.
-				action().Wait();
+				// Starts the task without blocking the UI thread, so continuations that need the
+				// UI thread can still run.
+				Action run = async () => await action();
+				run();
 			}
 			else
 			{
-				AppDelegateBase.CurrentActivity.RunOnUiThread(() => { action().Wait(); });
+				AppDelegateBase.CurrentActivity.RunOnUiThread(async () => { await action(); });
 			}
 		}
 
