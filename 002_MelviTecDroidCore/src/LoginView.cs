@@ -302,7 +302,9 @@ namespace MelviTec.DroidCore
         protected override void OnResume()
         {
             base.OnResume();
+            LoginViewModel.PreventViewDimChanged -= HandlePreventViewDimStatusChanged;
             LoginViewModel.PreventViewDimChanged += HandlePreventViewDimStatusChanged;
+            SSOLoginViewModel.PreventViewDimChanged -= HandlePreventViewDimStatusChanged;
             SSOLoginViewModel.PreventViewDimChanged += HandlePreventViewDimStatusChanged;
             System.Console.WriteLine("#LoginView ViewWillAppear HandlePreventViewDimStatusChanged - HandlePreventViewDimStatusChanged");
         }
