@@ -452,11 +452,15 @@ namespace MelviTec.DroidCore
 		{
 			// The argument is in seconds and SeekTo takes milliseconds, so 90 becomes 90000; the
 			// cast to int limits the value to about 24.8 days of audio.
-			this.MediaPlayer.SeekTo( ( int ) TimeSpan.FromSeconds( aLastDuration ).TotalMilliseconds );
+			this.MediaPlayer?.SeekTo( ( int ) TimeSpan.FromSeconds( aLastDuration ).TotalMilliseconds );
 		}
 
 		public void Play()
 		{
+			if ( null == m_mediaPlayer )
+			{
+				AttachedToWindow();
+			}
 			if ( !this.m_isPrepared )
 			{
 				// Prepare is synchronous here, so Play blocks until the source is ready if it was
@@ -477,7 +481,7 @@ namespace MelviTec.DroidCore
 		public void Pause()
 		{
 			this.RemoveAudioFocus();
-			Utility.InvokeOnMainThread( delegate () { this.m_mediaPlayer.Pause(); } );
+			Utility.InvokeOnMainThread( delegate () { this.m_mediaPlayer?.Pause(); } );
 			m_isCurrentlyPlaying = false;
 			CurrentAudioStatus = PlaybackStatus.Paused;
 			buildNotification( PlaybackStatus.Paused );
@@ -489,13 +493,13 @@ namespace MelviTec.DroidCore
 			// and Play will call Prepare.
 			m_isPrepared = false;
 			m_isCurrentlyPlaying = false;
-			m_mediaPlayer.Stop();
+			m_mediaPlayer?.Stop();
 			removeNotification();
 		}
 
 		public void Forward()
 		{
-			m_mediaPlayer.SeekTo( m_mediaPlayer.CurrentPosition + 10000 );
+			m_mediaPlayer?.SeekTo( m_mediaPlayer.CurrentPosition + 10000 );
 			m_isCurrentlyPlaying = true;
 		}
 
@@ -503,7 +507,7 @@ namespace MelviTec.DroidCore
 		{
 			// Moves the play head 10000 ms back, so at 4000 ms the requested target is -6000 ms;
 			// no lower bound is applied here.
-			m_mediaPlayer.SeekTo( m_mediaPlayer.CurrentPosition - 10000 );
+			m_mediaPlayer?.SeekTo( m_mediaPlayer.CurrentPosition - 10000 );
 			m_isCurrentlyPlaying = true;
 		}
 
