@@ -17,7 +17,7 @@ namespace MelviTec.DroidCore
     /// CreateViewModel consumes the shared UserExam and Exam once, and a recreation would find them
     /// null and throw.
     /// </summary>
-    [Activity(Label = "MinimumScoreWarningView", ConfigurationChanges = (ConfigChanges.Locale | ConfigChanges.Orientation), Theme = "@style/OasisTheme.Activity")]
+    [Activity(Label = "MinimumScoreWarningView", ConfigurationChanges = (ConfigChanges.Locale | ConfigChanges.Orientation | ConfigChanges.ScreenSize), Theme = "@style/OasisTheme.Activity")]
     public class MinimumScoreWarningView : OasisAppCompatActivityBase
     {
         private Toolbar toolbar;
