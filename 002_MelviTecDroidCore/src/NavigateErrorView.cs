@@ -124,7 +124,7 @@ namespace MelviTec.DroidCore
         {
             base.OnConfigurationChanged(newConfig);
 
-            ActivityCourseCatalogFragment courseCatalogFragment = FragmentManager.FindFragmentByTag<ActivityCourseCatalogFragment>(NavigateErrorFragmentTag);
+            ActivityCourseCatalogFragment courseCatalogFragment = FragmentManager.FindFragmentByTag(NavigateErrorFragmentTag) as ActivityCourseCatalogFragment;
             if (courseCatalogFragment != null && courseCatalogFragment.IsVisible)
                 courseCatalogFragment.LoadCatalogList();
         }
