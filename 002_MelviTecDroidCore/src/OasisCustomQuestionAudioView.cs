@@ -111,6 +111,10 @@ namespace MelviTec.DroidCore
                 {
                     InitializeMediaPlayer();
                 }
+                else
+                {
+                    m_mediaPlayer.Reset();
+                }
                 // A null or empty URL leaves the player idle without a data source.
                 if (!string.IsNullOrEmpty(m_mediaUrl))
                 {
@@ -632,7 +636,7 @@ namespace MelviTec.DroidCore
         /// </summary>
         public void OnCompletion(MediaPlayer mp)
         {
-            m_isCurrentlyPlaying = true;
+            m_isCurrentlyPlaying = false;
             m_mediaPlayer.SeekTo(0);
 
             UpdatePlayedDuration();
