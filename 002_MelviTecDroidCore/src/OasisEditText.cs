@@ -52,7 +52,7 @@ namespace MelviTec.DroidCore
         /// </summary>
         public override bool OnKeyPreIme(Android.Views.Keycode keyCode, Android.Views.KeyEvent e)
         {
-            if (e.KeyCode == Android.Views.Keycode.Back)
+            if (e.KeyCode == Android.Views.Keycode.Back && e.Action == Android.Views.KeyEventActions.Up)
             {
                 if (BackKeyPressed != null)
                     BackKeyPressed(this, EventArgs.Empty);
