@@ -13,9 +13,8 @@ namespace MelviTec.DroidCore
     {
         public PlatformContentDownloadService()
         {
-            // This builder call has no channel ID, so OnStartCommand finds the notification
-            // already set and never generates an ID. StartForeground then gets the default ID of
-            // zero.
+            // This builder call has no channel ID. OnStartCommand rebuilds the notification and
+            // generates its ID while the ID is still unset.
             m_downloadNotification = new NotificationCompat.Builder(this, string.Empty).Build();
         }
 
@@ -24,7 +23,7 @@ namespace MelviTec.DroidCore
 
         public override StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId)
         {
-            if (m_downloadNotification == null)
+            if (m_downloadNotification == null || m_nofiticationID == 0)
             {
                 //Creating the Notification object with default values
                 m_downloadNotification = new NotificationCompat.Builder(this, string.Empty).Build();
