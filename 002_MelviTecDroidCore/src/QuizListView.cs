@@ -213,7 +213,7 @@ namespace MelviTec.DroidCore
         #region ItemTouchHelper
         public void onSwipe(RecyclerView.ViewHolder aViewHolder, int aDirection, int aPosition)
         {
-            if (aViewHolder.GetType() == typeof(QuizListAdapter.QuizDetailHolder))
+            if (aViewHolder.GetType() == typeof(QuizListAdapter.QuizDetailHolder) && aViewHolder.AdapterPosition != RecyclerView.NoPosition)
             {
                 string userExamQuizName = ViewModel.ExamQuizToDisplayList[aViewHolder.AdapterPosition].QuizName;
 
