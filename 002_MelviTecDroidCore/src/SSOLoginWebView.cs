@@ -61,7 +61,7 @@ namespace MelviTec.DroidCore
                 wvLoginView.SetWebChromeClient(new SSOLoginWebChromeViewClient(this));
                 wvLoginView.Settings.JavaScriptEnabled = true;
 
-                WebView.SetWebContentsDebuggingEnabled(true);
+                WebView.SetWebContentsDebuggingEnabled((ApplicationInfo.Flags & ApplicationInfoFlags.Debuggable) != 0);
 
                 toolbar = FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbar);
                 if (toolbar != null)
@@ -132,9 +132,12 @@ namespace MelviTec.DroidCore
         {
             base.OnResume();
 
-            wvLoginView.AddJavascriptInterface(new JSObjectHandle(this), "loginComplete");
-
             if (!AndroidStateActivity.Instance.IsCrashEncounter)
+            {
+                wvLoginView.AddJavascriptInterface(new JSObjectHandle(this), "loginComplete");
+            }
+
+            if (!AndroidStateActivity.Instance.IsCrashEncounter && wvLoginView.Url == null)
             {
                 if (!string.IsNullOrEmpty(ViewModel.SSOLogoutUrl))
                 {
@@ -157,7 +160,7 @@ namespace MelviTec.DroidCore
         {
             base.OnDestroy();
 
-            wvLoginView.RemoveJavascriptInterface("loginComplete");
+            wvLoginView?.RemoveJavascriptInterface("loginComplete");
 
             LoginViewModel.PreventViewDimChanged -= HandlePreventViewDimStatusChanged;
             SSOLoginViewModel.PreventViewDimChanged -= HandlePreventViewDimStatusChanged;
