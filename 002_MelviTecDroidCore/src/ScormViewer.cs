@@ -56,7 +56,9 @@ namespace MelviTec.DroidCore
 				wvScormViewer.SetWebChromeClient(m_scormWebChromeViewClient);
 
 				// For debugging in Chrome > about:inspect
+#if DEBUG
 				WebView.SetWebContentsDebuggingEnabled(true);
+#endif
 
 				wvScormViewer.Settings.JavaScriptEnabled = true;
 				wvScormViewer.Settings.DomStorageEnabled = true;
@@ -122,6 +124,8 @@ namespace MelviTec.DroidCore
 			base.OnResume();
 			if (!AndroidStateActivity.Instance.IsCrashEncounter)
 			{
+				StreamAssetManager.AssetDownloadFinished -= HandleScormModuleDownloadFinished;
+				StreamAssetManager.AssetDownloadFailed -= HandleScormModuleDownloadFailed;
 				StreamAssetManager.AssetDownloadFinished += HandleScormModuleDownloadFinished;
 				StreamAssetManager.AssetDownloadFailed += HandleScormModuleDownloadFailed;
 
