@@ -16,11 +16,11 @@ using Newtonsoft.Json;
 namespace MelviTec.DroidXCore
 {
 	/// <summary>
-	/// Declaring screen layout and smallest screen size changes here means the activity is not
+	/// Declaring orientation, screen size, screen layout and smallest screen size changes here means the activity is not
 	/// recreated for them, so the view model built in CreateViewModel survives those changes.
 	/// </summary>
 	[Activity (Label = "ActivityChildContentListView", Theme = "@style/OasisTheme.Activity",ConfigurationChanges = Android.Content.PM.ConfigChanges.ScreenLayout|
-		Android.Content.PM.ConfigChanges.SmallestScreenSize)]			
+		Android.Content.PM.ConfigChanges.SmallestScreenSize|Android.Content.PM.ConfigChanges.Orientation|Android.Content.PM.ConfigChanges.ScreenSize)]			
 	public class ActivityChildContentListView : OasisAppCompatActivityBase
     {
         int m_userID;
