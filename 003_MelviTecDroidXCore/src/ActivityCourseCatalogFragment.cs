@@ -256,10 +256,10 @@ namespace MelviTec.DroidXCore
 
         bool Android.Widget.SearchView.IOnQueryTextListener.OnQueryTextChange(string newText)
         {
-            if (timer != null)
+            Timer previousTimer = Interlocked.Exchange(ref timer, null);
+            if (previousTimer != null)
             {
-                timer.Stop();
-                timer = null;
+                previousTimer.Stop();
             }
 
             // Debounce: each keystroke stops and drops the pending timer and starts a fresh 500 ms
@@ -269,6 +269,8 @@ namespace MelviTec.DroidXCore
             // Elapsed fires on a thread-pool thread, not the UI thread, so everything the search
             // does to views has to go through Utility.InvokeOnMainThread.
             timer.Elapsed += (object sender, ElapsedEventArgs e) => {
+                // Only the timer that fired is cleared; a newer one from a later keystroke stays.
+                Interlocked.CompareExchange(ref timer, null, (Timer)sender);
                 if(this.PerformSearch != null)
                 {
                     this.PerformSearch(this, new PerformSearchEventArgs(newText));
@@ -303,16 +305,16 @@ namespace MelviTec.DroidXCore
 
         void HandlePerformSearch(object sender, PerformSearchEventArgs e)
         {
-            // This clears the static timer before the search runs, so OnScrollStateChanged treats
-            // a null timer as "no search pending".
-            timer.Stop();
-            timer = null;
+            // The Elapsed handler clears the static timer before the search runs, so
+            // OnScrollStateChanged treats a null timer as "no search pending".
 
             string didFinishSearchKeyword = e.QuerySearch;
 
             // The mutex is static and serialises searches across instances, so two timer callbacks
             // cannot both compare and run against m_currentKeyword at the same time.
             m_performSearchLock.WaitOne();
+            try
+            {
 
             // A search runs only when the keyword differs from m_currentKeyword. A keyword equal
             // to it skips the search and the progress-bar reset too.
@@ -448,7 +450,11 @@ namespace MelviTec.DroidXCore
                 });
             }
 
-            m_performSearchLock.ReleaseMutex();
+            }
+            finally
+            {
+                m_performSearchLock.ReleaseMutex();
+            }
         }
 
 
