@@ -222,7 +222,20 @@ namespace MelviTec.DroidXCore
                 // The second argument is passed as true for a user-started refresh; the result is
                 // not checked, so the success toast follows whenever the call returns without
                 // throwing.
-                await SyncManager.PerformScheduledDataSync(ViewModel.CurrentUser, true);
+                try
+                {
+                    await SyncManager.PerformScheduledDataSync(ViewModel.CurrentUser, true);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("ActivityCourseCatalogView sync failed: " + ex.Message);
+                    Utility.InvokeOnMainThread(() =>
+                    {
+                        m_syncInProgressIndicator.Visibility = ViewStates.Gone;
+                        Toast.MakeText(AppDelegateBase.CurrentActivity, ex.Message, ToastLength.Long).Show();
+                    });
+                    return;
+                }
 
                 // ViewModel data is reloaded after the sync, before the fragment asks for fresh
                 // data, so the fragment sees the synced values.
@@ -343,13 +356,15 @@ namespace MelviTec.DroidXCore
         /// <summary>
         /// Back first closes an open drawer, then, if the catalog's tile grid is hidden, shows the
         /// tiles instead of leaving. Only when the grid is already visible, or another screen is
-        /// shown, does the default back run; with the drawer open and the grid visible, both the
-        /// drawer close and the default back happen.
+        /// shown, does the default back run; with the drawer open, only the drawer is closed.
         /// </summary>
         public override void OnBackPressed()
         {
             if (m_drawerLayout.IsDrawerOpen(GravityCompat.Start))
+            {
                 m_drawerLayout.CloseDrawer(GravityCompat.Start);
+                return;
+            }
 
             var catalogFragment = FragmentManager.FindFragmentByTag<ActivityCourseCatalogFragment>(CourseCatalogFragmentTag);
             if (catalogFragment != null && catalogFragment.IsVisible)
