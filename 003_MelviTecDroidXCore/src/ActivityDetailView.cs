@@ -449,10 +449,10 @@ namespace MelviTec.DroidXCore
             {
                 m_timebaseCreditContainer.Visibility = ViewStates.Visible;
 
-                // A null time spent counts as 0 seconds. Only Hours and Minutes are shown, so a
-                // full day or more wraps: 90000 seconds gives 1h0m, shown as "1h".
+                // A null time spent counts as 0 seconds. Whole days are counted into the hours:
+                // 90000 seconds gives 25h0m, shown as "25h".
                 TimeSpan _spentTime = TimeSpan.FromSeconds(ViewModel.UserLearningActivity.TimeSpentInSeconds.HasValue ? ViewModel.UserLearningActivity.TimeSpentInSeconds.Value : 0);
-                m_totalTimeSpendTV.SetText(GenerateAttributedString(_spentTime.Hours, _spentTime.Minutes,
+                m_totalTimeSpendTV.SetText(GenerateAttributedString((int)_spentTime.TotalHours, _spentTime.Minutes,
                                                                     AndroidUtility.ConvertSpToPixels(this, (float)14.0),
                                                                     AndroidUtility.ConvertSpToPixels(this, (float)8.0)), TextView.BufferType.Spannable);
                 m_timebasedCreditList.CheckmarkKeyword = ViewModel.ClaimedKeyword;
@@ -692,10 +692,10 @@ namespace MelviTec.DroidXCore
         /// </summary>
         bool SearchView.IOnQueryTextListener.OnQueryTextChange(string newText)
         {
-            if (timer != null)
+            System.Timers.Timer _previousTimer = Interlocked.Exchange(ref timer, null);
+            if (_previousTimer != null)
             {
-                timer.Stop();
-                timer = null;
+                _previousTimer.Stop();
             }
             timer = new System.Timers.Timer(500);// 0.5 seconds
             // AutoReset false makes the timer fire a single time. Without it the same query would
@@ -707,7 +707,7 @@ namespace MelviTec.DroidXCore
             timer.Elapsed += (sender, e) => {
                 if (PerformSearch != null)
                 {
-                    PerformSearch(this, new PerformSearchEventArgs(newText));
+                    PerformSearch(sender, new PerformSearchEventArgs(newText));
                 }
             };
             timer.Start();
@@ -738,11 +738,11 @@ namespace MelviTec.DroidXCore
         private void HandlePerformSearch(object sender, PerformSearchEventArgs e)
         {
             // Stops and drops the timer that just fired so OnQueryTextChange does not stop it
-            // again. Timer access is not synchronised with the main thread.
-            if (timer != null)
+            // again. A newer timer started meanwhile is left in place.
+            System.Timers.Timer _firedTimer = sender as System.Timers.Timer;
+            if (_firedTimer != null && Interlocked.CompareExchange(ref timer, null, _firedTimer) == _firedTimer)
             {
-                timer.Stop();
-                timer = null;
+                _firedTimer.Stop();
             }
             string _querySearch = e.QuerySearch;
             // This blocks the timer thread until any earlier search has finished, so results
