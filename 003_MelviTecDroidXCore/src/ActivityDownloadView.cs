@@ -30,10 +30,10 @@ using static MelviTec.UserActivityDownloadManager;
 namespace MelviTec.DroidXCore
 {
     /// <summary>
-    /// Handles rotation itself: the view model handoff below is cleared after first use, so
-    /// recreating this activity would throw.
+    /// Handles rotation, resizing and night-mode changes itself: the view model handoff below is
+    /// cleared after first use, so recreating this activity would throw.
     /// </summary>
-    [Activity(Label = "ActivityDownloadView", Theme = "@style/OasisTheme.Activity", ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
+    [Activity(Label = "ActivityDownloadView", Theme = "@style/OasisTheme.Activity", ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation | ConfigChanges.SmallestScreenSize | ConfigChanges.ScreenLayout | ConfigChanges.UiMode)]
     public class ActivityDownloadView : OasisAppCompatActivityBase
     {
         FrameLayout layoutMainLayout;

@@ -19,6 +19,7 @@ namespace Android.Content.PM
     {
         Orientation = 0x80,
         ScreenLayout = 0x100,
+        UiMode = 0x200,
         ScreenSize = 0x400,
         SmallestScreenSize = 0x800,
     }
