@@ -42,6 +42,13 @@ namespace MelviTec.DroidXCore
             // nothing below may run in that state.
             if (!AndroidStateActivity.Instance.IsCrashEncounter)
             {
+                // A recreated instance finds no handed-over list and has nothing to show, so it
+                // closes and the caller keeps its previous filter.
+                if (ViewModel == null)
+                {
+                    Finish();
+                    return;
+                }
                 SetContentView(Resource.Layout.ActivityFilterLayout);
                 coursefilter_gridlayout = FindViewById<AndroidX.GridLayout.Widget.GridLayout>(Resource.Id.coursefilter_gridlayout);
                 // Tiles must exist before LoadFilterUIState, which reads their fields and repaints
