@@ -128,10 +128,6 @@ namespace MelviTec.DroidXCore
         protected override void OnResume()
         {
             base.OnResume();
-
-            // Indexes the first element and discards it, so an empty SourceData throws here on
-            // every resume.
-            _ = this.ViewModel.SourceData[0];
         }
 
         private void HandleAcceptClicked(object sender, EventArgs e)
