@@ -124,7 +124,7 @@ namespace MelviTec.DroidXCore
         /// </summary>
         public override int GetItemViewType(int position)
         {
-            var selectedSegment = m_viewModel.AssessmentExamInfoTypeButtonSegmentList[m_viewModel.AssessmentExamInfoTypeButtonSegmentSelectedIndex];
+            var selectedSegment = m_viewModel.AssessmentExamInfoTypeButtonSegmentList[Math.Max(0, m_viewModel.AssessmentExamInfoTypeButtonSegmentSelectedIndex)];
 
             if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.OverviewInfo)
             {
@@ -183,7 +183,7 @@ namespace MelviTec.DroidXCore
         public override View GetView (int position, View convertView, ViewGroup parent)
         {
             View view = null;
-            var selectedSegment = m_viewModel.AssessmentExamInfoTypeButtonSegmentList[m_viewModel.AssessmentExamInfoTypeButtonSegmentSelectedIndex];
+            var selectedSegment = m_viewModel.AssessmentExamInfoTypeButtonSegmentList[Math.Max(0, m_viewModel.AssessmentExamInfoTypeButtonSegmentSelectedIndex)];
 
             if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.OverviewInfo)
             {
@@ -204,7 +204,7 @@ namespace MelviTec.DroidXCore
 
                 // The page is reloaded on every bind, and each load ends by running the client's
                 // resize.
-                holder.overviewContentWV.LoadData(m_viewModel.ActivityInformationCombinedHtml, "text/html; charset=utf-8", "UTF-8");
+                holder.overviewContentWV.LoadDataWithBaseURL(null, m_viewModel.ActivityInformationCombinedHtml, "text/html", "UTF-8", null);
             }
             else if (selectedSegment.ButtonInfoType == AssessmentExamInfoType.Details)
             {

@@ -75,6 +75,11 @@ namespace Android.Webkit
             Load("data:" + mimeType + "," + data);
         }
 
+        public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
+        {
+            LoadData(data, mimeType, encoding);
+        }
+
         // A navigation from inside the page (a link, a redirect): the client may take it over.
         internal void Navigate(string url)
         {
