@@ -364,7 +364,7 @@ namespace MelviTec.DroidXCore
 
             // Refreshes the pages after a rotation, since the activity is kept rather than rebuilt
             // and the adapter's fragments would otherwise keep their old layout.
-            m_createQuizContentAdapter.NotifyDataSetChanged();
+            m_createQuizContentAdapter?.NotifyDataSetChanged();
 
         }
     }
