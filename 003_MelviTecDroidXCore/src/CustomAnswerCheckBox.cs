@@ -263,7 +263,7 @@ namespace MelviTec.DroidXCore
 
             if (pos >= 0)
             {
-                // Unchecking any text-requiring option hides the shared field, even if another
+                // Unchecking a text-requiring option hides the shared field only when no other
                 // checked option still needs text.
                 if (m_answerOptionList[pos].DoRequireUserTextResponse)
                 {
@@ -272,7 +272,7 @@ namespace MelviTec.DroidXCore
                         m_userTextResponse.SetText(_responseText, TextView.BufferType.Normal);
                         m_userTextResponse.Visibility = ViewStates.Visible;
                     }
-                    else
+                    else if (!m_answerButtonList.Where((b, i) => b.Checked && m_answerOptionList[i].DoRequireUserTextResponse).Any())
                     {
                         m_userTextResponse.Visibility = ViewStates.Gone;
                     }
