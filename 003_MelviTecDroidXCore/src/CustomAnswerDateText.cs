@@ -193,7 +193,8 @@ namespace MelviTec.DroidXCore
         {
             // The picker's month is 0-based, so 1 is added back; picking month 0, day 5 of 2024
             // gives "1/5/2024".
-            Text = new DateTime(year, month + 1, dayOfMonth).ToString("M/d/yyyy");
+            m_responseText = new DateTime(year, month + 1, dayOfMonth).ToString("M/d/yyyy");
+            Text = m_responseText;
             RaiseResponseChangedEvent();
         }
 
