@@ -94,7 +94,7 @@ namespace MelviTec.DroidXCore
             }
             else
             {
-                InputType = Android.Text.InputTypes.TextFlagMultiLine;
+                InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagMultiLine;
                 
                 SetSingleLine(false);
                 VerticalScrollBarEnabled = true;
