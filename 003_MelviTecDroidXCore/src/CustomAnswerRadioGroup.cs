@@ -298,7 +298,7 @@ namespace MelviTec.DroidXCore
 					}
 					if(ao.DoRequireUserTextResponse)
 					{
-						m_userTextResponse.SetText(_responseText, TextView.BufferType.Normal);
+						m_userTextResponse.SetText(m_userAnswer.UserTextResponse, TextView.BufferType.Normal);
 						m_userTextResponse.Visibility = ViewStates.Visible;
 					}
 					else
