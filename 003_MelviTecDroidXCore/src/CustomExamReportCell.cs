@@ -319,7 +319,7 @@ namespace MelviTec.DroidXCore
             } 
 
             // Float steps can build up rounding error, so the final tick may be skipped when i
-            // lands just above the end value. A zero or negative interval never ends the loop.
+            // lands just above the end value. A zero or negative interval stops after the first tick.
             while (i <= _axisYEndValue)
             {
                 float _majorTickXLocation = _axisYEndLocation.X + (i - _axisYStartValue) / _axisYValues * _axisXWidth;
@@ -332,6 +332,10 @@ namespace MelviTec.DroidXCore
                     _textXLocation = _majorTickXLocation - _textPaint.TextSize / 2 - 15;
                 }
                 _graphicsContext.DrawText(i.ToString("0.##"), _textXLocation, _axisYEndLocation.Y+ AndroidUtility.ConvertDpToPixels(m_context, m_axisBotomPadding), _textPaint);
+                if (_majorTickInterval <= 0)
+                {
+                    break;
+                }
                 i += _majorTickInterval;
             }
             Console.WriteLine("DrawChart");
@@ -346,8 +350,12 @@ namespace MelviTec.DroidXCore
         {
             Rect _clientArea = new Rect(AndroidUtility.ConvertDpToPixels(m_context, m_axisXPadding), 0, rect.ClipBounds.Right - 2 * AndroidUtility.ConvertDpToPixels(m_context, m_axisXPadding), rect.ClipBounds.Bottom - AndroidUtility.ConvertDpToPixels(m_context, m_axisBotomPadding));
 
-            // Categories split the vertical space. Integer division truncates, and no categories
-            // means division by zero.
+            // Categories split the vertical space. Integer division truncates, and with no
+            // categories there are no bars to lay out.
+            if (AxisCategoryNames.Count == 0)
+            {
+                return;
+            }
             float _eachCategoryWidth = _clientArea.Height() / AxisCategoryNames.Count();
             float _categoryPadding = _eachCategoryWidth * m_chartInterCategoryPadding;
             float _categoryWidth = _eachCategoryWidth - _categoryPadding;
