@@ -40,7 +40,7 @@ namespace MelviTec.DroidXCore
             // padding keeps text clear of the rounded corners.
             m_messageContainerCV.Radius = AndroidUtility.ConvertDpToPixels(m_context, 50);
             m_messageContainerCV.SetClipChildren(true);
-            m_messageContainerCV.SetBackgroundColor(Color.White);
+            m_messageContainerCV.SetCardBackgroundColor(Color.White.ToArgb());
             m_messageContainerCV.SetContentPadding(AndroidUtility.ConvertDpToPixels(m_context, 10), AndroidUtility.ConvertDpToPixels(m_context, 10), AndroidUtility.ConvertDpToPixels(m_context, 10), AndroidUtility.ConvertDpToPixels(m_context, 10)); // l, t, r, b
             // The card has a fixed width of 270 dp whatever the screen width, and its height
             // follows its content.
