@@ -116,11 +116,16 @@ namespace MelviTec.DroidXCore
 				{
 					// dismissAfter is in milliseconds, matching System.Timers.Timer; the timer
 					// fires on a pool thread, so dismissal is sent to the main thread.
-					m_dismissTimer = new global::System.Timers.Timer(dismissAfter.Value);
+					global::System.Timers.Timer _timer = m_dismissTimer = new global::System.Timers.Timer(dismissAfter.Value);
 					m_dismissTimer.Elapsed += (sender, e) =>
 					{
 						Utility.InvokeOnMainThread(() =>
 						{
+							if (m_dismissTimer != _timer)
+							{
+								return;
+							}
+
 							m_dismissTimer.Stop();
 							m_dismissTimer = null;
 							this.DismissOverlay();
