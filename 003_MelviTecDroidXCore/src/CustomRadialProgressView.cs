@@ -76,8 +76,8 @@ namespace MelviTec.DroidXCore
             set
             {
                 m_barProgressColor = value;
-                // Each color setter rebuilds every child through ConstructSegments, which adds new
-                // views without removing the old ones.
+                // Each color setter rebuilds every child through ConstructSegments, which replaces
+                // the previous views with new ones.
                 ConstructSegments();
             }
         }
@@ -164,6 +164,13 @@ namespace MelviTec.DroidXCore
         {
             // The children are added in order as background, image, text and then ring, so the
             // ring is drawn on top and all four share the full bounds, centered.
+            if (m_backgroundCenterIsland != null)
+            {
+                RemoveView(m_backgroundCenterIsland);
+                RemoveView(m_progressCenterIslandImage);
+                RemoveView(m_progressTextLabel);
+                RemoveView(progressBar);
+            }
             m_backgroundCenterIsland = new LinearLayout(m_context);
             RelativeLayout.LayoutParams backgroundCenterIslandLayoutParams = new RelativeLayout.LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent);
             backgroundCenterIslandLayoutParams.SetMargins(0, 0, 0, 0);
