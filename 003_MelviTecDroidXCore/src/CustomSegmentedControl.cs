@@ -375,29 +375,12 @@ namespace MelviTec.DroidXCore
         }
 
         /// <summary>
-        /// Index i in colors pairs with states[i], in the same priority order as the background.
-        /// Colours are read now, and ConstructSegments replaces only backgrounds. So later colour
-        /// property changes do not alter the text of segments already created.
+        /// Colours are read now, and ConstructSegments reapplies them with the backgrounds. So later
+        /// colour property changes also reach the text of segments already created.
         /// </summary>
         public SegmentItem CreateSegmentItem()
         {
-            int[][] states = new int[][]
-            {
-                new int[] { Android.Resource.Attribute.StatePressed },
-                new int[] { Android.Resource.Attribute.StateChecked },
-                new int[] { -Android.Resource.Attribute.StateEnabled },
-                new int[] {}
-            };
-
-            int[] colors = new int[]
-            {
-                m_pressedTextColor.ToArgb(),
-                m_selectedTextColor.ToArgb(),
-                m_disableTextColor.ToArgb(),
-                m_textColor.ToArgb()
-            };
-
-            ColorStateList segmentItemColorStateList = new ColorStateList(states, colors);
+            ColorStateList segmentItemColorStateList = CreateTextColorStateList();
             // RadioGroup tracks the checked child by view id, so every segment needs its own id.
             SegmentItem segment = new SegmentItem(m_context) {Id = View.GenerateViewId()};
             // Placeholder until ConstructSegments replaces the background with the state drawable.
@@ -411,6 +394,28 @@ namespace MelviTec.DroidXCore
             segment.SetTextColor(segmentItemColorStateList);
 
             return segment;
+        }
+
+        /// <summary>
+        /// Index i in colors pairs with states[i], in the same priority order as the background.
+        /// </summary>
+        private ColorStateList CreateTextColorStateList()
+        {
+            int[][] states = new int[][]
+            {
+                new int[] { Android.Resource.Attribute.StatePressed },
+                new int[] { Android.Resource.Attribute.StateChecked },
+                new int[] { -Android.Resource.Attribute.StateEnabled },
+                new int[] {}
+            };
+            int[] colors = new int[]
+            {
+                m_pressedTextColor.ToArgb(),
+                m_selectedTextColor.ToArgb(),
+                m_disableTextColor.ToArgb(),
+                m_textColor.ToArgb()
+            };
+            return new ColorStateList(states, colors);
         }
 
         /// <summary>
@@ -491,6 +496,7 @@ namespace MelviTec.DroidXCore
                 else
                     segment.Background = CreateBackgroundDrawable(SegmentLocation.CenterSegment);
 
+                segment.SetTextColor(CreateTextColorStateList());
                 AddView(segment);
                 index++;
             }
