@@ -381,6 +381,7 @@ namespace MelviTec.DroidXCore
             {
                 holder.activitySubtitleTV.SetText(AndroidUtility.ConvertHTMLtoSpanned(cellData.PartSubtitle, Android.Text.FromHtmlOptions.ModeCompact), TextView.BufferType.Normal);
                 holder.activitySubtitleTV.SetTextColor(Android.Graphics.Color.Black);
+                holder.activitySubtitleTV.Visibility = ViewStates.Visible;
 
             }
             else
@@ -395,6 +396,7 @@ namespace MelviTec.DroidXCore
                 // for child activity parts, and only when AppConfig.DoDisplayCredit is on.
                 string[] creditStrings = cellData.ActivityCreditInfo.Split(",".ToCharArray());
                 holder.activityCreditList.LabelStringList = creditStrings.Select(x => x.Trim()).ToList();
+                holder.activityCreditList.Visibility = ViewStates.Visible;
 
             }
             else
