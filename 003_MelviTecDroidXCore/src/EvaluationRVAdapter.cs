@@ -283,6 +283,11 @@ namespace MelviTec.DroidXCore
                 holderInstance.EdittextAnswer.EvalFreeTextResponseChanged -= mParentView.FreeTextCell_EvalResponseChanged;
                 holderInstance.DateEdittextAnswer.EvalFreeTextResponseChanged -= mParentView.DateTextCell_EvalResponseChanged;
 
+                // The date text is restored from the stored response, or cleared, while no listener
+                // is attached.
+                var dateAnswer = mParentView.ViewModel.ResponseList.Where(x => x.EvaluationQuestionID == data.BaseQuestionModel.EvaluationQuestionID).FirstOrDefault();
+                holderInstance.DateEdittextAnswer.Text = dateAnswer?.UserTextResponse ?? "";
+
                 // Add the event listener
                 holderInstance.DateEdittextAnswer.EvalFreeTextResponseChanged += mParentView.DateTextCell_EvalResponseChanged;
 
