@@ -155,6 +155,9 @@ namespace MelviTec.DroidXCore
 			// stretches the image to fill that box.
 			_constraintSet.Connect(ivDeleteLocalAssetArrow.Id, (int)ConstraintSet.Left, guidelineCenterVertical.Id, (int)ConstraintSet.Left, 0);
 			_constraintSet.Connect(ivDeleteLocalAssetArrow.Id, (int)ConstraintSet.Right, constraintLayoutPageContainer.Id, (int)ConstraintSet.Right, AndroidUtility.ConvertDpToPixels(m_context, 10));
+			_constraintSet.SetVisibility(ivDeleteLocalAssetArrow.Id, (int)ViewStates.Visible);
+			_constraintSet.SetVisibility(lblDeleteLocalAssetDescriptionHeader.Id, (int)ViewStates.Visible);
+			_constraintSet.SetVisibility(lblDeleteLocalAssetDescription.Id, (int)ViewStates.Visible);
 
 			//adjust text size for phone or tablet
 			if (Utility.GetUserInterfaceIdiomIsPhone())
@@ -261,6 +264,8 @@ namespace MelviTec.DroidXCore
 			// above the arrow.
 			_constraintSet.Connect(lblSubmitExamDescription.Id, (int)ConstraintSet.Right, ivSubmitExamArrow.Id, (int)ConstraintSet.Right, 0);
 			_constraintSet.Connect(lblSubmitExamDescription.Id, (int)ConstraintSet.Bottom, ivSubmitExamArrow.Id, (int)ConstraintSet.Top, AndroidUtility.ConvertDpToPixels(m_context, 5));
+			_constraintSet.SetVisibility(ivSubmitExamArrow.Id, (int)ViewStates.Visible);
+			_constraintSet.SetVisibility(lblSubmitExamDescription.Id, (int)ViewStates.Visible);
 			
 			// hide remove asset tutorial
 			if (ivDeleteLocalAssetArrow != null)
@@ -361,6 +366,8 @@ namespace MelviTec.DroidXCore
 			_constraintSet.Connect(lblExamReportDescription.Id, (int)ConstraintSet.Right, constraintLayoutPageContainer.Id, (int)ConstraintSet.Right, 0);
 			_constraintSet.Connect(lblExamReportDescription.Id, (int)ConstraintSet.Left, constraintLayoutPageContainer.Id, (int)ConstraintSet.Left, 0);
 			_constraintSet.Connect(lblExamReportDescription.Id, (int)ConstraintSet.Bottom, ivExamReportArrow.Id, (int)ConstraintSet.Top, AndroidUtility.ConvertDpToPixels(m_context, 5));
+			_constraintSet.SetVisibility(ivExamReportArrow.Id, (int)ViewStates.Visible);
+			_constraintSet.SetVisibility(lblExamReportDescription.Id, (int)ViewStates.Visible);
 			// hide remove asset tutorial
 			if (ivDeleteLocalAssetArrow != null)
 			{
