@@ -34,6 +34,13 @@ namespace MelviTec.DroidXCore
             // still run and use ViewModel.
             if (!AndroidStateActivity.Instance.IsCrashEncounter)
             {
+                // A recreated instance finds no handed-over view model and has nothing to show.
+                if (ViewModel == null)
+                {
+                    Finish();
+                    return;
+                }
+
                 #region Main Layout Setup
                 layoutMainLayout = new RelativeLayout(this);
                 layoutMainLayout.Id = View.GenerateViewId();
@@ -72,7 +79,7 @@ namespace MelviTec.DroidXCore
             //Retrieve exam question detail viewmodel from application state
             ViewModel = AndroidStateActivity.Instance.ExamQuestionDetailViewModel;
             // Clearing the slot stops a later screen from picking up this question's model by
-            // mistake. If this activity is recreated, ViewModel comes back null.
+            // mistake. If this activity is recreated, ViewModel comes back null and OnCreate closes it.
             AndroidStateActivity.Instance.ExamQuestionDetailViewModel = null;
         }
 
@@ -83,7 +90,7 @@ namespace MelviTec.DroidXCore
         {
             base.OnResume();
 
-            ViewModel.BaseQuestionListModel.StartExamTimeTracking();
+            ViewModel?.BaseQuestionListModel.StartExamTimeTracking();
         }
 
         /// <summary>
@@ -94,7 +101,7 @@ namespace MelviTec.DroidXCore
         {
             base.OnPause();
 
-            ViewModel.BaseQuestionListModel.StopExamTimeTracking();
+            ViewModel?.BaseQuestionListModel.StopExamTimeTracking();
         }
 
         public void HandleQuestionUpdated(object sender, EventArgs e)
