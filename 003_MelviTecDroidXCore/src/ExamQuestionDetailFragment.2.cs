@@ -215,9 +215,9 @@ namespace MelviTec.DroidXCore
 
 
             // Visits the pager's current children, not every question; pages the ViewPager has not
-            // built yet pick up the new size when InstantiateItem creates them. The bound stops
-            // one short of ChildCount, so the last child is never visited.
-            for (int i = 0; i < vpQuestionPager.ChildCount - 1; i++)
+            // built yet pick up the new size when InstantiateItem creates them. Every child up to
+            // ChildCount is visited.
+            for (int i = 0; i < vpQuestionPager.ChildCount; i++)
             {
                 View temp = vpQuestionPager.GetChildAt(i);
                 if (temp is QuestionDetailView)
@@ -596,13 +596,12 @@ namespace MelviTec.DroidXCore
                 m_bannerTitleTV = new TextView(context);
                 if (Utility.GetUserInterfaceIdiomIsPhone())
                 {
-                    // These values are converted to pixels and then assigned to TextSize, which
-                    // takes scaled pixels.
-                    m_bannerTitleTV.TextSize = AndroidUtility.ConvertSpToPixels(this, 14);
+                    // These values are converted to pixels and then set as a pixel text size.
+                    m_bannerTitleTV.SetTextSize(ComplexUnitType.Px, AndroidUtility.ConvertSpToPixels(this, 14));
                 }
                 else
                 {
-                    m_bannerTitleTV.TextSize = AndroidUtility.ConvertSpToPixels(this, 16);
+                    m_bannerTitleTV.SetTextSize(ComplexUnitType.Px, AndroidUtility.ConvertSpToPixels(this, 16));
                 }
                 m_bannerTitleTV.TextAlignment = Android.Views.TextAlignment.Center;
                 m_bannerTitleTV.SetPadding(smallPadding, 0, 0, 0);
@@ -617,11 +616,11 @@ namespace MelviTec.DroidXCore
                 m_bannerSubTitleTV = new TextView(context);
                 if (Utility.GetUserInterfaceIdiomIsPhone())
                 {
-                    m_bannerSubTitleTV.TextSize = AndroidUtility.ConvertSpToPixels(this, 10);
+                    m_bannerSubTitleTV.SetTextSize(ComplexUnitType.Px, AndroidUtility.ConvertSpToPixels(this, 10));
                 }
                 else
                 {
-                    m_bannerSubTitleTV.TextSize = AndroidUtility.ConvertSpToPixels(this, 12);
+                    m_bannerSubTitleTV.SetTextSize(ComplexUnitType.Px, AndroidUtility.ConvertSpToPixels(this, 12));
                 }
                 m_bannerSubTitleTV.TextAlignment = Android.Views.TextAlignment.Center;
                 m_bannerSubTitleTV.SetForegroundGravity(GravityFlags.CenterHorizontal);
@@ -698,11 +697,11 @@ namespace MelviTec.DroidXCore
                 m_bannerTitleTV = new TextView(context);
                 if (Utility.GetUserInterfaceIdiomIsPhone())
                 {
-                    m_bannerTitleTV.TextSize = AndroidUtility.ConvertSpToPixels(this, 14);
+                    m_bannerTitleTV.SetTextSize(ComplexUnitType.Px, AndroidUtility.ConvertSpToPixels(this, 14));
                 }
                 else
                 {
-                    m_bannerTitleTV.TextSize = AndroidUtility.ConvertSpToPixels(this, 16);
+                    m_bannerTitleTV.SetTextSize(ComplexUnitType.Px, AndroidUtility.ConvertSpToPixels(this, 16));
                 }
                 m_bannerTitleTV.TextAlignment = Android.Views.TextAlignment.Center;
                 m_bannerTitleTV.SetPadding(smallPadding, 0, 0, 0);
@@ -717,11 +716,11 @@ namespace MelviTec.DroidXCore
                 m_bannerSubTitleTV = new TextView(context);
                 if (Utility.GetUserInterfaceIdiomIsPhone())
                 {
-                    m_bannerSubTitleTV.TextSize = AndroidUtility.ConvertSpToPixels(this, 10);
+                    m_bannerSubTitleTV.SetTextSize(ComplexUnitType.Px, AndroidUtility.ConvertSpToPixels(this, 10));
                 }
                 else
                 {
-                    m_bannerSubTitleTV.TextSize = AndroidUtility.ConvertSpToPixels(this, 12);
+                    m_bannerSubTitleTV.SetTextSize(ComplexUnitType.Px, AndroidUtility.ConvertSpToPixels(this, 12));
                 }
                 m_bannerSubTitleTV.TextAlignment = Android.Views.TextAlignment.Center;
                 m_bannerSubTitleTV.SetForegroundGravity(GravityFlags.CenterHorizontal);
