@@ -194,10 +194,9 @@ namespace MelviTec.DroidXCore {
 
               _videoView.Click += (sender, e) => {
 
-                // This passes the document's relative path even when the file was missing and
-                // VideoPath was cleared, so the empty-path alert in HandleVideoTapGesture only
-                // appears when DocumentPath itself is null or empty.
-                HandleVideoTapGesture(_seriesDoc.DocumentPath);
+                // This passes the resolved VideoPath, which is null when the file was missing, so
+                // tapping a video that has not been downloaded shows the alert.
+                HandleVideoTapGesture(_videoView.VideoPath);
 
               };
 
