@@ -85,14 +85,14 @@ namespace MelviTec.DroidXCore
                     // The stem is wrapped in HTML that carries the font family and preferred size,
                     // because a WebView does not take a text size the way a TextView does.
                     string _questionStemTextFormatted = m_questionDetail.GenerateTextSizeAwareHTML(m_questionDetail.Question.Stem, ExamQuestionDetailFragment.FontFamily, m_questionDetail.ParentViewModel.PreferredTextSize);
-                    m_stemWebView.LoadData(_questionStemTextFormatted, "text/html", "UTF-8");              
+                    m_stemWebView.LoadDataWithBaseURL(null, _questionStemTextFormatted, "text/html", "UTF-8", null);              
                     
                 }
 
                 if (!string.IsNullOrEmpty(m_questionDetail.Question.LeadIn))
                 {
                     string _questionLeadInTextFormatted = m_questionDetail.GenerateTextSizeAwareHTML(m_questionDetail.Question.LeadIn, ExamQuestionDetailFragment.FontFamily, m_questionDetail.ParentViewModel.PreferredTextSize);
-                    m_leadInWebView.LoadData(_questionLeadInTextFormatted, "text/html", "UTF-8");    
+                    m_leadInWebView.LoadDataWithBaseURL(null, _questionLeadInTextFormatted, "text/html", "UTF-8", null);    
                 }
             }                      
         }
