@@ -97,8 +97,8 @@ namespace MelviTec.DroidXCore
             toolbar = layoutMainLayout.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
 
             toolbar.SetNavigationIcon(Resource.Drawable.abc_ic_ab_back_material);
-            // A tap on the toolbar closes the whole activity.
-            toolbar.Click += (sender, e) =>
+            // A tap on the navigation icon closes the whole activity.
+            toolbar.NavigationClick += (sender, e) =>
             {
                 Activity.Finish();
             };
@@ -192,6 +192,9 @@ namespace MelviTec.DroidXCore
             var vpQuestionPagerLayoutParams = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
             vpQuestionPagerLayoutParams.Weight = 1f;
             vpQuestionPager.LayoutParameters = vpQuestionPagerLayoutParams;
+            tvNoQuestionLabel = new TextView(Activity);
+            tvNoQuestionLabel.Gravity = GravityFlags.Center;
+            tvNoQuestionLabel.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, 0, 1f);
             layoutMainLayout.AddView(vpQuestionPager);
 
             submitButtonLayout = new RelativeLayout(Activity);
@@ -437,8 +440,8 @@ namespace MelviTec.DroidXCore
                 // questions available.
                 if (tvNoQuestionLabel.Parent == null)
                 {
+                    layoutMainLayout.AddView(tvNoQuestionLabel, layoutMainLayout.IndexOfChild(vpQuestionPager));
                     layoutMainLayout.RemoveView(vpQuestionPager);
-                    layoutMainLayout.AddView(tvNoQuestionLabel);
                 }
             }
             else
@@ -446,8 +449,8 @@ namespace MelviTec.DroidXCore
                 // Remove the "No Question" label if it is on the parent.
                 if (vpQuestionPager.Parent == null)
                 {
+                    layoutMainLayout.AddView(vpQuestionPager, layoutMainLayout.IndexOfChild(tvNoQuestionLabel));
                     layoutMainLayout.RemoveView(tvNoQuestionLabel);
-                    layoutMainLayout.AddView(vpQuestionPager);
                 }
                 // Titles and tool icons depend on the current question, so refresh them before
                 // moving the pager to it.

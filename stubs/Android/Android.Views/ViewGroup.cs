@@ -37,6 +37,11 @@ namespace Android.Views
             AddView(child, child.LayoutParameters ?? GenerateLayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent, null));
         }
 
+        public void AddView(View child, int index)
+        {
+            AddView(child, index, child.LayoutParameters ?? GenerateLayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent, null));
+        }
+
         public void AddView(View child, LayoutParams @params)
         {
             AddView(child, m_children.Count, @params);
