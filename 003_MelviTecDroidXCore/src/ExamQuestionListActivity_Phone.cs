@@ -29,6 +29,14 @@ namespace MelviTec.DroidXCore
 		{
 			base.OnCreate(savedInstanceState);
 
+			// A recreated activity finds no handed-over view model; it closes before the fragment,
+			// which reads the view model, is added.
+			if (ViewModel == null)
+			{
+				Finish();
+				return;
+			}
+
 			// After a crash the screen shows no content and no fragment is added.
 			if (!AndroidStateActivity.Instance.IsCrashEncounter)
 			{
@@ -74,7 +82,8 @@ namespace MelviTec.DroidXCore
 		protected override void OnPause()
 		{
 			base.OnPause();
-			ViewModel.StopExamTimeTracking();
+			if (ViewModel != null)
+				ViewModel.StopExamTimeTracking();
 		}
 
 		protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
