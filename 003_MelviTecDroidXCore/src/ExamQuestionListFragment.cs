@@ -198,8 +198,9 @@ namespace MelviTec.DroidXCore
             SetSelection(m_activity.ListViewModel.SelectedIndex);
             m_isFirstLoad = false;
 
-            // Subscribed on every resume but removed only in OnDestroy. The paired removal keeps
-            // the view model from calling back into a destroyed fragment.
+            // Removed before it is added, so repeated resumes keep one subscription. The removal
+            // in OnDestroy keeps the view model from calling back into a destroyed fragment.
+            m_activity.ListViewModel.ViewReloadRequested -= ViewReloadRequested;
             m_activity.ListViewModel.ViewReloadRequested += ViewReloadRequested;
             
             LoadToolbarButtons();
@@ -226,12 +227,12 @@ namespace MelviTec.DroidXCore
             // OnCreateView applies the stored value later.
             if (toolbar != null)
             {
-                toolbar.Click -= HandleNavigationButtonClick;
+                toolbar.NavigationClick -= HandleNavigationButtonClick;
 
                 if (showNavButton)
                 {
                     this.toolbar.SetNavigationIcon(Resource.Drawable.abc_ic_ab_back_material);
-                    this.toolbar.Click += HandleNavigationButtonClick;
+                    this.toolbar.NavigationClick += HandleNavigationButtonClick;
                 }
                 else
                 {
