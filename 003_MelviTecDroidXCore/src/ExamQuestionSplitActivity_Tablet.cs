@@ -125,6 +125,11 @@ namespace MelviTec.DroidXCore {
         /// </summary>
         protected override void OnResume() {
             base.OnResume();
+            // Without the handed-over list view model there is nothing to show, so the activity closes.
+            if (this.ListViewModel == null) {
+                Finish();
+                return;
+            }
             // Exam time is tracked only while the activity is in the foreground: it starts here
             // and stops in OnPause.
             if (!AndroidStateActivity.Instance.IsCrashEncounter) {
@@ -141,6 +146,9 @@ namespace MelviTec.DroidXCore {
         /// </summary>
         protected override void OnPause() {
             base.OnPause();
+            if (this.ListViewModel == null) {
+                return;
+            }
             this.ListViewModel.StopExamTimeTracking();
 
             //unregister to events
