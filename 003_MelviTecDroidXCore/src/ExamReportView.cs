@@ -173,9 +173,9 @@ namespace MelviTec.DroidXCore
                 }
                 else
                 {
-                    // On a tablet the category count is halved and rounded up, plus the overall
-                    // row: 5 categories give ceil(2.5) + 1 = 4 rows.
-                    return (int)Math.Ceiling(m_viewModel.PerformanceCategoryReport.ReportItemList.Count / 2.0 ) + 1;
+                    // On a tablet there is also one row per category plus the overall
+                    // row, since GetView shows one category per row.
+                    return m_viewModel.PerformanceCategoryReport.ReportItemList.Count + 1;
                 }
             }
 		}
