@@ -75,9 +75,9 @@ namespace MelviTec.DroidXCore
                 {
                     viewWidth = (Int32)Math.Floor(viewHeight * (float)AspectRatio);
                 }
-                // Both sizes are passed as AtMost, so children may end up smaller; with neither
+                // Both sizes are passed as Exactly, so the layout keeps the computed size; with neither
                 // size known both stay zero.
-                base.OnMeasure(MeasureSpec.MakeMeasureSpec(viewWidth, MeasureSpecMode.AtMost), MeasureSpec.MakeMeasureSpec(viewHeight, MeasureSpecMode.AtMost));
+                base.OnMeasure(MeasureSpec.MakeMeasureSpec(viewWidth, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(viewHeight, MeasureSpecMode.Exactly));
 
             }
             else
