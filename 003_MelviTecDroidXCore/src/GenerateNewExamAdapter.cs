@@ -33,6 +33,19 @@ namespace MelviTec.DroidXCore
             return position;
         }
 
+        public override int ViewTypeCount
+        {
+            get
+            {
+                return 2;
+            }
+        }
+
+        public override int GetItemViewType(int position)
+        {
+            return position == (int)GenerateNewExamViewModel.GenerateExamInterfaceSection.GenerateExamButtons ? 1 : 0;
+        }
+
         public override Android.Views.View GetView(int position, Android.Views.View convertView, Android.Views.ViewGroup parent)
         {
             Android.Views.View cellView = null;
