@@ -40,7 +40,7 @@ namespace MelviTec.DroidXCore
 		}
 		public void DismissProgressDialog()
 		{
-			Utility.InvokeOnMainThread(() =>
+			Action _dialogAction = () =>
 			{
 				if (m_progressDialog != null && m_progressDialog.IsShowing)
 				{
@@ -50,7 +50,18 @@ namespace MelviTec.DroidXCore
 				// Cleared even when the dialog was not showing, so the next ShowProgressDialog
 				// always builds a new dialog.
 				m_progressDialog = null;
-			});
+			};
+
+			if(IsPerformingNavigation)
+			{
+				DefferedAlertActionList.Add(_dialogAction);
+			}else
+			{
+				Utility.InvokeOnMainThread(() =>
+				{
+					_dialogAction();
+				});
+			}
 		}
 
 		/// <summary>
