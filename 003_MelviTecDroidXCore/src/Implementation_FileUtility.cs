@@ -15,7 +15,7 @@ namespace MelviTec.DroidXCore
             get
             {
                 // Returns the parent of the Personal folder, one level above files.
-                return Path.GetDirectoryName(Environment.GetFolderPath(Environment.SpecialFolder.Personal));
+                return Path.GetDirectoryName(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal));
             }
         }
 
@@ -23,7 +23,7 @@ namespace MelviTec.DroidXCore
         {
             get
             {
-                return Path.GetDirectoryName(Environment.GetFolderPath(Environment.SpecialFolder.Personal));
+                return Path.GetDirectoryName(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal));
             }
         }
 
