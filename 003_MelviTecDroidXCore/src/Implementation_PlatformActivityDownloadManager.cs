@@ -224,9 +224,10 @@ namespace MelviTec.DroidXCore
                                         ActivityDownloadManager.ActivityPartDownloadProgressUpdatedEventArgs _activityPartFailedEventArgs = new ActivityDownloadManager.ActivityPartDownloadProgressUpdatedEventArgs(_partMetadata.DownloadPart);
                                         _activityPartFailedEventArgs.NewBytesWritten = e.NewBytesReceived;
                                         _activityPartFailedEventArgs.DownloadedBytes = e.TotalBytesReceived;
-                                        // .Value throws when the response carries no
+                                        // The total is left unset when the response carries no
                                         // Content-Length.
-                                        _activityPartFailedEventArgs.TotalPartSizeBytes = e.TotalBytesToReceive.Value;
+                                        if (e.TotalBytesToReceive.HasValue)
+                                            _activityPartFailedEventArgs.TotalPartSizeBytes = e.TotalBytesToReceive.Value;
 
                                         DownloadPartProgressUpdated(this, _activityPartFailedEventArgs);
                                     }
