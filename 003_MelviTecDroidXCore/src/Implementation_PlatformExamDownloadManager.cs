@@ -242,11 +242,9 @@ namespace MelviTec.DroidXCore
                                                                         ExamDownloadManager.ExamPartDownloadProgressUpdatedEventArgs _examDownloadProgressUpdatedEventArgs = new ExamDownloadManager.ExamPartDownloadProgressUpdatedEventArgs(_partMetadata.DownloadPart);
                                                                         _examDownloadProgressUpdatedEventArgs.NewBytesWritten = e.NewBytesReceived;
                                                                         _examDownloadProgressUpdatedEventArgs.DownloadedBytes = e.TotalBytesReceived;
-                                                                        // .Value throws when the response gives no total
-                                                                        // length. Such an exception is raised inside the
-                                                                        // progress callback, outside this method's own
-                                                                        // handling.
-                                                                        _examDownloadProgressUpdatedEventArgs.TotalPartSizeBytes = e.TotalBytesToReceive.Value;
+                                                                        // When the response gives no total length, the
+                                                                        // total is reported as the default value.
+                                                                        _examDownloadProgressUpdatedEventArgs.TotalPartSizeBytes = e.TotalBytesToReceive.GetValueOrDefault();
 
                                                                         DownloadPartProgressUpdated(this, _examDownloadProgressUpdatedEventArgs);
                                                                     }
