@@ -232,9 +232,12 @@ namespace MelviTec.DroidXCore
                                                                         UserActivityDownloadManager.UserActivityPartDownloadProgressUpdatedEventArgs _userActvityDownloadProgressUpdatedEventArgs = new UserActivityDownloadManager.UserActivityPartDownloadProgressUpdatedEventArgs(_partMetadata.DownloadPart);
                                                                         _userActvityDownloadProgressUpdatedEventArgs.NewBytesWritten = e.NewBytesReceived;
                                                                         _userActvityDownloadProgressUpdatedEventArgs.DownloadedBytes = e.TotalBytesReceived;
-                                                                        // Throws if the server sends no content length,
+                                                                        // Left unset if the server sends no content length,
                                                                         // because TotalBytesToReceive is nullable.
-                                                                        _userActvityDownloadProgressUpdatedEventArgs.TotalPartSizeBytes = e.TotalBytesToReceive.Value;
+                                                                        if (e.TotalBytesToReceive.HasValue)
+                                                                        {
+                                                                            _userActvityDownloadProgressUpdatedEventArgs.TotalPartSizeBytes = e.TotalBytesToReceive.Value;
+                                                                        }
 
                                                                         DownloadPartProgressUpdated(this, _userActvityDownloadProgressUpdatedEventArgs);
                                                                     }
@@ -264,8 +267,13 @@ namespace MelviTec.DroidXCore
                                                                 ProgressHttpClient.DownloadCompletionOption.ContentRetrieved,
                                                                 m_cancellationToken.Token);
                     }
-                    catch (Exception)
+                    catch (Exception _ex)
                     {
+                        AppLogger.Error("User activity part download failed with error " + _ex, "DownloadActivity", "", 0);
+                        if (DownloadPartFailed != null)
+                        {
+                            DownloadPartFailed(this, new UserActivityDownloadManager.UserActivityPartDownloadProgressFailedEventArgs(_partMetadata.DownloadPart));
+                        }
                     }
                 }
             }
