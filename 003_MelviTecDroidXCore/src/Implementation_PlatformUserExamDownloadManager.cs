@@ -182,9 +182,9 @@ namespace MelviTec.DroidXCore
                                 var _downloadProgResult = new UserExamDownloadManager.UserExamPartDownloadProgressUpdatedEventArgs(_partMetadata.DownloadPart);
                                 _downloadProgResult.NewBytesWritten = e.NewBytesReceived;
                                 _downloadProgResult.DownloadedBytes = e.TotalBytesReceived;
-                                // TotalBytesToReceive is read with .Value, which throws if the
+                                // TotalBytesToReceive falls back to its default when the
                                 // response gave no total length.
-                                _downloadProgResult.TotalPartSizeBytes = e.TotalBytesToReceive.Value;
+                                _downloadProgResult.TotalPartSizeBytes = e.TotalBytesToReceive.GetValueOrDefault();
 
 
                                 DownloadPartProgressUpdated(this, _downloadProgResult);
@@ -211,8 +211,15 @@ namespace MelviTec.DroidXCore
                         }, ProgressHttpClient.DownloadCompletionOption.ContentRetrieved, m_cancellationToken.Token);
 
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        AppLogger.Error("Failed to download user exam part " + _partMetadata.DownloadPart + " with error " + ex.ToString());
+                        if (DownloadPartFailed != null)
+                        {
+                            var _failedArgs = new UserExamDownloadManager.UserExamPartDownloadProgressFailedEventArgs(_partMetadata.DownloadPart);
+                            _failedArgs.IsRestartRecommended = false;
+                            DownloadPartFailed(this, _failedArgs);
+                        }
                     }
                 }
             }
