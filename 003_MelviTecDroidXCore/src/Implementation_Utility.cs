@@ -72,15 +72,16 @@ namespace MelviTec.DroidXCore
         {
             if (Looper.MyLooper() == Looper.MainLooper)
             {
-                // Blocks the calling thread until the task finishes; a task that needs the main
-                // thread to continue will not complete here.
-                action.Invoke().Wait();
+                // Starts the task without blocking the main thread, so continuations that need
+                // the main thread can still run.
+                Action run = async () => await action.Invoke();
+                run();
             }
             else
             {
-                AppDelegateBase.CurrentActivity.RunOnUiThread(() =>
+                AppDelegateBase.CurrentActivity.RunOnUiThread(async () =>
                 {
-                    action.Invoke().Wait();
+                    await action.Invoke();
                 });
             }
         }
@@ -128,7 +129,7 @@ namespace MelviTec.DroidXCore
                     while (entries.HasMoreElements)
                     {
                         var currentEntry = (ZipEntry)entries.NextElement();
-                        String targetPath = System.IO.Path.Combine(aDestinationDirectoryPath, currentEntry.Name);
+                        String targetPath = System.IO.Path.Combine(destinationRoot, currentEntry.Name);
                         String fullTargetPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(destinationRoot, currentEntry.Name));
 
                         // Rejects entries whose resolved path leaves the destination, for example
