@@ -70,7 +70,7 @@ namespace MelviTec.DroidXCore
 			holder.legalInfoTitleTV.SetText(AndroidUtility.ConvertHTMLtoSpanned(m_activityLegalInfoView.ViewModel.ActivityPropertyIDToNameMap[legalInfo.LearningActivityPropertyID], FromHtmlOptions.ModeCompact), TextView.BufferType.Normal);
 			// The content is passed as raw HTML with the charset set explicitly, so non-ASCII
 			// legal text decodes as UTF-8.
-			holder.legalInfoContentWV.LoadData(legalInfo.PropertyValue, "text/html; charset=utf-8", "UTF-8");
+			holder.legalInfoContentWV.LoadDataWithBaseURL(null, legalInfo.PropertyValue, "text/html; charset=utf-8", "UTF-8", null);
 
 			return view;
 		}
