@@ -316,9 +316,13 @@ namespace MelviTec.DroidXCore
         {
             base.OnResume();
             // These handlers are static events on the view-model types, so every subscription must
-            // be removed again or the activity stays reachable from them.
+            // be removed again or the activity stays reachable from them. Removing before adding
+            // keeps exactly one subscription however often the screen resumes.
+            MelviTec.ViewModel.LoginViewModel.PreventViewDimChanged -= HandlePreventViewDimStatusChanged;
             MelviTec.ViewModel.LoginViewModel.PreventViewDimChanged += HandlePreventViewDimStatusChanged;
+            MelviTec.ViewModel.SSOLoginViewModel.PreventViewDimChanged -= HandlePreventViewDimStatusChanged;
             MelviTec.ViewModel.SSOLoginViewModel.PreventViewDimChanged += HandlePreventViewDimStatusChanged;
+            this.ViewModel.PasswordRecoveryUrlChanged -= HandlePasswordRecoveryUrlChanged;
             this.ViewModel.PasswordRecoveryUrlChanged += HandlePasswordRecoveryUrlChanged;
 
             // Refreshed on each resume because the recovery URL may change while the screen is not
@@ -329,8 +333,7 @@ namespace MelviTec.DroidXCore
         protected override void OnDestroy()
         {
             base.OnDestroy();
-            // Unsubscribing removes one matching subscription. OnResume adds one on every resume,
-            // so repeated resumes leave extra subscriptions behind.
+            // Unsubscribing removes one matching subscription, the single one OnResume keeps.
             MelviTec.ViewModel.LoginViewModel.PreventViewDimChanged -= HandlePreventViewDimStatusChanged;
             MelviTec.ViewModel.SSOLoginViewModel.PreventViewDimChanged -= HandlePreventViewDimStatusChanged;
             this.ViewModel.PasswordRecoveryUrlChanged -= HandlePasswordRecoveryUrlChanged;
