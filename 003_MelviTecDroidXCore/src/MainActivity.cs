@@ -37,9 +37,8 @@ namespace MelviTec.DroidXCore
 
 			if (m_currentBundle != null)
 			{
-				// Every extra is turned into a string; an extra holding null makes ToString throw
-				// here.
-				m_extrasDictionary = m_currentBundle.KeySet().ToDictionary(key => key, key => m_currentBundle.Get(key).ToString());
+				// Every extra is turned into a string; an extra holding null is kept as null.
+				m_extrasDictionary = m_currentBundle.KeySet().ToDictionary(key => key, key => m_currentBundle.Get(key)?.ToString());
 			}
 
 			bool _InitializeSetup = true;
@@ -62,7 +61,7 @@ namespace MelviTec.DroidXCore
 			// stay first.
 			if (m_currentBundle != null && m_extrasDictionary.ContainsKey("pn-type"))
 			{
-				m_extrasDictionary = m_currentBundle.KeySet().ToDictionary(key => key, key => m_currentBundle.Get(key).ToString());
+				m_extrasDictionary = m_currentBundle.KeySet().ToDictionary(key => key, key => m_currentBundle.Get(key)?.ToString());
 				// The home screen is opened before the payload is handled, so the notification
 				// target opens over home.
 				NavigationUtility.NavigateToHomeScreen();
