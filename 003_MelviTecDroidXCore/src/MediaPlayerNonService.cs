@@ -249,14 +249,12 @@ namespace MelviTec.DroidXCore
         {
             // Moves 10000 ms, which is ten seconds, ahead of the current position.
             m_mediaPlayer.SeekTo(m_mediaPlayer.CurrentPosition + 10000);
-            m_isCurrentlyPlaying = true;
         }
 
         public void Rewind()
         {
             // The result can fall below zero when the position is under ten seconds.
             m_mediaPlayer.SeekTo(m_mediaPlayer.CurrentPosition - 10000);
-            m_isCurrentlyPlaying = true;
         }
 
         public PlaybackStatus CurrentAudioStatus
