@@ -249,14 +249,15 @@ namespace MelviTec.DroidXCore
                     // Restore Volume
                     m_mediaPlayer.SetVolume(1.0f, 1.0f);
                     break;
-                // After Loss the player is null, so Play, Pause, Stop, Forward and Rewind would
-                // fail until Gain or AttachedToWindow recreates it.
+                // After Loss the player is null, so Stop, Forward and Rewind would fail until
+                // Play, Gain or AttachedToWindow recreates it.
                 case AudioFocus.Loss: // Lost focus for an unbounded amount of time: stop playback and release media player
                     if (m_mediaPlayer != null && m_mediaPlayer.IsPlaying)
                     {
                         m_mediaPlayer.Stop();
                         m_mediaPlayer.Release();
                         m_mediaPlayer = null;
+                        m_isPrepared = false;
                     }
                     break;
                 case AudioFocus.LossTransient: // Lost focus for a short time, but we have to stop playback. We don't release the media player because playback is likely to resume
@@ -390,6 +391,12 @@ namespace MelviTec.DroidXCore
 
         public void Play()
         {
+            if (m_mediaPlayer == null)
+            {
+                initMediaPlayer();
+                m_mediaPlayer.SetDataSource(m_mediaUrl);
+            }
+
             // Prepare is synchronous and is needed again after Stop, which clears IsPrepared.
             if (!m_isPrepared)
             {
@@ -419,7 +426,8 @@ namespace MelviTec.DroidXCore
 
             Utility.InvokeOnMainThread(() =>
             {
-                m_mediaPlayer.Pause();
+                if (m_mediaPlayer != null)
+                    m_mediaPlayer.Pause();
             });
             m_isCurrentlyPlaying = false;
             CurrentAudioStatus = MediaPlayerService.PlaybackStatus.Paused;
@@ -456,11 +464,11 @@ namespace MelviTec.DroidXCore
             Pause();
         }
 
-        // The flag is set only when a player exists, so Idle resumes playback only after a ring
-        // that actually paused it.
+        // The flag is set only while playback is running, so Idle resumes playback only after a
+        // ring that actually paused it.
         private void HandlePhoneStateRinging(object sender, EventArgs e)
         {
-            if (m_mediaPlayer != null)
+            if (m_mediaPlayer != null && m_isCurrentlyPlaying)
             {
                 Pause();
                 m_onGoingCall = true;
@@ -580,6 +588,7 @@ namespace MelviTec.DroidXCore
             if (IsConnected)
             {
                 Application.Context.UnbindService(this);
+                IsConnected = false;
             }
             else
             {
