@@ -116,12 +116,12 @@ namespace MelviTec.DroidXCore
         /// <summary>
         /// Because ConfigurationChanges lists Orientation and ScreenSize, rotation calls this
         /// method instead of recreating the activity. The list is reloaded only when the tagged
-        /// fragment is visible.
+        /// fragment is a visible course catalog fragment; the error fragment itself is left alone.
         /// </summary>
         public override void OnConfigurationChanged(Android.Content.Res.Configuration newConfig)
         {
             base.OnConfigurationChanged(newConfig);
-            ActivityCourseCatalogFragment aFragment = this.FragmentManager.FindFragmentByTag<ActivityCourseCatalogFragment>(NavigateErrorFragmentTag);
+            ActivityCourseCatalogFragment aFragment = this.FragmentManager.FindFragmentByTag(NavigateErrorFragmentTag) as ActivityCourseCatalogFragment;
             if ((aFragment?.IsVisible).GetValueOrDefault())
             {
                 aFragment.LoadCatalogList();

@@ -166,6 +166,11 @@ namespace Android.App
             return new FragmentTransaction(Controller);
         }
 
+        public Fragment FindFragmentByTag(string tag)
+        {
+            return Controller.FindByTag(tag) as Fragment;
+        }
+
         public T FindFragmentByTag<T>(string tag) where T : Fragment
         {
             return Controller.FindByTag(tag) as T;
