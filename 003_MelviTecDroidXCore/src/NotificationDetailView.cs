@@ -126,8 +126,13 @@ namespace MelviTec.DroidXCore
                 vwOverlayView.OverlayIsland = vwProgressOverlayView;
             }
 
-            // This runs even when a crash was encountered, where vwOverlayView and downloadBtn
-            // stay null and the calls below would throw.
+            // When a crash was encountered, vwOverlayView and downloadBtn stay null, so nothing
+            // below runs.
+            if (AndroidStateActivity.Instance.IsCrashEncounter)
+            {
+                return;
+            }
+
             vwOverlayView.ShowOverlay(this);
 
             // Removing before adding keeps a single subscription, so a repeated OnCreate never
@@ -209,14 +214,18 @@ namespace MelviTec.DroidXCore
 
                     if (syncUserDataSuccess == true)
                     {
-                        // When the sync fails, the overlay shown in OnCreate is never dismissed
-                        // here.
+                        // When the sync fails, the overlay shown in OnCreate is dismissed in the
+                        // else branch.
                         this.TimeReleaseExamDownloadViewModel.CoverImageIsDownloaded();
 
                         if (syncUserDataSuccess == true)
                         {
                             LoadTimeReleaseExamDownloadView();
                         }
+                    }
+                    else
+                    {
+                        vwOverlayView.DismissOverlay();
                     }
                 }
                 else
