@@ -358,6 +358,8 @@ namespace MelviTec.DroidXCore
             {
                 // The timer is stopped first so no tick reaches the service while it is being
                 // unbound.
+                MediaPlayerService.MediaPlayerPrepared -= HandleMediaPlayerServicePrepared;
+                MediaPlayerService.MediaPlayerCompletion -= HandleMediaPlayerServiceCompletion;
                 m_playTrackerTimer.Stop();
                 if (m_serviceBound)
                 {
@@ -365,6 +367,7 @@ namespace MelviTec.DroidXCore
                     // The flag is cleared before DetachedFromWindow is called, so an exception
                     // thrown there still leaves the panel marked unbound.
                     m_serviceBound = false;
+                    m_rebindOnAttach = true;
                     m_mediaPlayerService.DetachedFromWindow();
                 }
             }
@@ -382,6 +385,15 @@ namespace MelviTec.DroidXCore
         protected override void OnAttachedToWindow()
         {
             System.Console.WriteLine($"OasisAudioView OnAttachedToWindow : {m_mediaURL}");
+            MediaPlayerService.MediaPlayerPrepared -= HandleMediaPlayerServicePrepared;
+            MediaPlayerService.MediaPlayerPrepared += HandleMediaPlayerServicePrepared;
+            MediaPlayerService.MediaPlayerCompletion -= HandleMediaPlayerServiceCompletion;
+            MediaPlayerService.MediaPlayerCompletion += HandleMediaPlayerServiceCompletion;
+            if (m_rebindOnAttach)
+            {
+                m_rebindOnAttach = false;
+                m_mediaPlayerServiceConnection.BindService();
+            }
             // AttachedToWindow needs a connected service. When the service is not bound yet, the
             // call is queued and runs on the main thread once the binder connects.
             Action _alertAction = () =>
@@ -392,9 +404,9 @@ namespace MelviTec.DroidXCore
             if (!m_serviceBound)
             {
                 // The queue is static and shared by every panel. A connection in any panel runs
-                // the queued actions of all of them, and each action reads the service through its
-                // own panel's binder.
-                OasisAudioView.DefferedAlertActionList.Add(_alertAction);
+                // the queued actions of all of them, and an action whose own panel is not yet
+                // bound is queued again.
+                QueueUntilBound(_alertAction);
             }
             else
             {
@@ -413,11 +425,11 @@ namespace MelviTec.DroidXCore
             try
             {
                 System.Console.WriteLine($"OasisAudioView Dispose: {disposing}");
-                // This line dereferences the service before the try can help Dispose reach
-                // base.Dispose. If the binder is gone, the catch logs the error and base.Dispose
-                // is skipped.
-                System.Console.WriteLine($"OasisAudioView Dispose: m_mediaPlayer != null :{m_mediaPlayerService.MediaPlayer != null} - {m_mediaPlayerService.MediaPlayer?.ToString()}");
-                m_mediaPlayerService.Dispose();
+                // The service is null here when the binder is gone, so it is read null-safely.
+                System.Console.WriteLine($"OasisAudioView Dispose: m_mediaPlayer != null :{m_mediaPlayerService?.MediaPlayer != null} - {m_mediaPlayerService?.MediaPlayer?.ToString()}");
+                m_mediaPlayerService?.Dispose();
+                MediaPlayerService.MediaPlayerPrepared -= HandleMediaPlayerServicePrepared;
+                MediaPlayerService.MediaPlayerCompletion -= HandleMediaPlayerServiceCompletion;
                 if (m_playTrackerTimer != null)
                 {
                     m_playTrackerTimer.Elapsed -= HandlePlayTrackerTimerElapsed;
@@ -428,7 +440,7 @@ namespace MelviTec.DroidXCore
             }
             catch (Exception exception)
             {
-                System.Console.WriteLine($"OasisAudioView Dispose: {exception} - {m_mediaPlayerService.MediaUrl}");
+                System.Console.WriteLine($"OasisAudioView Dispose: {exception} - {m_mediaPlayerService?.MediaUrl}");
             }
         }
 
@@ -454,7 +466,7 @@ namespace MelviTec.DroidXCore
             {
                 // The null check keeps this working before a player exists. Exceptions are logged
                 // instead of reaching the caller.
-                if (m_mediaPlayerService.MediaPlayer != null && m_mediaPlayerService.MediaPlayer.IsPlaying)
+                if (m_mediaPlayerService?.MediaPlayer != null && m_mediaPlayerService.MediaPlayer.IsPlaying)
                 {
                     m_mediaPlayerService.Pause();
                     m_playTrackerTimer.Stop();
@@ -463,7 +475,7 @@ namespace MelviTec.DroidXCore
             }
             catch (Exception exception)
             {
-                System.Console.WriteLine($"OasisAudioView Pause: {exception} - {m_mediaPlayerService.MediaUrl}");
+                System.Console.WriteLine($"OasisAudioView Pause: {exception} - {m_mediaPlayerService?.MediaUrl}");
             }
         }
 
@@ -551,7 +563,7 @@ namespace MelviTec.DroidXCore
             };
             if (!m_serviceBound)
             {
-                DefferedAlertActionList.Add(_alertAction);
+                QueueUntilBound(_alertAction);
             }
             else
             {
@@ -582,6 +594,23 @@ namespace MelviTec.DroidXCore
 
         public static List<Action> DefferedAlertActionList = new List<Action>();
 
+        private void QueueUntilBound(Action aAction)
+        {
+            Action deferred = null;
+            deferred = () =>
+            {
+                if (m_serviceBound)
+                {
+                    aAction.Invoke();
+                }
+                else
+                {
+                    DefferedAlertActionList.Add(deferred);
+                }
+            };
+            DefferedAlertActionList.Add(deferred);
+        }
+
         // *********************************************************
 
         private RelativeLayout m_playerContainer;
@@ -594,6 +623,7 @@ namespace MelviTec.DroidXCore
         private ImageView m_coverImageView;
         private ConstraintSet _constraintSet;
         private bool m_serviceBound;
+        private bool m_rebindOnAttach;
         private MediaPlayerServiceConnection m_mediaPlayerServiceConnection;
         private string m_mediaURL;
         private string m_assetTitle;
@@ -694,17 +724,18 @@ namespace MelviTec.DroidXCore
 
         public static void RunDefferedAlertAction()
         {
-            // The list is iterated and then cleared on the main thread. An action that adds to the
-            // list while it is being iterated causes the foreach to throw.
+            // The list is copied and cleared on the main thread before the actions run, so an
+            // action may add itself to the list again.
             if (DefferedAlertActionList.Count > 0)
             {
                 Utility.InvokeOnMainThread(() =>
                 {
-                    foreach (Action _alert in DefferedAlertActionList)
+                    List<Action> pending = new List<Action>(DefferedAlertActionList);
+                    DefferedAlertActionList.Clear();
+                    foreach (Action _alert in pending)
                     {
                         _alert.Invoke();
                     }
-                    DefferedAlertActionList.Clear();
                 });
             }
         }
