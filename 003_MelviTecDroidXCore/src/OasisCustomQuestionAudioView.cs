@@ -124,10 +124,14 @@ namespace MelviTec.DroidXCore
 
 				if (m_mediaPlayer == null)
 				{
-					// Only the first assignment creates the player. Later assignments call
-					// SetDataSource on the existing instance.
+					// Only the first assignment creates the player. Later assignments reset the
+					// existing instance before calling SetDataSource on it.
 					this.InitializeMediaPlayer();
 
+				}
+				else
+				{
+					m_mediaPlayer.Reset();
 				}
 				if (!string.IsNullOrEmpty(m_mediaUrl))
 				{
@@ -620,7 +624,7 @@ namespace MelviTec.DroidXCore
 		public void OnCompletion(MediaPlayer mp)
 		{
 			//if a audio is done playing, put it to the beginning.
-			m_isCurrentlyPlaying = true;
+			m_isCurrentlyPlaying = false;
 			// Seeking to 0 rewinds the clip so the next play starts from the beginning.
 			m_mediaPlayer.SeekTo(0);
 			this.UpdatePlayedDuration();
