@@ -146,6 +146,7 @@ namespace MelviTec.DroidXCore
 
         public void PlayVideo()
         {
+            vvVideoView.Start();
             ivCoverImage.Visibility = ViewStates.Gone;
             flPlayIconBackground.Visibility = ViewStates.Gone;
         }
@@ -194,6 +195,7 @@ namespace MelviTec.DroidXCore
         public void OnPrepared(MediaPlayer mp)
         {
             mp.Looping = true;
+            vvVideoView_Prepared(mp, EventArgs.Empty);
         }
 
 
