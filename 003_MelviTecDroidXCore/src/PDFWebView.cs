@@ -188,8 +188,8 @@ namespace MelviTec.DroidXCore
             }
             var file = new File(entireFileAbsolutePath);
 
-            _tempFile = new File(Android.OS.Environment.ExternalStorageDirectory, file.Name);
-            var _tempFilePath = _tempFile.AbsolutePath;
+            var tempFile = new File(Android.OS.Environment.ExternalStorageDirectory, file.Name);
+            var _tempFilePath = tempFile.AbsolutePath;
 
             m_pdfViewWebView.Visibility = ViewStates.Visible;
             m_pdfView.Visibility = ViewStates.Gone;
