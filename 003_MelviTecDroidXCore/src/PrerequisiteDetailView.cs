@@ -210,9 +210,10 @@ namespace MelviTec.DroidXCore
         }
 
         /// <summary>
-        /// The learning activity and user ID come from the shared state singleton. They are cleared
-        /// right after being copied, so each value is used by only one screen instance. If either
-        /// is missing, the constructor throws and no view model is created.
+        /// The learning activity and user ID come from the shared state singleton. They stay in
+        /// place while this screen lives, so a recreated instance can read them again, and are
+        /// cleared when the screen finishes. If either is missing, the constructor throws and no
+        /// view model is created.
         /// </summary>
         protected override void CreateViewModel()
         {
@@ -223,10 +224,8 @@ namespace MelviTec.DroidXCore
                 this.TargetLearningActivity = AndroidStateActivity.Instance.LearningActivity;
                 this.UserID = AndroidStateActivity.Instance.UserID.Value;
                 this.ViewModel = new ViewModel.PrerequisiteDetailViewModel(TargetLearningActivity, UserID);
-                // The handoff is cleared only after the view model has been built from the copied
-                // values.
-                AndroidStateActivity.Instance.LearningActivity = null;
-                AndroidStateActivity.Instance.UserID = null;
+                // The handoff is kept so a recreated screen can build its view model again. It is
+                // cleared in OnDestroy once the screen finishes.
             }
             else
             {
@@ -268,6 +267,17 @@ namespace MelviTec.DroidXCore
         public override void OnBackPressed()
         {
             base.OnBackPressed();
+        }
+
+        protected override void OnDestroy()
+        {
+            if (this.IsFinishing && AndroidStateActivity.Instance.LearningActivity == this.TargetLearningActivity)
+            {
+                AndroidStateActivity.Instance.LearningActivity = null;
+                AndroidStateActivity.Instance.UserID = null;
+            }
+
+            base.OnDestroy();
         }
 
         public override bool OnCreateOptionsMenu(IMenu menu)
