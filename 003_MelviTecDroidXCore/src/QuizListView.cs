@@ -65,6 +65,10 @@ namespace MelviTec.DroidXCore
         /// </summary>
         protected override void OnCreate(Bundle savedInstanceState)
         {
+            if (savedInstanceState != null && savedInstanceState.ContainsKey("UserExamID") && AndroidStateActivity.Instance.UserExamID == null)
+            {
+                AndroidStateActivity.Instance.UserExamID = savedInstanceState.GetInt("UserExamID");
+            }
             base.OnCreate(savedInstanceState);
             if (AndroidStateActivity.Instance.IsCrashEncounter == false)
             {
@@ -125,8 +129,8 @@ namespace MelviTec.DroidXCore
 
         /// <summary>
         /// The exam id is consumed once: it is cleared after use, so a second view model cannot be
-        /// built from the same value. A null id throws, because the screen cannot list quizzes
-        /// without an exam.
+        /// built from the same value; a recreated screen gets it back from its saved state in
+        /// OnCreate. A null id throws, because the screen cannot list quizzes without an exam.
         /// </summary>
         protected override void CreateViewModel()
         {
@@ -141,6 +145,12 @@ namespace MelviTec.DroidXCore
             {
                 throw new Exception("Need UserExamID to create QuizListViewModel");
             }
+        }
+
+        protected override void OnSaveInstanceState(Bundle outState)
+        {
+            base.OnSaveInstanceState(outState);
+            outState.PutInt("UserExamID", m_userExamID);
         }
 
         bool m_isFirstLoad = true;
@@ -303,8 +313,18 @@ namespace MelviTec.DroidXCore
             return true;
         }
 
+        public override int GetSwipeDirs(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder)
+        {
+            if (!(viewHolder is QuizListAdapter.QuizDetailHolder))
+            {
+                return 0;
+            }
+            return base.GetSwipeDirs(recyclerView, viewHolder);
+        }
+
         /// <summary>
-        /// viewHolder is null when a swipe ends; the cast assumes every row is a QuizDetailHolder.
+        /// viewHolder is null when a swipe ends; GetSwipeDirs lets only QuizDetailHolder rows be
+        /// swiped, so the cast holds.
         /// </summary>
         public override void OnSelectedChanged(RecyclerView.ViewHolder viewHolder, int actionState)
         {

@@ -47,7 +47,7 @@ namespace Android.OS
             m_values[key] = value;
         }
 
-        internal bool ContainsKey(string key)
+        public bool ContainsKey(string key)
         {
             return m_values.ContainsKey(key);
         }

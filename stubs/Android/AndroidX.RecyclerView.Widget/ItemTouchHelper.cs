@@ -30,7 +30,7 @@ namespace AndroidX.RecyclerView.Widget
         internal void Swipe(int position, int direction)
         {
             RecyclerView.ViewHolder lHolder = RecyclerView?.FindViewHolderForAdapterPosition(position);
-            if (lHolder != null)
+            if (lHolder != null && (!(m_callback is SimpleCallback lSimple) || (lSimple.GetSwipeDirs(RecyclerView, lHolder) & direction) != 0))
             {
                 m_callback.OnSwiped(lHolder, direction);
             }
@@ -68,8 +68,16 @@ namespace AndroidX.RecyclerView.Widget
 
         public abstract class SimpleCallback : Callback
         {
+            private readonly int m_swipeDirs;
+
             protected SimpleCallback(int dragDirs, int swipeDirs)
             {
+                m_swipeDirs = swipeDirs;
+            }
+
+            public virtual int GetSwipeDirs(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder)
+            {
+                return m_swipeDirs;
             }
         }
 
