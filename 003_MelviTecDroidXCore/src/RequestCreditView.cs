@@ -163,9 +163,9 @@ namespace MelviTec.DroidXCore
             aContainer.MaxCreditValue = aData.MaxCreditAllowed;
 
             //we don't want our container to display a "null" value, so if the container's value is null, we want to have it start at 0
-            aContainer.CreditAmountLabel.SetText((aData.RequestedCreditAmount ?? 0).ToString("0.##"), TextView.BufferType.Normal);
+            aContainer.CreditAmountLabel.SetText((aData.RequestedCreditAmount ?? 0).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture), TextView.BufferType.Normal);
 
-            aContainer.IncrementCreditBtn.Enabled = aData.RequestedCreditAmount < aData.MaxCreditAllowed;
+            aContainer.IncrementCreditBtn.Enabled = (aData.RequestedCreditAmount ?? 0) < aData.MaxCreditAllowed;
 
             aContainer.DecrementCreditBtn.Enabled = aData.RequestedCreditAmount > 0.25;
 
@@ -307,6 +307,7 @@ namespace MelviTec.DroidXCore
 
             m_additionalInfoIsland.LoadAdditionalInfoInterface(aCreditInfo);
 
+            m_requestCreditOverlay.Alpha = 1;
             m_requestCreditOverlay.Visibility = ViewStates.Visible;
             Android.Views.Animations.AlphaAnimation fadeInAnimation = new Android.Views.Animations.AlphaAnimation(0, 1);
             fadeInAnimation.Duration = 500;
@@ -458,7 +459,7 @@ namespace MelviTec.DroidXCore
                             cDataField_ET.Focusable = false;
                             break;
                         case CustomDataField.DataFieldType.Decimal:
-                            cDataField_ET.InputType = Android.Text.InputTypes.ClassNumber;
+                            cDataField_ET.InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagDecimal;
                             break;
                         case CustomDataField.DataFieldType.Integer:
                             cDataField_ET.InputType = Android.Text.InputTypes.ClassNumber;

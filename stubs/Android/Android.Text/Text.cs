@@ -108,6 +108,7 @@ namespace Android.Text
         ClassText = 0x1,
         ClassNumber = 0x2,
         TextVariationPassword = 0x80,
+        NumberFlagDecimal = 0x2000,
         TextFlagCapSentences = 0x4000,
         TextFlagMultiLine = 0x20000,
     }
