@@ -29,6 +29,7 @@ namespace MelviTec.DroidXCore
         private CustomOverlayView vwOverlayView;
         private ProgressOverlayView vwProgressOverlayView;
         private bool m_isNavigatingToLogoutPage;
+        private bool m_isLoginPageLoaded;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -48,7 +49,9 @@ namespace MelviTec.DroidXCore
                 wvLoginView.Settings.JavaScriptEnabled = true;
                 wvLoginView.Settings.DomStorageEnabled = true;
 
+#if DEBUG
                 Android.Webkit.WebView.SetWebContentsDebuggingEnabled(true);
+#endif
                 toolbar = FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
 
                 if (toolbar != null)
@@ -106,10 +109,11 @@ namespace MelviTec.DroidXCore
         {
             base.OnResume();
 
-            wvLoginView.AddJavascriptInterface(new JSObjectHandle(this), "loginComplete");
+            wvLoginView?.AddJavascriptInterface(new JSObjectHandle(this), "loginComplete");
 
-            if (!AndroidStateActivity.Instance.IsCrashEncounter)
+            if (!AndroidStateActivity.Instance.IsCrashEncounter && !m_isLoginPageLoaded)
             {
+                m_isLoginPageLoaded = true;
                 if (!string.IsNullOrEmpty(ViewModel.SSOLogoutUrl))
                 {
                     m_isNavigatingToLogoutPage = true;
@@ -121,6 +125,8 @@ namespace MelviTec.DroidXCore
                 }
             }
 
+            LoginViewModel.PreventViewDimChanged -= HandlePreventViewDimStatusChanged;
+            SSOLoginViewModel.PreventViewDimChanged -= HandlePreventViewDimStatusChanged;
             LoginViewModel.PreventViewDimChanged += HandlePreventViewDimStatusChanged;
             SSOLoginViewModel.PreventViewDimChanged += HandlePreventViewDimStatusChanged;
         }
@@ -129,7 +135,7 @@ namespace MelviTec.DroidXCore
         {
             base.OnDestroy();
 
-            wvLoginView.RemoveJavascriptInterface("loginComplete");
+            wvLoginView?.RemoveJavascriptInterface("loginComplete");
 
             LoginViewModel.PreventViewDimChanged -= HandlePreventViewDimStatusChanged;
             SSOLoginViewModel.PreventViewDimChanged -= HandlePreventViewDimStatusChanged;
