@@ -225,7 +225,7 @@ namespace MelviTec.DroidXCore
                 {
                     // The PDF is opened through the viewer page on the local server, with the
                     // requested URL as its file parameter.
-                    if (!string.IsNullOrEmpty(view.Url) && view.Url.Contains(".pdf"))
+                    if (!string.IsNullOrEmpty(request.Url?.ToString()) && request.Url.ToString().Contains(".pdf"))
                     {
                         view.LoadUrl(m_parentActivity.ViewModel.LocalIPAddress + ":8080/scorm/pdfviewer/web/viewer.html?file=" + request.Url?.ToString());
                         return true;
@@ -240,7 +240,7 @@ namespace MelviTec.DroidXCore
 
                 if (view != m_parentActivity.wvScormViewer)
                 {
-                    if (!string.IsNullOrEmpty(view.Url) && url.Contains(".pdf"))
+                    if (!string.IsNullOrEmpty(url) && url.Contains(".pdf"))
                     {
                         view.LoadUrl(m_parentActivity.ViewModel.LocalIPAddress + ":8080/scorm/pdfviewer/web/viewer.html?file=" + url);
                         return true;
@@ -317,6 +317,12 @@ namespace MelviTec.DroidXCore
             public override void OnCloseWindow(WebView window)
             {
                 base.OnCloseWindow(window);
+                if (m_parentActivity.PopupWebviewList.Contains(window))
+                {
+                    m_parentActivity.PopupWebviewList.Remove(window);
+                    (window.Parent as ViewGroup)?.RemoveView(window);
+                    m_parentActivity.ToggleToolbarVisibility();
+                }
             }
 
             public override bool OnCreateWindow(WebView view, bool isDialog, bool isUserGesture, Message resultMsg)
@@ -388,6 +394,8 @@ namespace MelviTec.DroidXCore
             {
                 // Download events are static, so the handlers are removed in OnDestroy to release
                 // this activity.
+                StreamAssetManager.AssetDownloadFinished -= HandleScormModuleDownloadFinished;
+                StreamAssetManager.AssetDownloadFailed -= HandleScormModuleDownloadFailed;
                 StreamAssetManager.AssetDownloadFinished += HandleScormModuleDownloadFinished;
                 StreamAssetManager.AssetDownloadFailed += HandleScormModuleDownloadFailed;
 
