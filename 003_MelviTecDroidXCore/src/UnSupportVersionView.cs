@@ -16,7 +16,7 @@ namespace MelviTec.DroidXCore
     /// UnSupportVersionView.
     /// </summary>
     [Activity(Label = "UnSupportVersionView", Theme = "@style/OasisTheme.Activity", ConfigurationChanges = Android.Content.PM.ConfigChanges.ScreenLayout |
-                                                        Android.Content.PM.ConfigChanges.SmallestScreenSize)]
+                                                        Android.Content.PM.ConfigChanges.SmallestScreenSize | Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize)]
     public class UnSupportVersionView : OasisAppCompatActivityBase
     {
         public UnsupportedVersionViewModel ViewModel { get; private set; }
