@@ -38,7 +38,7 @@ namespace MelviTec.DroidXCore
 
         /// <summary>
         /// All view setup is skipped when a crash has been flagged, leaving the fields null;
-        /// OnPause and OnDestroy still dereference m_videoPlayer.
+        /// OnPause and OnDestroy do nothing when m_videoPlayer was never set.
         /// </summary>
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -221,6 +221,11 @@ namespace MelviTec.DroidXCore
         {
             base.OnPause();
 
+            if (m_videoPlayer == null)
+            {
+                return;
+            }
+
             ViewModel.SetVideoTimeElapsed((int)TimeSpan.FromMilliseconds(m_videoPlayer.BaseVideoView.CurrentPosition).TotalSeconds);
             ViewModel.StopTrackingEngagementTime();
             ViewModel.UpdateViewHistoryRecord();
@@ -233,6 +238,11 @@ namespace MelviTec.DroidXCore
         protected override void OnDestroy()
         {
             base.OnDestroy();
+
+            if (m_videoPlayer == null)
+            {
+                return;
+            }
 
             ViewModel.SetVideoTimeElapsed((int)Math.Floor(TimeSpan.FromMilliseconds(m_videoPlayer.BaseVideoView.CurrentPosition).TotalSeconds));
             ViewModel.StopTrackingEngagementTime();
