@@ -60,10 +60,9 @@ namespace MelviTec.DroidXCore
             base.CreateViewModel();
             if(AndroidStateActivity.Instance.VideoQuestionModalViewModel!= null)
             {
-                // The view model is handed over through shared state and cleared at once, so each
-                // one is used by a single screen only.
+                // The view model is handed over through shared state and cleared when the screen
+                // finishes, so a recreated screen can pick it up again.
                 ViewModel = AndroidStateActivity.Instance.VideoQuestionModalViewModel;
-                AndroidStateActivity.Instance.VideoQuestionModalViewModel = null;
             }
             else
             {
@@ -109,6 +108,10 @@ namespace MelviTec.DroidXCore
 
         protected override void OnDestroy()
         {
+            if (IsFinishing && ViewModel != null && AndroidStateActivity.Instance.VideoQuestionModalViewModel == ViewModel)
+            {
+                AndroidStateActivity.Instance.VideoQuestionModalViewModel = null;
+            }
             base.OnDestroy();
         }
 
