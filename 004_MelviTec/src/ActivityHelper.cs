@@ -353,8 +353,8 @@ namespace MelviTec
         /// </summary>
         public static async Task<bool> SubmitEvaluationOnline(UserLearningActivity aUserLearningActivity)
         {
-            // Starts as true and is set to false only by the catch or by a failed post-submission
-            // sync.
+            // Starts as true and is set to false by the catch, by a rejected submission or by a
+            // failed post-submission sync.
             bool _isSuccessful = true;
             DialogUtility.ShowProgressDialog("", LanguageManager.LocalizedWord.SubmittingEvaluation);
 
@@ -367,10 +367,18 @@ namespace MelviTec
                     List<EvaluationResponse> aEvalResponses = EvaluationResponse.GetUserActivityEvaluationResponses(aUserLearningActivity);
                     User _associatedUser = User.GetUserByUserID(aUserLearningActivity.UserID);
 
-                    // The submit result is not checked; success rests on the post-submission sync
-                    // and on no exception being thrown.
-                    await WebserviceHelper.SubmitEvaluationResponse(null, aUserLearningActivity, aEvalResponses);
-                    _isSuccessful = await SyncManager.PerformPostEvalSubmissionSync(_associatedActivity, _associatedUser);
+                    // Success needs an accepted submission, the post-submission sync and no
+                    // exception being thrown.
+                    string serviceResult = await WebserviceHelper.SubmitEvaluationResponse(null, aUserLearningActivity, aEvalResponses);
+                    var returnMsg = JsonConvert.DeserializeObject<ReturnMessage>(serviceResult);
+                    if (returnMsg != null && returnMsg.IsSuccessful)
+                    {
+                        _isSuccessful = await SyncManager.PerformPostEvalSubmissionSync(_associatedActivity, _associatedUser);
+                    }
+                    else
+                    {
+                        _isSuccessful = false;
+                    }
                 }
                 catch (Exception e)
                 {
