@@ -160,9 +160,12 @@ namespace MelviTec
                         AppLogger.Debug("Did not perform sync as there is no internet connection");
                     }
 
-                    // Re-armed whatever the connectivity or token state, so the interval loop
-                    // keeps going until HandleAppEnteringBackground stops the timer.
-                    ScheduleNextRun();
+                    // Re-armed whatever the connectivity or token state while in the foreground,
+                    // so the interval loop keeps going until the app enters the background.
+                    if (!AppIsBackgrounded)
+                    {
+                        ScheduleNextRun();
+                    }
                 });
             };
 
@@ -465,12 +468,16 @@ namespace MelviTec
 
                         try
                         {
-                            // The mutex is released only on success. If the membership sync
-                            // throws, control jumps to the catch and ReleaseMutex is not called
-                            // there.
+                            // The mutex is released whether or not the membership sync throws.
                             await SyncManager.AcquireMutex();
-                            await SyncManager.SyncMembershipLevelDataFromServer();
-                            SyncManager.ReleaseMutex();
+                            try
+                            {
+                                await SyncManager.SyncMembershipLevelDataFromServer();
+                            }
+                            finally
+                            {
+                                SyncManager.ReleaseMutex();
+                            }
 
                             ReturnMessage _returnUserMessage = await SyncManager.GetUserByLoginName(_loggedInUser.LoginName);
                             if (_returnUserMessage.IsSuccessful == true &&
@@ -958,7 +965,7 @@ namespace MelviTec
                 else
                 {
                     LearningActivity _timeReleaseActivity = LearningActivity.GetFirstLearningActivityByAssessmentExamID(_timeReleaseExam.ExamID);
-                    UserLearningActivity _associatedUserActivity = UserLearningActivity.GetFirstUserLearningActivityByUserIDAndLearningActivityID(_userExam.UserID, _timeReleaseActivity.LearningActivityID);
+                    UserLearningActivity _associatedUserActivity = _timeReleaseActivity == null ? null : UserLearningActivity.GetFirstUserLearningActivityByUserIDAndLearningActivityID(_userExam.UserID, _timeReleaseActivity.LearningActivityID);
 
                     Console.WriteLine("HandleTimeReleaseExamNotification Test");
 
