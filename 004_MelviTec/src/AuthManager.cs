@@ -351,7 +351,7 @@ namespace MelviTec
                     // A bearer "invalid_token" challenge clears every stored token and the stored
                     // event ID. After that, EnsureLiveToken finds no access token and returns
                     // false until the user signs in again.
-                    var _wwwAuthenticateHeader = webEx.Response.Headers["WWW-Authenticate"];
+                    var _wwwAuthenticateHeader = webEx.Response?.Headers["WWW-Authenticate"];
                     if (!String.IsNullOrEmpty(_wwwAuthenticateHeader) && _wwwAuthenticateHeader.Contains("error=\"invalid_token\""))
                     {
                         AppLogger.Warn($"{functionIdentifier} failed with web error (NotAuthenticated) {webEx.ToString()}");
@@ -368,7 +368,7 @@ namespace MelviTec
                     }
                     else
                     {
-                        var responseStream = webEx.Response.GetResponseStream();
+                        var responseStream = webEx.Response?.GetResponseStream();
 
                         string _exceptionResponseString = null; 
                         // GetResponseStream may give null. The string then stays null, so the
