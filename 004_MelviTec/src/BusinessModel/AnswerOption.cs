@@ -376,7 +376,7 @@ private static ModelChangeTracker m_objectChangeTracker = new ModelChangeTracker
             this.QuestionID = aMainSystemIDToQuestionIDMap[lForeignQuestionID];
 
             this.AnswerText = lInJson.Value<string>("Text");
-            this.AnswerText = this.AnswerText.Trim();
+            this.AnswerText = this.AnswerText != null ? this.AnswerText.Trim() : "";
             this.DefaultSequence = lInJson.Value<int>("DefaultSequence");
             this.IsCorrect = lInJson.Value<bool>("IsCorrect");
 
