@@ -563,7 +563,7 @@ namespace MelviTec.BusinessModel
                 // exists on disk is skipped rather than treated as an error.
                 if (!string.IsNullOrEmpty(FilePath))
                 {
-                    var absoluteFilePath = FileUtility.GetAbsoluteFilePath(Path.Combine(AppConfig.AssetFolderRelativePath, this.FilePath));
+                    var absoluteFilePath = FileUtility.GetAbsoluteFilePath(this.FilePath);
                     if (File.Exists(absoluteFilePath))
                     {
                         File.Delete(absoluteFilePath);
@@ -572,7 +572,7 @@ namespace MelviTec.BusinessModel
 
                 if (!string.IsNullOrEmpty(IconImageFilePath))
                 {
-                    var absoluteIconImageFilePath = FileUtility.GetAbsoluteFilePath(Path.Combine(AppConfig.AssetFolderRelativePath, this.IconImageFilePath));
+                    var absoluteIconImageFilePath = FileUtility.GetAbsoluteFilePath(this.IconImageFilePath);
                     if (File.Exists(absoluteIconImageFilePath))
                     {
                         File.Delete(absoluteIconImageFilePath);
