@@ -1076,6 +1076,7 @@ namespace MelviTec.BusinessModel
             // property name. JObject lookups are case-sensitive, so the key must match the server
             // exactly.
             this.DisplayPreTestScore = (bool)jsonObj["DisplayPretestScore"];
+            this.AllowPostTestRetake = (bool?)jsonObj["AllowPostTestRetake"] ?? this.AllowPostTestRetake;
             this.LearningActivityTypeID = (int)jsonObj["LearningActivityTypeID"];
 
             // Exam IDs are read as strings, so a JSON null or a missing key yields a null string.
@@ -1309,6 +1310,14 @@ AND tblFavoriteLearningActivity.fkUserID = {aUserID} ORDER BY tblLearningActivit
            
             List<SCORMModule> scormModuleList = SCORMModule.GetScormModulesByLearningActivityAssetIDList(scormLearningActivityAssetIDList);
             fileRelativePathList.AddRange(scormModuleList.Where(x => !string.IsNullOrEmpty(x.RelativePackageFolderPath)).Select(x => x.RelativePackageFolderPath));
+
+            if (aDoFilterInUseAssets)
+            {
+                HashSet<string> inUsePathSet = new HashSet<string>(GetIsDownloadedLearningActivityList()
+                    .Where(x => x.LearningActivityID != this.LearningActivityID)
+                    .SelectMany(x => x.GetDownloadedLocalAssetRelativePathList(false)));
+                fileRelativePathList.RemoveAll(x => inUsePathSet.Contains(x));
+            }
 
             return fileRelativePathList;
         }
