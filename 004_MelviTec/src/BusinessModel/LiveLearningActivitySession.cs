@@ -106,7 +106,7 @@ namespace MelviTec.BusinessModel
         /// </summary>
         public static List<LiveLearningActivitySession> GetLiveLearningActivitySessionsByLearningActivityID(int aLearningActivityID)
         {
-            string sql = string.Format(@"SELECT * FROM tblLiveLearningActivitySession INNER JOIN tblLiveLearningActivity
+            string sql = string.Format(@"SELECT tblLiveLearningActivitySession.* FROM tblLiveLearningActivitySession INNER JOIN tblLiveLearningActivity
 ON tblLiveLearningActivitySession.fkLiveLearningActivityID = tblLiveLearningActivity.pkLiveLearningActivityID
 WHERE tblLiveLearningActivity.fkLearningActivityID = {0}", aLearningActivityID);
 
