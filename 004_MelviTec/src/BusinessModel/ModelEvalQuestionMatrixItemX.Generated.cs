@@ -75,6 +75,8 @@ namespace MelviTec.BusinessModel
 
 			vList.Add( string.Format( "DELETE FROM tblEvaluationResponse WHERE fkEvalQuestionMatrixItemID IN (SELECT pkEvalQuestionMatrixItemID FROM tblEvalQuestionMatrixItem WHERE fkEvalQuestionMatrixItemXID IN ({0}))", string.Join( ",", aEvalQuestionMatrixItemXIDList ) ) );
 
+			vList.Add( string.Format( "DELETE FROM tblEvalQuestionMatrixItem WHERE fkEvalQuestionMatrixItemXID IN ({0})", string.Join( ",", aEvalQuestionMatrixItemXIDList ) ) );
+
 			// Delete itself.
 			// This is the primary object we are presently deleting.
 			vList.Add( string.Format( "DELETE FROM tblEvalQuestionMatrixItemX WHERE pkEvalQuestionMatrixItemXID IN ({0})", string.Join( ",", aEvalQuestionMatrixItemXIDList ) ) );
