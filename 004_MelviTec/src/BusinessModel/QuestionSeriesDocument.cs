@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json.Linq;
 using System.IO;
 using System.Linq;
@@ -308,12 +309,12 @@ namespace MelviTec.BusinessModel
 			this.IsVideo = jsonData.Value<bool>("IsVideo");
 			this.IsAudio = jsonData.Value<bool>("IsAudio");
 			// Duration is read as a string so that an absent or empty value becomes null instead
-			// of failing conversion. double.Parse uses the current culture, so "1.5" reads
-			// differently where the decimal separator is a comma.
+			// of failing conversion. It is parsed with the invariant culture, so a dot is always
+			// the decimal separator.
 			var duration = jsonData.Value<String>("Duration");
 			if (!String.IsNullOrEmpty(duration))
 			{
-				this.Duration = double.Parse(duration);
+				this.Duration = double.Parse(duration, CultureInfo.InvariantCulture);
 			}
 			else
 			{
