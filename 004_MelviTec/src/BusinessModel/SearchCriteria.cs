@@ -32,8 +32,7 @@ namespace MelviTec.BusinessModel
             }
 
             // With a user ID, the counts are distinct learning activities that user has access to.
-            // Without one, they are every tag row, so an activity tagged with two options under
-            // one criteria counts twice.
+            // Without one, they are distinct learning activities tagged under each criteria.
             Dictionary<int, int> userSearchCriteriaIDActivityCountMap = GetUserSearchCriteriaIDActivityCountMap(aUserID);
             foreach (SearchCriteria targetSearchCriteria in targetSearchCriteriaList)
             {
@@ -74,9 +73,9 @@ GROUP BY tblSearchCriteriaOption.fkSearchCriteriaID", aUserID);
             }
             else
             {
-                // COUNT here is not DISTINCT. Example: one activity tagged with options 5 and 6 of
-                // the same criteria adds 2 to that criteria.
-                sql = @"SELECT tblSearchCriteriaOption.fkSearchCriteriaID, COUNT(tblLearningActivitySearchTag.fkLearningActivityID) 
+                // COUNT here is DISTINCT. Example: one activity tagged with options 5 and 6 of
+                // the same criteria adds 1 to that criteria.
+                sql = @"SELECT tblSearchCriteriaOption.fkSearchCriteriaID, COUNT(DISTINCT tblLearningActivitySearchTag.fkLearningActivityID) 
 FROM tblLearningActivitySearchTag INNER JOIN tblSearchCriteriaOption
 ON tblLearningActivitySearchTag.fkSearchCriteriaOptionID = tblSearchCriteriaOption.pkSearchCriteriaOptionID
 GROUP BY tblSearchCriteriaOption.fkSearchCriteriaID";
