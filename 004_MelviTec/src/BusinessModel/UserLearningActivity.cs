@@ -486,11 +486,14 @@ WHERE tblUserSCORMModule.fkUserLearningActivityID={0})", this.UserLearningActivi
 				// CheckActivityCompletionEligibility reads IsBonusContentCompleted.
 				this.IsBonusContentCompleted = true;
 
-				// If learning is not yet complete, CompleteLearning also attempts activity
-				// completion. Otherwise the activity-level check runs directly.
+				// If learning is not yet complete and Phase 1 is eligible, CompleteLearning also
+				// attempts activity completion. Otherwise the activity-level check runs directly.
 				if (this.LearningCompletionTime == null)
 				{
-					this.CompleteLearning();
+					if (this.CheckPhase1LearningCompletionEligibility(true))
+					{
+						this.CompleteLearning();
+					}
 				}
 				else if (this.CheckActivityCompletionEligibility())
 				{
@@ -1049,7 +1052,10 @@ WHERE tblUserSCORMModule.fkUserLearningActivityID={0})", this.UserLearningActivi
 					// Each child is recomputed first, with doCalculateParent=false. This means the
 					// child does not walk back up into this parent, and the sum below reads fresh
 					// child totals.
-					aUserLearning.UpdateTimeSpentInSeconds(false, doCalculateNonMultipart);
+					if (aUserLearning != null)
+					{
+						aUserLearning.UpdateTimeSpentInSeconds(false, doCalculateNonMultipart);
+					}
 				}
 
 				List<int> aLearningActivityIDList = aChildActivityList.Select(x => x.LearningActivityID).ToList();
