@@ -145,10 +145,10 @@ WHERE  tblUserLearningActivity.fkUserID={aUserID}";
             } // end of for
 
             // Follow the S_1.3 SCORM 2004 RTE spec.
-            int aggregationLessonStatusID = -1;
+            int aggregationLessonStatusID = Convert.ToInt32(SCORMLessonStatusVocabulary.NotAttempted);
 
             // The order sets precedence. All children passed or completed wins first, then any
-            // failed child, then the flag, and otherwise the value stays -1. For example, children
+            // failed child, then the flag, and otherwise the value stays NotAttempted. For example, children
             // {Passed, Completed} give Passed, {Completed, Completed} give Completed, and {Passed,
             // Failed} give Failed.
             if (allChildItemPassedandCompleted)
@@ -174,7 +174,7 @@ WHERE  tblUserLearningActivity.fkUserID={aUserID}";
 
             // The parent row is written, and marked for sync, only when the rolled-up status
             // differs from the stored one. The true result tells the caller that this parent
-            // changed. If no rule matched, the value stays -1 and is stored as it is.
+            // changed. If no rule matched, the value stays NotAttempted.
             bool isNeedToSave = aggregationLessonStatusID != SCORMLessonStatusID;
             if ((isNeedToSave))
             {
