@@ -29,6 +29,8 @@ namespace MelviTec.Constant
         public static void SeedEnumTable()
         {
 			EnumUtility.ObtainSeedLock();
+			try
+			{
 			
 			BeginUpdateOrInsert();
 			
@@ -43,8 +45,12 @@ namespace MelviTec.Constant
 
             CommitUpdateOrInsert();
 			
-			// This is skipped when the commit throws, because it lies outside a finally block.
+			}
+			finally
+			{
+			// This runs even when loading or the commit throws, because it lies in a finally block.
 			EnumUtility.ReleaseSeedLock();
+			}
         }
 	    
 		static void UpdateOrInsert(Int32 NewID, string NewAssignmentTypeName)
