@@ -28,6 +28,8 @@ namespace MelviTec.Constant
         public static void SeedEnumTable()
         {
 			EnumUtility.ObtainSeedLock();
+			try
+			{
 			
 			BeginUpdateOrInsert();
 			
@@ -42,8 +44,12 @@ namespace MelviTec.Constant
 
             CommitUpdateOrInsert();
 			
-			// This release is skipped when the commit throws.
-			EnumUtility.ReleaseSeedLock();
+			}
+			finally
+			{
+				// This release runs even when loading, saving or the check throws.
+				EnumUtility.ReleaseSeedLock();
+			}
         }
 	    
 		static void UpdateOrInsert(Int32 NewID, string NewDocumentTypeName)
