@@ -19,6 +19,8 @@ namespace MelviTec.Constant
 		public static void SeedEnumTable()
 		{
 			EnumUtility.ObtainSeedLock();
+			try
+			{
 			BeginUpdateOrInsert();
 			// Unlike the status tables, the stored names carry no spaces and equal the constant
 			// names.
@@ -26,7 +28,11 @@ namespace MelviTec.Constant
 			UpdateOrInsert(DynamicPooling, "DynamicPooling");
 			UpdateOrInsert(WeightedDynamic, "WeightedDynamic");
 			CommitUpdateOrInsert();
+			}
+			finally
+			{
 			EnumUtility.ReleaseSeedLock();
+			}
 		}
 
 		/// <summary>
