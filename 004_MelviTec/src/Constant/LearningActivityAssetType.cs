@@ -37,6 +37,8 @@ namespace MelviTec.Constant
 			// The static working lists below are shared by every call, so the lock keeps two seed
 			// runs from interleaving.
 			EnumUtility.ObtainSeedLock();
+			try
+			{
 			
 			BeginUpdateOrInsert();
 			
@@ -57,9 +59,12 @@ namespace MelviTec.Constant
             UpdateOrInsert((Int32)LearningActivityAssetType.Exam, "Exam");
 
             CommitUpdateOrInsert();
-			
-			// This is not in a finally block, so it is skipped when CommitUpdateOrInsert throws.
+			}
+			finally
+			{
+			// This is in a finally block, so it also runs when seeding throws.
 			EnumUtility.ReleaseSeedLock();
+			}
         }
 	    
 		/// <summary>
