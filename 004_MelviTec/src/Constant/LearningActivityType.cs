@@ -33,6 +33,8 @@ namespace MelviTec.Constant
         public static void SeedEnumTable()
         {
 			EnumUtility.ObtainSeedLock();
+			try
+			{
 			
 			BeginUpdateOrInsert();
 			
@@ -50,9 +52,13 @@ namespace MelviTec.Constant
 
             CommitUpdateOrInsert();
 			
-			// This release is skipped when the commit throws, since it is outside any finally
+			}
+			finally
+			{
+			// This release runs even when the commit throws, since it is inside a finally
 			// block.
 			EnumUtility.ReleaseSeedLock();
+			}
         }
 	    
 		static void UpdateOrInsert(Int32 NewID, string NewActivityType)
