@@ -24,6 +24,8 @@ namespace MelviTec.Constant
         public static void SeedEnumTable()
         {
             EnumUtility.ObtainSeedLock();
+            try
+            {
             BeginUpdateOrInsert();
             // The coding types (ECG, Echo, Angio) are seeded without a correct answer; all others
             // have one. Calls stay in ascending ID order.
@@ -36,7 +38,11 @@ namespace MelviTec.Constant
 			UpdateOrInsert(AngioCoding, "Angio Coding", false);
 			UpdateOrInsert(MultipleSelectXAnswers, "Multiple Select X-Answers", true);
 			CommitUpdateOrInsert();
+            }
+            finally
+            {
 			EnumUtility.ReleaseSeedLock();
+            }
         }
 
         /// <summary>
