@@ -31,6 +31,8 @@ namespace MelviTec.Constant
         public static void SeedEnumTable()
         {
 			EnumUtility.ObtainSeedLock();
+			try
+			{
 			
 			BeginUpdateOrInsert();
 			
@@ -47,8 +49,12 @@ namespace MelviTec.Constant
 
             CommitUpdateOrInsert();
 			
-			// This release is skipped if the commit throws, because it is not in a finally block.
-			EnumUtility.ReleaseSeedLock();
+			}
+			finally
+			{
+				// This release runs even if the commit throws, because it is in a finally block.
+				EnumUtility.ReleaseSeedLock();
+			}
         }
 	    
 		static void UpdateOrInsert(Int32 NewID, string NewInteractionType)
