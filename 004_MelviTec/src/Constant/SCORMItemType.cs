@@ -26,6 +26,8 @@ namespace MelviTec.Constant
         public static void SeedEnumTable()
         {
 			EnumUtility.ObtainSeedLock();
+			try
+			{
 			
 			BeginUpdateOrInsert();
 			
@@ -37,8 +39,12 @@ namespace MelviTec.Constant
 
             CommitUpdateOrInsert();
 			
-			// This is skipped when the commit throws, since no finally surrounds it.
+			}
+			finally
+			{
+			// This runs whatever the outcome, so the lock is always released.
 			EnumUtility.ReleaseSeedLock();
+			}
         }
 	    
 		static void UpdateOrInsert(Int32 NewID, string NewItemType)
