@@ -28,6 +28,8 @@ namespace MelviTec.Constant
         public static void SeedEnumTable()
         {
 			EnumUtility.ObtainSeedLock();
+			try
+			{
 			
 			BeginUpdateOrInsert();
 			
@@ -42,8 +44,12 @@ namespace MelviTec.Constant
 
             CommitUpdateOrInsert();
 			
-			// This is not reached if the commit throws, because it is outside any finally block.
+			}
+			finally
+			{
+			// Released even if loading, saving or the ID check throws.
 			EnumUtility.ReleaseSeedLock();
+			}
         }
 	    
 		static void UpdateOrInsert(Int32 NewID, string NewStatusName)
