@@ -26,6 +26,8 @@ namespace MelviTec.Constant
         public static void SeedEnumTable()
         {
 			EnumUtility.ObtainSeedLock();
+			try
+			{
 			
 			BeginUpdateOrInsert();
 			
@@ -38,8 +40,12 @@ namespace MelviTec.Constant
 
             CommitUpdateOrInsert();
 			
-			// This is skipped if the commit throws, since it is not in a finally block.
-			EnumUtility.ReleaseSeedLock();
+			}
+			finally
+			{
+				// This runs even if the commit throws, since it is in a finally block.
+				EnumUtility.ReleaseSeedLock();
+			}
         }
 	    
 		static void UpdateOrInsert(Int32 NewID, string NewActionName)
