@@ -25,6 +25,8 @@ namespace MelviTec.Constant
         public static void SeedEnumTable()
         {
 			EnumUtility.ObtainSeedLock();
+			try
+			{
 			
 			BeginUpdateOrInsert();
 			
@@ -36,8 +38,12 @@ namespace MelviTec.Constant
 
             CommitUpdateOrInsert();
 			
-			// This release does not run if the commit throws.
-			EnumUtility.ReleaseSeedLock();
+			}
+			finally
+			{
+				// This release runs even if the commit throws.
+				EnumUtility.ReleaseSeedLock();
+			}
         }
 	    
 		static void UpdateOrInsert(Int32 NewID, string NewScheduleTypeName)
