@@ -24,14 +24,20 @@ namespace MelviTec.Constant
 		public static void SeedEnumTable()
 		{
 			EnumUtility.ObtainSeedLock();
-			BeginUpdateOrInsert();
-			UpdateOrInsert(InProgress, "In Progress");
-			UpdateOrInsert(Passed, "Passed");
-			UpdateOrInsert(Failed, "Failed");
-			UpdateOrInsert(MakeUp, "Make Up");
-			UpdateOrInsert(Skipped, "Skipped");
-			CommitUpdateOrInsert();
-			EnumUtility.ReleaseSeedLock();
+			try
+			{
+				BeginUpdateOrInsert();
+				UpdateOrInsert(InProgress, "In Progress");
+				UpdateOrInsert(Passed, "Passed");
+				UpdateOrInsert(Failed, "Failed");
+				UpdateOrInsert(MakeUp, "Make Up");
+				UpdateOrInsert(Skipped, "Skipped");
+				CommitUpdateOrInsert();
+			}
+			finally
+			{
+				EnumUtility.ReleaseSeedLock();
+			}
 		}
 
 		static void UpdateOrInsert(int NewID, string NewStatusName)
