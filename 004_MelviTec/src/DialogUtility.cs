@@ -36,7 +36,7 @@ namespace MelviTec
 				{
 					// The action is cleared only after it returns, so if it throws, the reset is
 					// skipped and the same action stays set for the next call.
-					DefferedAlertAction();
+					DefferedAlertAction?.Invoke();
 					// Clearing it means each deferred action runs at most once, even when several
 					// alerts close in a row.
 					DefferedAlertAction = null;
