@@ -205,8 +205,7 @@ namespace MelviTec
         {
             lock (m_instanceList)
             {
-                // This throws NullReferenceException if a cached manager's ManagedExam is null,
-                // which the constructor allows.
+                // Only managers whose exam was found in the database are cached.
                 ExamDownloadManager existingManager = m_instanceList.Where(x => x.ManagedExam.ExamID == aExamID).FirstOrDefault();
 
                 if(existingManager != null)
@@ -224,14 +223,18 @@ namespace MelviTec
 
                 try
                 {
-                    // A manager is created and cached on first request. If the lookup or
-                    // constructor throws, null is returned.
+                    // A manager is created and cached on first request; one for an exam that is not
+                    // in the database is returned but not cached. If the lookup or constructor throws,
+                    // null is returned.
                     returnValue = m_instanceList.Where(x => x.ManagedExam.ExamID == aExamID).FirstOrDefault();
 
                     if (returnValue == null)
                     {
                         returnValue = new ExamDownloadManager(aExamID);
-                        m_instanceList.Add(returnValue);
+                        if (returnValue.ManagedExam != null)
+                        {
+                            m_instanceList.Add(returnValue);
+                        }
                     }
                 }
                 catch(Exception ex)
