@@ -183,7 +183,10 @@ namespace MelviTec.InterfaceModel
 
           // Finished phase-1 views over phase-1 assets. Example: 3 finished of 4 gives 0.75, shown
           // as "75%".
-          _data.Progress = (double)_phase1ActivityAssetViewHistoryList.Count / (double)(_activityAssetPhase1IDList.Count);
+          if (_activityAssetPhase1IDList.Count > 0)
+          {
+            _data.Progress = (double)_phase1ActivityAssetViewHistoryList.Count / (double)(_activityAssetPhase1IDList.Count);
+          }
           _data.ProgressText = _data.Progress.ToString("p0");
 
           _data.IsComplete = (aUserActivity.LearningCompletionTime != null);
@@ -502,7 +505,11 @@ namespace MelviTec.InterfaceModel
               //no prerequisite
               if (_prerequisiteCompleteAllIDList.Count() == 0 && _prerequisiteCompleteOneIDList.Count() == 0 && _prerequisiteTimeBasedCompleteAllIDList.Count() == 0 && _prerequisiteTimeBasedCompleteOneIDList.Count() == 0)
               {
-                break;
+                _data.LearningActivity = _child.LearningActivity;
+                _data.UserLearningActivity = _child.UserLearningActivity;
+                _data.UserLearningActivityCatalog = _child.UserLearningActivityCatalog;
+                _retval.Add(_data);
+                continue;
               }
 
               if (_prerequisiteCompleteAllIDList.Count() > 0)
@@ -612,11 +619,11 @@ namespace MelviTec.InterfaceModel
 
                       double _progress = _activityTime / _currentLearningActivityTimeBasedPrerequisiteRule.TotalEngagementTimeRequiredInMinutes;
 
-                      _prerequisiteProgressList.Add((_progress > 1) ? 1 : _progress);
+                      _maxPrerequisiteProgressList.Add((_progress > 1) ? 1 : _progress);
                     }
                     else
                     {
-                      _prerequisiteProgressList.Add(0);
+                      _maxPrerequisiteProgressList.Add(0);
                     }
                   }
                   else
