@@ -35,9 +35,9 @@ namespace MelviTec.InterfaceModel
             EvaluationQuestionList = EvaluationQuestion.GetEvaluationQuestionsByLearningActivityID(UserLearningActivity.LearningActivityID);
             EvaluationQuestionListRequireNotInstruction = EvaluationQuestionList.Where(x => x.IsRequired && !x.IsInstructionOnly).ToList();
             EvaluationQuestionListRequireNotInstructionID = EvaluationQuestionListRequireNotInstruction.Select(x => x.EvaluationQuestionID).ToList();
-            // Kept as a list rather than a set, so a question answered by several saved responses
-            // is counted once per response; progress can then exceed 1.0.
-            AnsweredRequireNotInstructionQuestionListID = ResponseList.Where(x => EvaluationQuestionListRequireNotInstructionID.Contains(x.EvaluationQuestionID)).Select(x => x.EvaluationQuestionID).ToList();
+            // Kept as a list of distinct IDs, so a question answered by several saved responses
+            // is counted once; progress does not exceed 1.0.
+            AnsweredRequireNotInstructionQuestionListID = ResponseList.Where(x => EvaluationQuestionListRequireNotInstructionID.Contains(x.EvaluationQuestionID)).Select(x => x.EvaluationQuestionID).Distinct().ToList();
         }
 
         /// <summary>
