@@ -232,7 +232,7 @@ namespace MelviTec.InterfaceModel
 						_newActivityPart.PartType = BusinessModel.LearningActivity.ActivityPart.ChildActivity;
 						// Runs of whitespace in titles collapse to one space so the parent-title
 						// prefix match below compares like with like.
-						_newActivityPart.PartName = Regex.Replace(childActivity.Title, @"\s+", " ");
+						_newActivityPart.PartName = Regex.Replace(childActivity.Title ?? string.Empty, @"\s+", " ");
 						if (userLearningActivityDictionary.ContainsKey(childActivity.LearningActivityID))
 						{
 							UserLearningActivity matchedChildUserLearningActivity = userLearningActivityDictionary[childActivity.LearningActivityID];
@@ -526,7 +526,7 @@ namespace MelviTec.InterfaceModel
 					{
 						_newActivityPart = new ActivityPart();
 						_newActivityPart.PartType = BusinessModel.LearningActivity.ActivityPart.ChildActivity;
-						_newActivityPart.PartName = Regex.Replace(_childActivity.Title, @"\s+", " ");
+						_newActivityPart.PartName = Regex.Replace(_childActivity.Title ?? string.Empty, @"\s+", " ");
 
 						// The bundle branch applies the same naming and status rules as child
 						// activities, but reads the parent title through
