@@ -6,9 +6,9 @@ namespace MelviTec
         public static string GetLongTimeString(TimeSpan timeSpan)
         {
             string strTime = "";
-            // A span of exactly one day is not over 1, so it prints nothing for days. Seconds are
+            // A span of exactly one day prints as one day. Seconds are
             // dropped, so spans under a minute give "".
-            if (timeSpan.TotalDays > 1)
+            if (timeSpan.TotalDays >= 1)
             {
                 strTime += string.Format("{0} day", (int) timeSpan.TotalDays);
             }
