@@ -275,8 +275,8 @@ namespace MelviTec
                 string lRemoteFileName = lActivityClientFeedback_JSON.Value<string>("FeedbackImage");
                 // Keeps only the file name's place under the asset folder. Each run of slashes or
                 // backslashes becomes one underscore, so "a//b\\c.png" is stored as "<asset
-                // folder>/a_b_c.png". A null FeedbackImage makes Regex.Replace throw.
-                lClientFeedback.FeedbackImage = Path.Combine(AppConfig.AssetFolderRelativePath, Regex.Replace(lRemoteFileName, @"[/\\]+", "_"));
+                // folder>/a_b_c.png". A null FeedbackImage is stored as "", as the column takes no null.
+                lClientFeedback.FeedbackImage = lRemoteFileName == null ? "" : Path.Combine(AppConfig.AssetFolderRelativePath, Regex.Replace(lRemoteFileName, @"[/\\]+", "_"));
                 lClientFeedback.DisplayOrder = lActivityClientFeedback_JSON.Value<int>("DisplayOrder");
             }
 
