@@ -122,10 +122,9 @@ namespace MelviTec
 
 			var _assetViewHistoryList = LearningActivityAssetViewHistory.GetLearningActivityAssetViewHistorysByUserLearningActivityIDList(_userLearningActivityIDList);
 
-			// Unlike the module merge, this includes every activity and reads MainSystemID.Value
-			// directly, so an activity without a MainSystemID throws here; a duplicate
-			// MainSystemID also throws.
-			var _userLearningActivityMainSystemIDToUserLearningActivityIDMap = aUserLearningActivityList.ToDictionary(x => x.MainSystemID.Value, x => x.UserLearningActivityID);
+			// As in the module merge, only activities already linked to a server record are
+			// mapped; a duplicate MainSystemID throws here.
+			var _userLearningActivityMainSystemIDToUserLearningActivityIDMap = aUserLearningActivityList.Where(x => x.MainSystemID.HasValue).ToDictionary(x => x.MainSystemID.Value, x => x.UserLearningActivityID);
 			var _localLearningActivityAssetList = LearningActivityAsset.GetLearningActivityAssetsByLearningActivityIDList(_learningActivityIDList);
 			var _localLearningActivityAssetIDToLearningActivityAssetMap = _localLearningActivityAssetList.ToDictionary(x => x.LearningActivityAssetID, x => x);
 			var _localLearningActivityAssetMainSystemIDToLocalLearningActivityAssetIDMap = _localLearningActivityAssetList.ToDictionary(x => x.MainSystemID, x => x.LearningActivityAssetID);
