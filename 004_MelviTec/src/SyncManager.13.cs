@@ -308,6 +308,8 @@ namespace MelviTec
         private static void ProcessUserLearningActivitySyncData(JArray aResponseJsonArr, User aTargetUser, ProgramEvent aTargetProgramEvent)
         {
             AcquireTableMutex(TableSyncType.UserActivity).Wait();
+            try
+            {
 
             var _localLearningActivityIDSet = SQL.ExecuteIntIntDictionary("SELECT MainSystemID,pkLearningActivityID FROM tblLearningActivity");
             var _localProgramEventIDSet = SQL.ExecuteIntIntDictionary("SELECT MainSystemID,pkProgramEventID FROM tblProgramEvent");
@@ -336,9 +338,9 @@ namespace MelviTec
                 if (_localLearningActivityIDSet.ContainsKey(_remoteLearningActivityID))
                 {
                     var _targetLocalLearningActivityID = _localLearningActivityIDSet[_remoteLearningActivityID];
-                    var _targetLocalUserID = _localUserIDSet[_remoteUserID];
-                    
                     _remoteUserActivityIDList.Add(_remoteUserActivityID);
+                    if (!_localUserIDSet.TryGetValue(_remoteUserID, out var _targetLocalUserID))
+                        continue;
 
                     var _sameUserActivity = _userActivityList.Where(x =>
                         x.UserID == _targetLocalUserID && x.LearningActivityID == _targetLocalLearningActivityID).FirstOrDefault();
@@ -401,8 +403,11 @@ namespace MelviTec
             }
 
             UserLearningActivity.SaveAll(_userActivityList);
-
-            ReleaseTableMutex(TableSyncType.UserActivity);
+            }
+            finally
+            {
+                ReleaseTableMutex(TableSyncType.UserActivity);
+            }
         }
 
         private static void ProcessUserLearningActivityAccessSync(string aResponseString, User aUser)
