@@ -54,8 +54,13 @@ namespace MelviTec
 
                 var _localActivityID = _localActivityMainSystemIDDic[_remoteLearningActivityID];
                 // A null track ID means access to the whole activity; a non-null remote track ID
-                // that has no local track throws KeyNotFoundException rather than being skipped
+                // that has no local track is skipped
                 // like an unknown activity.
+                if (_remoteLearningActivityTrackID != null && !_activityTrackMainSystemIDDic.ContainsKey(_remoteLearningActivityTrackID.Value))
+                {
+                    AppLogger.Debug($"Remote Activity Track {_remoteLearningActivityTrackID} is not contained in the list of activity track main system id");
+                    continue;
+                }
                 var _localTrackID = _remoteLearningActivityTrackID == null ? (int?)null : _activityTrackMainSystemIDDic[_remoteLearningActivityTrackID.Value];
 
                 // Uniqueness is tracked as a composite string key here because the SQLite unique
