@@ -95,8 +95,8 @@ namespace MelviTec
                         {
                             // Only moves LastLoginDate forward, so a newer local login is never
                             // replaced by an older server value. If the local value is null the
-                            // comparison is false and the server date is not copied.
-                            if (_lastLoginDate > _localUser.LastLoginDate)
+                            // server date is copied.
+                            if (_localUser.LastLoginDate == null || _lastLoginDate > _localUser.LastLoginDate)
                             {
                                 _localUser.LastLoginDate = _lastLoginDate.Value;
                             }
@@ -414,8 +414,7 @@ namespace MelviTec
         /// <summary>
         /// Synchronous: flushes the logger, uploads each file of a fresh log backup folder, then
         /// deletes the folder. The first file that fails stops the loop and returns false with the
-        /// folder kept. Upload results are not inspected; any upload that returns without throwing
-        /// counts as done.
+        /// folder kept. An upload counts as done only when the server reports success.
         /// </summary>
         public static bool PushAppLogFilesToServer()
         {
@@ -452,6 +451,12 @@ namespace MelviTec
                                 // failures arrive wrapped in AggregateException, which the handler
                                 // below logs.
                                 fileUploadResult = WebserviceHelper.UploadLogFile(logFileBytes, _currentAppState.DeviceGuid, file.Name).Result;
+                                var _retVal = JsonConvert.DeserializeObject<ReturnMessage>(fileUploadResult);
+                                if (_retVal == null || !_retVal.IsSuccessful)
+                                {
+                                    AppLogger.Warn($"App log push failed for {file.Name}: {fileUploadResult}");
+                                    return false;
+                                }
                             }
                         }
                         catch (TaskCanceledException e)
@@ -502,7 +507,7 @@ namespace MelviTec
                         }
                     }
 
-                    // Reached only when every file uploaded without throwing.
+                    // Reached only when every file uploaded successfully.
                     fileDirectory.Delete(true);
                 }
             }
