@@ -324,11 +324,11 @@ namespace MelviTec
                         }
                     }
 
-                    // All three lists are saved, including rows whose DoSync stays true, so the
-                    // save writes back the state loaded before the push.
-                    UserLearningActivity.SaveAll(_userActivityToSyncList);
-                    UserLearningActivityModule.SaveAll(_userActivityModuleToSyncList);
-                    UserLearningActivityModuleSection.SaveAll(_userActivityModuleSectionToSyncList);
+                    // Only rows marked synced are saved, so rows whose DoSync stays true keep
+                    // the user's newer local state.
+                    UserLearningActivity.SaveAll(_userActivityToSyncList.Where(x => !x.DoSync).ToList());
+                    UserLearningActivityModule.SaveAll(_userActivityModuleToSyncList.Where(x => !x.DoSync).ToList());
+                    UserLearningActivityModuleSection.SaveAll(_userActivityModuleSectionToSyncList.Where(x => !x.DoSync).ToList());
 
                     return true;
                     #endregion
