@@ -459,7 +459,11 @@ namespace MelviTec
 					List<global::MelviTec.BusinessModel.UserAssignmentDocument> _userAssignmentDocumentsWithNoServerDataList = new List<global::MelviTec.BusinessModel.UserAssignmentDocument>();
 					foreach (global::MelviTec.BusinessModel.UserAssignmentDocument _uad in _userAssignmentDocsToPushList)
 					{
-						Int32 _serverUADID = _mobileToServerUADMap[_uad.UserAssignmentDocumentID];
+						Int32 _serverUADID;
+						if (!_mobileToServerUADMap.TryGetValue(_uad.UserAssignmentDocumentID, out _serverUADID))
+						{
+							continue;
+						}
 						// -1 means the server kept no record for this link. The link and its
 						// document are removed below instead of being saved with an ID.
 						if (_serverUADID == -1)
