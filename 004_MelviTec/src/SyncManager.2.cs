@@ -182,8 +182,7 @@ namespace MelviTec
 					List<Question> _localQuestionList = Question.GetQuestionsByQuestionIDs(_modifiedLocalQuestionIDList);
 
 					// Mappings are loaded only for questions that already exist locally, before
-					// new questions are saved. Both the update and the removal of mappings work on
-					// this set.
+					// new questions are saved. The update of mappings works on this set.
 					List<ExamQuestion> _localExamQuestionList = ExamQuestion.GetExamQuestionsByQuestionIDs(_modifiedLocalQuestionIDList);
 					Dictionary<int, int> _mainSystemIDToQuestionSeriesIDMap_ = QuestionSeries.GetMainSystemToQuestionSeriesIDMap();
 
@@ -244,9 +243,9 @@ namespace MelviTec
 					{
 						//Delete exam question mapping which is removed from server
 						HashSet<int> _examQuestionMainSystemIDToRemoveSet = new HashSet<int>(_removedQuestionMappingIDJsonArr.Select(x => x.Value<int>()));
-						// Only mappings in the list loaded above can match. A removed ID belonging
-						// to a question that was not modified is not found and stays.
-						List<int> _examQuestionIDListToRemove = _localExamQuestionList.Where(x => _examQuestionMainSystemIDToRemoveSet.Contains(x.MainSystemID)).Select(x => x.ExamQuestionID).ToList();
+						// Matches against every mapping loaded at the start, so a removed ID is
+						// found whether or not its question was modified.
+						List<int> _examQuestionIDListToRemove = _allLocalExamQuestionList.Where(x => _examQuestionMainSystemIDToRemoveSet.Contains(x.MainSystemID)).Select(x => x.ExamQuestionID).ToList();
 						ExamQuestion.DeleteExamQuestionByExamQuestionIDList(_examQuestionIDListToRemove);
 					}
 					
