@@ -381,10 +381,13 @@ namespace MelviTec
                         #region Activity Sync
                         //need to acquire not the existing tables being used, that will not be affected the updating of the activity.
 
+                        LearningActivity _currentLearningActivity;
                         await AcquireTableMutex(TableSyncType.Activity, "GetUserExamAndActivityInfoData");
+                        try
+                        {
                         JObject _jsonObjectActivity = _jsonResponse.Value<JObject>("LearningActivity");
                         int _learningActivityMainSystemID = _jsonObjectActivity.Value<int>("LearningActivityID");
-                        LearningActivity _currentLearningActivity = LearningActivity.GetLearningActivityByMainSystemID(_learningActivityMainSystemID);
+                        _currentLearningActivity = LearningActivity.GetLearningActivityByMainSystemID(_learningActivityMainSystemID);
                         if (_currentLearningActivity == null)
                         {
                             _currentLearningActivity = new LearningActivity();
@@ -396,7 +399,11 @@ namespace MelviTec
                         _currentLearningActivity.UpdateDataFromJSONObject(_jsonObjectActivity, _mainSystemToLocalExamIDMap);
                         _currentLearningActivity.UpdateRelativePath(_jsonObjectActivity);
                         _currentLearningActivity.Save();
-                        ReleaseTableMutex(TableSyncType.Activity);
+                        }
+                        finally
+                        {
+                            ReleaseTableMutex(TableSyncType.Activity);
+                        }
                         #endregion
 
                         //preload the cache
@@ -405,10 +412,13 @@ namespace MelviTec
                         var _mainSystemToProgramEventIDMap = ProgramEvent.GetMainSystemIDToProgramEventIDMap();
 
                         #region LearningActivity Sync
+                        UserLearningActivity _currentUserLearningActivity;
                         await AcquireTableMutex(TableSyncType.UserActivity, "GetUserExamAndActivityInfoData");
+                        try
+                        {
                         JObject _jsonObjectUserLearningActivity = _jsonResponse.Value<JObject>("UserActivity");
                         int _userLearningActivityMainSystemID = _jsonObjectUserLearningActivity.Value<int>("UserLearningActivityID");
-                        UserLearningActivity _currentUserLearningActivity = UserLearningActivity.GetUserLearningActivityByMainSystemID(_userLearningActivityMainSystemID);
+                        _currentUserLearningActivity = UserLearningActivity.GetUserLearningActivityByMainSystemID(_userLearningActivityMainSystemID);
                         if (_currentUserLearningActivity == null)
                         {
                             _currentUserLearningActivity = new UserLearningActivity();
@@ -422,14 +432,21 @@ namespace MelviTec
                                                                               _mainSystemToLearningActivityIDMap,
                                                                               _mainSystemToProgramEventIDMap);
                         _currentUserLearningActivity.Save();
-                        ReleaseTableMutex(TableSyncType.UserActivity);
+                        }
+                        finally
+                        {
+                            ReleaseTableMutex(TableSyncType.UserActivity);
+                        }
                         #endregion
 
                         #region UserExam Sync
+                        UserExam _currentUserExam;
                         await AcquireTableMutex(TableSyncType.UserExam, "GetUserExamAndActivityInfoData");
+                        try
+                        {
                         JObject _jsonObjectUserExam = _jsonResponse.Value<JObject>("UserExamAndProgress");
                         int _userExamMapMainSystemID = _jsonObjectUserExam.Value<int>("UserExamMapID");
-                        UserExam _currentUserExam = UserExam.GetUserExamByMainSystemID(_userExamMapMainSystemID);
+                        _currentUserExam = UserExam.GetUserExamByMainSystemID(_userExamMapMainSystemID);
                         if (_currentUserExam == null)
                         {
                             _currentUserExam = new UserExam();
@@ -438,7 +455,11 @@ namespace MelviTec
 
                         _currentUserExam.UpdateDataFromJSONObject(_jsonObjectUserExam, _mainSystemToLocalExamIDMap, _mainSystemToUserIDMap);
                         _currentUserExam.Save();
-                        ReleaseTableMutex(TableSyncType.UserExam);
+                        }
+                        finally
+                        {
+                            ReleaseTableMutex(TableSyncType.UserExam);
+                        }
                         #endregion
 
 
