@@ -361,10 +361,10 @@ namespace MelviTec
                                     if (ProgressChangedHandler != null)
                                     {
                                         // When the total size is unknown the nullable division
-                                        // gives null, and the float cast then throws instead of
-                                        // reporting.
+                                        // gives null, which is reported as no progress within the
+                                        // current file.
                                         var _partialProgress = e.TotalBytesReceived / (double?)e.TotalBytesToReceive;
-                                        var _currentFileProgress = (float)_partialProgress;
+                                        var _currentFileProgress = (float)(_partialProgress ?? 0);
                                         // Ten percent is reserved before the first file and the
                                         // rest is split evenly per file. With 4 logos, halfway
                                         // through the second one gives 0.1 + 0.9 * (1 + 0.5) / 4 =
@@ -504,7 +504,7 @@ namespace MelviTec
                                         if (ProgressChangedHandler != null)
                                         {
                                             var _partialProgress = e.TotalBytesReceived / (double?)e.TotalBytesToReceive;
-                                            var _currentFileProgress = (float)_partialProgress;
+                                            var _currentFileProgress = (float)(_partialProgress ?? 0);
                                             // Uses the same 10% start and even per-file split as
                                             // the logo downloads.
                                             _totalProgress = 0.1f + 0.9f * (_downloadCompletedCount + _currentFileProgress) / _coverToDownloadEventCount;
