@@ -47,6 +47,7 @@ namespace MelviTec
                 }
                 if (_existingSeries.UpdateDataFromJSONString(_remoteQuestionSeries.ToString()) == false)
                 {
+                    ReleaseTableMutex(TableSyncType.QuestionSeriesAndDocument);
                     return false;
                 }
             }
@@ -54,8 +55,10 @@ namespace MelviTec
             ReleaseTableMutex(TableSyncType.QuestionSeriesAndDocument);
 
             // This lock covers every remaining step through the question-image deletes, and it is
-            // released just before returning true.
+            // released on every exit from that point on.
             AcquireTableMutex(TableSyncType.QuestionAnswerAndMultimedia).Wait();
+            try
+            {
             // Built after QuestionSeries.SaveAll so that newly added series already have their
             // local QuestionSeriesID. ToDictionary throws if two series share a MainSystemID.
             var _seriesMainSystemIDToSeriesIDMap = _localQuestionSeriesList.ToDictionary(x => x.MainSystemID, x => x.QuestionSeriesID);
@@ -199,8 +202,12 @@ namespace MelviTec
             {
                 SQL.ExecuteNonQuery(String.Format("DELETE FROM tblQuestionImage WHERE pkQuestionImageID IN({0})", string.Join(",", _deletedLocalQuestionImageIDList)));
             }
-            ReleaseTableMutex(TableSyncType.QuestionAnswerAndMultimedia);
             return true;
+            }
+            finally
+            {
+                ReleaseTableMutex(TableSyncType.QuestionAnswerAndMultimedia);
+            }
         }
     }
 }
