@@ -118,7 +118,7 @@ namespace MelviTec
 
                 // Any local UserQuestion whose server ID is absent from this payload is stale. For
                 // example, local IDs {10, 11, 12} against remote {10, 12} removes the row for 11.
-                List<int> _localUserQuestionToDeleteIDList = userQuestionList.Where(x => !_remoteUserQuestionIDSet.Contains(x.MainSystemID.Value)).Select(x => x.UserQuestionID).ToList();
+                List<int> _localUserQuestionToDeleteIDList = userQuestionList.Where(x => x.MainSystemID.HasValue && !_remoteUserQuestionIDSet.Contains(x.MainSystemID.Value)).Select(x => x.UserQuestionID).ToList();
                 if (_localUserQuestionToDeleteIDList.Count > 0)
                 {
                     UserQuestion.CascadeDelete(_localUserQuestionToDeleteIDList);
