@@ -297,7 +297,7 @@ namespace MelviTec
                 _localUserQuestionList = _localUserQuestionList.Where(x => _downloadedLocalUserExamIDToMainSystemIDMap.ContainsKey(x.UserExamID)).ToList();
 
 				// get user latest modified date by UserExam mainID compare it to what we have locally
-				var _userExamIDAndLatestUserQuestionModifiedDatePairList = _localUserQuestionList.GroupBy(x => x.UserExamID).Select(y => new { MainSystemID = _downloadedLocalUserExamIDToMainSystemIDMap[y.Key], MaxDate = y.Select(z => z.ServerLastModifiedDate.Value).Max() }).ToList();
+				var _userExamIDAndLatestUserQuestionModifiedDatePairList = _localUserQuestionList.Where(x => x.ServerLastModifiedDate.HasValue).GroupBy(x => x.UserExamID).Select(y => new { MainSystemID = _downloadedLocalUserExamIDToMainSystemIDMap[y.Key], MaxDate = y.Select(z => z.ServerLastModifiedDate.Value).Max() }).ToList();
 
 				// get serverUserQuestionID to user question locaL database object map
 				Dictionary<int, UserQuestion> _serverUserQuestionIDToUserQuestionObjMap = _localUserQuestionList.Where(x => x.MainSystemID.HasValue).ToDictionary(x => x.MainSystemID.Value, x => x);
@@ -317,9 +317,9 @@ namespace MelviTec
 
                     // Create the web service request
                     WebserviceModel.Request.ModifiedUserQuestionAndAnswerOptionRequestObj _webserviceRequestObj = new WebserviceModel.Request.ModifiedUserQuestionAndAnswerOptionRequestObj();
-                    // Assumes every kept question has a MainSystemID; a null throws. The server
+                    // Only questions with a MainSystemID are sent. The server
                     // uses this list to decide what was removed.
-                    _webserviceRequestObj.CurrentUserQuestionIDList = _localUserQuestionList.Select(x => x.MainSystemID.Value).ToList();
+                    _webserviceRequestObj.CurrentUserQuestionIDList = _localUserQuestionList.Where(x => x.MainSystemID.HasValue).Select(x => x.MainSystemID.Value).ToList();
                     // The "O" round-trip format keeps full precision and offset, e.g.
                     // 2020-01-02T03:04:05.0000000Z.
                     _webserviceRequestObj.UserExamIDLatestUserQuestionModifiedDatePairList = _userExamIDAndLatestUserQuestionModifiedDatePairList.Select(x => new WebserviceModel.CustomKeyValuePair() { Key = x.MainSystemID.ToString(), Value = x.MaxDate.ToString("O") }).ToList();                   
@@ -417,7 +417,7 @@ namespace MelviTec
                     List<UserAnswerOption> _userAnswerOptionList = null;
                         
                     // get Answer option which has MasteryID as key and value contain UserAnswerOption
-                    Dictionary<int, int> _userQuestionIDByMainSystemIDDict = _localUserQuestionList.ToDictionary(x => x.MainSystemID.Value, x => x.UserQuestionID);
+                    Dictionary<int, int> _userQuestionIDByMainSystemIDDict = _localUserQuestionList.Where(x => x.MainSystemID.HasValue).ToDictionary(x => x.MainSystemID.Value, x => x.UserQuestionID);
                     Dictionary<int, int> _answerOptionIDByMasterIDDict = AnswerOption.GetMainSystemIDToAnswerOptionIDMap();
                         
                     // check if the updated question exceed 500, fallback to query everything
