@@ -46,6 +46,9 @@ namespace MelviTec
                     // The mutex is taken only after parsing succeeds, so the early return above
                     // never leaves it held.
                     await AcquireTableMutex(TableSyncType.Activity, "SyncLearningActivityListDataFromServer");
+                    var _activityMutexHeld = true;
+                    try
+                    {
 
                     // Maps exam MainSystemID to exam LocalID
                     var _mainSystemToExamIDMap = BusinessModel.SQL.ExecuteIntIntDictionary("SELECT MainSystemID, pkExamID FROM tblExam");
@@ -160,6 +163,7 @@ namespace MelviTec
                     // The mutex covers only the activity table writes. The dependent tables below
                     // are written after it is released.
                     ReleaseTableMutex(TableSyncType.Activity);
+                    _activityMutexHeld = false;
 
                     // activityList holds every local row plus the new ones, so this picks the
                     // local activities the server no longer lists.
@@ -790,6 +794,14 @@ namespace MelviTec
                     if (_learningActivityBundleIDToDeleteList.Count > 0)
                     {
                         BusinessModel.LearningActivityBundle.DeleteLearningActivityBundleByLearningActivityBundleIDList(_learningActivityBundleIDToDeleteList);
+                    }
+                    }
+                    finally
+                    {
+                        if (_activityMutexHeld)
+                        {
+                            ReleaseTableMutex(TableSyncType.Activity);
+                        }
                     }
                 }
                 // This is reached both after a full sync and when the server returned nothing.
