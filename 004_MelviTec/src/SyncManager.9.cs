@@ -239,6 +239,7 @@ namespace MelviTec
                         // released on every path out of the block, which includes the early return
                         // false below and any exception from parsing or saving.
                         await AcquireTableMutex(TableSyncType.UserActivity);
+                        try
                         {
                             // parse the user learning activity manually here
                             JObject _parsedObject = JObject.Parse(_responseString);
@@ -280,6 +281,9 @@ namespace MelviTec
 
                             _newOrExistingUserActivity.UpdateDataFromJSONString(_parsedObject.ToString(), _userMainToLocalIDMap, _activityMainToLocalIDMap, ProgramEvent.GetMainSystemIDToProgramEventIDMap());
                             _newOrExistingUserActivity.Save();
+                        }
+                        finally
+                        {
                             ReleaseTableMutex(TableSyncType.UserActivity);
                         }
                     }
