@@ -117,7 +117,10 @@ namespace MelviTec
                 // required-count work after the release runs without it.
                 await AcquireTableMutex(TableSyncType.Exam);
 
-                List<Exam> lExamList = Exam.GetAllExams();
+                List<Exam> lExamList;
+                try
+                {
+                lExamList = Exam.GetAllExams();
                 foreach (JObject lRemoteExam in lModifiedPublishedAndExpiredExams)
                 {
                     Exam lExam = lExamList.Where(x => x.MainSystemID == lRemoteExam.Value<int>("ExamID")).FirstOrDefault();
@@ -135,8 +138,11 @@ namespace MelviTec
                 }
                 
                 Exam.SaveAll(lExamList);
-
-                ReleaseTableMutex(TableSyncType.Exam);
+                }
+                finally
+                {
+                    ReleaseTableMutex(TableSyncType.Exam);
+                }
 
                 var lUpdatedExamMainSystemIDList = lModifiedPublishedAndExpiredExams.Select(x => x.Value<int>("ExamID")).ToList();
                 var lMainSystemIDToExamIDMap = lExamList.ToDictionary(x => x.MainSystemID, x => x.ExamID);
@@ -154,7 +160,7 @@ namespace MelviTec
                     await CategorySync.Instance.EnsureCategoryIsDownloadedAsync();
                     lResponseString = await WebserviceHelper.SyncExamCategoryRequiredQuestionCount(lUpdatedExamMainSystemIDList);
                     if (!Utility.TryParseJsonArray(nameof(SyncExamDataFromServer) + " " + nameof(WebserviceHelper.SyncExamCategoryRequiredQuestionCount), lResponseString, out JArray lServerExamCatReqQstionCountArr))
-                        return false;
+                        throw new InvalidOperationException("Exam category required question count response could not be parsed");
 
                     var lExistingExamCategoryRequiredQuestionCountList = ExamCategoryRequiredQuestionCount.GetExamCategoryRequiredQuestionCountListByExamIDList(lUpdatedExamIDList);
                     var lExamCategoryRequiredQuestionUniqueKeyToExamCategoryRequiredQuestionObjMap = lExistingExamCategoryRequiredQuestionCountList.ToDictionary(x => x.UniqueKey, x => x);
@@ -309,11 +315,11 @@ namespace MelviTec
 
         private static List<UserExam> InternalSyncUserExamData(string aResponseString, User aUser = null, ProgramEvent aProgramEvent = null)
         {
-            // This runs synchronously, so the table mutex is taken with a blocking Wait. Every
-            // exit path must call ReleaseTableMutex; the parse-failure branch and the normal path
-            // both do, but an exception thrown between acquire and release leaves the UserExam
-            // mutex held.
+            // This runs synchronously, so the table mutex is taken with a blocking Wait. The
+            // finally block calls ReleaseTableMutex on every exit path.
             AcquireTableMutex(TableSyncType.UserExam).Wait();
+            try
+            {
 
             Dictionary<int, int> lExamMainSystemIDToExamIDMap = SQL.ExecuteIntIntDictionary("SELECT MainSystemID, pkExamID FROM tblExam");
             Dictionary<int, int> lUserMainSystemIDToUserIDMap = SQL.ExecuteIntIntDictionary("SELECT MainSystemID, pkUserID FROM tblUser");
@@ -332,7 +338,6 @@ namespace MelviTec
 
             if (!Utility.TryParseJsonArray(nameof(InternalSyncUserExamData), aResponseString, out JArray lUserExamArr))
             {
-                ReleaseTableMutex(TableSyncType.UserExam);
                 return null;
             }
             else
@@ -413,9 +418,13 @@ namespace MelviTec
                     }
                 }
             }
-            ReleaseTableMutex(TableSyncType.UserExam);
 
             return lUserExamList;
+            }
+            finally
+            {
+                ReleaseTableMutex(TableSyncType.UserExam);
+            }
         }
     }
 }
