@@ -95,7 +95,8 @@ namespace MelviTec
             /// </summary>
             public static bool CheckRequireSync(int aUserQuestionID) 
             {
-                return m_requireSyncIDList.Contains(aUserQuestionID);
+                lock (m_locker)
+                    return m_requireSyncIDList.Contains(aUserQuestionID);
             }
             
             /// <summary>
@@ -163,7 +164,8 @@ namespace MelviTec
 
             public static bool CheckRequireSync(int aUserExamID) 
             {
-                return m_requireSyncIDList.Contains(aUserExamID);
+                lock (m_locker)
+                    return m_requireSyncIDList.Contains(aUserExamID);
             }
             
             private static List<int> m_requireSyncIDList = new List<int>();
@@ -224,7 +226,8 @@ namespace MelviTec
 
             public static bool CheckRequireSync(int aUserActivityID) 
             {
-                return m_requireSyncIDList.Contains(aUserActivityID);
+                lock (m_locker)
+                    return m_requireSyncIDList.Contains(aUserActivityID);
             }
             
             private static List<int> m_requireSyncIDList = new List<int>();
@@ -285,7 +288,8 @@ namespace MelviTec
 
             public static bool CheckRequireSync(int aUserActivityModuleID) 
             {
-                return m_requireSyncIDList.Contains(aUserActivityModuleID);
+                lock (m_locker)
+                    return m_requireSyncIDList.Contains(aUserActivityModuleID);
             }
             
             private static List<int> m_requireSyncIDList = new List<int>();
@@ -346,7 +350,8 @@ namespace MelviTec
 
             public static bool CheckRequireSync(int aUserActivityModuleSectionID) 
             {
-                return m_requireSyncIDList.Contains(aUserActivityModuleSectionID);
+                lock (m_locker)
+                    return m_requireSyncIDList.Contains(aUserActivityModuleSectionID);
             }
             
             private static List<int> m_requireSyncIDList = new List<int>();
@@ -413,7 +418,8 @@ namespace MelviTec
 
             public static bool CheckRequireSync(int aUserSCORMModuleID) 
             {
-                return m_requireSyncIDSet.Contains(aUserSCORMModuleID);
+                lock (m_locker)
+                    return m_requireSyncIDSet.Contains(aUserSCORMModuleID);
             }
             
             private static HashSet<int> m_requireSyncIDSet = new HashSet<int>();
@@ -473,7 +479,8 @@ namespace MelviTec
 
             public static bool CheckRequireSync(int aUserSCORMItemID) 
             {
-                return m_requireSyncIDSet.Contains(aUserSCORMItemID);
+                lock (m_locker)
+                    return m_requireSyncIDSet.Contains(aUserSCORMItemID);
             }
             
             private static HashSet<int> m_requireSyncIDSet = new HashSet<int>();
@@ -538,7 +545,8 @@ namespace MelviTec
 
             public static bool CheckRequireSync(int aUserAssignmentID) 
             {
-                return m_requireSyncIDSet.Contains(aUserAssignmentID);
+                lock (m_locker)
+                    return m_requireSyncIDSet.Contains(aUserAssignmentID);
             }
             
             private static HashSet<int> m_requireSyncIDSet = new HashSet<int>();
@@ -600,7 +608,8 @@ namespace MelviTec
 
             public static bool CheckRequireSync(int aUserExamQuizID) 
             {
-                return m_requireSyncIDList.Contains(aUserExamQuizID);
+                lock (m_locker)
+                    return m_requireSyncIDList.Contains(aUserExamQuizID);
             }
             
             private static HashSet<int> m_requireSyncIDList = new HashSet<int>();
