@@ -419,13 +419,15 @@ namespace MelviTec.DroidXCore
 		private void ActionSegmentedControl_CheckedChange(object sender, RadioGroup.CheckedChangeEventArgs e)
 		{
 			// Unchecking the chosen segment first lets a tap on the same segment raise a change
-			// again; the index is then read a second time, after the uncheck.
+			// again; the handler is detached meanwhile so the uncheck does not dispatch the action twice.
 			if (AppDelegateBase.CurrentActivity == this) {
 				int checkedIndex = actionSegmentedControl.IndexOfChild(FindViewById(actionSegmentedControl.CheckedRadioButtonId));
 				//This is to handle the scenario MOB-98: User can resync the Exam by clicking on the last segment control button, and press back and come back in, then clicking on the same segment control button.
 				//In this case, the app will trigger the checkchange event even through the checkedIndex does not change.
+				actionSegmentedControl.CheckedChange -= ActionSegmentedControl_CheckedChange;
 				actionSegmentedControl.SegmentButtonList[checkedIndex].Checked = false;
-				ViewModel.HandleDetailActionSegment(actionSegmentedControl.IndexOfChild(FindViewById(actionSegmentedControl.CheckedRadioButtonId)));
+				actionSegmentedControl.CheckedChange += ActionSegmentedControl_CheckedChange;
+				ViewModel.HandleDetailActionSegment(checkedIndex);
 			}
 		}
 
