@@ -234,6 +234,12 @@ namespace MelviTec.DroidXCore
                 // courses.
                 if (ViewModel.FilteredCourseList.Select(x => x.ActivityDataListCount).Sum() > 0)
                 {
+                    if (m_courseActivityRVAdapter == null)
+                    {
+                        m_courseActivityRVAdapter = new CourseListRVAdapter(this, ViewModel.FilteredCourseList, this.ViewModel.ActivityProgressDataList);
+                        m_courseActivityRVAdapter.ItemClicked += HandleAssetClicked;
+                        m_courseActivityRV.SetAdapter(m_courseActivityRVAdapter);
+                    }
                     m_swipeRefreshLayout.Visibility = ViewStates.Visible;
                     m_NoCourseTV.Visibility = ViewStates.Gone;
                     if (m_courseActivityRVAdapter != null && m_courseActivityRV.Visibility == ViewStates.Visible)
@@ -297,8 +303,8 @@ namespace MelviTec.DroidXCore
             m_searchResultRVLayoutManager = (RecyclerView.LayoutManager)new LinearLayoutManager(this.Activity);
             m_searchResultRV.SetLayoutManager(m_searchResultRVLayoutManager);
             
-            // The course adapter exists only when there is at least one activity. Code that
-            // reaches it through CourseActivityRVAdapter or the refresh path must allow for null.
+            // The course adapter exists only once there is at least one activity (here or at a
+            // later refresh). Code that reaches it through CourseActivityRVAdapter must allow for null.
             if (ViewModel.FilteredCourseList.Select(x => x.ActivityDataListCount).Sum() > 0)
             {
                 m_courseActivityRVAdapter = new CourseListRVAdapter(this, ViewModel.FilteredCourseList, this.ViewModel.ActivityProgressDataList);
@@ -466,6 +472,8 @@ namespace MelviTec.DroidXCore
             // thread. If a search for the same keyword is already being handled, that search
             // returns without any change.
             m_performSearchLock.WaitOne();
+            try
+            {
             if (m_currentKeyword != newText)
             {
                 // Text changes that arrive while the search view does not have focus do not change
@@ -619,7 +627,11 @@ namespace MelviTec.DroidXCore
                 });
 
             }
-            m_performSearchLock.ReleaseMutex();
+            }
+            finally
+            {
+                m_performSearchLock.ReleaseMutex();
+            }
 
         }
 
