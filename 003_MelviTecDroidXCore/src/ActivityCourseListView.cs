@@ -471,7 +471,10 @@ namespace MelviTec.DroidXCore
             // while it is visible.
             m_courseListFragment.ViewModel.ApplyCourseListFilter(aSelectedFilter);
             UpdateFilterIcon(aSelectedFilter);
-            m_courseListFragment.CourseActivityRVAdapter.UpdateData(m_courseListFragment.ViewModel.FilteredCourseList, m_courseListFragment.ViewModel.ActivityProgressDataList);
+            if (m_courseListFragment.CourseActivityRVAdapter != null)
+            {
+                m_courseListFragment.CourseActivityRVAdapter.UpdateData(m_courseListFragment.ViewModel.FilteredCourseList, m_courseListFragment.ViewModel.ActivityProgressDataList);
+            }
 
             if (m_courseListFragment.SearchResultRV.Visibility == ViewStates.Visible)
             {
