@@ -149,16 +149,15 @@ namespace MelviTec.DroidXCore
         }
 
         /// <summary>
-        /// Drops bars whose series/category pair is not in the current ChartSeries, then adds or
-        /// updates bars from the new data. ChartSeries itself is not replaced here, and aIsAnimated
-        /// is not read.
+        /// Drops bars whose series/category pair is not in the new data, then adds or updates bars
+        /// from it and stores it as ChartSeries. aIsAnimated is not read.
         /// </summary>
         public void UpdateChartData(List<CUIBarChartSeries> aNewSeriesData, bool aIsAnimated)
         {
             List<ChartDataView> _viewToRemoved = new List<ChartDataView>();
             foreach (var _view in m_chartDataPointViewList)
             {
-                CUIBarChartSeries _series = ChartSeries.Where(x => (x.SeriesName == _view.SeriesName && x.SeriesData.ContainsKey(_view.PointDataKey))).FirstOrDefault();
+                CUIBarChartSeries _series = aNewSeriesData.Where(x => (x.SeriesName == _view.SeriesName && x.SeriesData.ContainsKey(_view.PointDataKey))).FirstOrDefault();
                 if (_series == null)
                 {
                     _viewToRemoved.Add(_view);
@@ -172,6 +171,7 @@ namespace MelviTec.DroidXCore
                 RemoveView(_view);
                 m_chartDataPointViewList.Remove(_view);
             }
+            ChartSeries = aNewSeriesData;
 
             foreach (var _newSerie in aNewSeriesData)
             {
