@@ -105,9 +105,8 @@ namespace MelviTec.DroidXCore
             }
             #endregion
             /// <summary>
-            /// Pauses every stem clip except the sender, and every commentary clip. A clip started
-            /// from the commentary is paused too by the second loop, because that loop has no
-            /// sender check.
+            /// Pauses every stem clip and every commentary clip except the sender, so a clip started
+            /// from the commentary keeps playing.
             /// </summary>
             public void StopOthersMedia(OasisCustomQuestionAudioView senderView)
             {
@@ -130,7 +129,10 @@ namespace MelviTec.DroidXCore
                 {
                     foreach (OasisCustomQuestionAudioView audioView in m_referenceAndCommentaryView.CommentaryView.AudioViewList)
                     {
-                        audioView.Pause();
+                        if (audioView != senderView)
+                        {
+                            audioView.Pause();
+                        }
                     }
                 }
             }
