@@ -277,6 +277,7 @@ namespace MelviTec.DroidXCore
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
             }
