@@ -92,9 +92,9 @@ namespace MelviTec.DroidXCore
 
                 m_legalInfoWV = FindViewById<WebView>(Resource.Id.legalinfo_webview);
                 m_legalInfoWV.SetWebViewClient(new LegalInfoContentWebViewClient(this));
-                // LoadData takes an inline HTML string, not a url; the charset in the mime type
-                // keeps non-ASCII text readable.
-                m_legalInfoWV.LoadData(this.ViewModel.SingleHTMLLegalInfo, "text/html; charset=utf-8", "UTF-8");
+                // LoadDataWithBaseURL takes an inline HTML string as is, so a % or # in it is not
+                // read as URL encoding; the charset in the mime type keeps non-ASCII text readable.
+                m_legalInfoWV.LoadDataWithBaseURL(null, this.ViewModel.SingleHTMLLegalInfo, "text/html; charset=utf-8", "UTF-8", null);
 
                 m_acceptBtn = FindViewById<Android.Widget.Button>(Resource.Id.accept_btn);
                 m_acceptBtn.Text = this.ViewModel.AcceptAndContinueText;
