@@ -445,13 +445,11 @@ namespace MelviTec.DroidXCore
         public void Forward()
         {
             m_mediaPlayer.SeekTo(m_mediaPlayer.CurrentPosition + 10000);
-            m_isCurrentlyPlaying = true;
         }
 
         public void Rewind()
         {
             m_mediaPlayer.SeekTo(m_mediaPlayer.CurrentPosition - 10000);
-            m_isCurrentlyPlaying = true;
         }
 
         private void HandleMediaSessionOnPlay(object sender, EventArgs e)
