@@ -272,7 +272,7 @@ namespace MelviTec.DroidXCore
         /// </summary>
         public void onSwipe(RecyclerView.ViewHolder aViewHolder, int aDirection, int aPosition)
         {
-            if (aViewHolder.GetType() == typeof(QuizListAdapter.QuizDetailHolder))
+            if (aViewHolder.GetType() == typeof(QuizListAdapter.QuizDetailHolder) && aViewHolder.AdapterPosition != RecyclerView.NoPosition)
             {
                 string name = ViewModel.ExamQuizToDisplayList[aViewHolder.AdapterPosition].QuizName;
 
