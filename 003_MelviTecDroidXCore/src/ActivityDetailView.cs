@@ -338,9 +338,9 @@ namespace MelviTec.DroidXCore
                         break;
                     case ActivityDetailViewModel.ActivityInfoTabs.Course:
 
-                        if (ViewModel.ActivityPartDataList[e.Position - 1].Action != ActivityPartDetailListData.PartAction.NoAction)
+                        if (ViewModel.VisibleActivityPartDataList[e.Position - 1].Action != ActivityPartDetailListData.PartAction.NoAction)
                         {
-                            ActivityPartDetailListData _item = ViewModel.ActivityPartDataList[e.Position - 1];
+                            ActivityPartDetailListData _item = ViewModel.VisibleActivityPartDataList[e.Position - 1];
                             ViewModel.HandleActionButtonClicked(_item);
                         }
                         break;
