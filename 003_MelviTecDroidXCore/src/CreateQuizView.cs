@@ -51,7 +51,12 @@ namespace MelviTec.DroidXCore
             {
                 SetContentView(Resource.Layout.ActivityCreateQuizLayout);
                 // The exam ID is handed over through shared state rather than the intent, so the
-                // screen cannot start without it having been set just before launch.
+                // screen cannot start without it having been set just before launch. A recreated
+                // screen takes it back from its saved state.
+                if (savedInstanceState != null && savedInstanceState.ContainsKey("CreateQuizExamID"))
+                {
+                    AndroidStateActivity.Instance.ExamID = savedInstanceState.GetInt("CreateQuizExamID");
+                }
                 if (AndroidStateActivity.Instance.ExamID == null)
                 {
                     throw new Exception("Need ExamID to create CreateQuizViewModel");
@@ -153,6 +158,15 @@ namespace MelviTec.DroidXCore
         {
             base.CreateViewModel();
             
+        }
+
+        protected override void OnSaveInstanceState(Bundle outState)
+        {
+            base.OnSaveInstanceState(outState);
+            if (this.ViewModel != null)
+            {
+                outState.PutInt("CreateQuizExamID", m_examID);
+            }
         }
 
         protected override void OnResume()
