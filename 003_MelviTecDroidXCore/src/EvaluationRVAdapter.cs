@@ -325,7 +325,7 @@ namespace MelviTec.DroidXCore
                     // Every multiline setting is applied again here because this holder may last
                     // have shown an integer question. Its input type and layout would otherwise
                     // carry over.
-                    holderInstance.EdittextAnswer.InputType = InputTypes.TextFlagMultiLine;
+                    holderInstance.EdittextAnswer.InputType = InputTypes.ClassText | InputTypes.TextFlagMultiLine;
                     // At most 3 lines are visible at once. Longer text scrolls vertically inside
                     // the field rather than growing the row.
                     holderInstance.EdittextAnswer.SetMaxLines(3);
