@@ -57,10 +57,14 @@ namespace MelviTec.DroidXCore
                     float ratio = (float)(AndroidUtility.GetCurrentDisplaySize(AppDelegateBase.CurrentActivity).WidthPixels * 0.65) / options.OutWidth;
 
                     // decode file with proper size
-                    Bitmap imageBitmap = BitmapFactory.DecodeFile(FileUtility.GetAbsoluteFilePath(answerOption.ImageFilePath));
+                    Bitmap fullImageBitmap = BitmapFactory.DecodeFile(FileUtility.GetAbsoluteFilePath(answerOption.ImageFilePath));
 
-                    // scale to proper frame with proper ratio
-                    imageBitmap = Bitmap.CreateScaledBitmap(imageBitmap, (int)(options.OutWidth * ratio), (int)(options.OutHeight * ratio), false);
+                    // scale to proper frame with proper ratio; the full decode is released once the scaled copy exists
+                    Bitmap imageBitmap = Bitmap.CreateScaledBitmap(fullImageBitmap, (int)(options.OutWidth * ratio), (int)(options.OutHeight * ratio), false);
+                    if (!fullImageBitmap.Equals(imageBitmap))
+                    {
+                        fullImageBitmap.Recycle();
+                    }
 
                     // finally set the decoded bitmap to image view
                     answerOptionAnswerLayout.AnswerOptionImageView.SetImageBitmap(imageBitmap);
@@ -597,10 +601,14 @@ namespace MelviTec.DroidXCore
                     float ratio = (float)(m_columnWidth * 0.55) / options.OutWidth;
 
                     // decode file with proper size
-                    Bitmap imageBitmap = BitmapFactory.DecodeFile(FileUtility.GetAbsoluteFilePath(leftAnswerOption.ImageFilePath));
+                    Bitmap fullImageBitmap = BitmapFactory.DecodeFile(FileUtility.GetAbsoluteFilePath(leftAnswerOption.ImageFilePath));
 
-                    // scale to proper frame with proper ratio
-                    imageBitmap = Bitmap.CreateScaledBitmap(imageBitmap, (int)(options.OutWidth * ratio), (int)(options.OutHeight * ratio), false);
+                    // scale to proper frame with proper ratio; the full decode is released once the scaled copy exists
+                    Bitmap imageBitmap = Bitmap.CreateScaledBitmap(fullImageBitmap, (int)(options.OutWidth * ratio), (int)(options.OutHeight * ratio), false);
+                    if (!fullImageBitmap.Equals(imageBitmap))
+                    {
+                        fullImageBitmap.Recycle();
+                    }
 
                     // finally set the decoded bitmap to image view
                     answerOptionAnswerLayout.LeftColumnImage.AnswerOptionImageView.SetImageBitmap(imageBitmap);
@@ -631,10 +639,14 @@ namespace MelviTec.DroidXCore
                         float rightRatio = (float)(m_columnWidth * 0.55) / rightOption.OutWidth;
 
                         // decode file with proper size
-                        Bitmap rightImageBitmap = BitmapFactory.DecodeFile(FileUtility.GetAbsoluteFilePath(rightAnswerOption.ImageFilePath));
+                        Bitmap rightFullImageBitmap = BitmapFactory.DecodeFile(FileUtility.GetAbsoluteFilePath(rightAnswerOption.ImageFilePath));
 
-                        // scale to proper frame with proper ratio
-                        rightImageBitmap = Bitmap.CreateScaledBitmap(rightImageBitmap, (int)(rightOption.OutWidth * rightRatio), (int)(rightOption.OutHeight * rightRatio), false);
+                        // scale to proper frame with proper ratio; the full decode is released once the scaled copy exists
+                        Bitmap rightImageBitmap = Bitmap.CreateScaledBitmap(rightFullImageBitmap, (int)(rightOption.OutWidth * rightRatio), (int)(rightOption.OutHeight * rightRatio), false);
+                        if (!rightFullImageBitmap.Equals(rightImageBitmap))
+                        {
+                            rightFullImageBitmap.Recycle();
+                        }
 
                         // finally set the decoded bitmap to image view
                         answerOptionAnswerLayout.RightColumnImage.AnswerOptionImageView.SetImageBitmap(rightImageBitmap);

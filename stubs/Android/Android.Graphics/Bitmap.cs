@@ -23,6 +23,11 @@ namespace Android.Graphics
 
         internal string Name { get; set; }
 
+        // No pixels are held, so there is nothing to free.
+        public void Recycle()
+        {
+        }
+
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
         {
             return new Bitmap(dstWidth, dstHeight) { Name = src.Name };
