@@ -458,11 +458,15 @@ namespace MelviTec.DroidCore
                     // width. Example: a 1080 px display and a 500 x 300 image give 0.65 * 1080 /
                     // 500 = 1.404, so the image becomes 702 x 421.
                     float scaleRatio = 0.65f * AndroidUtility.GetCurrentDisplaySize(AppDelegateBase.CurrentActivity).WidthPixels / bounds.OutWidth;
-                    Android.Graphics.Bitmap imageBitmap = Android.Graphics.BitmapFactory.DecodeFile(FileUtility.GetAbsoluteFilePath(userAnswerOption.ImageFilePath));
+                    Android.Graphics.Bitmap fullImageBitmap = Android.Graphics.BitmapFactory.DecodeFile(FileUtility.GetAbsoluteFilePath(userAnswerOption.ImageFilePath));
 
                     // The image may be scaled up as well as down. Filter false skips bilinear
-                    // filtering.
-                    imageBitmap = Android.Graphics.Bitmap.CreateScaledBitmap(imageBitmap, (int)(bounds.OutWidth * scaleRatio), (int)(bounds.OutHeight * scaleRatio), false);
+                    // filtering. The full decode is released once the scaled copy exists.
+                    Android.Graphics.Bitmap imageBitmap = Android.Graphics.Bitmap.CreateScaledBitmap(fullImageBitmap, (int)(bounds.OutWidth * scaleRatio), (int)(bounds.OutHeight * scaleRatio), false);
+                    if (!fullImageBitmap.Equals(imageBitmap))
+                    {
+                        fullImageBitmap.Recycle();
+                    }
 
                     imageAnswerOption.AnswerOptionImageView.SetImageBitmap(imageBitmap);
                 }
