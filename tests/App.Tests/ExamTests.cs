@@ -293,6 +293,7 @@ namespace App.Tests
             string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), true, AppRun.Login("alice").Concat(new[]
             {
                 "tap \"ECG Rhythm Assessment\"", "tap accept_btn", "tap \"Got It\"", "tap \"button_image_start\"", "screen", "tap \"Question 2\"", "tap \"B. Atrial fibrillation\"", "back", "screen",
+                "tap \"button_image_continue\"", "tap \"abc_ic_ab_back_material\"", "screen",
             }).ToArray());
 
             string lSplit = ExamTests.After(lScreens, "tapped \"button_image_start\"");
@@ -300,6 +301,8 @@ namespace App.Tests
             ExamTests.Shows(lSplit, "TextView", "\"Question 5\"");
             Assert.Contains("page \"What is the rhythm?\"", lSplit);
             Assert.Contains("TextView detail_value_tv \"Answered 1 of 5 Questions\"", ExamTests.After(lScreens, "pressed back"));
+            // The question toolbar's back arrow leaves the questions too.
+            Assert.StartsWith("activity MelviTec.DroidXCore.ActivityAssessmentDetailView", ExamTests.After(lScreens, "tapped \"abc_ic_ab_back_material\""));
         }
     }
 }
