@@ -294,6 +294,8 @@ namespace MelviTec.DroidCore
             var searchQuery = e.QuerySearch;
 
             m_performSearchLock.WaitOne();
+            try
+            {
 
             if (m_currentKeyword != searchQuery)
             {
@@ -411,9 +413,12 @@ namespace MelviTec.DroidCore
                     }
                 });
             }
-            // Must run on every path; an exception above would leave the mutex held, and later
-            // searches would block.
-            m_performSearchLock.ReleaseMutex();
+            }
+            finally
+            {
+                // Runs on every path, also when the search throws, so later searches do not block.
+                m_performSearchLock.ReleaseMutex();
+            }
         }
 
         public bool OnQueryTextSubmit(string query)
