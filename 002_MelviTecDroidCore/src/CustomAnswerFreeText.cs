@@ -128,7 +128,7 @@ namespace MelviTec.DroidCore
 			}
 			else
 			{
-				this.InputType = InputTypes.TextFlagMultiLine;
+				this.InputType = InputTypes.ClassText | InputTypes.TextFlagMultiLine;
 				this.SetSingleLine(false);
 				this.VerticalScrollBarEnabled = true;
 				this.SetHorizontallyScrolling(false);
