@@ -40,7 +40,10 @@ namespace MelviTec.DroidXCore
 					}
 
 					vwOverlayIsland = value;
-					this.AddView(vwOverlayIsland);
+					if (vwOverlayIsland != null)
+					{
+						this.AddView(vwOverlayIsland);
+					}
 				}
 			}
 		}
