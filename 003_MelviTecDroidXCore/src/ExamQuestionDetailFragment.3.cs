@@ -324,7 +324,7 @@ namespace MelviTec.DroidXCore {
         m_questionSeriesTitleTV.SetTextSize(ComplexUnitType.Sp, m_questionDetail.ParentViewModel.PreferredTextSize);
         if (!string.IsNullOrEmpty(m_questionDetail.QuestionSeries.Stem)) {
           String _stemHTML = m_questionDetail.GenerateTextSizeAwareHTML(m_questionDetail.QuestionSeries.Stem, ExamQuestionDetailFragment.FontFamily, m_questionDetail.ParentViewModel.PreferredTextSize);
-          m_questionSeriesStemTV.LoadData(_stemHTML, "text/html", "UTF-8");
+          m_questionSeriesStemTV.LoadDataWithBaseURL(null, _stemHTML, "text/html", "UTF-8", null);
         }
 
       }
