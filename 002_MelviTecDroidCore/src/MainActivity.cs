@@ -47,8 +47,8 @@ namespace MelviTec.DroidCore
 			m_currentBundle = Intent.Extras;
 			if (m_currentBundle != null)
 			{
-				// Flattens every extra to a string; an extra whose value is null would throw here.
-				m_extrasDictionary = m_currentBundle.KeySet().ToDictionary(key => key, key => m_currentBundle.Get(key).ToString());
+				// Flattens every extra to a string; an extra whose value is null is kept as null.
+				m_extrasDictionary = m_currentBundle.KeySet().ToDictionary(key => key, key => m_currentBundle.Get(key)?.ToString());
 			}
 
 			var performUpdate = true;
@@ -72,7 +72,7 @@ namespace MelviTec.DroidCore
 			{
 				// Rebuilds the dictionary from the saved bundle so OnResume sees the current
 				// extras before routing the notification.
-				m_extrasDictionary = m_currentBundle.KeySet().ToDictionary(key => key, key => m_currentBundle.Get(key).ToString());
+				m_extrasDictionary = m_currentBundle.KeySet().ToDictionary(key => key, key => m_currentBundle.Get(key)?.ToString());
 				// Home is shown first so the screen opened by the notification sits on top of it.
 				NavigationUtility.NavigateToHomeScreen(); //In this case, it is ok to place, even if user doesn't navigate to anything afterwards
 				AppDelegateBase.Instance.HandlePushNotification(m_extrasDictionary);
