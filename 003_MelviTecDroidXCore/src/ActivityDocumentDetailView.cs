@@ -226,6 +226,7 @@ namespace MelviTec.DroidXCore
         protected override void OnDestroy()
         {
             base.OnDestroy();
+            MediaPlayerService.PlaybackStatusChanged -= HandleAudioPlaybackStatusChanged;
 
             // stop countting engagement time 
             ViewModel.StopTrackingEngagementTime();
