@@ -288,19 +288,19 @@ namespace MelviTec.DroidXCore
                 if (m_questionDetailItem.HasReference == true)
                 {
                     string referenceHtml = m_questionDetailItem.GenerateTextSizeAwareHTML(m_questionDetailItem.Question.Reference, FontFamily, m_questionDetailItem.ParentViewModel.PreferredTextSize);
-                    // LoadData takes the HTML string directly, with a text/html MIME type and
+                    // LoadDataWithBaseURL takes the HTML string directly, with a text/html MIME type and
                     // utf-8 encoding.
-                    m_referenceWebView.LoadData(referenceHtml, "text/html", "utf-8");
+                    m_referenceWebView.LoadDataWithBaseURL(null, referenceHtml, "text/html", "utf-8", null);
                 }
                 if (m_questionDetailItem.HasRemediationField1 == true)
                 {
                     string remediationHtml1 = m_questionDetailItem.GenerateTextSizeAwareHTML(m_questionDetailItem.Question.RemediationField1, FontFamily, m_questionDetailItem.ParentViewModel.PreferredTextSize);
-                    m_remediationField1WebView.LoadData(remediationHtml1, "text/html", "utf-8");
+                    m_remediationField1WebView.LoadDataWithBaseURL(null, remediationHtml1, "text/html", "utf-8", null);
                 }
                 if (m_questionDetailItem.HasRemediationField2 == true)
                 {
                     string remediationHtml2 = m_questionDetailItem.GenerateTextSizeAwareHTML(m_questionDetailItem.Question.RemediationField2, FontFamily, m_questionDetailItem.ParentViewModel.PreferredTextSize);
-                    m_remediationField2WebView.LoadData(remediationHtml2, "text/html", "utf-8");
+                    m_remediationField2WebView.LoadDataWithBaseURL(null, remediationHtml2, "text/html", "utf-8", null);
                 }
             }
         }
