@@ -702,7 +702,7 @@ namespace MelviTec.DroidCore
                     string _questionSeriesStemHTML = m_questionDetail.GenerateTextSizeAwareHTML(m_questionDetail.QuestionSeries.Stem, ExamQuestionDetailFragment.FontFamily, m_questionDetail.ParentViewModel.PreferredTextSize);
                     // The stem is loaded as UTF-8 HTML data each time, which replaces whatever the
                     // WebView showed before.
-                    m_questionSeriesStemTV.LoadData(_questionSeriesStemHTML, "text/html", "UTF-8");
+                    m_questionSeriesStemTV.LoadDataWithBaseURL(null, _questionSeriesStemHTML, "text/html", "UTF-8", null);
                 }
             }
         }
