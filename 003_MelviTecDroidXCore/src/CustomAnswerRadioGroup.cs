@@ -442,7 +442,7 @@ namespace MelviTec.DroidXCore
 		/// </summary>
 		public override bool OnKeyPreIme(Keycode keyCode, KeyEvent e)
         {
-            if ((e.KeyCode == Keycode.Back) && BackKeyPressed != null)
+            if ((e.KeyCode == Keycode.Back) && e.Action == KeyEventActions.Up && BackKeyPressed != null)
             {
                 BackKeyPressed?.Invoke(this, System.EventArgs.Empty);
             }

@@ -191,7 +191,7 @@ namespace Android.App
         }
 
         // The back key: an open dialog is cancelled when it may be; a shown soft keyboard is hidden
-        // (the focused field sees the key first, OnKeyPreIme); else the top activity hears it (not the app behind the home screen).
+        // (the focused field sees the key's down and up first, OnKeyPreIme); else the top activity hears it (not the app behind the home screen).
         public static void PressBack()
         {
             Looper.MainLooper.Post(() =>
@@ -209,7 +209,9 @@ namespace Android.App
                 if (lActivity?.Window?.IsSoftInputShown == true)
                 {
                     lActivity.Window.IsSoftInputShown = false;
-                    lActivity.Window.FocusedView?.OnKeyPreIme(Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back));
+                    Android.Views.View lFocused = lActivity.Window.FocusedView;
+                    lFocused?.OnKeyPreIme(Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back));
+                    lFocused?.OnKeyPreIme(Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back));
                     return;
                 }
                 lActivity?.OnBackPressed();
