@@ -229,11 +229,11 @@ namespace MelviTec.DroidXCore
 
         public override void OnBackPressed()
         {
-            // After the drawer closes, base still runs, so the same press also performs the
-            // default back action.
+            // With the drawer open, the press only closes the drawer.
             if (m_drawerLayout.IsDrawerOpen((int)GravityFlags.Start))
             {
                 m_drawerLayout.CloseDrawer((int)GravityFlags.Start);
+                return;
             }
             base.OnBackPressed();
         }
