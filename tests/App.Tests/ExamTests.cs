@@ -44,7 +44,7 @@ namespace App.Tests
             string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice").Concat(new[]
             {
                 "tap \"ECG Rhythm Assessment\"", "tap accept_btn", "tap \"Got It\"", "screen",
-                "tap \"button_image_start\"", "screen", "tap \"Question 1\"", "screen",
+                "tap \"button_image_start\"", "screen", "tap \"abc_ic_ab_back_material\"", "screen", "tap \"button_image_start\"", "tap \"Question 1\"", "screen",
                 "tap \"Questions_flutter-strip\"", "screen", "back",
                 "menu Feedback", "tap \"Submit\"", "screen", "press OK", "tap \"Other\"", "type \"\" The strip is small", "back", "tap \"Submit\"", "screen", "press OK",
                 s_rightAnswers[0], "menu Bookmark",
@@ -59,6 +59,8 @@ namespace App.Tests
             Assert.StartsWith("activity MelviTec.DroidXCore.ActivityAssessmentDetailView", lDetail);
             Assert.Contains("TextView detail_value_tv \"Answered 0 of 5 Questions\"", lDetail);
             Assert.StartsWith("activity MelviTec.DroidXCore.ExamQuestionListActivity_Phone", After(lScreens, "tapped \"button_image_start\""));
+            // The list's back arrow leads back to the course.
+            Assert.StartsWith("activity MelviTec.DroidXCore.ActivityAssessmentDetailView", After(lScreens, "tapped \"abc_ic_ab_back_material\""));
             string lQuestion = After(lScreens, "tapped \"Question 1\"");
             Assert.StartsWith("activity MelviTec.DroidXCore.ExamQuestionDetailActivity_Phone", lQuestion);
             Assert.Contains("page \"What is the rhythm?\"", lQuestion);
