@@ -296,6 +296,8 @@ namespace App.Tests
             {
                 "tap \"ECG Rhythm Assessment\"", "tap accept_btn", "tap \"Got It\"", "tap \"button_image_start\"", "screen", "tap \"Question 2\"", "tap \"B. Atrial fibrillation\"", "back", "screen",
                 "tap \"button_image_continue\"", "tap \"abc_ic_ab_back_material\"", "screen",
+                "tap \"button_image_continue\"", "tap \"Question 1\"", "tap \"A. Atrial flutter with 2:1 block\"", "tap \"Question 3\"", "tap \"B. Mobitz I\"", "tap \"C. Left anterior descending artery\"", "tap \"A. Inferior\"",
+                "tap \"Got It\"", "tap \"button_image_submit\"", "press OK", "tap \"button_image_report\"", "screen",
             }).ToArray());
 
             string lSplit = ExamTests.After(lScreens, "tapped \"button_image_start\"");
@@ -305,6 +307,8 @@ namespace App.Tests
             Assert.Contains("TextView detail_value_tv \"Answered 1 of 5 Questions\"", ExamTests.After(lScreens, "pressed back"));
             // The question toolbar's back arrow leaves the questions too.
             Assert.StartsWith("activity MelviTec.DroidXCore.ActivityAssessmentDetailView", ExamTests.After(lScreens, "tapped \"abc_ic_ab_back_material\""));
+            // The report shows every category on a tablet too.
+            Assert.Contains("TextView category_tv#3 \"Ischemia\"", ExamTests.After(lScreens, "tapped \"button_image_report\""));
         }
     }
 }
