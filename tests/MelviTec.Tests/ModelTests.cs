@@ -114,6 +114,23 @@ namespace MelviTec.Tests
             Assert.Single(Exam.GetAllExams());
         }
 
+        [Fact]
+        public void AnAnswerOptionWithoutTextIsStored()
+        {
+            CreateDownloadedExam(1);
+            Question lQuestion = Question.GetAllQuestions().Single();
+
+            // An image-only answer, as the server sends it: no text.
+            AnswerOption lAnswerOption = new AnswerOption();
+            Assert.True(lAnswerOption.UpdateDataFromJSONString(new JObject
+            {
+                ["AnswerOptionID"] = 990, ["QuestionID"] = 601, ["Text"] = null, ["DefaultSequence"] = 3, ["IsCorrect"] = false,
+            }, new Dictionary<int, int> { [601] = lQuestion.QuestionID }));
+            lAnswerOption.Save();
+
+            Assert.Equal(4, AnswerOption.GetAnswerOptionsByQuestionID(lQuestion.QuestionID).Count);
+        }
+
         /// <summary>
         /// Selects the first (correct) or the second (wrong) option of the question and saves the
         /// answer the way ExamQuestionDetailViewModel does.
