@@ -275,7 +275,11 @@ namespace MelviTec
                 if (_foundDownloadManagerInstance == null)
                 {
                     _foundDownloadManagerInstance = new UserExamDownloadManager(aExamID, aUserID);
-                    m_instanceList.Add(_foundDownloadManagerInstance);
+                    // One for an exam that is not in the database is returned but not cached.
+                    if (_foundDownloadManagerInstance.AssociatedExam != null)
+                    {
+                        m_instanceList.Add(_foundDownloadManagerInstance);
+                    }
                 }
             }
             catch (Exception _e)
