@@ -26,15 +26,21 @@ namespace MelviTec.Constant
 		public static void SeedEnumTable()
 		{
 			EnumUtility.ObtainSeedLock();
-			BeginUpdateOrInsert();
-			UpdateOrInsert(Started, "Started");
-			UpdateOrInsert(Completed, "Completed");
-			UpdateOrInsert(Expired, "Expired");
-			UpdateOrInsert(Failed, "Failed");
-			UpdateOrInsert(PastDue, "Past Due");
-			UpdateOrInsert(LateCompletion, "Late Completion");
-			CommitUpdateOrInsert();
-			EnumUtility.ReleaseSeedLock();
+			try
+			{
+				BeginUpdateOrInsert();
+				UpdateOrInsert(Started, "Started");
+				UpdateOrInsert(Completed, "Completed");
+				UpdateOrInsert(Expired, "Expired");
+				UpdateOrInsert(Failed, "Failed");
+				UpdateOrInsert(PastDue, "Past Due");
+				UpdateOrInsert(LateCompletion, "Late Completion");
+				CommitUpdateOrInsert();
+			}
+			finally
+			{
+				EnumUtility.ReleaseSeedLock();
+			}
 		}
 
 		static void UpdateOrInsert(int NewID, string NewStatusName)
