@@ -359,9 +359,11 @@ namespace MelviTec
                         int _examMainSystemID = _jsonObjectExam.Value<int>("ExamID");
                         // Each table is locked only for its own upsert and released right after,
                         // so the lock for one table is never held while another is being written.
+                        Exam _currentExam;
                         await AcquireTableMutex(TableSyncType.Exam, "GetUserExamAndActivityInfoData");
-
-                        Exam _currentExam = Exam.GetExamByMainSystemID(_examMainSystemID);
+                        try
+                        {
+                        _currentExam = Exam.GetExamByMainSystemID(_examMainSystemID);
                         if (_currentExam == null)
                         {
                             _currentExam = new Exam();
@@ -372,7 +374,11 @@ namespace MelviTec
                         // local key.
                         _currentExam.UpdateDataFromJSONObject(_jsonObjectExam);
                         _currentExam.Save();
-                        ReleaseTableMutex(TableSyncType.Exam);
+                        }
+                        finally
+                        {
+                            ReleaseTableMutex(TableSyncType.Exam);
+                        }
                         #endregion
 
                         //preload the cache
