@@ -106,6 +106,8 @@ namespace MelviTec
 					// after the deletions. Keep every write to these tables between the acquire
 					// and the release.
 					await AcquireTableMutex(TableSyncType.QuestionSeriesAndDocument, nameof(SyncModifiedQuestions));
+					try
+					{
 					//Update question series and document
 					List<QuestionSeries> _localQuestionSeriesList = QuestionSeries.GetAllQuestionSeriess();
 					if (_modifiedQuestionSeriesJsonArr.Count > 0)
@@ -170,9 +172,15 @@ namespace MelviTec
 							SQL.ExecuteNonQuery(string.Format("DELETE FROM tblQuestionSeriesDocument WHERE pkQuestionSeriesDocumentID IN({0})", string.Join(",", _questionSeriesDocumentIDToRemoveList)));
 						}
 					}
-					ReleaseTableMutex(TableSyncType.QuestionSeriesAndDocument);
+					}
+					finally
+					{
+						ReleaseTableMutex(TableSyncType.QuestionSeriesAndDocument);
+					}
 
 					await AcquireTableMutex(TableSyncType.QuestionAnswerAndMultimedia, nameof(SyncModifiedQuestions));
+					try
+					{
 					//Update Question
 					Dictionary<int, int> _mainSystemIDToLocalQuestionIDMap = Question.GetMainSystemIDToQuestionIDMap();
 					List<int> _modifiedRemoteQuestionIDList = _modifiedQuestionJsonArr.Select(x => x["QuestionID"].Value<int>()).ToList();
@@ -420,9 +428,13 @@ namespace MelviTec
 							_localAudioList.Remove(_a);
 						}
 					}
+					}
+					finally
+					{
 					// Releases the mutex taken before the question updates. Every question,
 					// mapping, option and media write in this method happens while it is held.
 					ReleaseTableMutex(TableSyncType.QuestionAnswerAndMultimedia);
+					}
 				}
 				return true;
 			});
