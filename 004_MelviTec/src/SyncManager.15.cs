@@ -47,11 +47,13 @@ namespace MelviTec {
                 List<int> _modifiedQuestionUserExamMainSystemIDList = new List<int>();
                 Utility.WriteToConsole("SyncKioskModeModifiedUserActivity - Processing User Learning Activity");
                 // Holds the user activity table while the local list is read, merged and saved, so
-                // a concurrent change cannot be lost between the read and SaveAll. If anything
-                // throws before the release below, the mutex is not released here.
-                await AcquireTableMutex(TableSyncType.UserActivity);
-                var _localEventUserActivityList = UserLearningActivity.GetUserLearningActivitysByProgramEventID(aProgramEvent.ProgramEventID);
+                // a concurrent change cannot be lost between the read and SaveAll. The finally
+                // below releases it also when anything throws.
+                List<UserLearningActivity> _localEventUserActivityList;
                 List<int> _remoteUserActivityIDList = new List<int>();
+                await AcquireTableMutex(TableSyncType.UserActivity);
+                try {
+                _localEventUserActivityList = UserLearningActivity.GetUserLearningActivitysByProgramEventID(aProgramEvent.ProgramEventID);
                 // An absent or empty list skips the merge, but the local list is still loaded, so
                 // deletion further down still sees local rows.
                 if (_responseObj["UserActivityList"] != null && ((JArray)_responseObj["UserActivityList"]).Count() > 0) {
@@ -103,7 +105,9 @@ namespace MelviTec {
                     // Saves the whole event list, including untouched rows, in one call.
                     UserLearningActivity.SaveAll(_localEventUserActivityList);
                 }
-                ReleaseTableMutex(TableSyncType.UserActivity);
+                } finally {
+                    ReleaseTableMutex(TableSyncType.UserActivity);
+                }
                 // This is needed so we can map the learning activity asset view history mainsystemuseractivityid record to the local one
                 Dictionary<int, int> _mainSystemToUserActivityIDMap = _localEventUserActivityList.Where(x => x.MainSystemID.HasValue).ToDictionary(x => x.MainSystemID.Value, x => x.UserLearningActivityID);
                 Utility.WriteToConsole("SyncKioskModeModifiedUserActivity - Processing View History");
@@ -138,13 +142,15 @@ namespace MelviTec {
                     LearningActivityAssetViewHistory.SaveAll(localLearningActivityAssetViewHistoryList);
                 }
                 Utility.WriteToConsole("SyncKioskModeModifiedUserActivity - Processing User Exam");
-                // Same locking pattern as the activity table, with the same note on release if an
+                // Same locking pattern as the activity table, with the same release if an
                 // exception escapes.
+                List<UserExam> _localUserExamList;
+                List<int> _remoteUserExamIDList = new List<int>();
                 await AcquireTableMutex(TableSyncType.UserExam);
-                var _localUserExamList = UserExam.GetUserExamsByProgramEventID(aProgramEvent.ProgramEventID);
+                try {
+                _localUserExamList = UserExam.GetUserExamsByProgramEventID(aProgramEvent.ProgramEventID);
                 // ToDictionary throws if two local exams share a MainSystemID.
                 Dictionary<int, int> _mainSystemToExamIDMap = allExamList.ToDictionary(x => x.MainSystemID, x => x.ExamID);
-                List<int> _remoteUserExamIDList = new List<int>();
                 if (_responseObj["UserExamAndProgressList"] != null && ((JArray)_responseObj["UserExamAndProgressList"]).Count() > 0) {
                     var _userExamAndProgressArray = (JArray)_responseObj["UserExamAndProgressList"];
                     foreach (JObject _userExamAndProgressObj in _userExamAndProgressArray) {
@@ -218,7 +224,9 @@ namespace MelviTec {
                     }
                     UserExam.SaveAll(_localUserExamList);
                 }
-                ReleaseTableMutex(TableSyncType.UserExam);
+                } finally {
+                    ReleaseTableMutex(TableSyncType.UserExam);
+                }
                 // This is needed so we can map the user question mainsystemuserexamid record to the local one
                 Dictionary<int, int> _mainSystemToUserExamIDMap = _localUserExamList.Where(x => x.MainSystemID.HasValue).ToDictionary(x => x.MainSystemID.Value, x => x.UserExamID);
                 Utility.WriteToConsole("SyncKioskModeModifiedUserActivity - Processing User Question");
