@@ -131,6 +131,19 @@ namespace MelviTec.Tests
             Assert.Equal(4, AnswerOption.GetAnswerOptionsByQuestionID(lQuestion.QuestionID).Count);
         }
 
+        [Fact]
+        public void AnInstructorFeedbackWithoutAnImageIsStoredWithTheAssignmentData()
+        {
+            string lJson = "{\"ClientAssignmentFeedbackList\":[{\"ClientAssignmentFeedbackID\":7,\"Feedback\":\"Well done\",\"IsFail\":false,\"IsPass\":true,"
+                + "\"RequireRedo\":false,\"FeedbackImage\":null,\"DisplayOrder\":1}],\"AssignmentList\":[],\"AssignmentUploadFriendlyNameList\":[]}";
+
+            Assert.True(SyncManager.ProcessActivityLearningAssignmentCompleteRecord(lJson, new LearningActivity()));
+
+            ClientAssignmentFeedback lFeedback = Assert.Single(ClientAssignmentFeedback.GetAllClientAssignmentFeedbacks());
+            Assert.Equal("Well done", lFeedback.Feedback);
+            Assert.Equal("", lFeedback.FeedbackImage);
+        }
+
         /// <summary>
         /// Selects the first (correct) or the second (wrong) option of the question and saves the
         /// answer the way ExamQuestionDetailViewModel does.
