@@ -34,7 +34,7 @@ namespace Android.Views
 
         public void AddView(View child)
         {
-            AddView(child, child.LayoutParameters ?? GenerateLayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent, null));
+            AddView(child, m_children.Count);
         }
 
         public void AddView(View child, int index)
