@@ -336,7 +336,14 @@ namespace MelviTec.ViewModel
             StatusFontColor = c_StatusFontColor;
             Console.WriteLine("* ActivityCourseListView ActivityCourseListViewModel GetDataSource Start " + _createViewModelTime.Elapsed.ToString());
             // SearchCriteriaOptionID is still null here, because this constructor never sets it.
-            FullCourseList = GetDataSource(UserID, CatalogType, SearchCriteriaOptionID);
+            if (CatalogType == ActivityCourseCatalogViewModel.CourseCatalogType.MyCourses && DoShowAllAvailableCourseOnMyCourse)
+            {
+                FullCourseList = GetDataSource(UserID);
+            }
+            else
+            {
+                FullCourseList = GetDataSource(UserID, CatalogType, SearchCriteriaOptionID);
+            }
 
             FilteredCourseList = FullCourseList;
             Console.WriteLine("* ActivityCourseListView ActivityCourseListViewModel GetDataSource End " + _createViewModelTime.Elapsed.ToString());
