@@ -358,7 +358,7 @@ namespace MelviTec.ViewModel
 
 			// The displayed progress counts completed parts among the visible ones only. For
 			// example, 3 complete out of 4 visible gives 0.75, shown as "75%".
-			ActivityProgress = numberOfActivityPartsComplete/ (float)numberOfActivityPartsTotal;
+			ActivityProgress = numberOfActivityPartsTotal > 0 ? numberOfActivityPartsComplete/ (float)numberOfActivityPartsTotal : 0;
 			ActivityProgressText = ActivityProgress.ToString("p0");
 			
 			// The full part list is checked, not the visible one, so a hidden Evaluation part
