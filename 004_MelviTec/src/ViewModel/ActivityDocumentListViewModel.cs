@@ -207,24 +207,23 @@ namespace MelviTec.ViewModel
             UserToDisplay = aUser;
             LearningContentType = aContentType;
             ManagedUserLearningActivity = UserLearningActivity.GetFirstUserLearningActivityByUserIDAndLearningActivityID(UserToDisplay.UserID, LearningActivityToDisplay.LearningActivityID);
-            // LearningModule is only set when aLearningModuleID has a value, so this line
-            // dereferences null if the module ID is missing. Callers of this constructor must
-            // always pass a module ID, including when they pass a section ID.
-            UserLearningModule = UserLearningActivityModule.GetFirstUserLearningActivityModuleByLearningModuleIDAndUserLearningActivityID(LearningModule.LearningActivityModuleID, ManagedUserLearningActivity.UserLearningActivityID);
+            // LearningModule is only set when aLearningModuleID has a value. With only a section
+            // ID, the section's own module ID is used. With neither, no module record is looked up.
+            if (LearningModule != null || LearningModuleSection != null)
+                UserLearningModule = UserLearningActivityModule.GetFirstUserLearningActivityModuleByLearningModuleIDAndUserLearningActivityID(LearningModule != null ? LearningModule.LearningActivityModuleID : LearningModuleSection.LearningActivityModuleID, ManagedUserLearningActivity.UserLearningActivityID);
 
 			if (LearningModuleSectionID.HasValue)
 			{
 				UserLearningModuleSection = UserLearningActivityModuleSection.GetFirstUserLearningActivityModuleSectionByUserLearningActivityModuleIDAndLearningActivityModuleSectionID(UserLearningModule.UserLearningActivityModuleID, LearningModuleSectionID.Value);
 			}
 
-			// The three checks below cover every combination except section-without-module, which
-			// never gets this far because of the line above. ActivityAssetList stays null if that
-			// case is ever reached.
+			// The three checks below cover every combination. A section ID, with or without a
+			// module ID, selects the section's assets.
 			if (!LearningModuleID.HasValue && !LearningModuleSectionID.HasValue)
 				ActivityAssetList = GetLearningActivityAssetToDisplayList(GetAssetBy.Activity);
 			if (LearningModuleID.HasValue && !LearningModuleSectionID.HasValue)
 				ActivityAssetList = GetLearningActivityAssetToDisplayList(GetAssetBy.Module);
-			if (LearningModuleID.HasValue && LearningModuleSectionID.HasValue)
+			if (LearningModuleSectionID.HasValue)
 				ActivityAssetList = GetLearningActivityAssetToDisplayList(GetAssetBy.ModuleSection);
 
 			ActivityMainAssetList = ActivityAssetList.Where(x => x.ParentLearningActivityAssetID.HasValue == false).OrderBy(x => x.Sequence).ToList();
