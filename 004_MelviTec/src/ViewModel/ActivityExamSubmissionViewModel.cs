@@ -177,6 +177,7 @@ namespace MelviTec.ViewModel
                 {
                     UserLearningActivity lUserLearningActivity = AssociatedUserLearningActivity;
                     lUserLearningActivity.IsAssessmentExamCompleted = true;
+                    lUserLearningActivity.DoSync = true;
                     // The assessment flag is set first so the eligibility check sees the
                     // assessment as completed.
                     bool lEligibleToCompleteActivity = lUserLearningActivity.CheckActivityCompletionEligibility();
@@ -186,6 +187,7 @@ namespace MelviTec.ViewModel
                     }
 
                     lUserLearningActivity.Save();
+                    ThreadSafeSyncMarker.UserActivity.SetRequireSync(lUserLearningActivity.UserLearningActivityID);
 
                     if (AssociatedLearningActivity.EvaluationQuestionCount > 0)
                     {
