@@ -253,7 +253,7 @@ namespace MelviTec.ViewModel
                         _newEvalQuestion.IsAnswered = true;
                     }
                 }
-                else if (_evalQuestion.IsText || _evalQuestion.IsInteger) //text-based question
+                else if (_evalQuestion.IsText || _evalQuestion.IsInteger || _evalQuestion.IsDate) //text-based question
                 {
                     // Only the first saved response is read, matching UpdateTextBasedAnswer, which
                     // keeps a single response per text question.
@@ -407,7 +407,7 @@ namespace MelviTec.ViewModel
                 }
 
                 _response.EvaluationQuestionID = _targetEvalQuestion.BaseQuestionModel.EvaluationQuestionID;
-                _response.UserID = UserLearningActivity.UserID;
+                _response.UserID = UserID;
                 _response.AnsweredDate = DateTime.UtcNow;
                 _response.EvaluationAnswerOptionID = _answerOptionIDTextResponsePair.Key;
                 _response.UserTextResponse = _answerOptionIDTextResponsePair.Value;
@@ -501,7 +501,7 @@ namespace MelviTec.ViewModel
                 }
 
                 _oldEvalResponse.EvaluationQuestionID = _targetEvalQuestion.BaseQuestionModel.EvaluationQuestionID;
-                _oldEvalResponse.UserID = UserLearningActivity.UserID;
+                _oldEvalResponse.UserID = UserID;
                 _oldEvalResponse.AnsweredDate = DateTime.UtcNow;
                 _oldEvalResponse.EvaluationAnswerOptionID = null;
                 _oldEvalResponse.EvalQuestionMatrixItemID = aEvalMatrixItemID.Value;
@@ -570,7 +570,7 @@ namespace MelviTec.ViewModel
             }
 
             _oldEvalResponse.EvaluationQuestionID = _targetEvalQuestion.BaseQuestionModel.EvaluationQuestionID;
-            _oldEvalResponse.UserID = UserLearningActivity.UserID;
+            _oldEvalResponse.UserID = UserID;
             _oldEvalResponse.AnsweredDate = DateTime.UtcNow;
             _oldEvalResponse.EvaluationAnswerOptionID = null;
             _oldEvalResponse.UserTextResponse = aTextResponse;
