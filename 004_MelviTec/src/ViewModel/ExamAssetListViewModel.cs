@@ -31,9 +31,9 @@ namespace MelviTec.ViewModel
             {
                 AppLogger.Info(string.Format("Deleting exam {0}'s assets", aExamToDelete.ExamName));
                 // Picks the exam's questions that no other downloaded exam still uses: a question
-                // with no other exam row, or whose other exam has no downloaded user exam, is
-                // chosen. Shared questions keep their files so other downloaded exams stay usable.
-                string sql = string.Format("SELECT tblExamToDeleteQuestion.fkQuestionID FROM tblExamQuestion AS tblExamToDeleteQuestion LEFT JOIN tblExamQuestion AS tblOtherExamQuestion ON tblExamToDeleteQuestion.fkQuestionID = tblOtherExamQuestion.fkQuestionID AND tblExamToDeleteQuestion.fkExamID != tblOtherExamQuestion.fkExamID LEFT JOIN tblUserExam AS tblDownloadedUserExam ON tblOtherExamQuestion.fkExamID = tblDownloadedUserExam.fkExamID AND tblDownloadedUserExam.IsDownloaded=1 WHERE tblExamToDeleteQuestion.fkExamID={0} AND (tblOtherExamQuestion.pkExamQuestionID IS NULL OR tblDownloadedUserExam.pkUserExamID IS NULL)", aExamToDelete.ExamID);
+                // is chosen only when none of its other exam rows has a downloaded user exam.
+                // Shared questions keep their files so other downloaded exams stay usable.
+                string sql = string.Format("SELECT tblExamToDeleteQuestion.fkQuestionID FROM tblExamQuestion AS tblExamToDeleteQuestion LEFT JOIN tblExamQuestion AS tblOtherExamQuestion ON tblExamToDeleteQuestion.fkQuestionID = tblOtherExamQuestion.fkQuestionID AND tblExamToDeleteQuestion.fkExamID != tblOtherExamQuestion.fkExamID LEFT JOIN tblUserExam AS tblDownloadedUserExam ON tblOtherExamQuestion.fkExamID = tblDownloadedUserExam.fkExamID AND tblDownloadedUserExam.IsDownloaded=1 WHERE tblExamToDeleteQuestion.fkExamID={0} GROUP BY tblExamToDeleteQuestion.fkQuestionID HAVING COUNT(tblDownloadedUserExam.pkUserExamID) = 0", aExamToDelete.ExamID);
                 List<int> questionIDToDeleteList = SQL.ExecuteIntList(sql);
 
                 // An empty list skips all media work, since IN() with nothing in it would be
