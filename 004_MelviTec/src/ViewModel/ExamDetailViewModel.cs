@@ -213,7 +213,7 @@ namespace MelviTec.ViewModel
                     AppLogger.Warn(ex.ToString());
                 }
 
-            }).ContinueWith((task1) =>
+            }).Unwrap().ContinueWith((task1) =>
             {
                 if (_isResetSuccessful)
                 {
