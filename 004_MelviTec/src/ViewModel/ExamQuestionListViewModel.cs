@@ -170,7 +170,7 @@ namespace MelviTec.ViewModel
             {
                 MarkUserQuestionAsSelected(selectedUserQuestionID.Value);
             }
-            else
+            else if (m_questionItemList.Count > 0)
             {
                 SelectedIndex = 0;
             }
@@ -411,7 +411,9 @@ namespace MelviTec.ViewModel
                 if (item.UserQuestion.UserQuestionID == aUserQuestionID)
                 {
                     item.IsSelected = true;
-                    SelectedIndex = index;
+                    int filteredIndex = m_questionItemList.IndexOf(item);
+                    if (filteredIndex >= 0)
+                        SelectedIndex = filteredIndex;
                 }
                 else
                 {
@@ -516,7 +518,7 @@ namespace MelviTec.ViewModel
                             {
                                 // Stop first so that later ticks cannot raise the time-up alert
                                 // again while the dialog is open.
-                                m_remainingTimerInformation.Stop();
+                                StopExamTimeTracking();
                                 string title;
                                 string message;
                                 if (IsQuizMode)
