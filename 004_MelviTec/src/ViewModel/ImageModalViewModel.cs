@@ -121,17 +121,24 @@ namespace MelviTec.ViewModel
             this.ImageList = new List<ImageModalViewModel.ImageMetadata>();
 
             // Get the image of the exam
+            int _inputIndex = 0;
+            int _displayIndex = aDisplayIndex;
             foreach (var _imageRelativePathAndTitlePair in aImageRelativePathAndTitlePairList)
             {
                 if (FileUtility.CheckIsFileExists(FileUtility.GetAbsoluteFilePath(_imageRelativePathAndTitlePair.Key)))
                 {
                     this.ImageList.Add(new ImageModalViewModel.ImageMetadata(_imageRelativePathAndTitlePair.Value, _imageRelativePathAndTitlePair.Key));
                 }
+                else if (_inputIndex < aDisplayIndex)
+                {
+                    _displayIndex--;
+                }
+                _inputIndex++;
             }
 
-            // The index refers to the input list, so if earlier images were skipped for missing
-            // files it can point to a different image or lie past the end.
-            this.CurrentImageDisplayIndex = aDisplayIndex;
+            // The index refers to the input list, so it is shifted back by the number of earlier
+            // images skipped for missing files.
+            this.CurrentImageDisplayIndex = _displayIndex;
             this.ImageCount = this.ImageList.Count;
         }
 
@@ -234,11 +241,13 @@ namespace MelviTec.ViewModel
         {
             if (IsUpdateViewHistory)
             {
-                // First() throws if the finished asset is not in this list; the event is static,
-                // so downloads started by other screens also arrive here.
+                // The finished asset may not be in this list; the event is static,
+                // so downloads started by other screens also arrive here and are ignored.
                 LearningActivityAsset _asset = LearningActivityAssetList
                     .Where(x => x.LearningActivityAssetID == e.AssetToStream.LearningActivityAssetID)
-                    .First();
+                    .FirstOrDefault();
+                if (_asset == null)
+                    return;
                 int i = 0;
                 foreach (ImageModalViewModel.ImageMetadata _assetImage in ImageList)
                 {
