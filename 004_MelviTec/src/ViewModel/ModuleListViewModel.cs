@@ -242,6 +242,7 @@ namespace MelviTec.ViewModel
                     }
                     else if (SelectedUserActivityModule.IsStarted)
                     {
+                        learningMaterialPart.PartStatus = PartActionButtonImageType.Icon_Continue;
                         learningMaterialPart.PercentageFinishAsset = (float)(doneLearningAssetCount) / (float)allLearningAssetCount;
                     }
                     else
@@ -260,6 +261,7 @@ namespace MelviTec.ViewModel
                     }
                     else if (SelectedUserActivity.LearningStartTime.HasValue)
                     {
+                        learningMaterialPart.PartStatus = PartActionButtonImageType.Icon_Continue;
                         learningMaterialPart.PercentageFinishAsset = (float)(doneLearningAssetCount) / (float)allLearningAssetCount;
                     }
                     else
