@@ -125,9 +125,9 @@ namespace MelviTec.ViewModel
 		{
 			var _result = "";
 
-			if (TimeSpan.FromMinutes(aTotalEngagementTimeRequiredInMinutes).Hours > 0)
+			if ((Int32)TimeSpan.FromMinutes(aTotalEngagementTimeRequiredInMinutes).TotalHours > 0)
 			{
-				var _hourText = TimeSpan.FromMinutes(aTotalEngagementTimeRequiredInMinutes).Hours > 0 ? $"{TimeSpan.FromMinutes(aTotalEngagementTimeRequiredInMinutes).Hours}h" : "";
+				var _hourText = (Int32)TimeSpan.FromMinutes(aTotalEngagementTimeRequiredInMinutes).TotalHours > 0 ? $"{(Int32)TimeSpan.FromMinutes(aTotalEngagementTimeRequiredInMinutes).TotalHours}h" : "";
 				var _minText = TimeSpan.FromMinutes(aTotalEngagementTimeRequiredInMinutes).Minutes > 0 ? $"{TimeSpan.FromMinutes(aTotalEngagementTimeRequiredInMinutes).Minutes}m" : "";
 
 				_result = _hourText;
@@ -157,9 +157,9 @@ namespace MelviTec.ViewModel
 
 			if (_rem > 0)
 			{
-				if (TimeSpan.FromSeconds(_rem).Hours > 0)
+				if ((Int32)TimeSpan.FromSeconds(_rem).TotalHours > 0)
 				{
-					var _hourText2 = TimeSpan.FromSeconds(_rem).Hours > 0 ? $"{TimeSpan.FromSeconds(_rem).Hours}h" : "";
+					var _hourText2 = (Int32)TimeSpan.FromSeconds(_rem).TotalHours > 0 ? $"{(Int32)TimeSpan.FromSeconds(_rem).TotalHours}h" : "";
 					var _minText2 = TimeSpan.FromSeconds(_rem).Minutes > 0 ? $"{TimeSpan.FromSeconds(_rem).Minutes}m" : "";
 
 					_result = $"{_hourText2} {_minText2}";
