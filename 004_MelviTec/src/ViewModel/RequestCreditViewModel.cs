@@ -160,11 +160,17 @@ namespace MelviTec.ViewModel
             DialogUtility.ShowProgressDialog("", LanguageManager.LocalizedWord.RetrievingCreditInformation);
 
             // Exam-based credit data can only come in through the constructor; calling this for an
-            // exam throws before the try block, so the progress dialog shown above is never
-            // dismissed.
+            // exam dismisses the progress dialog shown above and reports the failure as the catch
+            // block below does.
             if (this.UserExam != null)
             {
-                throw new Exception("The User Exam Credit Request retrieval is not yet supported");
+                DialogUtility.DismissProgressDialog();
+                AppLogger.Warn("The User Exam Credit Request retrieval is not yet supported");
+                DialogUtility.ShowAlertDialog(
+                    LanguageManager.LocalizedWord.CannotRetrieveCredit,
+                    LanguageManager.LocalizedInstruction.CannotRetrieveCredit,
+                    LanguageManager.LocalizedButton.OK);
+                return false;
             }
 
             bool isPushSuccessful = false;
