@@ -438,9 +438,9 @@ namespace MelviTec.ViewModel
             {
                 CMIData.InteractionData _interactionData = new CMIData.InteractionData();
 
-                // The stored row id is sent as the interaction id, not InteractionIdentifier. The
+                // The stored InteractionIdentifier is sent as the interaction id. The
                 // commit path below writes the page's id into InteractionIdentifier.
-                _interactionData.id = _interaction.UserSCORMItemInteractionID.ToString();
+                _interactionData.id = _interaction.InteractionIdentifier;
                 var _relatedInteractionObjectives = UserSCORMItemInteractionObjective.GetUserSCORMItemInteractionObjectivesByUserSCORMItemInteractionID(_interaction.UserSCORMItemInteractionID);
                 foreach (var _relatedInteractionObjective in _relatedInteractionObjectives)
                 {
@@ -642,14 +642,18 @@ namespace MelviTec.ViewModel
                         _currentObjective = new UserSCORMItemObjective(_userScormItem.UserSCORMItemID, "", _objectiveIndex, null, null, null, (int)Constant.SCORMLessonStatus.NotAttempted, null);
                     }
 
-                    string _objScoreRawValueStr = _objectiveClass["score"]["raw"].Value<string>();
+                    string _objScoreRawValueStr = _objectiveClass["score"]?["raw"]?.Value<string>();
                     _currentObjective.ScoreRaw = String.IsNullOrEmpty(_objScoreRawValueStr) ? (double?)null : double.Parse(_objScoreRawValueStr);
-                    string _objScoreMinValueStr = _objectiveClass["score"]["min"].Value<string>();
+                    string _objScoreMinValueStr = _objectiveClass["score"]?["min"]?.Value<string>();
                     _currentObjective.ScoreMin = String.IsNullOrEmpty(_objScoreMinValueStr) ? (double?)null : double.Parse(_objScoreMinValueStr);
-                    string _objScoreMaxValueStr = _objectiveClass["score"]["max"].Value<string>();
+                    string _objScoreMaxValueStr = _objectiveClass["score"]?["max"]?.Value<string>();
                     _currentObjective.ScoreMax = String.IsNullOrEmpty(_objScoreMaxValueStr) ? (double?)null : double.Parse(_objScoreMaxValueStr);
-                    // Only the score fields are updated from the page. Objective id and status
-                    // keep their stored values.
+                    // The score fields, objective id and status are updated from the page.
+                    _currentObjective.ObjectiveIdentifier = _objectiveClass["id"] != null ? _objectiveClass["id"].Value<string>() : "";
+                    if (_objectiveClass["status"] != null && !String.IsNullOrEmpty(_objectiveClass["status"].Value<string>()))
+                    {
+                        _currentObjective.SCORMLessonStatusID = UserSCORMItem.CMIVocabulary.LessonStatus.GetLessonStatusIDFromString(_objectiveClass["status"].Value<string>());
+                    }
                     _currentObjective.Save();
                 }
             }
@@ -758,7 +762,7 @@ namespace MelviTec.ViewModel
                                     _currentInteractionObjective = new UserSCORMItemInteractionObjective(_currentInteraction.UserSCORMItemInteractionID, _interactionObjectiveId, _interactionObjectiveIndex, null);
                                 }
                                 _currentInteractionObjective.ObjectiveIdentifier = _interactionObjectiveId;
-                                _currentInteraction.Save();
+                                _currentInteractionObjective.Save();
                             }
                         }
                     }
