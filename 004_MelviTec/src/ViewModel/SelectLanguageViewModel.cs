@@ -15,15 +15,18 @@ namespace MelviTec.ViewModel
 		public string SelectedLanguageCode { get; set; }
 
 		/// <summary>
-		/// The chosen code is stored in settings before the lookup, so it persists even when no
-		/// available language matches it; in that case the lookup returns null and the next line
-		/// throws.
+		/// The chosen code is looked up among the available languages and stored in settings only
+		/// when one matches it; otherwise nothing changes.
 		/// </summary>
 		public void SelectLanguage()
 		{
-			AppSettings.SelectedLanguage = SelectedLanguageCode;
-			var lLanguageInfo = LanguageManager.Instance.AvailableLanguages.Where(x => x.LanguageCode == AppSettings.SelectedLanguage)
+			var lLanguageInfo = LanguageManager.Instance.AvailableLanguages.Where(x => x.LanguageCode == SelectedLanguageCode)
 											 .FirstOrDefault();
+			if (lLanguageInfo == null)
+			{
+				return;
+			}
+			AppSettings.SelectedLanguage = SelectedLanguageCode;
 			LanguageManager.Instance.SetLanguage(lLanguageInfo.Language);
 
 			// The flag set at construction picks between first-run flow to login and returning to
