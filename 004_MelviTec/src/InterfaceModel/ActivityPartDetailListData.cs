@@ -1167,8 +1167,8 @@ namespace MelviTec.InterfaceModel
           {
             List<ActivityPartDetailListData> _childActivityDetailPartList = GetPartDetailDataList(_currentLearningActivity, _currentUserLearningActivity);
             // A downloaded activity's progress is the plain mean of its part progress values, so
-            // every part weighs the same. Average throws on an empty list.
-            Double _averagePartDetailProgress = _childActivityDetailPartList.Select(x => x.Progress).Average();
+            // every part weighs the same, and is 0 when there are no parts.
+            Double _averagePartDetailProgress = _childActivityDetailPartList.Count > 0 ? _childActivityDetailPartList.Select(x => x.Progress).Average() : 0;
 
             _activityDetailProgress.ActivityProgress = _averagePartDetailProgress;
           }
