@@ -154,9 +154,8 @@ namespace MelviTec.ViewModel
                         lPostExamUserLearningActivity.CompleteActivity();
                     }
 
-                    // Unlike the pre-test branch, the activity is not marked for sync through
-                    // ThreadSafeSyncMarker here.
                     lPostExamUserLearningActivity.Save();
+                    ThreadSafeSyncMarker.UserActivity.SetRequireSync(lPostExamUserLearningActivity.UserLearningActivityID);
 
                     if (AssociatedLearningActivity.EvaluationQuestionCount > 0)
                     {
