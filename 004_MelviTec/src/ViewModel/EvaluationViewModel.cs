@@ -727,7 +727,9 @@ namespace MelviTec.ViewModel
             if (UserLearningActivity != null)
             {
                 UserLearningActivity.IsEvaluationCompleted = true;
+                UserLearningActivity.DoSync = true;
                 UserLearningActivity.Save();
+                ThreadSafeSyncMarker.UserActivity.SetRequireSync(UserLearningActivity.UserLearningActivityID);
 
                 //get whether activity is complete??
                 bool _isAllRequiredStillSatisfied = UserLearningActivity.CheckActivityCompletionEligibility();
