@@ -383,7 +383,7 @@ namespace MelviTec.DroidCore
             if (_currentViewHolder != null) {
                 if (e.EvalQuestionID > -1) {
                     BusinessModel.EvaluationQuestion _evalQuestion = ViewModel.EvalQuestionList.Where(x => x.EvaluationQuestionID == e.EvalQuestionID).FirstOrDefault();
-                    if (_evalQuestion.IsText || _evalQuestion.IsInteger)
+                    if (_evalQuestion.IsText || _evalQuestion.IsInteger || _evalQuestion.IsDate)
                     {
                         string _textResponse = e.TextResponse;
                         // An empty entry passes through so the answer can be cleared. A non-empty
