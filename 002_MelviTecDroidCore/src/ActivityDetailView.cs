@@ -396,12 +396,12 @@ namespace MelviTec.DroidCore
                     ? (double) ViewModel.UserLearningActivity.TimeSpentInSeconds
                     : 0;
 
-                // Only t.Hours and t.Minutes are shown. Seconds are dropped, and whole days are
-                // dropped too, so 90000 seconds (25 hours) shows as "1h".
+                // Only the hours and minutes are shown. Seconds are dropped, and whole days are
+                // counted into the hours, so 90000 seconds shows as "25h".
                 TimeSpan t = TimeSpan.FromSeconds(timeSpentInSecondsDouble);
 
                 m_totalTimeSpendTV.SetText(
-                    GenerateAttributedString(t.Hours, t.Minutes,
+                    GenerateAttributedString((int)t.TotalHours, t.Minutes,
                         AndroidUtility.ConvertSpToPixels(this, 14),
                         AndroidUtility.ConvertSpToPixels(this, 8)), TextView.BufferType.Spannable);
 
@@ -438,7 +438,7 @@ namespace MelviTec.DroidCore
         /// Builds the time-spent label with the numbers in aFontSizeH1 and the unit letters in
         /// aFontSizeH2. For example, 2 hours 5 minutes gives "2h5m": "2" is at 0–1, "h" at 1, "5"
         /// at 2–3 and "m" at 3. When aHour is 0 only minutes are shown, so 0 hours 0 minutes gives
-        /// "0m". Hours that come from TimeSpan.Hours are 0–23, so whole days are not shown.
+        /// "0m".
         /// </summary>
         public ISpanned GenerateAttributedString(int aHour, int aMinute, int aFontSizeH1, int aFontSizeH2)
         {
