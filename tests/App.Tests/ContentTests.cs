@@ -221,6 +221,7 @@ namespace App.Tests
                 "tap \"Arrhythmia Pathway\"", "wait 3", "screen", "tap \"Before you start\"", "screen",
                 "tap \"Arrhythmia Pathway - Recognition\"", "wait 3", "screen", "back", "wait 1", "back", "wait 1", "screen", "back", "wait 1", "screen",
                 "tap \"Arrhythmia Pathway\"", "wait 1", "tap \"Management\"", "wait 3", "back", "wait 1", "back", "wait 1", "screen", "back", "wait 3",
+                "launcher", "tap \"Rhythm Pathway\"", "wait 3", "tap \"Before you start\"", "tap \"Rhythm Pathway - Orientation\"", "wait 3", "back", "wait 1", "screen",
             }).ToArray());
 
             string lParts = ScreenAfter(lScreens, "tapped \"Arrhythmia Pathway\"");
@@ -239,6 +240,8 @@ namespace App.Tests
                 ScreenAfter(lScreens, "tapped \"Management\""));
             using var lStore = new SQLiteConnection(m_server.Database);
             Assert.Equal(1, lStore.ExecuteScalar<long>("SELECT COUNT(*) FROM UserLearningActivity WHERE UserID = 1 AND LearningActivityID = 10 AND ActivityCompletionTime IS NOT NULL"));
+            // A prerequisite without content, once downloaded, shows no progress on the screen it was opened from.
+            Assert.Matches("\"Rhythm Pathway - Orientation\"\n.*\"0% Completed\"", ScreenAfter(lScreens, "tapped \"Rhythm Pathway - Orientation\"\nidle\npressed back"));
         }
     }
 }
