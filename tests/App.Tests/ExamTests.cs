@@ -194,6 +194,7 @@ namespace App.Tests
             {
                 "tap \"Patient Safety Refresher\"", "tap activity_title_tv", "tap module_title_tv", "back", "back",
                 "tap activity_title_tv#2", "screen", "tap gotoEvaluation_btn", "screen", "tap \"Very useful\"", "type edittext_answer More case studies", "back", "type SeekBar 3",
+                "tap date_edittext_answer", "press Done", "press Cancel", "back", "back", "tap activity_title_tv#2", "tap gotoEvaluation_btn",
                 "tap submitEvaluation_btn", "screen", "press OK", "tap activitydetail_swiperefresh", "wait 3", "screen",
                 "tap activity_creditclaim_btn", "screen", "tap \"icon_chevron_left\"", "tap \"Claim\"", "screen",
             }).ToArray());
@@ -204,6 +205,7 @@ namespace App.Tests
             string lForm = After("tapped gotoEvaluation_btn");
             Assert.StartsWith("activity MelviTec.DroidXCore.EvaluationView", lForm);
             Assert.Contains("TextView instructure_question_tv#2 \"Question 2 (Optional)\"", lForm);
+            // The required date, answered before leaving the form, still counts when it is opened again.
             Assert.Contains("dialog \"Evaluation Submitted\" \"Your response has been recorded.\"", After("tapped submitEvaluation_btn"));
             using var lStore = new SQLiteConnection(m_server.Database);
             // The matrix row's seek bar at 3 of 3 is its third column, "Good" (matrix item 3).
