@@ -243,5 +243,16 @@ namespace App.Tests
             // A prerequisite without content, once downloaded, shows no progress on the screen it was opened from.
             Assert.Matches("\"Rhythm Pathway - Orientation\"\n.*\"0% Completed\"", ScreenAfter(lScreens, "tapped \"Rhythm Pathway - Orientation\"\nidle\npressed back"));
         }
+
+        [Fact]
+        public void ATimePrerequisiteOfADayOrMoreShowsAllItsHours()
+        {
+            // dave's pacing pathway asks for 1500 minutes in its first part before its second opens.
+            string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("dave", "tap \"Pacing Pathway\"", "wait 3", "tap \"Before you start\"", "screen"));
+
+            string lPrerequisite = ScreenAfter(lScreens, "tapped \"Before you start\"");
+            Assert.Contains("\"Requires 25h\"", lPrerequisite);
+            Assert.Matches("\"25h +Remaining\"", lPrerequisite);
+        }
     }
 }
