@@ -13,9 +13,11 @@ namespace App.Tests
     /// </summary>
     public class ContentTests : IClassFixture<ServerFixture>
     {
-        // What the SCORM viewer page sends when its lesson reports passed with a full score.
+        // What the SCORM viewer page sends when its lesson reports passed with a full score, an objective passed and an
+        // interaction on that objective.
         private const string s_scormPassed = "{\"action\":\"CommitScoApiData\",\"scoId\":1,\"apiData\":{\"cmi\":{\"core\":{\"lesson_location\":\"\",\"lesson_status\":\"passed\","
-            + "\"score\":{\"raw\":\"100\",\"min\":\"\",\"max\":\"\"},\"exit\":\"\",\"session_time\":\"0000:00:30\"},\"suspend_data\":\"\",\"comments\":\"\",\"objectives\":{},\"interactions\":{}}}}";
+            + "\"score\":{\"raw\":\"100\",\"min\":\"\",\"max\":\"\"},\"exit\":\"\",\"session_time\":\"0000:00:30\"},\"suspend_data\":\"\",\"comments\":\"\","
+            + "\"objectives\":{\"0\":{\"id\":\"rhythm\",\"status\":\"passed\"}},\"interactions\":{\"0\":{\"id\":\"q1\",\"objectives\":{\"0\":{\"id\":\"rhythm\"}}}}}}}";
 
         private readonly ServerFixture m_server;
 
@@ -157,6 +159,9 @@ namespace App.Tests
             using (var lStore = new SQLiteConnection(m_server.Database))
             {
                 Assert.True(lStore.ExecuteScalar<long>("SELECT EngagementTimeInSeconds FROM LearningActivityAssetViewHistory WHERE LearningActivityAssetID = 8") > 0);
+                // The lesson's objective, with its id and status, and the interaction's objective went along.
+                Assert.Equal("rhythm 1", lStore.ExecuteScalar<string>("SELECT ObjectiveIdentifier || ' ' || CAST(SCORMLessonStatusID AS INTEGER) FROM UserSCORMItemObjective"));
+                Assert.Equal("rhythm", lStore.ExecuteScalar<string>("SELECT ObjectiveIdentifier FROM UserSCORMItemInteractionObjective"));
             }
 
             // After a sync (the list's pull to refresh) another device of the same user gets the views from the server;
