@@ -139,8 +139,7 @@ namespace Android.Widget
             {
                 if (lView.Parent == this)
                 {
-                    int lIndex = IndexOfChild(lView);
-                    return lIndex;
+                    return IndexOfChild(lView);
                 }
             }
             return -1;
