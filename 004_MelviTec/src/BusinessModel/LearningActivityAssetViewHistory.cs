@@ -241,7 +241,7 @@ namespace MelviTec.BusinessModel
                 // The allowance is 2% of Duration, capped at 30 seconds. For example, Duration 600
                 // gives an allowance of 12, so at least 588 elapsed seconds count as finished.
                 // Duration 3000 would give 60, which is capped to 30, so the threshold is 2970.
-                double timeOffsetInSeconds = (double) associatedAsset.Duration.Value * (0.02);
+                double timeOffsetInSeconds = associatedAsset.Duration.Value * (0.02);
                 timeOffsetInSeconds = (timeOffsetInSeconds < 30) ? timeOffsetInSeconds : 30;
                 // A null ElapsedTimeInSeconds always counts as not finished. It is never treated
                 // as zero.

@@ -171,8 +171,7 @@ namespace MelviTec.BusinessModel
             get => m_clientAssignmentFeedbackID;
             set
             {
-                var myValue = value;
-                if(m_clientAssignmentFeedbackID != myValue)
+                if(m_clientAssignmentFeedbackID != value)
                 {
                     m_clientAssignmentFeedbackID = value;
                     m_clientAssignmentFeedbackIDIsDirty = true;
@@ -227,8 +226,7 @@ namespace MelviTec.BusinessModel
             get => m_score;
             set
             {
-                var myValue = value;
-                if(m_score != myValue)
+                if(m_score != value)
                 {
                     m_score = value;
                     m_scoreIsDirty = true;
@@ -281,8 +279,7 @@ namespace MelviTec.BusinessModel
             get => m_feedbackDocumentID;
             set
             {
-                var myValue = value;
-                if(m_feedbackDocumentID != myValue)
+                if(m_feedbackDocumentID != value)
                 {
                     m_feedbackDocumentID = value;
                     m_feedbackDocumentIDIsDirty = true;

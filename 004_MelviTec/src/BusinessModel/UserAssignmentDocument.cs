@@ -186,8 +186,7 @@ namespace MelviTec.BusinessModel
             get => m_mainSystemID;
             set
             {
-                var myValue = value;
-                if(m_mainSystemID != myValue)
+                if(m_mainSystemID != value)
                 {
                     m_mainSystemID = value;
                     m_mainSystemIDIsDirty = true;
