@@ -1211,13 +1211,13 @@ namespace MelviTec.BusinessModel
             // all use the assessment column. Any other type returns null without running a query.
             switch (aExam.ExamTypeID)
             {
-                case 6:
+                case ExamType.PreTest:
                     return GetFirstLearningActivityBySQL("SELECT * FROM tblLearningActivity WHERE fkPreExamID=" + aExam.ExamID.ToString());
 
-                case 7:
+                case ExamType.PostTest:
                     return GetFirstLearningActivityBySQL("SELECT * FROM tblLearningActivity WHERE fkPostExamID=" + aExam.ExamID.ToString());
                     
-                case 8:
+                case ExamType.Assessment:
                     return GetFirstLearningActivityBySQL("SELECT * FROM tblLearningActivity WHERE fkBaseExamID=" + aExam.ExamID.ToString());
 
                 case 1:
@@ -1304,7 +1304,7 @@ AND tblFavoriteLearningActivity.fkUserID = {aUserID} ORDER BY tblLearningActivit
 
             // Only assets of type 10 have SCORM module folders. Their package folder paths are
             // added so that whole folders are measured or deleted.
-            List<int> scormLearningActivityAssetIDList = learningActivityAssetList.Where(x => x.LearningActivityAssetTypeID == 10)
+            List<int> scormLearningActivityAssetIDList = learningActivityAssetList.Where(x => x.LearningActivityAssetTypeID == Constant.LearningActivityAssetType.SCORM)
                 .Select(x => x.LearningActivityAssetID)
                 .ToList();
            

@@ -267,7 +267,7 @@ namespace MelviTec.BusinessModel
 			var userExamQuestionList = new List<UserExamQuizQuestion>();
 
 			//One to one: Select all questions and put them into the userExamQuizQuestionList
-			if(examData.ExamQuestionGenerationRuleID == 1){
+			if(examData.ExamQuestionGenerationRuleID == Constant.ExamQuestionGenerationRule.Static){
 				foreach(var currentUserQuestion in currentUserQuestionList){
 					var userExamQuizQuestion = new UserExamQuizQuestion();
 					userExamQuizQuestion.UserExamQuizID = userExamQuiz.UserExamQuizID;
@@ -275,7 +275,7 @@ namespace MelviTec.BusinessModel
 					userExamQuestionList.Add(userExamQuizQuestion);
 				}
 			//Stochastic: Select a random question and place it into the user exam question list
-			} else if (examData.ExamQuestionGenerationRuleID == 2){
+			} else if (examData.ExamQuestionGenerationRuleID == Constant.ExamQuestionGenerationRule.DynamicPooling){
 				// Takes the first RequiredQuestionCount items of the shuffled list as the random
 				// sample; throws if the count is null or larger than the user's question list.
 				for(int i = 0; i < examData.RequiredQuestionCount.Value; ++i){

@@ -60,7 +60,7 @@ namespace MelviTec.BusinessModel
 			{
 				// The message is shown only for status 2, which CompleteActivity sets when no part
 				// failed, and only when there are no manual-request credits.
-				return this.IsActivityCompleted && this.UserLearningActivityStatusID == 2 && !this.HasCreditsForManualRequest;
+				return this.IsActivityCompleted && this.UserLearningActivityStatusID == Constant.UserLearningActivityStatus.Completed && !this.HasCreditsForManualRequest;
 			}
 		}
 
@@ -87,7 +87,7 @@ namespace MelviTec.BusinessModel
 			}
 
 			// Without engagement-based credit, eligibility needs manual credits and status 2.
-			return this.HasCreditsForManualRequest && this.UserLearningActivityStatusID == 2;
+			return this.HasCreditsForManualRequest && this.UserLearningActivityStatusID == Constant.UserLearningActivityStatus.Completed;
 		}
 
 		public List<LearningActivity.ActivityPart> GetCompletedActivityParts(LearningActivity aAssociatedActivity = null)
@@ -653,7 +653,7 @@ WHERE tblUserSCORMModule.fkUserLearningActivityID={0})", this.UserLearningActivi
 			// Activities of type 4 also need every child completed. That test compares
 			// ChildActivityCount with the stored ChildActivityCompletionCount, so the count must
 			// be refreshed first, as CompleteActivity does for the parent.
-			if (this.AssociatedLearningActivity.LearningActivityTypeID == 4)
+			if (this.AssociatedLearningActivity.LearningActivityTypeID == Constant.LearningActivityType.Multi_Part)
 			{
 				if (!this.IsAllChildActivityCompleted)
 				{
@@ -764,11 +764,11 @@ WHERE tblUserSCORMModule.fkUserLearningActivityID={0})", this.UserLearningActivi
 
 				if (aFailedCount > 0)
 				{
-					this.UserLearningActivityStatusID = 4;
+					this.UserLearningActivityStatusID = Constant.UserLearningActivityStatus.Failed;
 				}
 				else
 				{
-					this.UserLearningActivityStatusID = 2;
+					this.UserLearningActivityStatusID = Constant.UserLearningActivityStatus.Completed;
 				}
 
 				this.DoSync = true;
