@@ -590,7 +590,7 @@ namespace MelviTec.InterfaceModel
                 // Type 8 courses are bundles. They open a list of their child courses instead of
                 // content. The first open fetches the bundle's user record from the server, then
                 // stores it on this object.
-                if (LearningActivity.LearningActivityTypeID == 8)
+                if (LearningActivity.LearningActivityTypeID == Constant.LearningActivityType.Bundle)
                 {
                     if (UserLearningActivity == null)
                     {
@@ -1300,11 +1300,11 @@ namespace MelviTec.InterfaceModel
                         // caller's per-section catch only logs it.
                         switch (aTimeReleaseSchedule.TimedReleaseScheduleTypeID)
                         {
-                            case 1:
+                            case Constant.TimedReleaseScheduleType.GlobalSchedule:
                                 _releaseDateTime = _associatedReleaseItem.AvailabilityDate;
                                 break;
 
-                            case 2:
+                            case Constant.TimedReleaseScheduleType.OffsetFromStart:
                                 _triggeringActivityTitleEndCriteria = LanguageManager.LocalizedWord.Starting;
                                 if (_associatedReleaseItem.TriggeringLearningActivityID != null)
                                 {
@@ -1321,7 +1321,7 @@ namespace MelviTec.InterfaceModel
                                     _triggeringActivityData = _openReleaseActivityIDList.Where(x => _activityIDToDataObjMap.ContainsKey(x)).OrderByDescending(x => _activityIDToDataObjMap[x].IsActivityStarted).ThenBy(x => _activityIDToDataObjMap[x].ActivityStartTime).Select(x => _activityIDToDataObjMap[x]).FirstOrDefault();
                                 }
 
-                                if (_triggeringActivityData != null && aTimeReleaseSchedule.TimedReleaseScheduleTypeID == 2)
+                                if (_triggeringActivityData != null && aTimeReleaseSchedule.TimedReleaseScheduleTypeID == Constant.TimedReleaseScheduleType.OffsetFromStart)
                                 {
                                     if (_triggeringActivityData.IsActivityStarted == true)
                                     {
@@ -1334,7 +1334,7 @@ namespace MelviTec.InterfaceModel
 
                                 break;
 
-                            case 3:
+                            case Constant.TimedReleaseScheduleType.OffsetFromCompletion:
                                 _triggeringActivityTitleEndCriteria = LanguageManager.LocalizedWord.Completing;
                                 if (_associatedReleaseItem.TriggeringLearningActivityID != null)
                                 {
@@ -1347,7 +1347,7 @@ namespace MelviTec.InterfaceModel
                                     _triggeringActivityData = _openReleaseActivityIDList.Where(x => _activityData.LearningActivityID != x && _activityIDToDataObjMap.ContainsKey(x)).OrderByDescending(x => _activityIDToDataObjMap[x].IsActivityCompleted).ThenBy(x => _activityIDToDataObjMap[x].ActivityCompletionTime).Select(x => _activityIDToDataObjMap[x]).FirstOrDefault();
                                 }
 
-                                if (_triggeringActivityData != null && aTimeReleaseSchedule.TimedReleaseScheduleTypeID == 3)
+                                if (_triggeringActivityData != null && aTimeReleaseSchedule.TimedReleaseScheduleTypeID == Constant.TimedReleaseScheduleType.OffsetFromCompletion)
                                 {
                                     if (_triggeringActivityData.IsActivityCompleted == true)
                                     {
@@ -1554,7 +1554,7 @@ namespace MelviTec.InterfaceModel
                                                 .GroupBy(x => x.TargetLearningActivityID).Select(y => new { TargetActivityID = y.Key, Prerequisites = y.ToList() })
                                                 .ToDictionary(x => x.TargetActivityID, x => x.Prerequisites);
 
-            if (_parentActivity.LearningActivityTypeID == 8)
+            if (_parentActivity.LearningActivityTypeID == Constant.LearningActivityType.Bundle)
             {
                 var _bundleActivityEntryList = BusinessModel.LearningActivityBundle.GetLearningActivityBundlesByBundleParentLearningActivityID(_parentActivity.LearningActivityID);
                 var _childActivityIDList = _bundleActivityEntryList.Select(x => x.BundleContentLearningActivityID).ToList();
