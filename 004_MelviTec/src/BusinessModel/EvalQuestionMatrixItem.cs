@@ -295,8 +295,8 @@ namespace MelviTec.BusinessModel
         {
         	lock (Repository.Locker)
             {
-                var vList = string.Format( "select * from tblEvalQuestionMatrixItem where pkEvalQuestionMatrixItemID = {0}", EvalQuestionMatrixItemID );
-                return GetFirstEvalQuestionMatrixItemBySQL( vList );
+                var vSQL = string.Format( "select * from tblEvalQuestionMatrixItem where pkEvalQuestionMatrixItemID = {0}", EvalQuestionMatrixItemID );
+                return GetFirstEvalQuestionMatrixItemBySQL( vSQL );
             }
 		}
 		
@@ -309,8 +309,8 @@ namespace MelviTec.BusinessModel
                 return new List<EvalQuestionMatrixItem>();
             }
 
-            var vList = string.Format( "select * from tblEvalQuestionMatrixItem where pkEvalQuestionMatrixItemID in ({0})", String.Join( ",", EvalQuestionMatrixItemIDs.ToArray() ) );
-            return GetEvalQuestionMatrixItemsBySQL( vList );
+            var vSQL = string.Format( "select * from tblEvalQuestionMatrixItem where pkEvalQuestionMatrixItemID in ({0})", String.Join( ",", EvalQuestionMatrixItemIDs.ToArray() ) );
+            return GetEvalQuestionMatrixItemsBySQL( vSQL );
 		}
 
 

@@ -299,8 +299,8 @@ namespace MelviTec.BusinessModel
         {
         	lock (Repository.Locker)
             {
-                var vList = string.Format( "select * from tblEvalQuestionMatrixItemX where pkEvalQuestionMatrixItemXID = {0}", EvalQuestionMatrixItemXID );
-                return GetFirstEvalQuestionMatrixItemXBySQL( vList );
+                var vSQL = string.Format( "select * from tblEvalQuestionMatrixItemX where pkEvalQuestionMatrixItemXID = {0}", EvalQuestionMatrixItemXID );
+                return GetFirstEvalQuestionMatrixItemXBySQL( vSQL );
             }
 		}
 		
@@ -312,8 +312,8 @@ namespace MelviTec.BusinessModel
                 return new List<EvalQuestionMatrixItemX>();
             }
 
-            var vList = string.Format( "select * from tblEvalQuestionMatrixItemX where pkEvalQuestionMatrixItemXID in ({0})", String.Join( ",", EvalQuestionMatrixItemXIDs.ToArray() ) );
-            return GetEvalQuestionMatrixItemXsBySQL( vList );
+            var vSQL = string.Format( "select * from tblEvalQuestionMatrixItemX where pkEvalQuestionMatrixItemXID in ({0})", String.Join( ",", EvalQuestionMatrixItemXIDs.ToArray() ) );
+            return GetEvalQuestionMatrixItemXsBySQL( vSQL );
 		}
 
 
