@@ -840,15 +840,15 @@ namespace MelviTec.InterfaceModel
         {
           // Assignment progress is submitted over all of the user's assignments. Example: 2
           // submitted of 3 gives 0.67, shown as "67%".
-          List<UserAssignment> _userAssignmentLing = UserAssignment.GetUserAssignmentsByUserLearningActivityID(aUserActivity.UserLearningActivityID);
+          List<UserAssignment> _userAssignmentList = UserAssignment.GetUserAssignmentsByUserLearningActivityID(aUserActivity.UserLearningActivityID);
 
           // True only when every assignment has a submission date. Bonus content and evaluation
           // rely on this value.
-          _doesPreviousActivityCompleted = (_userAssignmentLing.Where(x => x.SubmissionDate == null).Any() == false);
+          _doesPreviousActivityCompleted = (_userAssignmentList.Where(x => x.SubmissionDate == null).Any() == false);
 
-          Int32 _submittedUserAssignmentCount = _userAssignmentLing.Where(x => x.SubmissionDate != null).Count();
-          Int32 _failedUserAssignmentCount = _userAssignmentLing.Where(x => x.FailedDate != null).Count();
-          _data.Progress = (double)_submittedUserAssignmentCount / (double)_userAssignmentLing.Count();
+          Int32 _submittedUserAssignmentCount = _userAssignmentList.Where(x => x.SubmissionDate != null).Count();
+          Int32 _failedUserAssignmentCount = _userAssignmentList.Where(x => x.FailedDate != null).Count();
+          _data.Progress = (double)_submittedUserAssignmentCount / (double)_userAssignmentList.Count();
           _data.ProgressText = _data.Progress.ToString("p0");
 
           _data.IsComplete = aUserActivity.IsAssignmentCompleted;

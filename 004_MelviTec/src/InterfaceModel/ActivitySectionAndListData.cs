@@ -1084,8 +1084,8 @@ namespace MelviTec.InterfaceModel
 
                 // Rounded up to a whole MB with the same rule. For example, 4.2 MB gives 18.4,
                 // which rounds to 19.
-                var _calculateInt = (int)Math.Ceiling(_fullDownloadSize * 2 + 10);
-                if (!_learningActivity.IsDownloaded && _freeSpace < _calculateInt)
+                var _totalSpaceNeeded = (int)Math.Ceiling(_fullDownloadSize * 2 + 10);
+                if (!_learningActivity.IsDownloaded && _freeSpace < _totalSpaceNeeded)
                 {
                     DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.InsufficientStorage, LanguageManager.LocalizedInstruction.YouDontHaveEnoughFreeSpace(_learningActivity.Title), LanguageManager.LocalizedButton.OK);
                     return;
