@@ -36,12 +36,12 @@ namespace MelviTec.Constant
 			
             // Inserted rows are numbered by call order, so calls must stay ascending and a new
             // assignment type takes 7, never a gap or a reused number.
-            UpdateOrInsert((Int32)AssignmentType.FileUpload, "File Upload");
-            UpdateOrInsert((Int32)AssignmentType.CheckList, "Check List");
-            UpdateOrInsert((Int32)AssignmentType.Acknowledgement, "Acknowledgement");
-            UpdateOrInsert((Int32)AssignmentType.Text, "Text");
-            UpdateOrInsert((Int32)AssignmentType.AudioUpload, "Audio Upload");
-            UpdateOrInsert((Int32)AssignmentType.ExternalApproval, "External Approval");
+            UpdateOrInsert(AssignmentType.FileUpload, "File Upload");
+            UpdateOrInsert(AssignmentType.CheckList, "Check List");
+            UpdateOrInsert(AssignmentType.Acknowledgement, "Acknowledgement");
+            UpdateOrInsert(AssignmentType.Text, "Text");
+            UpdateOrInsert(AssignmentType.AudioUpload, "Audio Upload");
+            UpdateOrInsert(AssignmentType.ExternalApproval, "External Approval");
 
             CommitUpdateOrInsert();
 			

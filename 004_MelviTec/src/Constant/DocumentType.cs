@@ -35,12 +35,12 @@ namespace MelviTec.Constant
 			
             // New rows take IDs in call order, so these calls stay in ascending code order and a
             // new type becomes 7.
-            UpdateOrInsert((Int32)DocumentType.Video, "Video");
-            UpdateOrInsert((Int32)DocumentType.Image, "Image");
-            UpdateOrInsert((Int32)DocumentType.Audio, "Audio");
-            UpdateOrInsert((Int32)DocumentType.PDF, "PDF");
-            UpdateOrInsert((Int32)DocumentType.URL, "URL");
-            UpdateOrInsert((Int32)DocumentType.Other, "Other");
+            UpdateOrInsert(DocumentType.Video, "Video");
+            UpdateOrInsert(DocumentType.Image, "Image");
+            UpdateOrInsert(DocumentType.Audio, "Audio");
+            UpdateOrInsert(DocumentType.PDF, "PDF");
+            UpdateOrInsert(DocumentType.URL, "URL");
+            UpdateOrInsert(DocumentType.Other, "Other");
 
             CommitUpdateOrInsert();
 			

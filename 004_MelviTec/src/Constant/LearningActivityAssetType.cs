@@ -45,18 +45,18 @@ namespace MelviTec.Constant
             // New rows get no ID set here, so their saved IDs come from insertion order; these
             // calls must stay in ascending code order, and a new constant goes at the end with the
             // next number (13).
-            UpdateOrInsert((Int32)LearningActivityAssetType.PDF, "PDF");
-            UpdateOrInsert((Int32)LearningActivityAssetType.Image, "Image");
-            UpdateOrInsert((Int32)LearningActivityAssetType.Video, "Video");
-            UpdateOrInsert((Int32)LearningActivityAssetType.Audio, "Audio");
-            UpdateOrInsert((Int32)LearningActivityAssetType.DownloadableFile, "Downloadable File");
-            UpdateOrInsert((Int32)LearningActivityAssetType.Quiz, "Quiz");
-            UpdateOrInsert((Int32)LearningActivityAssetType.Text, "Text");
-            UpdateOrInsert((Int32)LearningActivityAssetType.Slides, "Slides");
-            UpdateOrInsert((Int32)LearningActivityAssetType.HTML, "HTML");
-            UpdateOrInsert((Int32)LearningActivityAssetType.SCORM, "SCORM");
-            UpdateOrInsert((Int32)LearningActivityAssetType.Link, "Link");
-            UpdateOrInsert((Int32)LearningActivityAssetType.Exam, "Exam");
+            UpdateOrInsert(LearningActivityAssetType.PDF, "PDF");
+            UpdateOrInsert(LearningActivityAssetType.Image, "Image");
+            UpdateOrInsert(LearningActivityAssetType.Video, "Video");
+            UpdateOrInsert(LearningActivityAssetType.Audio, "Audio");
+            UpdateOrInsert(LearningActivityAssetType.DownloadableFile, "Downloadable File");
+            UpdateOrInsert(LearningActivityAssetType.Quiz, "Quiz");
+            UpdateOrInsert(LearningActivityAssetType.Text, "Text");
+            UpdateOrInsert(LearningActivityAssetType.Slides, "Slides");
+            UpdateOrInsert(LearningActivityAssetType.HTML, "HTML");
+            UpdateOrInsert(LearningActivityAssetType.SCORM, "SCORM");
+            UpdateOrInsert(LearningActivityAssetType.Link, "Link");
+            UpdateOrInsert(LearningActivityAssetType.Exam, "Exam");
 
             CommitUpdateOrInsert();
 			}

@@ -40,15 +40,15 @@ namespace MelviTec.Constant
 			
             // Inserted rows get IDs in call order, so all nine calls must stay in ascending code
             // order; a new type is appended as 10.
-            UpdateOrInsert((Int32)LearningActivityType.On_Demand, "On-Demand");
-            UpdateOrInsert((Int32)LearningActivityType.LiveCourse, "Live Course");
-            UpdateOrInsert((Int32)LearningActivityType.DocumentRepository, "Document Repository");
-            UpdateOrInsert((Int32)LearningActivityType.Multi_Part, "Multi-Part");
-            UpdateOrInsert((Int32)LearningActivityType.External, "External");
-            UpdateOrInsert((Int32)LearningActivityType.AssessmentExam, "Assessment Exam");
-            UpdateOrInsert((Int32)LearningActivityType.ComplianceCheck, "Compliance Check");
-            UpdateOrInsert((Int32)LearningActivityType.Bundle, "Bundle");
-            UpdateOrInsert((Int32)LearningActivityType.PhysicalGoods, "Physical Goods");
+            UpdateOrInsert(LearningActivityType.On_Demand, "On-Demand");
+            UpdateOrInsert(LearningActivityType.LiveCourse, "Live Course");
+            UpdateOrInsert(LearningActivityType.DocumentRepository, "Document Repository");
+            UpdateOrInsert(LearningActivityType.Multi_Part, "Multi-Part");
+            UpdateOrInsert(LearningActivityType.External, "External");
+            UpdateOrInsert(LearningActivityType.AssessmentExam, "Assessment Exam");
+            UpdateOrInsert(LearningActivityType.ComplianceCheck, "Compliance Check");
+            UpdateOrInsert(LearningActivityType.Bundle, "Bundle");
+            UpdateOrInsert(LearningActivityType.PhysicalGoods, "Physical Goods");
 
             CommitUpdateOrInsert();
 			

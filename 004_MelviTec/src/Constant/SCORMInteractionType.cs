@@ -38,14 +38,14 @@ namespace MelviTec.Constant
 			
             // New rows get their IDs from insertion order, so keep these calls in ascending code
             // order and append new codes as 9, 10, and so on.
-            UpdateOrInsert((Int32)SCORMInteractionType.TrueFalse, "True False");
-            UpdateOrInsert((Int32)SCORMInteractionType.Choice, "Choice");
-            UpdateOrInsert((Int32)SCORMInteractionType.FillIn, "Fill In");
-            UpdateOrInsert((Int32)SCORMInteractionType.Matching, "Matching");
-            UpdateOrInsert((Int32)SCORMInteractionType.Performance, "Performance");
-            UpdateOrInsert((Int32)SCORMInteractionType.Sequencing, "Sequencing");
-            UpdateOrInsert((Int32)SCORMInteractionType.Likert, "Likert");
-            UpdateOrInsert((Int32)SCORMInteractionType.Numeric, "Numeric");
+            UpdateOrInsert(SCORMInteractionType.TrueFalse, "True False");
+            UpdateOrInsert(SCORMInteractionType.Choice, "Choice");
+            UpdateOrInsert(SCORMInteractionType.FillIn, "Fill In");
+            UpdateOrInsert(SCORMInteractionType.Matching, "Matching");
+            UpdateOrInsert(SCORMInteractionType.Performance, "Performance");
+            UpdateOrInsert(SCORMInteractionType.Sequencing, "Sequencing");
+            UpdateOrInsert(SCORMInteractionType.Likert, "Likert");
+            UpdateOrInsert(SCORMInteractionType.Numeric, "Numeric");
 
             CommitUpdateOrInsert();
 			

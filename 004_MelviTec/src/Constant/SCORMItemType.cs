@@ -33,9 +33,9 @@ namespace MelviTec.Constant
 			
             // New rows take their IDs from insertion order, so calls stay in code order 1, 2, 3
             // and a new type becomes 4.
-            UpdateOrInsert((Int32)SCORMItemType.Organization, "Organization");
-            UpdateOrInsert((Int32)SCORMItemType.Aggregation, "Aggregation");
-            UpdateOrInsert((Int32)SCORMItemType.SCO, "SCO");
+            UpdateOrInsert(SCORMItemType.Organization, "Organization");
+            UpdateOrInsert(SCORMItemType.Aggregation, "Aggregation");
+            UpdateOrInsert(SCORMItemType.SCO, "SCO");
 
             CommitUpdateOrInsert();
 			

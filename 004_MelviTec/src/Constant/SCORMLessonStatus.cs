@@ -35,12 +35,12 @@ namespace MelviTec.Constant
 			
             // IDs of inserted rows follow call order, so statuses must be listed in ascending code
             // order and a new one gets 7.
-            UpdateOrInsert((Int32)SCORMLessonStatus.Passed, "Passed");
-            UpdateOrInsert((Int32)SCORMLessonStatus.Completed, "Completed");
-            UpdateOrInsert((Int32)SCORMLessonStatus.Failed, "Failed");
-            UpdateOrInsert((Int32)SCORMLessonStatus.Incomplete, "Incomplete");
-            UpdateOrInsert((Int32)SCORMLessonStatus.Browsed, "Browsed");
-            UpdateOrInsert((Int32)SCORMLessonStatus.NotAttempted, "Not Attempted");
+            UpdateOrInsert(SCORMLessonStatus.Passed, "Passed");
+            UpdateOrInsert(SCORMLessonStatus.Completed, "Completed");
+            UpdateOrInsert(SCORMLessonStatus.Failed, "Failed");
+            UpdateOrInsert(SCORMLessonStatus.Incomplete, "Incomplete");
+            UpdateOrInsert(SCORMLessonStatus.Browsed, "Browsed");
+            UpdateOrInsert(SCORMLessonStatus.NotAttempted, "Not Attempted");
 
             CommitUpdateOrInsert();
 			

@@ -33,10 +33,10 @@ namespace MelviTec.Constant
 			
             // The comma inside each name is part of the stored text. New rows get IDs by call
             // order, so keep ascending order and append a new action as 5.
-            UpdateOrInsert((Int32)SCORMTimeLimitAction.ExitMessage, "Exit,Message");
-            UpdateOrInsert((Int32)SCORMTimeLimitAction.ExitNoMessage, "Exit,No Message");
-            UpdateOrInsert((Int32)SCORMTimeLimitAction.ContinueMessage, "Continue,Message");
-            UpdateOrInsert((Int32)SCORMTimeLimitAction.ContinueNoMessage, "Continue,No Message");
+            UpdateOrInsert(SCORMTimeLimitAction.ExitMessage, "Exit,Message");
+            UpdateOrInsert(SCORMTimeLimitAction.ExitNoMessage, "Exit,No Message");
+            UpdateOrInsert(SCORMTimeLimitAction.ContinueMessage, "Continue,Message");
+            UpdateOrInsert(SCORMTimeLimitAction.ContinueNoMessage, "Continue,No Message");
 
             CommitUpdateOrInsert();
 			

@@ -32,9 +32,9 @@ namespace MelviTec.Constant
 			
             // New rows get IDs by insertion order, so keep the codes ascending and add a new
             // schedule type as 4.
-            UpdateOrInsert((Int32)TimedReleaseScheduleType.GlobalSchedule, "Global Schedule");
-            UpdateOrInsert((Int32)TimedReleaseScheduleType.OffsetFromStart, "Offset From Start");
-            UpdateOrInsert((Int32)TimedReleaseScheduleType.OffsetFromCompletion, "Offset From Completion");
+            UpdateOrInsert(TimedReleaseScheduleType.GlobalSchedule, "Global Schedule");
+            UpdateOrInsert(TimedReleaseScheduleType.OffsetFromStart, "Offset From Start");
+            UpdateOrInsert(TimedReleaseScheduleType.OffsetFromCompletion, "Offset From Completion");
 
             CommitUpdateOrInsert();
 			
