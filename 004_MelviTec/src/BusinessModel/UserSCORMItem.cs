@@ -242,17 +242,17 @@ WHERE  tblUserLearningActivity.fkUserID={aUserID}";
                     // that a status round-trips to the same value.
                     switch (TargetLessonStatusID)
                     {
-                        case (int)SCORMLessonStatusVocabulary.Passed:
+                        case SCORMLessonStatusVocabulary.Passed:
                             return Passed;
-                        case (int)SCORMLessonStatusVocabulary.Completed:
+                        case SCORMLessonStatusVocabulary.Completed:
                             return Completed;
-                        case (int)SCORMLessonStatusVocabulary.Failed:
+                        case SCORMLessonStatusVocabulary.Failed:
                             return Failed;
-                        case (int)SCORMLessonStatusVocabulary.Incomplete:
+                        case SCORMLessonStatusVocabulary.Incomplete:
                             return Incomplete;
-                        case (int)SCORMLessonStatusVocabulary.Browsed:
+                        case SCORMLessonStatusVocabulary.Browsed:
                             return Browsed;
-                        case (int)SCORMLessonStatusVocabulary.NotAttempted:
+                        case SCORMLessonStatusVocabulary.NotAttempted:
                             return NotAttempted;
                         default:
                             // Only the six standard status IDs convert. Any other ID throws.
@@ -265,17 +265,17 @@ WHERE  tblUserLearningActivity.fkUserID={aUserID}";
                     switch (TargetLessonStatusVocabulary)
                     {
                         case Passed:
-                            return (int)SCORMLessonStatusVocabulary.Passed;
+                            return SCORMLessonStatusVocabulary.Passed;
                         case Completed:
-                            return (int)SCORMLessonStatusVocabulary.Completed;
+                            return SCORMLessonStatusVocabulary.Completed;
                         case Failed:
-                            return (int)SCORMLessonStatusVocabulary.Failed;
+                            return SCORMLessonStatusVocabulary.Failed;
                         case Incomplete:
-                            return (int)SCORMLessonStatusVocabulary.Incomplete;
+                            return SCORMLessonStatusVocabulary.Incomplete;
                         case Browsed:
-                            return (int)SCORMLessonStatusVocabulary.Browsed;
+                            return SCORMLessonStatusVocabulary.Browsed;
                         case NotAttempted:
-                            return (int)SCORMLessonStatusVocabulary.NotAttempted;
+                            return SCORMLessonStatusVocabulary.NotAttempted;
                         default:
                             throw new Exception("Unrecognized Lesson Status Vocabulary");
                     }

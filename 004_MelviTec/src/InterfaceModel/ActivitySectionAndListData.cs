@@ -1433,17 +1433,17 @@ namespace MelviTec.InterfaceModel
                         // plus "2".
                         if (_uncompletedPrerequisiteActivityList.Count > 1)
                         {
-                            _activityData.AccessRestrictionReason = LanguageManager.LocalizedInstruction.PleaseCompleteOneOrMoreBeforeAccessingCourse((string)_uncompletedPrerequisiteActivityList[0].ActivityName, (_uncompletedPrerequisiteActivityList.Count - 1).ToString());
+                            _activityData.AccessRestrictionReason = LanguageManager.LocalizedInstruction.PleaseCompleteOneOrMoreBeforeAccessingCourse(_uncompletedPrerequisiteActivityList[0].ActivityName, (_uncompletedPrerequisiteActivityList.Count - 1).ToString());
                         }
                         else
                         {
-                            _activityData.AccessRestrictionReason = LanguageManager.LocalizedInstruction.PleaseCompleteBeforeAccessingCourse((string)_uncompletedPrerequisiteActivityList[0].ActivityName);
+                            _activityData.AccessRestrictionReason = LanguageManager.LocalizedInstruction.PleaseCompleteBeforeAccessingCourse(_uncompletedPrerequisiteActivityList[0].ActivityName);
                         }
                     }
                     else if (_prerequisiteListOfActivity.Count > 0 && _completedPrerequisiteActivityList.Count == 0)
                     {
                         _activityData.HasAccess = false;
-                        _activityData.AccessRestrictionReason = LanguageManager.LocalizedInstruction.CompleteBeforeAccesingCourse((string)_uncompletedPrerequisiteActivityList[0].ActivityName);
+                        _activityData.AccessRestrictionReason = LanguageManager.LocalizedInstruction.CompleteBeforeAccesingCourse(_uncompletedPrerequisiteActivityList[0].ActivityName);
                     }
                 }
 

@@ -56,7 +56,7 @@ namespace MelviTec.InterfaceModel
 			{
 				if (AssociatedLearningActivity != null && AssociatedUserExamList != null)
 				{
-					if (AssociatedLearningActivity.LearningActivityTypeID == (int)BusinessModel.LearningActivity.LearningActivityType.Exam)
+					if (AssociatedLearningActivity.LearningActivityTypeID == BusinessModel.LearningActivity.LearningActivityType.Exam)
 					{
 						// AssessmentExamID.Value throws if an Exam-type activity has no assessment
 						// exam, so Exam-type activities are expected to carry one.
@@ -512,7 +512,7 @@ namespace MelviTec.InterfaceModel
 				}
 
 				//bundle content
-				if (_newLearningProgressData.AssociatedLearningActivity.LearningActivityTypeID == (int)BusinessModel.LearningActivity.LearningActivityType.Bundle)
+				if (_newLearningProgressData.AssociatedLearningActivity.LearningActivityTypeID == BusinessModel.LearningActivity.LearningActivityType.Bundle)
 				{
 					List<BusinessModel.LearningActivityBundle> learningActivityBundleList = BusinessModel.LearningActivityBundle.GetLearningActivityBundlesByBundleParentLearningActivityID(_newLearningProgressData.AssociatedLearningActivity.LearningActivityID);
 					// ToDictionary throws if one bundle lists the same child activity twice.
