@@ -25,9 +25,9 @@ namespace MelviTec.InterfaceModel
         /// An activity with no required, non-instruction questions divides by 1 instead of 0, so
         /// progress is 0.0 rather than NaN.
         /// </summary>
-        private int UnanswerQuestionCount => EvaluationQuestionListRequireNotInstructionID.Count < 1 ? 1 : EvaluationQuestionListRequireNotInstructionID.Count;
+        private int TotalQuestionCount => EvaluationQuestionListRequireNotInstructionID.Count < 1 ? 1 : EvaluationQuestionListRequireNotInstructionID.Count;
 
-        public double EvaluationProgress => (double)AnswerQuestionCount / (double)UnanswerQuestionCount;
+        public double EvaluationProgress => (double)AnswerQuestionCount / (double)TotalQuestionCount;
 
         public EvaluationDetail(UserLearningActivity aUserActivity)
         {
