@@ -134,17 +134,17 @@ namespace MelviTec.DroidXCore
                 // The row count is the option count divided by two and rounded up. Five options
                 // give Ceiling(2.5) = 3 rows, and the last row holds only option 4. An empty
                 // option list gives no rows.
-                for (int questionIndex = 0; questionIndex < Math.Ceiling(m_questionDetailItem.UserAnswerOptionList.Count / 2f); questionIndex++)
+                for (int rowIndex = 0; rowIndex < Math.Ceiling(m_questionDetailItem.UserAnswerOptionList.Count / 2f); rowIndex++)
                 {
-                    var leftAnswerOption = m_questionDetailItem.UserAnswerOptionList.ElementAtOrDefault(2 * questionIndex);
+                    var leftAnswerOption = m_questionDetailItem.UserAnswerOptionList.ElementAtOrDefault(2 * rowIndex);
                     // This is null on the last row when the option count is odd. rightAnswerOption
                     // != null then decides IsDualColumn, and every right-column access below is
                     // guarded by IsDualColumn.
-                    var rightAnswerOption = m_questionDetailItem.UserAnswerOptionList.ElementAtOrDefault(2 * questionIndex + 1);
+                    var rightAnswerOption = m_questionDetailItem.UserAnswerOptionList.ElementAtOrDefault(2 * rowIndex + 1);
 
                     DualColumnImageAnswerOption answerOptionAnswerLayout;
 
-                    if (questionIndex > 0)
+                    if (rowIndex > 0)
                     {     // do not add seperator before first row
                         var answerOptionAnswerLayoutSeparator = new View(context);
                         answerOptionAnswerLayoutSeparator.SetBackgroundColor(Android.Graphics.Color.Rgb(200, 200, 200));
@@ -571,15 +571,15 @@ namespace MelviTec.DroidXCore
             public void PopulateTextAndImage()
             {
 
-                for (int questionIndex = 0; questionIndex < Math.Ceiling(m_questionDetailItem.UserAnswerOptionList.Count / 2f); questionIndex++)
+                for (int rowIndex = 0; rowIndex < Math.Ceiling(m_questionDetailItem.UserAnswerOptionList.Count / 2f); rowIndex++)
                 {
 
                     // The left option always exists for every row index the loop reaches, because
                     // the row count is rounded up from half the option count.
-                    var leftAnswerOption = m_questionDetailItem.UserAnswerOptionList.ElementAtOrDefault(2 * questionIndex);
+                    var leftAnswerOption = m_questionDetailItem.UserAnswerOptionList.ElementAtOrDefault(2 * rowIndex);
 
 
-                    var answerOptionAnswerLayout = m_answerOptionAnswerLayoutList[questionIndex];
+                    var answerOptionAnswerLayout = m_answerOptionAnswerLayoutList[rowIndex];
 
                     answerOptionAnswerLayout.LeftColumnImage.AnswerOptionLabel.Text = leftAnswerOption.FormattedAnswerOptionTextDisplay;
                     answerOptionAnswerLayout.LeftColumnImage.AnswerOptionLabel.SetTextSize(Android.Util.ComplexUnitType.Sp, m_questionDetailItem.ParentViewModel.PreferredTextSize);
@@ -617,7 +617,7 @@ namespace MelviTec.DroidXCore
                     if (answerOptionAnswerLayout.IsDualColumn)
 
                     {
-                        var rightAnswerOption = m_questionDetailItem.UserAnswerOptionList.ElementAtOrDefault(2 * questionIndex + 1);
+                        var rightAnswerOption = m_questionDetailItem.UserAnswerOptionList.ElementAtOrDefault(2 * rowIndex + 1);
 
 
                         answerOptionAnswerLayout.RightColumnImage.AnswerOptionLabel.Text = rightAnswerOption.FormattedAnswerOptionTextDisplay;
@@ -787,12 +787,11 @@ namespace MelviTec.DroidXCore
                             AndroidUtility.ConvertDpToPixels(context, 5),
                             AndroidUtility.ConvertDpToPixels(context, 5),
                             AndroidUtility.ConvertDpToPixels(context, 5));
-                        // Although named for the right column, this parameter belongs to the lone
-                        // left cell. Centre gravity places it within the row.
-                        var rightColumnParam = new LayoutParams(0, LayoutParams.MatchParent);
-                        rightColumnParam.Weight = 1;
-                        rightColumnParam.Gravity = GravityFlags.Center;
-                        m_leftColumnImage.LayoutParameters = rightColumnParam;
+                        // Centre gravity places the lone left cell within the row.
+                        var leftColumnParam = new LayoutParams(0, LayoutParams.MatchParent);
+                        leftColumnParam.Weight = 1;
+                        leftColumnParam.Gravity = GravityFlags.Center;
+                        m_leftColumnImage.LayoutParameters = leftColumnParam;
                         this.AddView(m_leftColumnImage);
                     }
 

@@ -164,11 +164,11 @@ namespace MelviTec.DroidXCore
                 }
                 if (m_questionDetailItem.HasRemediationField2 == true)
                 {
-                    CustomSegmentedControl.SegmentItem remediationField1Button = m_segmentedControl.CreateSegmentItem();
+                    CustomSegmentedControl.SegmentItem remediationField2Button = m_segmentedControl.CreateSegmentItem();
                     // The label comes from the second alias. The handler reaches this tab through
                     // its final else branch, so no text comparison is needed for it.
-                    remediationField1Button.Text = m_remediatonField2Alias.SettingValue;
-                    m_segmentedControl.SegmentButtonList.Add(remediationField1Button);
+                    remediationField2Button.Text = m_remediatonField2Alias.SettingValue;
+                    m_segmentedControl.SegmentButtonList.Add(remediationField2Button);
 
                     m_remediationField2WebView = new WebView(context);
                     m_remediationField2WebView.SetBackgroundColor(Color.White);
@@ -177,7 +177,7 @@ namespace MelviTec.DroidXCore
                     this.AddView(m_remediationField2WebView);
                     if (firstTabId == null)
                     {
-                        firstTabId = remediationField1Button.Id;
+                        firstTabId = remediationField2Button.Id;
                     }
                 }
                 
