@@ -180,7 +180,7 @@ namespace MelviTec.DroidXCore
                     this.AddView(answerOptionAnswerLayout);
 
                     // show icon if choose more than 1
-                    if (m_questionDetailItem.Question.QuestionTypeID == 8
+                    if (m_questionDetailItem.Question.QuestionTypeID == Constant.QuestionType.MultipleSelectXAnswers
                         && m_questionDetailItem.AnswerStatus == ExamQuestionDetailViewModel.ExamQuestionDetailItem.QuestionAnswerStatus.Answered)
                     {
                         answerOptionAnswerLayout.LeftColumnImage.AnswerOptionSelectedIcon.Visibility = ViewStates.Visible;
@@ -204,7 +204,7 @@ namespace MelviTec.DroidXCore
                     {
                         // Type 8 sets both DisplayState and AnswerState, which gives four outcomes
                         // per cell: correct or incorrect, each either selected or not selected.
-                        if (m_questionDetailItem.Question.QuestionTypeID == 8)
+                        if (m_questionDetailItem.Question.QuestionTypeID == Constant.QuestionType.MultipleSelectXAnswers)
                         {   // multipe choice, must determine the choice state
                             if (leftAnswerOption.IsSelected)
                             {
@@ -421,7 +421,7 @@ namespace MelviTec.DroidXCore
                 }
 
                 // update UI state
-                if (m_questionDetailItem.Question.QuestionTypeID == 8)
+                if (m_questionDetailItem.Question.QuestionTypeID == Constant.QuestionType.MultipleSelectXAnswers)
                 {   // multipe choice. toggle state
                     foreach (DualColumnImageAnswerOption answerOptionView in m_answerOptionAnswerLayoutList)
                     {

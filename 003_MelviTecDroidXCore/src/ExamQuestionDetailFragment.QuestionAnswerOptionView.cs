@@ -159,7 +159,7 @@ namespace MelviTec.DroidXCore
 
                     // Only type 8 shows the right-hand icon column. Other types keep it Invisible,
                     // not Gone, so the icon still takes its space and text width does not change.
-                    if (m_questionDetailItem.Question.QuestionTypeID == 8) {
+                    if (m_questionDetailItem.Question.QuestionTypeID == Constant.QuestionType.MultipleSelectXAnswers) {
                         _answerLayout.SelectedIcon.Visibility = ViewStates.Visible;
                     } else {
                         _answerLayout.SelectedIcon.Visibility = ViewStates.Invisible;
@@ -169,7 +169,7 @@ namespace MelviTec.DroidXCore
                     // sets both a background and an icon. Other types set only a background.
                     if (m_questionDetailItem.AnswerStatus == ExamQuestionDetailViewModel.ExamQuestionDetailItem.QuestionAnswerStatus.Answered)
                     {
-                        if (m_questionDetailItem.Question.QuestionTypeID == 8)
+                        if (m_questionDetailItem.Question.QuestionTypeID == Constant.QuestionType.MultipleSelectXAnswers)
                         {
                             if (_answerOption.IsSelected) {
                                 if (_answerOption.IsCorrect) {
@@ -244,7 +244,7 @@ namespace MelviTec.DroidXCore
                 // Type 8 toggles only the tapped row and leaves the others. Other types behave
                 // like radio buttons: the tapped row is selected and every other row is cleared,
                 // even if it was already selected.
-                if (m_questionDetailItem.Question.QuestionTypeID == 8)
+                if (m_questionDetailItem.Question.QuestionTypeID == Constant.QuestionType.MultipleSelectXAnswers)
                 {
                     foreach (var _layout in m_answerOptionAnswerLayoutList) {
                         if (_layout == _answerLayout) {
@@ -512,7 +512,7 @@ namespace MelviTec.DroidXCore
                     // Unlike the text list, this one shows icons and grading only when
                     // HasGradedQuestion is set, not when AnswerStatus is Answered. Click wiring
                     // still depends on AnswerStatus.
-                    if (m_questionDetailItem.Question.QuestionTypeID == 8 && m_questionDetailItem.HasGradedQuestion) {
+                    if (m_questionDetailItem.Question.QuestionTypeID == Constant.QuestionType.MultipleSelectXAnswers && m_questionDetailItem.HasGradedQuestion) {
                         _answerLayout.AnswerOptionSelectedIcon.Visibility = ViewStates.Visible;
                     } else {
                         _answerLayout.AnswerOptionSelectedIcon.Visibility = ViewStates.Invisible;
@@ -520,7 +520,7 @@ namespace MelviTec.DroidXCore
 
                     if (m_questionDetailItem.HasGradedQuestion)
                     {
-                        if (m_questionDetailItem.Question.QuestionTypeID == 8)
+                        if (m_questionDetailItem.Question.QuestionTypeID == Constant.QuestionType.MultipleSelectXAnswers)
                         {
                             if (_answerOption.IsSelected) {
                                 if (_answerOption.IsCorrect) {
@@ -585,7 +585,7 @@ namespace MelviTec.DroidXCore
                 ImageAnswerOptionView _answerLayout = sender as ImageAnswerOptionView;
                 var _answerOptionIndex = m_answerOptionAnswerLayoutList.IndexOf(_answerLayout);
 
-                if (m_questionDetailItem.Question.QuestionTypeID == 8)
+                if (m_questionDetailItem.Question.QuestionTypeID == Constant.QuestionType.MultipleSelectXAnswers)
                 {
                     foreach (var _layout in m_answerOptionAnswerLayoutList) {
                         if (_layout == _answerLayout) {
