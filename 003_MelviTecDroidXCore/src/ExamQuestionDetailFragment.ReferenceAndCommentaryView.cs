@@ -37,8 +37,8 @@ namespace MelviTec.DroidXCore
             /// remediation tabs, and the CheckedChange handler also compares it against the tapped
             /// tab's text, so both uses see the same value.
             /// </summary>
-            private BusinessModel.ClientSetting m_remediatonField1Alias = BusinessModel.ClientSetting.GetClientSettingBySettingCode(11);
-            private BusinessModel.ClientSetting m_remediatonField2Alias = BusinessModel.ClientSetting.GetClientSettingBySettingCode(12);
+            private BusinessModel.ClientSetting m_remediatonField1Alias = BusinessModel.ClientSetting.GetClientSettingBySettingCode((int)Constant.ClientSetting.ClientSettingCode.QuestionRemediationField1Alias);
+            private BusinessModel.ClientSetting m_remediatonField2Alias = BusinessModel.ClientSetting.GetClientSettingBySettingCode((int)Constant.ClientSetting.ClientSettingCode.QuestionRemediationField2Alias);
 
             /// <summary>
             /// Keeps link taps inside reference and remediation HTML from navigating the embedded
