@@ -233,7 +233,7 @@ namespace MelviTec.DroidXCore
             // screen while it is in the foreground and never add a second subscription.
             SyncManager.ScheduledDataSyncCompleted += HandleScheduledDataSyncCompleted;
             // Search is offered only when there are assets and the activity type ID is 4.
-            if (ViewModel.ParentAndAllChildAssetList.Count() > 0 && ViewModel.LearningActivity.LearningActivityTypeID == 4)
+            if (ViewModel.ParentAndAllChildAssetList.Count() > 0 && ViewModel.LearningActivity.LearningActivityTypeID == Constant.LearningActivityType.Multi_Part)
             {
                 m_asset_searchview.Visibility = ViewStates.Visible;
             }

@@ -425,7 +425,7 @@ namespace MelviTec.DroidXCore
             // For regular content whose activity type ID is not 3, only mark as completed can
             // appear, depending on the current activity, module or section state. Other cases can
             // only show proceed to next part.
-            if (ViewModel.LearningContentType == ActivityDocumentListViewModel.ContentType.LearningContent && ViewModel.LearningActivityToDisplay.LearningActivityTypeID != 3)
+            if (ViewModel.LearningContentType == ActivityDocumentListViewModel.ContentType.LearningContent && ViewModel.LearningActivityToDisplay.LearningActivityTypeID != Constant.LearningActivityType.DocumentRepository)
             {
                 m_proceedToNextSectionBtn.Visibility = ViewStates.Gone;
                 m_markAsCompletedBtn.Visibility = ViewStates.Gone;

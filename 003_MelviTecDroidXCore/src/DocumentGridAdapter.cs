@@ -77,7 +77,7 @@ namespace MelviTec.DroidXCore
         public override int GetItemViewType(int position)
         {
             var _rowData = m_sourceData[position];
-            if (_rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.Text || _rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.HTML)
+            if (_rowData.LearningActivityAssetTypeID == Constant.LearningActivityAssetType.Text || _rowData.LearningActivityAssetTypeID == Constant.LearningActivityAssetType.HTML)
             {
                 //For Html Content, we show either CustomTextAsset or CustomTextAssetWithSupportingDocument
                 if (m_documentListActivity.ViewModel.ActivitySupportingAssetList.Where(x => x.ParentLearningActivityAssetID == _rowData.LearningActivityAssetID).Count() > 0)
@@ -106,10 +106,7 @@ namespace MelviTec.DroidXCore
 
             View _itemView = null;            
 
-            // The literal 7 is tested here while GetItemViewType tests
-            // Constant.LearningActivityAssetType.Text, so the cell type chosen there and the layout built
-            // here agree only if Text equals 7.
-            if (_rowData.LearningActivityAssetTypeID == 7 || _rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.HTML)
+            if (_rowData.LearningActivityAssetTypeID == Constant.LearningActivityAssetType.Text || _rowData.LearningActivityAssetTypeID == Constant.LearningActivityAssetType.HTML)
             {
                 var _listSupportingAsset = m_documentListActivity.ViewModel.ActivitySupportingAssetList.Where(x => x.ParentLearningActivityAssetID == _rowData.LearningActivityAssetID).ToList();
                 if (_listSupportingAsset.Count() > 0)
