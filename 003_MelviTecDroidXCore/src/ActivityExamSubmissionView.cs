@@ -106,7 +106,7 @@ namespace MelviTec.DroidXCore
             base.OnActivityResult(requestCode, resultCode, data);
 
             // Only results for request code 99 that come back Ok with data are handled here.
-            if (requestCode == 99 && resultCode == Result.Ok & data != null)
+            if (requestCode == Implementation_NavigationUtility.ActivityForResultRequestCode.ExamQuestionDetailActivity_Phone && resultCode == Result.Ok & data != null)
             {
                 // A quiztimeout extra that is false leaves this screen open and skips the
                 // aftersubmit check.
