@@ -179,7 +179,7 @@ namespace MelviTec.DroidXCore
                 // text; everything else gets loading text, with exam wording for examinations.
                 if (this.ViewModel.LearningActivity.HasStreamableAsset && !this.ViewModel.DoStreamAssets)
                 {
-                    if (this.ViewModel.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.AssessmentExam)
+                    if (this.ViewModel.LearningActivity.LearningActivityTypeID == Constant.LearningActivityType.AssessmentExam)
                     {
                         tvLoadingContent.Text = this.ViewModel.DownloadingExamText;
                     }
@@ -190,7 +190,7 @@ namespace MelviTec.DroidXCore
                 }
                 else
                 {
-                    if (this.ViewModel.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.AssessmentExam)
+                    if (this.ViewModel.LearningActivity.LearningActivityTypeID == Constant.LearningActivityType.AssessmentExam)
                     {
                         tvLoadingContent.Text = this.ViewModel.LoadingExamText;
                     }

@@ -383,27 +383,27 @@ namespace MelviTec.DroidXCore
 			}
 
 			// Icon Activity Type
-			if (data.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.On_Demand)
+			if (data.LearningActivity.LearningActivityTypeID == Constant.LearningActivityType.On_Demand)
 			{
 				vh.courseIconIV.SetImageResource(Resource.Drawable.icon_activitytype_ondemand);
 			}
-			else if (data.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.LiveCourse)
+			else if (data.LearningActivity.LearningActivityTypeID == Constant.LearningActivityType.LiveCourse)
 			{
 				vh.courseIconIV.SetImageResource(Resource.Drawable.icon_activitytype_livecourse_futurerelease);
 			}
-			else if (data.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.DocumentRepository)
+			else if (data.LearningActivity.LearningActivityTypeID == Constant.LearningActivityType.DocumentRepository)
 			{
 				vh.courseIconIV.SetImageResource(Resource.Drawable.icon_activitytype_documentRepo);
 			}
-			else if (data.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.Multi_Part)
+			else if (data.LearningActivity.LearningActivityTypeID == Constant.LearningActivityType.Multi_Part)
 			{
 				vh.courseIconIV.SetImageResource(Resource.Drawable.icon_activitytype_multipart);
 			}
-			else if (data.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.Bundle)
+			else if (data.LearningActivity.LearningActivityTypeID == Constant.LearningActivityType.Bundle)
 			{
 				vh.courseIconIV.SetImageResource(Resource.Drawable.icon_activitytype_bundle);
 			}
-			else if (data.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.PhysicalGoods)
+			else if (data.LearningActivity.LearningActivityTypeID == Constant.LearningActivityType.PhysicalGoods)
 			{
 				vh.courseIconIV.SetImageResource(Resource.Drawable.icon_activitytype_physicalgoods);
 			}
@@ -466,7 +466,7 @@ namespace MelviTec.DroidXCore
 
 
 			// Course Size / Bundle Text
-			if (data.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.Bundle)
+			if (data.LearningActivity.LearningActivityTypeID == Constant.LearningActivityType.Bundle)
 			{
 				vh.courseSizeTV.Visibility = ViewStates.Gone;
 				vh.iconDownloadIV.Visibility = ViewStates.Gone;
@@ -528,7 +528,7 @@ namespace MelviTec.DroidXCore
 			if (data.UserLearningActivity != null && data.UserLearningActivity.IsActivityCompleted)
 			{
 				vh.courseStatusIV.Visibility = ViewStates.Visible;
-				if (data.UserLearningActivity.UserLearningActivityStatusID == (int)Constant.UserLearningActivityStatus.Failed)
+				if (data.UserLearningActivity.UserLearningActivityStatusID == Constant.UserLearningActivityStatus.Failed)
 				{
 					vh.courseStatusIV.SetImageBitmap(_bitmapTagFailedActivity);
 				}
@@ -546,7 +546,7 @@ namespace MelviTec.DroidXCore
 
 			// Assessment exams use a plain progress bar. ActivityProgress is a fraction, so
 			// 0.456 becomes 45 on the bar and "45.6%" in the text.
-			if (data.LearningActivity.LearningActivityTypeID == (int)Constant.LearningActivityType.AssessmentExam)
+			if (data.LearningActivity.LearningActivityTypeID == Constant.LearningActivityType.AssessmentExam)
 			{
 				// Display normal progressbar
 				vh.courseProgressPB.Visibility = ViewStates.Visible;
@@ -654,7 +654,7 @@ namespace MelviTec.DroidXCore
 					// Set if we have failed
 					if (activityProgressData.AssociatedActivityPartList
 						.Where(x => x.PartStatus == LearningActivityProgressData.ActivityPartStatus.Failed).Count() > 0
-						&& data.LearningActivity.LearningActivityTypeID != (int)Constant.LearningActivityType.Bundle)
+						&& data.LearningActivity.LearningActivityTypeID != Constant.LearningActivityType.Bundle)
 					{
 						vh.courseProgressTV.Text = LanguageManager.LocalizedWord.Failed;
 					}
@@ -687,7 +687,7 @@ namespace MelviTec.DroidXCore
 
 			// Content publisher rows hide the progress text. Every other type shows it again,
 			// because the view may be recycled from a hidden row.
-			if (data.LearningActivity.LearningActivityTypeID == (int)LearningActivity.LearningActivityType.ContentPublisher)
+			if (data.LearningActivity.LearningActivityTypeID == LearningActivity.LearningActivityType.ContentPublisher)
 			{
 				vh.courseProgressTV.Visibility = ViewStates.Gone;
 			}

@@ -256,22 +256,22 @@ namespace MelviTec.DroidXCore
                     // set IV with relevant image based on asset type
                     switch (_currentAsset.LearningActivityAssetTypeID)
                     {
-                        case ((int)Constant.LearningActivityAssetType.Video):
+                        case Constant.LearningActivityAssetType.Video:
                             _supportingPartContainer.SupportingCoverIV.SetImageResource(Resource.Drawable.icon_movie);
                             break;
-                        case ((int)Constant.LearningActivityAssetType.Audio):
+                        case Constant.LearningActivityAssetType.Audio:
                             _supportingPartContainer.SupportingCoverIV.SetImageResource(Resource.Drawable.icon_audio);
                             break;
-                        case ((int)Constant.LearningActivityAssetType.DownloadableFile):
+                        case Constant.LearningActivityAssetType.DownloadableFile:
                             _supportingPartContainer.SupportingCoverIV.SetImageResource(Resource.Drawable.icon_downloadablefile);
                             break;
-                        case ((int)Constant.LearningActivityAssetType.PDF):
+                        case Constant.LearningActivityAssetType.PDF:
                             _supportingPartContainer.SupportingCoverIV.SetImageResource(Resource.Drawable.icon_pdf);
                             break;
                         // Image assets show their own file as the thumbnail. If that file is also
                         // missing, the view is left blank over its gray background instead of
                         // showing an icon.
-                        case ((int)Constant.LearningActivityAssetType.Image):
+                        case Constant.LearningActivityAssetType.Image:
                             Bitmap _resizedPNGImageBitmap = null;
                             if (!string.IsNullOrEmpty(_currentAsset.AssetPath))
                             {

@@ -215,7 +215,7 @@ namespace MelviTec.DroidXCore
                     // cell that last showed a video loses its icon.
                     _viewHolder.documentPlayButtonVideoIV.Visibility = ViewStates.Invisible;
 
-                    if (_rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.Video)
+                    if (_rowData.LearningActivityAssetTypeID == Constant.LearningActivityAssetType.Video)
                         _viewHolder.documentPlayButtonVideoIV.Visibility = ViewStates.Visible;
                 }
                 else
@@ -226,19 +226,19 @@ namespace MelviTec.DroidXCore
 
                     switch (_rowData.LearningActivityAssetTypeID)
                     {
-                        case (int)Constant.LearningActivityAssetType.Video:
+                        case Constant.LearningActivityAssetType.Video:
                             _viewHolder.documentCoverIV.SetImageResource(Resource.Drawable.icon_movie);
                             break;
-                        case (int)Constant.LearningActivityAssetType.Audio:
+                        case Constant.LearningActivityAssetType.Audio:
                             _viewHolder.documentCoverIV.SetImageResource(Resource.Drawable.icon_audio);
                             break;
-                        case (int)Constant.LearningActivityAssetType.DownloadableFile:
+                        case Constant.LearningActivityAssetType.DownloadableFile:
                             _viewHolder.documentCoverIV.SetImageResource(Resource.Drawable.icon_downloadablefile);
                             break;
-                        case (int)Constant.LearningActivityAssetType.PDF:
+                        case Constant.LearningActivityAssetType.PDF:
                             _viewHolder.documentCoverIV.SetImageResource(Resource.Drawable.icon_pdf);
                             break;
-                        case (int)Constant.LearningActivityAssetType.Image:
+                        case Constant.LearningActivityAssetType.Image:
                             // With no cover image, an image asset shows its own file scaled to the
                             // cover size, and falls back to the generic image icon when that file
                             // is missing.
@@ -259,7 +259,7 @@ namespace MelviTec.DroidXCore
                 //Set View Status
                 if (_historyData != null && _historyData.LastViewedTime != null)
                 {                    
-                    if (_rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.Video && _historyData.ElapsedTimeInSeconds != null && _rowData.Duration != null)
+                    if (_rowData.LearningActivityAssetTypeID == Constant.LearningActivityAssetType.Video && _historyData.ElapsedTimeInSeconds != null && _rowData.Duration != null)
                     {
                         // Elapsed time is compared with the floored duration, so a video of 90.6
                         // seconds counts as watched once 90 seconds have elapsed. Below that,
@@ -271,11 +271,11 @@ namespace MelviTec.DroidXCore
                             _viewHolder.documentViewStatusTV.Text = LanguageManager.LocalizedWord.WatchedProgress(String.Format("{0:p0}", (double)(_historyData.ElapsedTimeInSeconds) / (double)(_rowData.Duration)));
                         }
                     }
-                    else if (_rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.SCORM ||
-                             _rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.Exam ||
-                             _rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.Quiz)
+                    else if (_rowData.LearningActivityAssetTypeID == Constant.LearningActivityAssetType.SCORM ||
+                             _rowData.LearningActivityAssetTypeID == Constant.LearningActivityAssetType.Exam ||
+                             _rowData.LearningActivityAssetTypeID == Constant.LearningActivityAssetType.Quiz)
                         _viewHolder.documentViewStatusTV.Text = _historyData.HasFinished ? LanguageManager.LocalizedWord.Completed : LanguageManager.LocalizedWord.Started;
-                    else if (_rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.Audio)
+                    else if (_rowData.LearningActivityAssetTypeID == Constant.LearningActivityAssetType.Audio)
                     {
                         if (_historyData.ElapsedTimeInSeconds != null && _rowData.Duration != null)
                         {
@@ -326,7 +326,7 @@ namespace MelviTec.DroidXCore
                 }
 
                 //SET INDEX DOCUMENT COUNT STATUS
-                if (_rowData.LearningActivityAssetTypeID == (int)Constant.LearningActivityAssetType.Video)
+                if (_rowData.LearningActivityAssetTypeID == Constant.LearningActivityAssetType.Video)
                 {   
                     _viewHolder.documentCountStatusTV.Visibility = ViewStates.Visible;
 
@@ -343,9 +343,9 @@ namespace MelviTec.DroidXCore
                 // This block runs after the video counter and overwrites it for every type it
                 // covers, video included, so video cells show their place among all non-text
                 // assets. Every asset reaching it must have an entry in IDAssetNonTextToCountMap.
-                if (_rowData.LearningActivityAssetTypeID != (int)Constant.LearningActivityAssetType.Text && 
-                    _rowData.LearningActivityAssetTypeID != (int)Constant.LearningActivityAssetType.HTML && 
-                    _rowData.LearningActivityAssetTypeID != (int)Constant.LearningActivityAssetType.Link)
+                if (_rowData.LearningActivityAssetTypeID != Constant.LearningActivityAssetType.Text && 
+                    _rowData.LearningActivityAssetTypeID != Constant.LearningActivityAssetType.HTML && 
+                    _rowData.LearningActivityAssetTypeID != Constant.LearningActivityAssetType.Link)
                 {
                     _viewHolder.documentCountStatusTV.Visibility = ViewStates.Visible;
 
