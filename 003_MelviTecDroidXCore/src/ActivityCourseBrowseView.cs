@@ -112,13 +112,13 @@ namespace MelviTec.DroidXCore
 				{
 					// The position indexes whichever list matches the current browse type.
 					// Criteria opens another criteria level; options open the course list.
-					var reccurring_checkcomponent_id = ViewModel.SearchCriteriaList[e.Position].SearchCriteriaID;
-					NavigationUtility.NavigateToBrowseCourseCriteriaView(ViewModel.CurrentUser, reccurring_checkcomponent_id, false);
+					var searchCriteriaID = ViewModel.SearchCriteriaList[e.Position].SearchCriteriaID;
+					NavigationUtility.NavigateToBrowseCourseCriteriaView(ViewModel.CurrentUser, searchCriteriaID, false);
 				}
 				else if (ViewModel.CourseBrowseType == BrowseCourseCriteriaViewModel.BrowseCourse.CourseCriteriaOption)
 				{
-					var reccurring_checkcomponent_id = ViewModel.SearchCriteriaOptionList[e.Position].SearchCriteriaOptionID;
-					NavigationUtility.NavigateToActivityCourseListScreen(ViewModel.CurrentUser, reccurring_checkcomponent_id, 
+					var searchCriteriaOptionID = ViewModel.SearchCriteriaOptionList[e.Position].SearchCriteriaOptionID;
+					NavigationUtility.NavigateToActivityCourseListScreen(ViewModel.CurrentUser, searchCriteriaOptionID, 
 					                                                     ActivityCourseCatalogViewModel.CourseCatalogType.Browse, false);
 				}
 			}
