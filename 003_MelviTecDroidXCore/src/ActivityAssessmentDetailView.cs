@@ -257,7 +257,7 @@ namespace MelviTec.DroidXCore
 			assessmentProgressRadial.CurrentProgress = ((int) (ViewModel.ActivityProgress * 100));
 			// Both center views share this one layout object: it fills the parent, is centered,
 			// and has a 20 dp margin on every side.
-			RelativeLayout.LayoutParams layoutParams = new RelativeLayout.LayoutParams(-1, -1);
+			RelativeLayout.LayoutParams layoutParams = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.MatchParent);
 			layoutParams.AddRule(LayoutRules.CenterInParent);
 			layoutParams.SetMargins (AndroidUtility.ConvertDpToPixels(this, 20), AndroidUtility.ConvertDpToPixels(this, 20), AndroidUtility.ConvertDpToPixels(this, 20), AndroidUtility.ConvertDpToPixels(this, 20));
 			Drawable backgroundDrawable = this.Resources.GetDrawable(Resource.Drawable.background_round, null);

@@ -2203,9 +2203,8 @@ namespace MelviTec.DroidXCore
                 m_reviewCard = new AndroidX.CardView.Widget.CardView(Activity);
                 // The card gets a generated id like the other views on the page.
                 m_reviewCard.Id = GenerateViewId();
-                // -1 and -2 are MatchParent and WrapContent, so the card fills the width and wraps
-                // its content in height.
-                LinearLayout.LayoutParams _reviewCardPart_Params = new LinearLayout.LayoutParams(-1, -2);
+                // The card fills the width and wraps its content in height.
+                LinearLayout.LayoutParams _reviewCardPart_Params = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
                 // The card does not stretch; it sits below the title at its natural height.
                 _reviewCardPart_Params.SetMargins(0 + AndroidUtility.ConvertDpToPixels(m_parentActivity, 10), 0 + AndroidUtility.ConvertDpToPixels(m_parentActivity, 15), 0 + AndroidUtility.ConvertDpToPixels(m_parentActivity, 10), 0);
                 _reviewCardPart_Params.Weight = 0;
@@ -2221,7 +2220,7 @@ namespace MelviTec.DroidXCore
                 m_contentReviewCard.Orientation = Orientation.Vertical;
                 // The card's content fills the card's width and takes its height from the header
                 // and the rows.
-                LinearLayout.LayoutParams _contentReviewCardPart_Params = new LinearLayout.LayoutParams(-1, -2);
+                LinearLayout.LayoutParams _contentReviewCardPart_Params = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
 
                 // The content fills the card's width.
                 m_contentReviewCard.LayoutParameters = _contentReviewCardPart_Params;
