@@ -422,7 +422,7 @@ namespace MelviTec.DroidXCore
 			// again; the handler is detached meanwhile so the uncheck does not dispatch the action twice.
 			if (AppDelegateBase.CurrentActivity == this) {
 				int checkedIndex = actionSegmentedControl.IndexOfChild(FindViewById(actionSegmentedControl.CheckedRadioButtonId));
-				//This is to handle the scenario MOB-98: User can resync the Exam by clicking on the last segment control button, and press back and come back in, then clicking on the same segment control button.
+				//This is to handle the scenario where the user can resync the Exam by clicking on the last segment control button, and press back and come back in, then clicking on the same segment control button.
 				//In this case, the app will trigger the checkchange event even through the checkedIndex does not change.
 				actionSegmentedControl.CheckedChange -= ActionSegmentedControl_CheckedChange;
 				actionSegmentedControl.SegmentButtonList[checkedIndex].Checked = false;
