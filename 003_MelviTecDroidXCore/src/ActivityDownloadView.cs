@@ -132,9 +132,9 @@ namespace MelviTec.DroidXCore
 
                 // Size 0x0 means match constraints, so the ConstraintSet decides the real size.
                 ivCourseCover.LayoutParameters = new ViewGroup.LayoutParams(0, 0);
-                constraintSet.Connect(ivCourseCover.Id, (int)ConstraintSet.Left, vwDownloadIsland.Id, (int)ConstraintSet.Left, 0);
-                constraintSet.Connect(ivCourseCover.Id, (int)ConstraintSet.Right, vwDownloadIsland.Id, (int)ConstraintSet.Right, 0);
-                constraintSet.Connect(ivCourseCover.Id, (int)ConstraintSet.Top, vwDownloadIsland.Id, (int)ConstraintSet.Top, 0);
+                constraintSet.Connect(ivCourseCover.Id, ConstraintSet.Left, vwDownloadIsland.Id, ConstraintSet.Left, 0);
+                constraintSet.Connect(ivCourseCover.Id, ConstraintSet.Right, vwDownloadIsland.Id, ConstraintSet.Right, 0);
+                constraintSet.Connect(ivCourseCover.Id, ConstraintSet.Top, vwDownloadIsland.Id, ConstraintSet.Top, 0);
                 // "H, 1:1" sets the height from the width, making the cover a square as wide as
                 // the island.
                 constraintSet.SetDimensionRatio(ivCourseCover.Id, "H, 1:1");
@@ -145,10 +145,10 @@ namespace MelviTec.DroidXCore
                 vwCoverViewOverlay.Id = View.GenerateViewId();
                 vwCoverViewOverlay.SetBackgroundColor(Android.Graphics.Color.ParseColor(this.ViewModel.OverlayViewBackgroundColor));
                 vwCoverViewOverlay.LayoutParameters = new ViewGroup.LayoutParams(0, 0);
-                constraintSet.Connect(vwCoverViewOverlay.Id, (int)ConstraintSet.Bottom, ivCourseCover.Id, (int)ConstraintSet.Bottom, 0);
-                constraintSet.Connect(vwCoverViewOverlay.Id, (int)ConstraintSet.Top, ivCourseCover.Id, (int)ConstraintSet.Top, 0);
-                constraintSet.Connect(vwCoverViewOverlay.Id, (int)ConstraintSet.Left, ivCourseCover.Id, (int)ConstraintSet.Left, 0);
-                constraintSet.Connect(vwCoverViewOverlay.Id, (int)ConstraintSet.Right, ivCourseCover.Id, (int)ConstraintSet.Right, 0);
+                constraintSet.Connect(vwCoverViewOverlay.Id, ConstraintSet.Bottom, ivCourseCover.Id, ConstraintSet.Bottom, 0);
+                constraintSet.Connect(vwCoverViewOverlay.Id, ConstraintSet.Top, ivCourseCover.Id, ConstraintSet.Top, 0);
+                constraintSet.Connect(vwCoverViewOverlay.Id, ConstraintSet.Left, ivCourseCover.Id, ConstraintSet.Left, 0);
+                constraintSet.Connect(vwCoverViewOverlay.Id, ConstraintSet.Right, ivCourseCover.Id, ConstraintSet.Right, 0);
                 vwDownloadIsland.AddView(vwCoverViewOverlay);
 
 
@@ -161,9 +161,9 @@ namespace MelviTec.DroidXCore
                 tvTitleActivity.SetMaxLines(3);
                 // Title sits on the bottom of the cover, 10 dp in from each side and 15 dp above
                 // the bottom edge.
-                constraintSet.Connect(tvTitleActivity.Id, (int)ConstraintSet.Left, ivCourseCover.Id, (int)ConstraintSet.Left, AndroidUtility.ConvertDpToPixels(this, 10));
-                constraintSet.Connect(tvTitleActivity.Id, (int)ConstraintSet.Right, ivCourseCover.Id, (int)ConstraintSet.Right, AndroidUtility.ConvertDpToPixels(this, 10));
-                constraintSet.Connect(tvTitleActivity.Id, (int)ConstraintSet.Bottom, ivCourseCover.Id, (int)ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 15));
+                constraintSet.Connect(tvTitleActivity.Id, ConstraintSet.Left, ivCourseCover.Id, ConstraintSet.Left, AndroidUtility.ConvertDpToPixels(this, 10));
+                constraintSet.Connect(tvTitleActivity.Id, ConstraintSet.Right, ivCourseCover.Id, ConstraintSet.Right, AndroidUtility.ConvertDpToPixels(this, 10));
+                constraintSet.Connect(tvTitleActivity.Id, ConstraintSet.Bottom, ivCourseCover.Id, ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 15));
                 // Bias 0 with wrap-content width keeps a short title left-aligned instead of
                 // centered.
                 constraintSet.SetHorizontalBias(tvTitleActivity.Id, 0);
@@ -204,9 +204,9 @@ namespace MelviTec.DroidXCore
                 tvLoadingContent.Gravity = GravityFlags.Center;
                 tvLoadingContent.Ellipsize = TextUtils.TruncateAt.End;
                 tvLoadingContent.SetPadding(AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10));
-                constraintSet.Connect(tvLoadingContent.Id, (int)ConstraintSet.Left, ivCourseCover.Id, (int)ConstraintSet.Left, 0);
-                constraintSet.Connect(tvLoadingContent.Id, (int)ConstraintSet.Right, ivCourseCover.Id, (int)ConstraintSet.Right, 0);
-                constraintSet.Connect(tvLoadingContent.Id, (int)ConstraintSet.Top, ivCourseCover.Id, (int)ConstraintSet.Bottom, 0);
+                constraintSet.Connect(tvLoadingContent.Id, ConstraintSet.Left, ivCourseCover.Id, ConstraintSet.Left, 0);
+                constraintSet.Connect(tvLoadingContent.Id, ConstraintSet.Right, ivCourseCover.Id, ConstraintSet.Right, 0);
+                constraintSet.Connect(tvLoadingContent.Id, ConstraintSet.Top, ivCourseCover.Id, ConstraintSet.Bottom, 0);
                 constraintSet.ConstrainDefaultHeight(tvLoadingContent.Id, 1);
                 vwDownloadIsland.AddView(tvLoadingContent);
 
@@ -219,8 +219,8 @@ namespace MelviTec.DroidXCore
                 btnBack.SetTextSize(Android.Util.ComplexUnitType.Sp, 9);
                 btnBack.SetTextColor(AndroidUtility.ParseHexStringToColor(this.ViewModel.DownloadProgressBarProgressColor));
                 btnBack.Background = this.Resources.GetDrawable(Resource.Drawable.button_round, null);
-                constraintSet.Connect(btnBack.Id, (int)ConstraintSet.Left, vwDownloadIsland.Id, (int)ConstraintSet.Left, AndroidUtility.ConvertDpToPixels(this, 10));
-                constraintSet.Connect(btnBack.Id, (int)ConstraintSet.Bottom, vwDownloadIsland.Id, (int)ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 10));
+                constraintSet.Connect(btnBack.Id, ConstraintSet.Left, vwDownloadIsland.Id, ConstraintSet.Left, AndroidUtility.ConvertDpToPixels(this, 10));
+                constraintSet.Connect(btnBack.Id, ConstraintSet.Bottom, vwDownloadIsland.Id, ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 10));
                 constraintSet.ConstrainWidth(btnBack.Id, AndroidUtility.ConvertDpToPixels(this, 60));
                 constraintSet.SetDimensionRatio(btnBack.Id, "1:1");
                 vwDownloadIsland.AddView(btnBack);
@@ -234,8 +234,8 @@ namespace MelviTec.DroidXCore
                 btnCancel.SetTextSize(Android.Util.ComplexUnitType.Sp, 9);
                 btnCancel.SetTextColor(Android.Graphics.Color.Red);
                 btnCancel.Background = this.Resources.GetDrawable(Resource.Drawable.button_round, null);
-                constraintSet.Connect(btnCancel.Id, (int)ConstraintSet.Right, vwDownloadIsland.Id, (int)ConstraintSet.Right, AndroidUtility.ConvertDpToPixels(this, 10));
-                constraintSet.Connect(btnCancel.Id, (int)ConstraintSet.Bottom, vwDownloadIsland.Id, (int)ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 10));
+                constraintSet.Connect(btnCancel.Id, ConstraintSet.Right, vwDownloadIsland.Id, ConstraintSet.Right, AndroidUtility.ConvertDpToPixels(this, 10));
+                constraintSet.Connect(btnCancel.Id, ConstraintSet.Bottom, vwDownloadIsland.Id, ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 10));
                 constraintSet.ConstrainWidth(btnCancel.Id, AndroidUtility.ConvertDpToPixels(this, 60));
                 constraintSet.SetDimensionRatio(btnCancel.Id, "1:1");
                 vwDownloadIsland.AddView(btnCancel);
@@ -252,10 +252,10 @@ namespace MelviTec.DroidXCore
                 pbDownloadProgress.SetPadding(-AndroidUtility.ConvertDpToPixels(this, 20), -AndroidUtility.ConvertDpToPixels(this, 20), -AndroidUtility.ConvertDpToPixels(this, 20), -AndroidUtility.ConvertDpToPixels(this, 20));
                 // Progress ring spans from 48 dp inside the back button's left to 48 dp inside the
                 // cancel button's right, square by ratio.
-                constraintSet.Connect(pbDownloadProgress.Id, (int)ConstraintSet.Left, btnBack.Id, (int)ConstraintSet.Left, AndroidUtility.ConvertDpToPixels(this, 48));
-                constraintSet.Connect(pbDownloadProgress.Id, (int)ConstraintSet.Right, btnCancel.Id, (int)ConstraintSet.Right, AndroidUtility.ConvertDpToPixels(this, 48));
-                constraintSet.Connect(pbDownloadProgress.Id, (int)ConstraintSet.Top, tvLoadingContent.Id, (int)ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 8));
-                constraintSet.Connect(pbDownloadProgress.Id, (int)ConstraintSet.Bottom, btnCancel.Id, (int)ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 16));
+                constraintSet.Connect(pbDownloadProgress.Id, ConstraintSet.Left, btnBack.Id, ConstraintSet.Left, AndroidUtility.ConvertDpToPixels(this, 48));
+                constraintSet.Connect(pbDownloadProgress.Id, ConstraintSet.Right, btnCancel.Id, ConstraintSet.Right, AndroidUtility.ConvertDpToPixels(this, 48));
+                constraintSet.Connect(pbDownloadProgress.Id, ConstraintSet.Top, tvLoadingContent.Id, ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 8));
+                constraintSet.Connect(pbDownloadProgress.Id, ConstraintSet.Bottom, btnCancel.Id, ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 16));
                 constraintSet.SetDimensionRatio(pbDownloadProgress.Id, "1:1");
                 vwDownloadIsland.AddView(pbDownloadProgress);
 
@@ -265,10 +265,10 @@ namespace MelviTec.DroidXCore
                 tvDownloadProgress.Gravity = GravityFlags.Center;
                 tvDownloadProgress.SetTextColor(Android.Graphics.Color.Black);
                 tvDownloadProgress.SetTextSize(Android.Util.ComplexUnitType.Sp, 24);
-                constraintSet.Connect(tvDownloadProgress.Id, (int)ConstraintSet.Left, pbDownloadProgress.Id, (int)ConstraintSet.Left, 0);
-                constraintSet.Connect(tvDownloadProgress.Id, (int)ConstraintSet.Right, pbDownloadProgress.Id, (int)ConstraintSet.Right, 0);
-                constraintSet.Connect(tvDownloadProgress.Id, (int)ConstraintSet.Top, pbDownloadProgress.Id, (int)ConstraintSet.Top, 0);
-                constraintSet.Connect(tvDownloadProgress.Id, (int)ConstraintSet.Bottom, pbDownloadProgress.Id, (int)ConstraintSet.Bottom, 0);
+                constraintSet.Connect(tvDownloadProgress.Id, ConstraintSet.Left, pbDownloadProgress.Id, ConstraintSet.Left, 0);
+                constraintSet.Connect(tvDownloadProgress.Id, ConstraintSet.Right, pbDownloadProgress.Id, ConstraintSet.Right, 0);
+                constraintSet.Connect(tvDownloadProgress.Id, ConstraintSet.Top, pbDownloadProgress.Id, ConstraintSet.Top, 0);
+                constraintSet.Connect(tvDownloadProgress.Id, ConstraintSet.Bottom, pbDownloadProgress.Id, ConstraintSet.Bottom, 0);
                 constraintSet.ConstrainDefaultHeight(tvDownloadProgress.Id, 1);
                 vwDownloadIsland.AddView(tvDownloadProgress);
 
