@@ -395,7 +395,7 @@ namespace MelviTec.DroidXCore
         private void UpdateProgressView(float aNewProgress)
         {
             // The animated SetProgress overload exists only from API 24 on.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 24) 
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.N) 
                 pbDownloadProgress.SetProgress((int)(aNewProgress * 1000), true);
             else
                 pbDownloadProgress.Progress = (int)(aNewProgress * 1000);

@@ -308,7 +308,7 @@ namespace MelviTec.DroidXCore
         {
             // Channels are created in one call. Creating a channel that already exists does not
             // duplicate it.
-            if ((int)Android.OS.Build.VERSION.SdkInt < 26)
+            if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.O)
             {
                 // Notification channels are new in API 26 (and not a part of the
                 // support library). There is no need to create a notification

@@ -552,7 +552,7 @@ namespace MelviTec.DroidXCore
 				vh.courseProgressPB.Visibility = ViewStates.Visible;
 
 				// Set the progress value and animate
-				if ((int)Build.VERSION.SdkInt >= 24)
+				if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
 				{
 					vh.courseProgressPB.SetProgress((int)(activityProgressData.ActivityProgress.Value * 100), true);
 				}

@@ -56,7 +56,7 @@ namespace MelviTec.DroidXCore
 
                 // Animated SetProgress only exists from API 24 up, and older versions jump
                 // straight to the value.
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 24)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.N)
                 {
                     progressBar.SetProgress(m_currentProgress, true);
                 }
