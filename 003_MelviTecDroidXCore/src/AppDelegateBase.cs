@@ -261,8 +261,7 @@ namespace MelviTec.DroidXCore
         private void UnhandledExceptionHandler(System.Object sender, RaiseThrowableEventArgs e)
         {
             Utility.WriteToConsole("Unhandled exception ");
-            System.Exception lMessage = e.Exception;
-            MelviTec.AppDelegateBase.Instance.UnhandledExceptionHandler(lMessage);
+            MelviTec.AppDelegateBase.Instance.UnhandledExceptionHandler(e.Exception);
         }
 
         public void HandleAppEnteringBackground()
