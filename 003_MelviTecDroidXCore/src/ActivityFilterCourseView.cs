@@ -235,9 +235,9 @@ namespace MelviTec.DroidXCore
                 // This placeholder icon is always replaced by the activity with the icon for each
                 // filter.
                 ivFilterIcon.SetImageResource(Resource.Drawable.icon_catalog_featured);
-                RelativeLayout.LayoutParams newLayout7 = new RelativeLayout.LayoutParams(AndroidUtility.ConvertDpToPixels(context, 48), AndroidUtility.ConvertDpToPixels(context, 48));
-                newLayout7.AddRule(LayoutRules.CenterInParent);
-                ivFilterIcon.LayoutParameters = newLayout7;
+                RelativeLayout.LayoutParams ivFilterIconLayoutParams = new RelativeLayout.LayoutParams(AndroidUtility.ConvertDpToPixels(context, 48), AndroidUtility.ConvertDpToPixels(context, 48));
+                ivFilterIconLayoutParams.AddRule(LayoutRules.CenterInParent);
+                ivFilterIcon.LayoutParameters = ivFilterIconLayoutParams;
                 this.AddView(ivFilterIcon);
 
                 //FilterTitleTV
@@ -247,10 +247,10 @@ namespace MelviTec.DroidXCore
                 tvFilterTitle.TextAlignment = TextAlignment.Gravity;
                 tvFilterTitle.Gravity = GravityFlags.CenterHorizontal;
                 tvFilterTitle.SetTextSize(Android.Util.ComplexUnitType.Sp, 18);
-                RelativeLayout.LayoutParams newLayout1 = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                newLayout1.AddRule(LayoutRules.Below, ivFilterIcon.Id);
-                newLayout1.AddRule(LayoutRules.CenterHorizontal);
-                tvFilterTitle.LayoutParameters = newLayout1;
+                RelativeLayout.LayoutParams tvFilterTitleLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+                tvFilterTitleLayoutParams.AddRule(LayoutRules.Below, ivFilterIcon.Id);
+                tvFilterTitleLayoutParams.AddRule(LayoutRules.CenterHorizontal);
+                tvFilterTitle.LayoutParameters = tvFilterTitleLayoutParams;
                 this.AddView(tvFilterTitle);
             }
 
