@@ -176,7 +176,7 @@ namespace MelviTec.DroidXCore
 		{
 			foreach(var v in m_answerButtonList)
 			{ 
-				RemoveView(v as View);
+				RemoveView(v);
 			}
 			m_answerButtonList.Clear();
 			foreach(var v in m_dividerList)
@@ -184,7 +184,7 @@ namespace MelviTec.DroidXCore
 				RemoveView(v);
 			}
 			m_dividerList.Clear();
-			RemoveView(m_userTextResponse as View);
+			RemoveView(m_userTextResponse);
 
 			m_textColor = AndroidUtility.ParseHexStringToColor(c_TextColor);
 			m_backgroundColor = AndroidUtility.ParseHexStringToColor(c_BackgroundColor);
@@ -263,7 +263,7 @@ namespace MelviTec.DroidXCore
 			}
 			LinearLayout.LayoutParams editTextparams = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
 			m_userTextResponse.LayoutParameters = editTextparams;
-			AddView(m_userTextResponse as View);
+			AddView(m_userTextResponse);
 		}
 
 		private void _newAnswerButton_CheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)
@@ -377,7 +377,7 @@ namespace MelviTec.DroidXCore
         {
 			foreach(var v in m_answerButtonList)
 			{
-				RemoveView(v as View);
+				RemoveView(v);
 			}
 			m_answerButtonList.Clear();
 			foreach(var v in m_dividerList)
@@ -385,7 +385,7 @@ namespace MelviTec.DroidXCore
 				RemoveView(v);
 			}
 			m_dividerList.Clear();
-			RemoveView(m_userTextResponse as View);
+			RemoveView(m_userTextResponse);
 
 			m_viewCount = 0;
 				m_positionHolder = -1;
