@@ -86,7 +86,7 @@ namespace MelviTec.DroidXCore
                 m_dividerLayout.Id = View.GenerateViewId();
                 m_dividerLayout.SetBackgroundColor(AndroidUtility.ParseHexStringToColor("#AAAAAA"));
                 // This is a 1 dp grey divider between the toolbar and the scroll area.
-                LinearLayout.LayoutParams dividerLayoutParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, (int)AndroidUtility.ConvertDpToPixels(this, 1));
+                LinearLayout.LayoutParams dividerLayoutParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, AndroidUtility.ConvertDpToPixels(this, 1));
                 m_dividerLayout.LayoutParameters = dividerLayoutParams;
                 m_mainLinearLayout.AddView(m_dividerLayout);
 
@@ -111,7 +111,7 @@ namespace MelviTec.DroidXCore
                 m_prerequsiteNameTextView.TextAlignment = Android.Views.TextAlignment.Center;
                 m_prerequsiteNameTextView.Gravity = Android.Views.GravityFlags.CenterHorizontal;
                 LinearLayout.LayoutParams nameTitleParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-                nameTitleParams.SetMargins((int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 20), (int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 0));
+                nameTitleParams.SetMargins(AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 20), AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 0));
                 nameTitleParams.Gravity = Android.Views.GravityFlags.CenterHorizontal;
                 m_prerequsiteNameTextView.LayoutParameters = nameTitleParams;
                 m_prerequisiteContentLinearLayout.AddView(m_prerequsiteNameTextView);
@@ -120,7 +120,7 @@ namespace MelviTec.DroidXCore
                 m_prerequsiteDescriptionTextView = new TextView(this);
                 m_prerequsiteDescriptionTextView.Id = View.GenerateViewId();
                 LinearLayout.LayoutParams descriptionParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-                descriptionParams.SetMargins((int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 0));
+                descriptionParams.SetMargins(AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 0));
                 m_prerequsiteDescriptionTextView.LayoutParameters = descriptionParams;
                 m_prerequisiteContentLinearLayout.AddView(m_prerequsiteDescriptionTextView);
                 m_prerequsiteDescriptionTextView.SetText(AndroidUtility.ConvertHTMLtoSpanned(this.ViewModel.TargetLearningActivity.PrerequisiteDescription, FromHtmlOptions.ModeLegacy), TextView.BufferType.Normal);
@@ -142,7 +142,7 @@ namespace MelviTec.DroidXCore
                 m_prerequisiteTitle.Gravity = Android.Views.GravityFlags.CenterHorizontal;
                 m_prerequisiteTitle.SetTextColor(Color.White);
                 LinearLayout.LayoutParams titleParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-                titleParams.SetMargins((int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 0));
+                titleParams.SetMargins(AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 0));
                 titleParams.Gravity = Android.Views.GravityFlags.CenterHorizontal;
                 m_prerequisiteTitle.LayoutParameters = titleParams;
                 m_prerequisiteCardLinearLayout.AddView(m_prerequisiteTitle);
@@ -160,7 +160,7 @@ namespace MelviTec.DroidXCore
                     prerequisiteCompleteAllCard.Id = View.GenerateViewId();
                     prerequisiteCompleteAllCard.TitlePrerequisiteCardTV.SetText(LanguageManager.LocalizedWord.CompletionAllOf, TextView.BufferType.Normal);
                     LinearLayout.LayoutParams prerequisiteCompleteAllCardParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-                    prerequisiteCompleteAllCardParams.SetMargins((int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10));
+                    prerequisiteCompleteAllCardParams.SetMargins(AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10));
                     prerequisiteCompleteAllCard.LayoutParameters = prerequisiteCompleteAllCardParams;
                     m_prerequisiteCardLinearLayout.AddView(prerequisiteCompleteAllCard);
                     PrerequisiteContentCardList.Add(prerequisiteCompleteAllCard);
@@ -173,7 +173,7 @@ namespace MelviTec.DroidXCore
                     prerequisiteCompleteOneCard.Id = View.GenerateViewId();
                     prerequisiteCompleteOneCard.TitlePrerequisiteCardTV.SetText(LanguageManager.LocalizedWord.CompletionOneOf, TextView.BufferType.Normal);
                     LinearLayout.LayoutParams prerequisiteCompleteOneCardParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-                    prerequisiteCompleteOneCardParams.SetMargins((int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10));
+                    prerequisiteCompleteOneCardParams.SetMargins(AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10));
                     prerequisiteCompleteOneCard.LayoutParameters = prerequisiteCompleteOneCardParams;
                     m_prerequisiteCardLinearLayout.AddView(prerequisiteCompleteOneCard);
                     PrerequisiteContentCardList.Add(prerequisiteCompleteOneCard);
@@ -186,7 +186,7 @@ namespace MelviTec.DroidXCore
                     prerequisiteTimeSpentCompleteAllCard.Id = View.GenerateViewId();
                     prerequisiteTimeSpentCompleteAllCard.TitlePrerequisiteCardTV.SetText(LanguageManager.LocalizedWord.SpendTimeInAllOf, TextView.BufferType.Normal);
                     LinearLayout.LayoutParams prerequisiteTimeSpentCompleteAllParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-                    prerequisiteTimeSpentCompleteAllParams.SetMargins((int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10));
+                    prerequisiteTimeSpentCompleteAllParams.SetMargins(AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10));
                     prerequisiteTimeSpentCompleteAllCard.LayoutParameters = prerequisiteTimeSpentCompleteAllParams;
                     m_prerequisiteCardLinearLayout.AddView(prerequisiteTimeSpentCompleteAllCard);
                     PrerequisiteContentCardList.Add(prerequisiteTimeSpentCompleteAllCard);
@@ -199,7 +199,7 @@ namespace MelviTec.DroidXCore
                     prerequisiteTimeSpentCompleteOneCard.Id = View.GenerateViewId();
                     prerequisiteTimeSpentCompleteOneCard.TitlePrerequisiteCardTV.SetText(LanguageManager.LocalizedWord.SpendTimeInOneOf, TextView.BufferType.Normal);
                     LinearLayout.LayoutParams prerequisiteTimeSpentCompleteOneParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-                    prerequisiteTimeSpentCompleteOneParams.SetMargins((int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10));
+                    prerequisiteTimeSpentCompleteOneParams.SetMargins(AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10));
                     prerequisiteTimeSpentCompleteOneCard.LayoutParameters = prerequisiteTimeSpentCompleteOneParams;
                     m_prerequisiteCardLinearLayout.AddView(prerequisiteTimeSpentCompleteOneCard);
                     PrerequisiteContentCardList.Add(prerequisiteTimeSpentCompleteOneCard);
@@ -367,8 +367,8 @@ namespace MelviTec.DroidXCore
                 this.m_downloadedIconIV = new ImageView(context);
                 this.m_downloadedIconIV.Id = View.GenerateViewId();
                 this.m_downloadedIconIV.SetImageDrawable(_drawableNotDownloadedIcon);
-                LayoutParams iconParams = new LayoutParams((int)AndroidUtility.ConvertDpToPixels(this, 32), (int)AndroidUtility.ConvertDpToPixels(this, 32));
-                iconParams.SetMargins((int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), 0, 0); // left, top, right, bottom
+                LayoutParams iconParams = new LayoutParams(AndroidUtility.ConvertDpToPixels(this, 32), AndroidUtility.ConvertDpToPixels(this, 32));
+                iconParams.SetMargins(AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), 0, 0); // left, top, right, bottom
                 iconParams.AddRule(LayoutRules.AlignParentLeft);
                 this.m_downloadedIconIV.LayoutParameters = iconParams;
                 this.AddView(this.m_downloadedIconIV);
@@ -378,7 +378,7 @@ namespace MelviTec.DroidXCore
                 this.m_completionIconIV = new ImageView(context);
                 this.m_completionIconIV.Id = View.GenerateViewId();
                 this.m_completionIconIV.SetImageResource(Resource.Drawable.icon_tag_complete);
-                LayoutParams completionIconParams = new LayoutParams((int)AndroidUtility.ConvertDpToPixels(this, 32), (int)AndroidUtility.ConvertDpToPixels(this, 32));
+                LayoutParams completionIconParams = new LayoutParams(AndroidUtility.ConvertDpToPixels(this, 32), AndroidUtility.ConvertDpToPixels(this, 32));
                 completionIconParams.AddRule(LayoutRules.AlignParentLeft);
                 this.m_completionIconIV.LayoutParameters = completionIconParams;
                 this.AddView(this.m_completionIconIV);
@@ -386,8 +386,8 @@ namespace MelviTec.DroidXCore
                 this.m_chevronRightIV = new ImageView(context);
                 m_chevronRightIV.Id = View.GenerateViewId();
                 this.m_chevronRightIV.SetImageResource(Resource.Drawable.icon_chevron_right);
-                LayoutParams chevronRightIVParams = new LayoutParams((int)AndroidUtility.ConvertDpToPixels(this, 16), (int)AndroidUtility.ConvertDpToPixels(this, 16));
-                chevronRightIVParams.SetMargins((int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), 0); // left, top, right, bottom
+                LayoutParams chevronRightIVParams = new LayoutParams(AndroidUtility.ConvertDpToPixels(this, 16), AndroidUtility.ConvertDpToPixels(this, 16));
+                chevronRightIVParams.SetMargins(AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), 0); // left, top, right, bottom
                 chevronRightIVParams.AddRule(LayoutRules.AlignParentRight);
                 this.m_chevronRightIV.LayoutParameters = chevronRightIVParams;
                 this.AddView(this.m_chevronRightIV);
@@ -399,7 +399,7 @@ namespace MelviTec.DroidXCore
                 this.m_titlePrerequisiteActivityTV.SetTypeface(this.m_titlePrerequisiteActivityTV.Typeface, TypefaceStyle.Bold);
                 this.m_titlePrerequisiteActivityTV.SetTextColor(Color.Black);
                 LayoutParams titlePrerequisiteActivityTVParams = new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                titlePrerequisiteActivityTVParams.SetMargins((int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 0), 0, 0); // left, top, right, bottom
+                titlePrerequisiteActivityTVParams.SetMargins(AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 0), 0, 0); // left, top, right, bottom
                 // The title sits between the download icon and the chevron, so a long title
                 // ellipsizes instead of pushing the chevron off the row.
                 titlePrerequisiteActivityTVParams.AddRule(LayoutRules.LeftOf, this.m_chevronRightIV.Id);
@@ -429,7 +429,7 @@ namespace MelviTec.DroidXCore
                     progressProgressBarDrawable.SetColorFilter(AndroidUtility.ParseHexStringToColor("#0A7BFB"), PorterDuff.Mode.Src);
                 }
                 LayoutParams progressPrerequisitePBParams = new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-                progressPrerequisitePBParams.SetMargins(0, 0, (int)AndroidUtility.ConvertDpToPixels(this, 10), 0); // left, top, right, bottom
+                progressPrerequisitePBParams.SetMargins(0, 0, AndroidUtility.ConvertDpToPixels(this, 10), 0); // left, top, right, bottom
                 // The bar lines up under the title's left edge, so it shares the same indent past
                 // the icon.
                 progressPrerequisitePBParams.AddRule(LayoutRules.AlignLeft, this.m_titlePrerequisiteActivityTV.Id);
@@ -443,7 +443,7 @@ namespace MelviTec.DroidXCore
                 this.m_requirementTimePrerequisiteTV.SetTextColor(Color.Black);
                 this.m_requirementTimePrerequisiteTV.TextAlignment = TextAlignment.ViewStart;
                 this.m_requirementTimePrerequisiteTV.SetMaxLines(1);
-                this.m_requirementTimePrerequisiteTV.SetPadding(0, 0, 0, (int)AndroidUtility.ConvertDpToPixels(this, 10));
+                this.m_requirementTimePrerequisiteTV.SetPadding(0, 0, 0, AndroidUtility.ConvertDpToPixels(this, 10));
                 // The phone idiom uses 10 sp text and other devices 12 sp. The same split is used
                 // for the progress text below.
                 if (Utility.GetUserInterfaceIdiomIsPhone() == true)
@@ -455,7 +455,7 @@ namespace MelviTec.DroidXCore
                     this.m_requirementTimePrerequisiteTV.SetTextSize(Android.Util.ComplexUnitType.Sp, 12);
                 }
                 LayoutParams requirementTimePrerequisiteTVParams = new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                requirementTimePrerequisiteTVParams.SetMargins(0, 0, 0, (int)AndroidUtility.ConvertDpToPixels(this, 10)); // left, top, right, bottom
+                requirementTimePrerequisiteTVParams.SetMargins(0, 0, 0, AndroidUtility.ConvertDpToPixels(this, 10)); // left, top, right, bottom
                 requirementTimePrerequisiteTVParams.AddRule(LayoutRules.Below, m_progressPrerequisitePB.Id);
                 requirementTimePrerequisiteTVParams.AddRule(LayoutRules.AlignLeft, m_titlePrerequisiteActivityTV.Id);
                 this.m_requirementTimePrerequisiteTV.LayoutParameters = requirementTimePrerequisiteTVParams;
@@ -466,7 +466,7 @@ namespace MelviTec.DroidXCore
                 this.m_progressPrerequisiteTV.SetText(LanguageManager.LocalizedWord.Done, TextView.BufferType.Normal);
                 this.m_progressPrerequisiteTV.SetTextColor(Color.DarkGray);
                 this.m_progressPrerequisiteTV.SetMaxLines(1);
-                this.m_progressPrerequisiteTV.SetPadding(0, 0, 0, (int)AndroidUtility.ConvertDpToPixels(this, 10));
+                this.m_progressPrerequisiteTV.SetPadding(0, 0, 0, AndroidUtility.ConvertDpToPixels(this, 10));
                 if (Utility.GetUserInterfaceIdiomIsPhone() == true)
                 {
                     this.m_progressPrerequisiteTV.SetTextSize(Android.Util.ComplexUnitType.Sp, 10);
@@ -541,8 +541,8 @@ namespace MelviTec.DroidXCore
                 drawableRightChevron = drawableRightChevron.Mutate();
                 drawableRightChevron.SetColorFilter(Color.White, PorterDuff.Mode.SrcIn);
                 this.m_prerequisiteCardExpandIV.SetImageDrawable(drawableRightChevron);
-                LayoutParams prerequisiteCardExpandIVParams = new LayoutParams((int)AndroidUtility.ConvertDpToPixels(this, 32), (int)AndroidUtility.ConvertDpToPixels(this, 32));
-                prerequisiteCardExpandIVParams.SetMargins((int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 5), 0, 0);
+                LayoutParams prerequisiteCardExpandIVParams = new LayoutParams(AndroidUtility.ConvertDpToPixels(this, 32), AndroidUtility.ConvertDpToPixels(this, 32));
+                prerequisiteCardExpandIVParams.SetMargins(AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 5), 0, 0);
                 prerequisiteCardExpandIVParams.AddRule(LayoutRules.AlignParentRight);
                 this.m_prerequisiteCardExpandIV.LayoutParameters = prerequisiteCardExpandIVParams;
                 this.AddView(m_prerequisiteCardExpandIV);
@@ -554,7 +554,7 @@ namespace MelviTec.DroidXCore
                 this.m_titlePrerequisiteCardTV.SetTypeface(this.m_titlePrerequisiteCardTV.Typeface, TypefaceStyle.Bold);
                 this.m_titlePrerequisiteCardTV.SetTextColor(Color.White);
                 LayoutParams titlePrerequisiteCardTVParams = new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                titlePrerequisiteCardTVParams.SetMargins((int)AndroidUtility.ConvertDpToPixels(this, 10), (int)AndroidUtility.ConvertDpToPixels(this, 10), 0, 0); // left, top, right, bottom
+                titlePrerequisiteCardTVParams.SetMargins(AndroidUtility.ConvertDpToPixels(this, 10), AndroidUtility.ConvertDpToPixels(this, 10), 0, 0); // left, top, right, bottom
                 titlePrerequisiteCardTVParams.AddRule(LayoutRules.AlignParentLeft);
                 titlePrerequisiteCardTVParams.AddRule(LayoutRules.LeftOf, this.m_prerequisiteCardExpandIV.Id);
                 this.m_titlePrerequisiteCardTV.LayoutParameters = titlePrerequisiteCardTVParams;
@@ -604,7 +604,7 @@ namespace MelviTec.DroidXCore
                         prerequisitePartContainer.Id = View.GenerateViewId();
                         prerequisitePartContainer.TitlePrerequisiteActivityTV.SetText(_currentPrerequisite.Title, TextView.BufferType.Normal);
                         LinearLayout.LayoutParams prerequisitePartContainerParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-                        prerequisitePartContainerParams.SetMargins(0, (int)AndroidUtility.ConvertDpToPixels(this, 10), 0, 0);
+                        prerequisitePartContainerParams.SetMargins(0, AndroidUtility.ConvertDpToPixels(this, 10), 0, 0);
                         prerequisitePartContainer.LayoutParameters = prerequisitePartContainerParams;
                         this.m_prerequisiteContentLayout.AddView(prerequisitePartContainer);
                         // Tapping a row opens that activity through its list data. The closure
@@ -628,8 +628,8 @@ namespace MelviTec.DroidXCore
                             View prerequisitePartContainerDivider = new View(context);
                             prerequisitePartContainerDivider.SetBackgroundColor(Color.LightGray);
                             LinearLayout.LayoutParams prerequisitePartContainerDividerParams =
-                                    new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, (int)AndroidUtility.ConvertDpToPixels(this, 1));
-                            prerequisitePartContainerDividerParams.SetMargins(0, (int)AndroidUtility.ConvertDpToPixels(this, 5), 0, 0);
+                                    new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, AndroidUtility.ConvertDpToPixels(this, 1));
+                            prerequisitePartContainerDividerParams.SetMargins(0, AndroidUtility.ConvertDpToPixels(this, 5), 0, 0);
                             prerequisitePartContainerDivider.LayoutParameters = prerequisitePartContainerDividerParams;
                             this.m_prerequisiteContentLayout.AddView(
                                     prerequisitePartContainerDivider);
@@ -671,7 +671,7 @@ namespace MelviTec.DroidXCore
                         prerequisitePartContainer.Id = View.GenerateViewId();
                         prerequisitePartContainer.TitlePrerequisiteActivityTV.SetText(_currentPrerequisite.Title, TextView.BufferType.Normal);
                         LinearLayout.LayoutParams prerequisitePartContainerParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-                        prerequisitePartContainerParams.SetMargins(0, (int)AndroidUtility.ConvertDpToPixels(this, 10), 0, 0);
+                        prerequisitePartContainerParams.SetMargins(0, AndroidUtility.ConvertDpToPixels(this, 10), 0, 0);
                         prerequisitePartContainer.LayoutParameters = prerequisitePartContainerParams;
                         this.m_prerequisiteContentLayout.AddView(prerequisitePartContainer);
                         prerequisitePartContainer.Click += delegate
@@ -695,8 +695,8 @@ namespace MelviTec.DroidXCore
                         {
                             View prerequisitePartContainerDivider = new View(context);
                             prerequisitePartContainerDivider.SetBackgroundColor(Color.LightGray);
-                            LinearLayout.LayoutParams prerequisitePartContainerDividerParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, (int)AndroidUtility.ConvertDpToPixels(this, 1));
-                            prerequisitePartContainerDividerParams.SetMargins(0, (int)AndroidUtility.ConvertDpToPixels(this, 5), 0, 0);
+                            LinearLayout.LayoutParams prerequisitePartContainerDividerParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, AndroidUtility.ConvertDpToPixels(this, 1));
+                            prerequisitePartContainerDividerParams.SetMargins(0, AndroidUtility.ConvertDpToPixels(this, 5), 0, 0);
                             prerequisitePartContainerDivider.LayoutParameters = prerequisitePartContainerDividerParams;
                             this.m_prerequisiteContentLayout.AddView(prerequisitePartContainerDivider);
                         }
