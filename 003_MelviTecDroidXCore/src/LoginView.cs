@@ -153,52 +153,52 @@ namespace MelviTec.DroidXCore
             // main login layout
             loginForm_ConstraintSet.ConstrainMaxHeight(loginForm_AllLayout.Id, AndroidUtility.ConvertDpToPixels(this, 280.0f));
             loginForm_ConstraintSet.ConstrainWidth(loginForm_AllLayout.Id, AndroidUtility.ConvertDpToPixels(this, 280.0f));
-            loginForm_ConstraintSet.Connect(loginForm_AllLayout.Id, (int)ConstraintSet.Left, root_constraintLayout.Id, (int)ConstraintSet.Left, 0);
-            loginForm_ConstraintSet.Connect(loginForm_AllLayout.Id, (int)ConstraintSet.Right, root_constraintLayout.Id, (int)ConstraintSet.Right, 0);            
+            loginForm_ConstraintSet.Connect(loginForm_AllLayout.Id, ConstraintSet.Left, root_constraintLayout.Id, ConstraintSet.Left, 0);
+            loginForm_ConstraintSet.Connect(loginForm_AllLayout.Id, ConstraintSet.Right, root_constraintLayout.Id, ConstraintSet.Right, 0);            
             // SSO Button
             loginForm_ConstraintSet.ConstrainWidth(loginForm_SSOBtnLogin.Id, AndroidUtility.ConvertDpToPixels(this, 280.0f));
-            loginForm_ConstraintSet.Connect(loginForm_SSOBtnLogin.Id, (int)ConstraintSet.Left, root_constraintLayout.Id, (int)ConstraintSet.Left, 0);
-            loginForm_ConstraintSet.Connect(loginForm_SSOBtnLogin.Id, (int)ConstraintSet.Right, root_constraintLayout.Id, (int)ConstraintSet.Right, 0);
+            loginForm_ConstraintSet.Connect(loginForm_SSOBtnLogin.Id, ConstraintSet.Left, root_constraintLayout.Id, ConstraintSet.Left, 0);
+            loginForm_ConstraintSet.Connect(loginForm_SSOBtnLogin.Id, ConstraintSet.Right, root_constraintLayout.Id, ConstraintSet.Right, 0);
             // Below the middle, the top of the form and SSO button are pinned to the guideline, so
             // content grows downward from it. At or above the middle, their bottoms are pinned, so
             // content grows upward and stays on screen. Exactly 0.5 uses the bottom anchor.
             if (AppConfig.LoginTheme.LoginButtonBottomToBottomScreen < 0.5f)
             {
-                loginForm_ConstraintSet.Connect(loginForm_SSOBtnLogin.Id, (int)ConstraintSet.Top, loginButton_Guideline.Id, (int)ConstraintSet.Top, 0);
-                loginForm_ConstraintSet.Connect(loginForm_AllLayout.Id, (int)ConstraintSet.Top, loginButton_Guideline.Id, (int)ConstraintSet.Top, 0);
+                loginForm_ConstraintSet.Connect(loginForm_SSOBtnLogin.Id, ConstraintSet.Top, loginButton_Guideline.Id, ConstraintSet.Top, 0);
+                loginForm_ConstraintSet.Connect(loginForm_AllLayout.Id, ConstraintSet.Top, loginButton_Guideline.Id, ConstraintSet.Top, 0);
             }
             else if (AppConfig.LoginTheme.LoginButtonBottomToBottomScreen > 0.5f)
             {
-                loginForm_ConstraintSet.Connect(loginForm_SSOBtnLogin.Id, (int)ConstraintSet.Bottom, loginButton_Guideline.Id, (int)ConstraintSet.Bottom, 0);
-                loginForm_ConstraintSet.Connect(loginForm_AllLayout.Id, (int)ConstraintSet.Bottom, loginButton_Guideline.Id, (int)ConstraintSet.Bottom, 0);
+                loginForm_ConstraintSet.Connect(loginForm_SSOBtnLogin.Id, ConstraintSet.Bottom, loginButton_Guideline.Id, ConstraintSet.Bottom, 0);
+                loginForm_ConstraintSet.Connect(loginForm_AllLayout.Id, ConstraintSet.Bottom, loginButton_Guideline.Id, ConstraintSet.Bottom, 0);
             }
             else// == 0.5f
             {
-                loginForm_ConstraintSet.Connect(loginForm_SSOBtnLogin.Id, (int)ConstraintSet.Bottom, loginButton_Guideline.Id, (int)ConstraintSet.Bottom, 0);
-                loginForm_ConstraintSet.Connect(loginForm_AllLayout.Id, (int)ConstraintSet.Bottom, loginButton_Guideline.Id, (int)ConstraintSet.Bottom, 0);
+                loginForm_ConstraintSet.Connect(loginForm_SSOBtnLogin.Id, ConstraintSet.Bottom, loginButton_Guideline.Id, ConstraintSet.Bottom, 0);
+                loginForm_ConstraintSet.Connect(loginForm_AllLayout.Id, ConstraintSet.Bottom, loginButton_Guideline.Id, ConstraintSet.Bottom, 0);
             }
 
             // Create Account Divider
             loginForm_ConstraintSet.ConstrainWidth(createAccountDividerLayout.Id, AndroidUtility.ConvertDpToPixels(this, 280.0f));
-            loginForm_ConstraintSet.Connect(createAccountDividerLayout.Id, (int)ConstraintSet.Left, root_constraintLayout.Id, (int)ConstraintSet.Left, 0);
-            loginForm_ConstraintSet.Connect(createAccountDividerLayout.Id, (int)ConstraintSet.Right, root_constraintLayout.Id, (int)ConstraintSet.Right, 0);
+            loginForm_ConstraintSet.Connect(createAccountDividerLayout.Id, ConstraintSet.Left, root_constraintLayout.Id, ConstraintSet.Left, 0);
+            loginForm_ConstraintSet.Connect(createAccountDividerLayout.Id, ConstraintSet.Right, root_constraintLayout.Id, ConstraintSet.Right, 0);
             // Create Account Button
             loginForm_ConstraintSet.ConstrainWidth(createAccount_Btn.Id, AndroidUtility.ConvertDpToPixels(this, 280.0f));
-            loginForm_ConstraintSet.Connect(createAccount_Btn.Id, (int)ConstraintSet.Left, root_constraintLayout.Id, (int)ConstraintSet.Left, 0);
-            loginForm_ConstraintSet.Connect(createAccount_Btn.Id, (int)ConstraintSet.Right, root_constraintLayout.Id, (int)ConstraintSet.Right, 0);
+            loginForm_ConstraintSet.Connect(createAccount_Btn.Id, ConstraintSet.Left, root_constraintLayout.Id, ConstraintSet.Left, 0);
+            loginForm_ConstraintSet.Connect(createAccount_Btn.Id, ConstraintSet.Right, root_constraintLayout.Id, ConstraintSet.Right, 0);
 
             // The create-account divider hangs 10dp below whichever login block is visible. It
             // must follow the same DoSingleSignOnLogin choice as the visibility below, or it would
             // attach to a view that is Gone.
             if (ViewModel.DoSingleSignOnLogin)
             {
-                loginForm_ConstraintSet.Connect(createAccountDividerLayout.Id, (int)ConstraintSet.Top, loginForm_SSOBtnLogin.Id, (int)ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 10.0f));
+                loginForm_ConstraintSet.Connect(createAccountDividerLayout.Id, ConstraintSet.Top, loginForm_SSOBtnLogin.Id, ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 10.0f));
             }
             else//Else show Username and Password Fields
             {
-                loginForm_ConstraintSet.Connect(createAccountDividerLayout.Id, (int)ConstraintSet.Top, loginForm_AllLayout.Id, (int)ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 10.0f));
+                loginForm_ConstraintSet.Connect(createAccountDividerLayout.Id, ConstraintSet.Top, loginForm_AllLayout.Id, ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 10.0f));
             }
-            loginForm_ConstraintSet.Connect(createAccount_Btn.Id, (int)ConstraintSet.Top, createAccountDividerLayout.Id, (int)ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 10.0f));
+            loginForm_ConstraintSet.Connect(createAccount_Btn.Id, ConstraintSet.Top, createAccountDividerLayout.Id, ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 10.0f));
  
             loginForm_ConstraintSet.ApplyTo(root_constraintLayout);
 
@@ -277,20 +277,20 @@ namespace MelviTec.DroidXCore
 
             ConstraintSet constraintSet = new ConstraintSet();
             constraintSet.ConstrainWidth(language_SelectorLayout.Id, AndroidUtility.ConvertDpToPixels(this, 150.0f));
-            constraintSet.Connect(language_SelectorLayout.Id, (int)ConstraintSet.Bottom, languageSelector_VerticalGuideline.Id, (int)ConstraintSet.Bottom, 0);
-            constraintSet.Connect(language_SelectorLayout.Id, (int)ConstraintSet.Left, languageSelector_HorizontalGuideline.Id, (int)ConstraintSet.Left, 0);
+            constraintSet.Connect(language_SelectorLayout.Id, ConstraintSet.Bottom, languageSelector_VerticalGuideline.Id, ConstraintSet.Bottom, 0);
+            constraintSet.Connect(language_SelectorLayout.Id, ConstraintSet.Left, languageSelector_HorizontalGuideline.Id, ConstraintSet.Left, 0);
 
             constraintSet.ConstrainWidth(language_ListContainer.Id, AndroidUtility.ConvertDpToPixels(this, 150.0f));
-            constraintSet.Connect(language_ListContainer.Id, (int)ConstraintSet.Left, language_SelectorLayout.Id, (int)ConstraintSet.Left, 0);
+            constraintSet.Connect(language_ListContainer.Id, ConstraintSet.Left, language_SelectorLayout.Id, ConstraintSet.Left, 0);
             // When the selector sits in the lower half, the list opens 10dp above it; otherwise it
             // opens 10dp below, keeping the list on screen.
             if (AppConfig.LoginTheme.LanguageConstraintVerticalScreen > 0.5f)
             {
-                constraintSet.Connect(language_ListContainer.Id, (int)ConstraintSet.Bottom, language_SelectorLayout.Id, (int)ConstraintSet.Top, AndroidUtility.ConvertDpToPixels(this, 10.0f));
+                constraintSet.Connect(language_ListContainer.Id, ConstraintSet.Bottom, language_SelectorLayout.Id, ConstraintSet.Top, AndroidUtility.ConvertDpToPixels(this, 10.0f));
             }
             else
             {
-                constraintSet.Connect(language_ListContainer.Id, (int)ConstraintSet.Top, language_SelectorLayout.Id, (int)ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 10.0f));
+                constraintSet.Connect(language_ListContainer.Id, ConstraintSet.Top, language_SelectorLayout.Id, ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(this, 10.0f));
             }
             constraintSet.ApplyTo(root_constraintLayout);
 
