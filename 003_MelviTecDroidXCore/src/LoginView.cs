@@ -262,18 +262,18 @@ namespace MelviTec.DroidXCore
             languageSelector_VerticalGuideline = FindViewById<Guideline>(Resource.Id.language_selector_verticalguideline);
             // This guideline is laid out horizontally, so its percent is a fraction of height and
             // sets the selector's bottom edge.
-            ConstraintLayout.LayoutParams layoutParams1 = (ConstraintLayout.LayoutParams)languageSelector_VerticalGuideline.LayoutParameters;
-            layoutParams1.Orientation = (int)Orientation.Horizontal;
-            layoutParams1.GuidePercent = AppConfig.LoginTheme.LanguageConstraintVerticalScreen;
-            languageSelector_VerticalGuideline.LayoutParameters = layoutParams1;
+            ConstraintLayout.LayoutParams verticalGuidelineLayoutParams = (ConstraintLayout.LayoutParams)languageSelector_VerticalGuideline.LayoutParameters;
+            verticalGuidelineLayoutParams.Orientation = (int)Orientation.Horizontal;
+            verticalGuidelineLayoutParams.GuidePercent = AppConfig.LoginTheme.LanguageConstraintVerticalScreen;
+            languageSelector_VerticalGuideline.LayoutParameters = verticalGuidelineLayoutParams;
 
             languageSelector_HorizontalGuideline = FindViewById<Guideline>(Resource.Id.language_selector_horizontalguideline);
             // This one is vertical, so its percent is a fraction of width and sets the selector's
             // left edge.
-            ConstraintLayout.LayoutParams layoutParams2 = (ConstraintLayout.LayoutParams)languageSelector_HorizontalGuideline.LayoutParameters;
-            layoutParams2.Orientation = (int)Orientation.Vertical;
-            layoutParams2.GuidePercent = AppConfig.LoginTheme.LanguageConstraintHorizontalScreen;
-            languageSelector_HorizontalGuideline.LayoutParameters = layoutParams2;
+            ConstraintLayout.LayoutParams horizontalGuidelineLayoutParams = (ConstraintLayout.LayoutParams)languageSelector_HorizontalGuideline.LayoutParameters;
+            horizontalGuidelineLayoutParams.Orientation = (int)Orientation.Vertical;
+            horizontalGuidelineLayoutParams.GuidePercent = AppConfig.LoginTheme.LanguageConstraintHorizontalScreen;
+            languageSelector_HorizontalGuideline.LayoutParameters = horizontalGuidelineLayoutParams;
 
             ConstraintSet constraintSet = new ConstraintSet();
             constraintSet.ConstrainWidth(language_SelectorLayout.Id, AndroidUtility.ConvertDpToPixels(this, 150.0f));
