@@ -216,15 +216,15 @@ namespace MelviTec.DroidXCore
             m_coverImageView.SetImageResource(Resource.Drawable.icon_audio);
             // A 0 by 0 size leaves width and height to the constraint set. The cover's size comes
             // from the 3:2 ratio and its caps.
-            ViewGroup.LayoutParams param = new ViewGroup.LayoutParams(0, 0);
-            m_coverImageView.LayoutParameters = param;
+            ViewGroup.LayoutParams coverImageViewLP = new ViewGroup.LayoutParams(0, 0);
+            m_coverImageView.LayoutParameters = coverImageViewLP;
             m_coverImageView.SetBackgroundColor(Color.LightGray);
             this.AddView(m_coverImageView);
 
             m_playerContainer = new RelativeLayout(context);
             m_playerContainer.Id = View.GenerateViewId();
-            ViewGroup.LayoutParams param2 = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, 0);
-            m_playerContainer.LayoutParameters = param2;
+            ViewGroup.LayoutParams playerContainerViewLp = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, 0);
+            m_playerContainer.LayoutParameters = playerContainerViewLp;
             this.AddView(m_playerContainer);
 
             m_playToggleButton = new ImageView(context);
@@ -234,10 +234,10 @@ namespace MelviTec.DroidXCore
             // so they cannot be tapped before the player is prepared.
             m_playToggleButton.Visibility = ViewStates.Invisible;
             m_playToggleButton.Click += HandlePlayToggleButtonClicked;
-            RelativeLayout.LayoutParams param3 = new RelativeLayout.LayoutParams(AndroidUtility.ConvertDpToPixels(this, 36), AndroidUtility.ConvertDpToPixels(this, 36));
-            param3.AddRule(LayoutRules.AlignParentTop);
-            param3.AddRule(LayoutRules.AlignParentStart);
-            m_playToggleButton.LayoutParameters = param3;
+            RelativeLayout.LayoutParams playToggleBtnLP = new RelativeLayout.LayoutParams(AndroidUtility.ConvertDpToPixels(this, 36), AndroidUtility.ConvertDpToPixels(this, 36));
+            playToggleBtnLP.AddRule(LayoutRules.AlignParentTop);
+            playToggleBtnLP.AddRule(LayoutRules.AlignParentStart);
+            m_playToggleButton.LayoutParameters = playToggleBtnLP;
             m_playerContainer.AddView(m_playToggleButton);
 
             m_forwardToggleButton = new ImageView(context);
@@ -246,13 +246,13 @@ namespace MelviTec.DroidXCore
             m_forwardToggleButton.Visibility = ViewStates.Invisible;
             m_forwardToggleButton.Click += HandleForwardToggleButtonClicked;
             m_forwardToggleButton.SetImageDrawable(m_forwardButtonDrawable);
-            RelativeLayout.LayoutParams param4 = new RelativeLayout.LayoutParams(AndroidUtility.ConvertDpToPixels(this, 36), AndroidUtility.ConvertDpToPixels(this, 36));
+            RelativeLayout.LayoutParams forwardToggleBtnLP = new RelativeLayout.LayoutParams(AndroidUtility.ConvertDpToPixels(this, 36), AndroidUtility.ConvertDpToPixels(this, 36));
             // Forward sits at the end of the row, and rewind is laid out to its left. The seek bar
             // then fills the space between play and rewind, which is why the buttons are added
             // first.
-            param4.AddRule(LayoutRules.AlignTop, m_playToggleButton.Id);
-            param4.AddRule(LayoutRules.AlignParentEnd);
-            m_forwardToggleButton.LayoutParameters = param4;
+            forwardToggleBtnLP.AddRule(LayoutRules.AlignTop, m_playToggleButton.Id);
+            forwardToggleBtnLP.AddRule(LayoutRules.AlignParentEnd);
+            m_forwardToggleButton.LayoutParameters = forwardToggleBtnLP;
             m_playerContainer.AddView(m_forwardToggleButton);
 
             m_rewindToggleButton = new ImageView(context);
@@ -261,10 +261,10 @@ namespace MelviTec.DroidXCore
             m_rewindToggleButton.Visibility = ViewStates.Invisible;
             m_rewindToggleButton.Click += HandleRewindToggleButtonClicked;
             m_rewindToggleButton.SetImageDrawable(m_rewindButtonDrawable);
-            RelativeLayout.LayoutParams param5 = new RelativeLayout.LayoutParams(AndroidUtility.ConvertDpToPixels(this, 36), AndroidUtility.ConvertDpToPixels(this, 36));
-            param5.AddRule(LayoutRules.AlignTop, m_playToggleButton.Id);
-            param5.AddRule(LayoutRules.LeftOf, m_forwardToggleButton.Id);
-            m_rewindToggleButton.LayoutParameters = param5;
+            RelativeLayout.LayoutParams rewindToggleBtnLP = new RelativeLayout.LayoutParams(AndroidUtility.ConvertDpToPixels(this, 36), AndroidUtility.ConvertDpToPixels(this, 36));
+            rewindToggleBtnLP.AddRule(LayoutRules.AlignTop, m_playToggleButton.Id);
+            rewindToggleBtnLP.AddRule(LayoutRules.LeftOf, m_forwardToggleButton.Id);
+            m_rewindToggleButton.LayoutParameters = rewindToggleBtnLP;
             m_playerContainer.AddView(m_rewindToggleButton);
 
             m_seekBar = new SeekBar(context);
@@ -299,32 +299,32 @@ namespace MelviTec.DroidXCore
                     m_mediaPlayerService.MediaPlayer.Start();
                 }
             };
-            RelativeLayout.LayoutParams param6 = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-            param6.AddRule(LayoutRules.AlignTop, m_playToggleButton.Id);
-            param6.AddRule(LayoutRules.RightOf, m_playToggleButton.Id);
-            param6.AddRule(LayoutRules.LeftOf, m_rewindToggleButton.Id);
-            param6.TopMargin = AndroidUtility.ConvertDpToPixels(this, 8);
-            m_seekBar.LayoutParameters = param6;
+            RelativeLayout.LayoutParams seekBarLP = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
+            seekBarLP.AddRule(LayoutRules.AlignTop, m_playToggleButton.Id);
+            seekBarLP.AddRule(LayoutRules.RightOf, m_playToggleButton.Id);
+            seekBarLP.AddRule(LayoutRules.LeftOf, m_rewindToggleButton.Id);
+            seekBarLP.TopMargin = AndroidUtility.ConvertDpToPixels(this, 8);
+            m_seekBar.LayoutParameters = seekBarLP;
             m_playerContainer.AddView(m_seekBar);
 
             m_currentPosTextView = new TextView(context);
             m_currentPosTextView.Id = View.GenerateViewId();
             m_currentPosTextView.Text = "00:00";
-            RelativeLayout.LayoutParams param7 = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-            param7.AddRule(LayoutRules.AlignLeft, m_seekBar.Id);
-            param7.AddRule(LayoutRules.Below, m_seekBar.Id);
-            param7.TopMargin = AndroidUtility.ConvertDpToPixels(this, 8);
-            m_currentPosTextView.LayoutParameters = param7;
+            RelativeLayout.LayoutParams positionLP = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+            positionLP.AddRule(LayoutRules.AlignLeft, m_seekBar.Id);
+            positionLP.AddRule(LayoutRules.Below, m_seekBar.Id);
+            positionLP.TopMargin = AndroidUtility.ConvertDpToPixels(this, 8);
+            m_currentPosTextView.LayoutParameters = positionLP;
             m_playerContainer.AddView(m_currentPosTextView);
 
             m_durationTextView = new TextView(context);
             m_durationTextView.Id = View.GenerateViewId();
             m_durationTextView.Text = "00:00";
-            RelativeLayout.LayoutParams param8 = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-            param8.AddRule(LayoutRules.AlignRight, m_seekBar.Id);
-            param8.AddRule(LayoutRules.Below, m_seekBar.Id);
-            param8.TopMargin = AndroidUtility.ConvertDpToPixels(this, 8);
-            m_durationTextView.LayoutParameters = param8;
+            RelativeLayout.LayoutParams durationLP = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+            durationLP.AddRule(LayoutRules.AlignRight, m_seekBar.Id);
+            durationLP.AddRule(LayoutRules.Below, m_seekBar.Id);
+            durationLP.TopMargin = AndroidUtility.ConvertDpToPixels(this, 8);
+            m_durationTextView.LayoutParameters = durationLP;
             m_playerContainer.AddView(m_durationTextView);
 
             // A 3:2 ratio capped at 450 by 300 dp, which is itself 3:2. Both caps are reached at
