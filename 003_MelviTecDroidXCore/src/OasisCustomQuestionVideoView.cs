@@ -308,23 +308,23 @@ namespace MelviTec.DroidXCore
 			videoCoverPart = new VideoCoverPartConstraint(m_context);
 			videoCoverPart.SetForegroundGravity(GravityFlags.CenterHorizontal);
 			// WrapContent height lets the cover take its height from its own constrained content.
-			LinearLayout.LayoutParams ccvvpaLP = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
-			videoCoverPart.LayoutParameters = ccvvpaLP;
+			LinearLayout.LayoutParams videoCoverPartLP = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
+			videoCoverPart.LayoutParameters = videoCoverPartLP;
 			AddView(videoCoverPart);
 
 			// Video title.
 			tvVideoTitle = new TextView(m_context);
 			tvVideoTitle.SetTextColor(Color.Black);
 			tvVideoTitle.Gravity = GravityFlags.CenterHorizontal;
-			LinearLayout.LayoutParams cctvvtLP = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
-			tvVideoTitle.LayoutParameters = cctvvtLP;
+			LinearLayout.LayoutParams videoTitleLP = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
+			tvVideoTitle.LayoutParameters = videoTitleLP;
 			AddView(tvVideoTitle);
 
 			// Video caption.
 			tvVideoCaption = new TextView(m_context);
 			tvVideoCaption.Gravity = GravityFlags.CenterHorizontal;
-			LinearLayout.LayoutParams cctvvcLP = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
-			tvVideoCaption.LayoutParameters = cctvvcLP;
+			LinearLayout.LayoutParams videoCaptionLP = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
+			tvVideoCaption.LayoutParameters = videoCaptionLP;
 			AddView(tvVideoCaption);
 		}
 	}
