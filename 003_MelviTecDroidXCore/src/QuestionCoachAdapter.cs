@@ -222,9 +222,9 @@ namespace MelviTec.DroidXCore
                 bookmarkParams.TopMargin = AndroidUtility.ConvertDpToPixels(this.m_context, 56.0f);
                 // Each toolbar slot is taken as 48 dp wide (2 × 24), with the first arrow 28 dp in
                 // from the right. Examples: index 0 gives 28 dp, index 1 gives 76 dp, index 2
-                // gives 124 dp. The name says y, but this value is used as a right margin.
-                float yMargin = 28f + indexButton * 2 * 24f;
-                bookmarkParams.RightMargin = AndroidUtility.ConvertDpToPixels(this.m_context, yMargin);
+                // gives 124 dp.
+                float rightMargin = 28f + indexButton * 2 * 24f;
+                bookmarkParams.RightMargin = AndroidUtility.ConvertDpToPixels(this.m_context, rightMargin);
                 bookmarkParams.AddRule(LayoutRules.AlignParentTop);
                 bookmarkParams.AddRule(LayoutRules.AlignParentRight);
                 this.ivBookmarkArrow.LayoutParameters = bookmarkParams;
@@ -265,8 +265,8 @@ namespace MelviTec.DroidXCore
                 RelativeLayout.LayoutParams questionNotesParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 questionNotesParams.TopMargin = AndroidUtility.ConvertDpToPixels(this.m_context, 56.0f);
                 // Same slot formula as the bookmark arrow: 28 dp plus 48 dp per toolbar index.
-                float yMargin = 28f + indexButton * 2 * 24f;
-                questionNotesParams.RightMargin = AndroidUtility.ConvertDpToPixels(this.m_context, yMargin);
+                float rightMargin = 28f + indexButton * 2 * 24f;
+                questionNotesParams.RightMargin = AndroidUtility.ConvertDpToPixels(this.m_context, rightMargin);
                 questionNotesParams.AddRule(LayoutRules.AlignParentTop);
                 questionNotesParams.AddRule(LayoutRules.AlignParentRight);
                 this.ivQuestionNotesArrow.LayoutParameters = questionNotesParams;
@@ -302,8 +302,8 @@ namespace MelviTec.DroidXCore
                 RelativeLayout.LayoutParams feedbackParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 feedbackParams.TopMargin = AndroidUtility.ConvertDpToPixels(this.m_context, 56.0f);
                 // Same slot formula: 28 dp plus 48 dp per index.
-                float yMargin = 28f + indexButton * 2 * 24f;
-                feedbackParams.RightMargin = AndroidUtility.ConvertDpToPixels(this.m_context, yMargin);
+                float rightMargin = 28f + indexButton * 2 * 24f;
+                feedbackParams.RightMargin = AndroidUtility.ConvertDpToPixels(this.m_context, rightMargin);
                 feedbackParams.AddRule(LayoutRules.AlignParentTop);
                 feedbackParams.AddRule(LayoutRules.AlignParentRight);
                 this.ivQuestionFeedbackArrow.LayoutParameters = feedbackParams;
@@ -337,8 +337,8 @@ namespace MelviTec.DroidXCore
                 RelativeLayout.LayoutParams textSizeParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 textSizeParams.TopMargin = AndroidUtility.ConvertDpToPixels(this.m_context, 56.0f);
                 // Same slot formula: 28 dp plus 48 dp per index.
-                float yMargin = 28f + indexButton * 2 * 24f;
-                textSizeParams.RightMargin = AndroidUtility.ConvertDpToPixels(this.m_context, yMargin);
+                float rightMargin = 28f + indexButton * 2 * 24f;
+                textSizeParams.RightMargin = AndroidUtility.ConvertDpToPixels(this.m_context, rightMargin);
                 textSizeParams.AddRule(LayoutRules.AlignParentTop);
                 textSizeParams.AddRule(LayoutRules.AlignParentRight);
                 this.ivTextSizeArrow.LayoutParameters = textSizeParams;
@@ -372,8 +372,8 @@ namespace MelviTec.DroidXCore
                 RelativeLayout.LayoutParams toolsParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 toolsParams.TopMargin = AndroidUtility.ConvertDpToPixels(this.m_context, 56.0f);
                 // Same slot formula: 28 dp plus 48 dp per index.
-                float yMargin = 28f + indexButton * 2 * 24f;
-                toolsParams.RightMargin = AndroidUtility.ConvertDpToPixels(this.m_context, yMargin);
+                float rightMargin = 28f + indexButton * 2 * 24f;
+                toolsParams.RightMargin = AndroidUtility.ConvertDpToPixels(this.m_context, rightMargin);
                 toolsParams.AddRule(LayoutRules.AlignParentTop);
                 toolsParams.AddRule(LayoutRules.AlignParentRight);
                 this.ivToolsArrow.LayoutParameters = toolsParams;
