@@ -176,9 +176,9 @@ namespace MelviTec.DroidXCore
                 this.lblQuestionNavDescription.Gravity = GravityFlags.Center;
                 this.lblQuestionNavDescription.SetText(this.m_parentAdapter.questionCoachLayout.ViewModel.SwipeToNavigateText, TextView.BufferType.Normal);
                 this.lblQuestionNavDescription.SetTextSize(ComplexUnitType.Sp, 20);
-                RelativeLayout.LayoutParams lessonDescriptionParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                lessonDescriptionParams.AddRule(LayoutRules.CenterInParent);
-                this.lblQuestionNavDescription.LayoutParameters = lessonDescriptionParams;
+                RelativeLayout.LayoutParams questionNavDescriptionParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+                questionNavDescriptionParams.AddRule(LayoutRules.CenterInParent);
+                this.lblQuestionNavDescription.LayoutParameters = questionNavDescriptionParams;
                 this.AddView(this.lblQuestionNavDescription);
 
                 this.ivSwipeLeftArrow = new ImageView(context);
@@ -424,9 +424,9 @@ namespace MelviTec.DroidXCore
                 lblZoomGestureDescription.SetText(m_parentAdapter.questionCoachLayout.ViewModel.PinchOrDoubleTapToChangeTextSizeText, TextView.BufferType.Normal);
                 lblZoomGestureDescription.SetTextSize(ComplexUnitType.Sp, 20);
 
-                RelativeLayout.LayoutParams lessonsDescriptionImgParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                lessonsDescriptionImgParams.AddRule(LayoutRules.CenterInParent);
-                lblZoomGestureDescription.LayoutParameters = lessonsDescriptionImgParams;
+                RelativeLayout.LayoutParams zoomGestureDescriptionParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+                zoomGestureDescriptionParams.AddRule(LayoutRules.CenterInParent);
+                lblZoomGestureDescription.LayoutParameters = zoomGestureDescriptionParams;
                 this.AddView(lblZoomGestureDescription);
 
                 this.ivDoubleTapGesturePicture = new ImageView(context);
@@ -493,13 +493,13 @@ namespace MelviTec.DroidXCore
                 this.ivTutorialEndCheckmark.SetScaleType(ImageView.ScaleType.FitCenter);
                 this.ivTutorialEndCheckmark.SetImageResource(Resource.Drawable.coaching_icon_checkbox_checked);
 
-                RelativeLayout.LayoutParams sendLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+                RelativeLayout.LayoutParams checkmarkParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 // The checkmark sits 20 dp under the centred message and is centred horizontally,
                 // so it moves with the message height.
-                sendLayoutParams.TopMargin = AndroidUtility.ConvertDpToPixels(context, 20.0f);
-                sendLayoutParams.AddRule(LayoutRules.Below, this.lblTutorialEndNotification.Id);
-                sendLayoutParams.AddRule(LayoutRules.CenterHorizontal);
-                this.ivTutorialEndCheckmark.LayoutParameters = sendLayoutParams;
+                checkmarkParams.TopMargin = AndroidUtility.ConvertDpToPixels(context, 20.0f);
+                checkmarkParams.AddRule(LayoutRules.Below, this.lblTutorialEndNotification.Id);
+                checkmarkParams.AddRule(LayoutRules.CenterHorizontal);
+                this.ivTutorialEndCheckmark.LayoutParameters = checkmarkParams;
                 this.AddView(this.ivTutorialEndCheckmark);
 
                 this.btnCompleteCoaching = new Button(context);
@@ -515,11 +515,11 @@ namespace MelviTec.DroidXCore
                 this.btnCompleteCoaching.Click += this.btnCompleteCoaching_Click;
                 // Fixed at 300 × 40 dp and 60 dp above the bottom edge. It is not wrapped to its
                 // text, so a long ContinueText is clipped or wrapped inside the button.
-                RelativeLayout.LayoutParams btnSendParams = new RelativeLayout.LayoutParams(AndroidUtility.ConvertDpToPixels(context, 300.0f), AndroidUtility.ConvertDpToPixels(context, 40.0f));
-                btnSendParams.BottomMargin = AndroidUtility.ConvertDpToPixels(context, 60.0f);
-                btnSendParams.AddRule(LayoutRules.AlignParentBottom);
-                btnSendParams.AddRule(LayoutRules.CenterHorizontal);
-                this.btnCompleteCoaching.LayoutParameters = btnSendParams;
+                RelativeLayout.LayoutParams btnCompleteCoachingParams = new RelativeLayout.LayoutParams(AndroidUtility.ConvertDpToPixels(context, 300.0f), AndroidUtility.ConvertDpToPixels(context, 40.0f));
+                btnCompleteCoachingParams.BottomMargin = AndroidUtility.ConvertDpToPixels(context, 60.0f);
+                btnCompleteCoachingParams.AddRule(LayoutRules.AlignParentBottom);
+                btnCompleteCoachingParams.AddRule(LayoutRules.CenterHorizontal);
+                this.btnCompleteCoaching.LayoutParameters = btnCompleteCoachingParams;
                 this.AddView(this.btnCompleteCoaching);
             }
 
