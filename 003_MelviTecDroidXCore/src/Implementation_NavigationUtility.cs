@@ -556,13 +556,13 @@ namespace MelviTec.DroidXCore
 			MarkAsPerformingNavigation();
             this.PerformNavigationAction(() =>
             {
-                Intent launchViewExamiInstagramUrlView = new Intent(AppDelegateBase.CurrentActivity, typeof(DebugLogFileView));
+                Intent launchDebugLogFileView = new Intent(AppDelegateBase.CurrentActivity, typeof(DebugLogFileView));
 
                 // A new view model is created on every visit, so the log screen never shows state
                 // left from an earlier visit.
                 AndroidStateActivity.Instance.DebugLogFileViewModel = new DebugLogFileViewModel();
 
-                AppDelegateBase.CurrentActivity.StartActivity(launchViewExamiInstagramUrlView);
+                AppDelegateBase.CurrentActivity.StartActivity(launchDebugLogFileView);
 
                 if (aRemoveCurrentControllerFromHistory)
                 {
@@ -730,7 +730,7 @@ namespace MelviTec.DroidXCore
             MarkAsPerformingNavigation();
             this.PerformNavigationAction(() =>
             {
-                Intent launchViewPreTestGenerateExamView = new Intent(AppDelegateBase.CurrentActivity, typeof(GenerateNewExamView));
+                Intent launchGenerateNewExamView = new Intent(AppDelegateBase.CurrentActivity, typeof(GenerateNewExamView));
 
                 AndroidStateActivity.Instance.Exam = aExam;
                 AndroidStateActivity.Instance.DoStreamAssets = aDoStreamAssets;
@@ -739,7 +739,7 @@ namespace MelviTec.DroidXCore
                 AndroidStateActivity.Instance.User = aUser;
                 AndroidStateActivity.Instance.GenerateMissingExamOnly = aGenerateMissingExamOnly;
 
-                AppDelegateBase.CurrentActivity.StartActivity(launchViewPreTestGenerateExamView);
+                AppDelegateBase.CurrentActivity.StartActivity(launchGenerateNewExamView);
             });
         }
 
@@ -965,11 +965,11 @@ namespace MelviTec.DroidXCore
             MarkAsPerformingNavigation();
             PerformNavigationAction(() =>
             {
-                Intent launchViewThesisUrlView = new Intent(AppDelegateBase.CurrentActivity, typeof(ExamReportView));
+                Intent launchExamReportView = new Intent(AppDelegateBase.CurrentActivity, typeof(ExamReportView));
 
                 AndroidStateActivity.Instance.UserExam = aUserExam;
 
-                AppDelegateBase.CurrentActivity.StartActivity(launchViewThesisUrlView);
+                AppDelegateBase.CurrentActivity.StartActivity(launchExamReportView);
             });
 		}
 
