@@ -221,15 +221,15 @@ namespace MelviTec.DroidXCore
                                 {
                                     if (DownloadPartProgressUpdated != null)
                                     {
-                                        ActivityDownloadManager.ActivityPartDownloadProgressUpdatedEventArgs _activityPartFailedEventArgs = new ActivityDownloadManager.ActivityPartDownloadProgressUpdatedEventArgs(_partMetadata.DownloadPart);
-                                        _activityPartFailedEventArgs.NewBytesWritten = e.NewBytesReceived;
-                                        _activityPartFailedEventArgs.DownloadedBytes = e.TotalBytesReceived;
+                                        ActivityDownloadManager.ActivityPartDownloadProgressUpdatedEventArgs _activityPartProgressUpdatedEventArgs = new ActivityDownloadManager.ActivityPartDownloadProgressUpdatedEventArgs(_partMetadata.DownloadPart);
+                                        _activityPartProgressUpdatedEventArgs.NewBytesWritten = e.NewBytesReceived;
+                                        _activityPartProgressUpdatedEventArgs.DownloadedBytes = e.TotalBytesReceived;
                                         // The total is left unset when the response carries no
                                         // Content-Length.
                                         if (e.TotalBytesToReceive.HasValue)
-                                            _activityPartFailedEventArgs.TotalPartSizeBytes = e.TotalBytesToReceive.Value;
+                                            _activityPartProgressUpdatedEventArgs.TotalPartSizeBytes = e.TotalBytesToReceive.Value;
 
-                                        DownloadPartProgressUpdated(this, _activityPartFailedEventArgs);
+                                        DownloadPartProgressUpdated(this, _activityPartProgressUpdatedEventArgs);
                                     }
                                 },
                                 (sender, e) =>
