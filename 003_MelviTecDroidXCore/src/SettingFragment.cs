@@ -279,10 +279,10 @@ namespace MelviTec.DroidXCore
             else
             {
                 m_languageSelectorContainerCV.Visibility = ViewStates.Gone;
-                Android.Views.Animations.AlphaAnimation fadeInAnimation = new Android.Views.Animations.AlphaAnimation(1, 0);
-                fadeInAnimation.Duration = 500;
+                Android.Views.Animations.AlphaAnimation fadeOutAnimation = new Android.Views.Animations.AlphaAnimation(1, 0);
+                fadeOutAnimation.Duration = 500;
 
-                m_languageSelectorContainerCV.StartAnimation(fadeInAnimation);
+                m_languageSelectorContainerCV.StartAnimation(fadeOutAnimation);
             }
         }
 
@@ -294,10 +294,10 @@ namespace MelviTec.DroidXCore
         {
             m_languageSelectorContainerCV.Visibility = ViewStates.Gone;
 
-            Android.Views.Animations.AlphaAnimation fadeInAnimation = new Android.Views.Animations.AlphaAnimation(1, 0);
-            fadeInAnimation.Duration = 500;
+            Android.Views.Animations.AlphaAnimation fadeOutAnimation = new Android.Views.Animations.AlphaAnimation(1, 0);
+            fadeOutAnimation.Duration = 500;
 
-            m_languageSelectorContainerCV.StartAnimation(fadeInAnimation);
+            m_languageSelectorContainerCV.StartAnimation(fadeOutAnimation);
 
             LanguageManager.Instance.SetLanguage(_selectedLanguage.Language);
             // Stores the code read back from LanguageManager after SetLanguage, not the picker's
