@@ -102,8 +102,7 @@ namespace MelviTec.DroidXCore
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
             // https://stackoverflow.com/a/45112548
-            var menuItemId = item.ItemId;
-            if (menuItemId == Android.Resource.Id.Home)
+            if (item.ItemId == Android.Resource.Id.Home)
             {
                 OnBackPressed();
                 return true;

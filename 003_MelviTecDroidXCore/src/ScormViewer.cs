@@ -569,9 +569,8 @@ namespace MelviTec.DroidXCore
             {
                 listener.Start();
                 var localEp = (IPEndPoint)listener.LocalEndpoint;
-                var localEpAddr = localEp.Address.ToString();
 
-                return "http://" + localEpAddr;
+                return "http://" + localEp.Address.ToString();
             }
             finally
             {

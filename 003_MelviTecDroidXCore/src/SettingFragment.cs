@@ -391,8 +391,7 @@ namespace MelviTec.DroidXCore
         public void OnValueChange(NumberPicker picker, int oldVal, int newVal)
         {
             // newVal is always within 0..count-1 because of the range set in OnCreateView.
-            LanguageManager.LanguageInfo _language =  LanguageManager.Instance.AvailableLanguages[newVal];
-            _selectedLanguage = _language;
+            _selectedLanguage = LanguageManager.Instance.AvailableLanguages[newVal];
         }
 
         #endregion

@@ -142,8 +142,7 @@ namespace MelviTec.DroidXCore
         /// </summary>
         private void btnSubmit_TouchUpInside(object sender, System.EventArgs e)
         {
-            string _content = m_feedbackET.Text;
-            ViewModel.HandleSubmit(_content);
+            ViewModel.HandleSubmit(m_feedbackET.Text);
         }
 
     }
