@@ -30,7 +30,7 @@ namespace MelviTec.DroidXCore
     {
         private FrameLayout m_rootContainerLayout;
         private TextView m_noMessageTextView;
-        private ListView m_courseListView;
+        private ListView m_messageListView;
 
         private MessageListAdapter m_messageListAdapter;
 
@@ -91,21 +91,21 @@ namespace MelviTec.DroidXCore
             m_noMessageTextView.Gravity = GravityFlags.Center;
             m_rootContainerLayout.AddView(m_noMessageTextView);
 
-            m_courseListView = new ListView(this.Activity);
-            m_courseListView.ChoiceMode = ChoiceMode.Single;
-            m_courseListView.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent,
+            m_messageListView = new ListView(this.Activity);
+            m_messageListView.ChoiceMode = ChoiceMode.Single;
+            m_messageListView.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent,
                                                                                 ViewGroup.LayoutParams.MatchParent);
-            m_courseListView.ItemClick += (sender, e) =>
+            m_messageListView.ItemClick += (sender, e) =>
             {
                 // Position indexes MobileAppMessageList directly. This holds because the adapter
                 // draws its rows from that same list in the same order.
                 ViewModel.HandleMessageRead(ViewModel.MobileAppMessageList[e.Position]);
             };
-            m_rootContainerLayout.AddView(m_courseListView);
+            m_rootContainerLayout.AddView(m_messageListView);
             // The adapter reads ViewModel in its constructor, so ViewModel must already be set in
             // OnCreate.
             m_messageListAdapter = new MessageListAdapter(this);
-            m_courseListView.Adapter = m_messageListAdapter;
+            m_messageListView.Adapter = m_messageListAdapter;
 
             return m_rootContainerLayout;
         }
@@ -121,12 +121,12 @@ namespace MelviTec.DroidXCore
             if (ViewModel.MobileAppMessageList.Count > 0)
             {
                 m_noMessageTextView.Visibility = ViewStates.Gone;
-                m_courseListView.Visibility = ViewStates.Visible;
+                m_messageListView.Visibility = ViewStates.Visible;
             }
             else
             {
                 m_noMessageTextView.Visibility = ViewStates.Visible;
-                m_courseListView.Visibility = ViewStates.Gone;
+                m_messageListView.Visibility = ViewStates.Gone;
             }
         }
     }
