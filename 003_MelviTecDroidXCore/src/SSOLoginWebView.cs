@@ -23,7 +23,7 @@ namespace MelviTec.DroidXCore
 
         private Android.Webkit.WebView wvLoginView;
 
-        private const int m_purchaseMenuId = 99;
+        private const int m_closeMenuId = 99;
 
         private IMenu m_menu;
         private CustomOverlayView vwOverlayView;
@@ -172,7 +172,7 @@ namespace MelviTec.DroidXCore
 
         public override bool OnCreateOptionsMenu(IMenu menu)
         {
-            menu.Add(0, m_purchaseMenuId, 0, "Close").SetShowAsAction(ShowAsAction.Always);
+            menu.Add(0, m_closeMenuId, 0, "Close").SetShowAsAction(ShowAsAction.Always);
             m_menu = menu;
 
             return base.OnCreateOptionsMenu(menu);
@@ -180,7 +180,7 @@ namespace MelviTec.DroidXCore
 
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
-            if (item.ItemId == m_purchaseMenuId)
+            if (item.ItemId == m_closeMenuId)
             {
                 OnBackPressed();
                 return true;
