@@ -227,7 +227,7 @@ namespace MelviTec.DroidXCore
                     // requested URL as its file parameter.
                     if (!string.IsNullOrEmpty(request.Url?.ToString()) && request.Url.ToString().Contains(".pdf"))
                     {
-                        view.LoadUrl(m_parentActivity.ViewModel.LocalIPAddress + ":8080/scorm/pdfviewer/web/viewer.html?file=" + request.Url?.ToString());
+                        view.LoadUrl(m_parentActivity.ViewModel.LocalIPAddress + MelviTec.ViewModel.SCORMViewerViewModel.ScormViewerDirectoryURL + "pdfviewer/web/viewer.html?file=" + request.Url?.ToString());
                         return true;
                     }
                 }
@@ -242,7 +242,7 @@ namespace MelviTec.DroidXCore
                 {
                     if (!string.IsNullOrEmpty(url) && url.Contains(".pdf"))
                     {
-                        view.LoadUrl(m_parentActivity.ViewModel.LocalIPAddress + ":8080/scorm/pdfviewer/web/viewer.html?file=" + url);
+                        view.LoadUrl(m_parentActivity.ViewModel.LocalIPAddress + MelviTec.ViewModel.SCORMViewerViewModel.ScormViewerDirectoryURL + "pdfviewer/web/viewer.html?file=" + url);
                         return true;
                     }
                 }
@@ -462,7 +462,7 @@ namespace MelviTec.DroidXCore
             // loaded page.
             if (wvScormViewer.Url == null)
             {
-                wvScormViewer.LoadUrl(ViewModel.LocalIPAddress + ":8080/scorm/ScormViewer.html");
+                wvScormViewer.LoadUrl(ViewModel.LocalIPAddress + MelviTec.ViewModel.SCORMViewerViewModel.ScormViewerPageURL);
             }
         }
 
