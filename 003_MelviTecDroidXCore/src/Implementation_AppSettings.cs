@@ -116,7 +116,7 @@ namespace MelviTec.DroidXCore
         {
             get
             {
-                return (Constant.AppSettings.TextSize)m_preference.GetInt("TextSizePreference", 0);
+                return (Constant.AppSettings.TextSize)m_preference.GetInt("TextSizePreference", (int)Constant.AppSettings.TextSize.Normal);
             }
             set
             {
@@ -304,7 +304,7 @@ namespace MelviTec.DroidXCore
             bool defaultPersistentLoginValue = true;
             bool defaultAutoAdvanceQuestionValue = true;
             bool defaultAutoSubmitResponseValue = false;
-            int defaultTextSizeValue = 0;
+            int defaultTextSizeValue = (int)Constant.AppSettings.TextSize.Normal;
             int defaultSelectedEventMainIDValue = -1;
 
             ISharedPreferencesEditor editor = m_preference.Edit();
