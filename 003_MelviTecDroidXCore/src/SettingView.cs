@@ -102,7 +102,7 @@ namespace MelviTec.DroidXCore
                 for (int i = 0; i < m_textSizeSegmentedControl.NumberOfSegments; i++)
                 {
                     Drawable _drawable = Resources.GetDrawable(_drawables[i], null);
-                    ((TextView)m_textSizeSegmentedControl.SegmentButtonList[i]).SetCompoundDrawablesWithIntrinsicBounds(_drawable, null, null, null);
+                    m_textSizeSegmentedControl.SegmentButtonList[i].SetCompoundDrawablesWithIntrinsicBounds(_drawable, null, null, null);
                 }
                 m_textSizeSegmentedControl.Invalidate();
                 m_textSizeSegmentedControl.CheckedChange -= TextSizeSegmentedControl_CheckedChange;
@@ -148,11 +148,11 @@ namespace MelviTec.DroidXCore
             {
                 if (i == _index)
                 {
-                    ((TextView)m_textSizeSegmentedControl.SegmentButtonList[i]).GetCompoundDrawables()[0].SetColorFilter(AndroidUtility.ParseHexStringToColor("#FFFFFF"), PorterDuff.Mode.SrcIn);
+                    m_textSizeSegmentedControl.SegmentButtonList[i].GetCompoundDrawables()[0].SetColorFilter(AndroidUtility.ParseHexStringToColor("#FFFFFF"), PorterDuff.Mode.SrcIn);
                 }
                 else
                 {
-                    ((TextView)m_textSizeSegmentedControl.SegmentButtonList[i]).GetCompoundDrawables()[0].ClearColorFilter();
+                    m_textSizeSegmentedControl.SegmentButtonList[i].GetCompoundDrawables()[0].ClearColorFilter();
                 }
             }
             AppSettings.TextSizePreference = (Constant.AppSettings.TextSize)_index;
@@ -180,7 +180,7 @@ namespace MelviTec.DroidXCore
             {
                 m_usernameTV.Text = _loggedInUser.UserName;
                 m_keeplogin.Checked = AppSettings.PersistentLogin;
-                ((RadioButton)m_textSizeSegmentedControl.SegmentButtonList[(int)AppSettings.TextSizePreference]).Checked = true;
+                m_textSizeSegmentedControl.SegmentButtonList[(int)AppSettings.TextSizePreference].Checked = true;
             }
 
 
