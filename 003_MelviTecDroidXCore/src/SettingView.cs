@@ -89,12 +89,9 @@ namespace MelviTec.DroidXCore
                 // The order of the drawables fixes the segment order, which must match the
                 // AppSettings.TextSize values cast from the index.
                 List<int> _drawables = new List<int>();
-                int _textnormal = Resource.Drawable.buttonimage_textsize_normal;
-                int _textlarger = Resource.Drawable.buttonimage_textsize_larger;
-                int _textlargest = Resource.Drawable.buttonimage_textsize_largest;
-                _drawables.Add(_textnormal);
-                _drawables.Add(_textlarger);
-                _drawables.Add(_textlargest);
+                _drawables.Add(Resource.Drawable.buttonimage_textsize_normal);
+                _drawables.Add(Resource.Drawable.buttonimage_textsize_larger);
+                _drawables.Add(Resource.Drawable.buttonimage_textsize_largest);
 
                 // Setting NumberOfSegments before the loop is required because SegmentButtonList
                 // is indexed up to it.
