@@ -196,7 +196,7 @@ namespace MelviTec.DroidXCore
                 // The keyboard is hidden using this panel's WindowToken. The service is looked up
                 // through the current activity, so this needs an activity to be current at that
                 // moment.
-                var imm = ((Context)AppDelegateBase.CurrentActivity).GetSystemService(Context.InputMethodService) as Android.Views.InputMethods.InputMethodManager;
+                var imm = AppDelegateBase.CurrentActivity.GetSystemService(Context.InputMethodService) as Android.Views.InputMethods.InputMethodManager;
                 imm.HideSoftInputFromWindow(this.WindowToken, 0);
             }
         }
@@ -301,7 +301,7 @@ namespace MelviTec.DroidXCore
                 if(v != null && etFeedback.GetType().Equals(v.GetType())) {
                     Console.WriteLine("Current Focus: EditText");
                     v.ClearFocus();
-                    var imm = ((Context)AppDelegateBase.CurrentActivity).GetSystemService(Context.InputMethodService) as Android.Views.InputMethods.InputMethodManager;
+                    var imm = AppDelegateBase.CurrentActivity.GetSystemService(Context.InputMethodService) as Android.Views.InputMethods.InputMethodManager;
                     imm.HideSoftInputFromWindow(this.WindowToken, 0);
                 }
                 else {
