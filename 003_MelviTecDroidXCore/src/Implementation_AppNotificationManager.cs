@@ -70,7 +70,7 @@ namespace MelviTec.DroidXCore
                 // From Android O onward a notification is dropped unless its channel exists, so
                 // the channel is created before Notify; creating an existing channel again has no
                 // effect.
-                if ((int)Build.VERSION.SdkInt >= Convert.ToInt32(Build.VERSION_CODES.O))
+                if ((int)Build.VERSION.SdkInt >= Build.VERSION_CODES.O)
                 {
                     var notificationChannel = new NotificationChannel(m_notificationChannelID, "Local Notification", NotificationImportance.Default);
 
@@ -188,7 +188,7 @@ namespace MelviTec.DroidXCore
                 .SetContentIntent(pendingIntent)
                 .Build();
 
-            if ((int)Build.VERSION.SdkInt >= Convert.ToInt32(Build.VERSION_CODES.O))
+            if ((int)Build.VERSION.SdkInt >= Build.VERSION_CODES.O)
             {
                 var notificationChannel = new NotificationChannel(m_notificationChannelID, "Local Notification", NotificationImportance.Default);
 
