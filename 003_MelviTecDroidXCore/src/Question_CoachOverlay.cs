@@ -106,13 +106,8 @@ namespace MelviTec.DroidXCore
 				userTutorial.Save();
 			}
 
-			System.Action action = () =>
-			{
-				Alpha = 0f;
-				if (Parent != null) ((ViewGroup)Parent).RemoveView(this);
-			};
-
-			action.Invoke();
+			Alpha = 0f;
+			if (Parent != null) ((ViewGroup)Parent).RemoveView(this);
 		}
 
 		public void OnPageScrollStateChanged(int state)

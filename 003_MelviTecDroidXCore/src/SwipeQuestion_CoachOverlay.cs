@@ -139,14 +139,10 @@ namespace MelviTec.DroidXCore
                 userTutorial.Save();
             }
 
-            System.Action action = () =>
-            {
-                // The view is made fully transparent before removal, so nothing flashes while it
-                // detaches.
-                Alpha = 0f;
-                if (Parent != null) ((ViewGroup)Parent).RemoveView(this);
-            };
-            action.Invoke();
+            // The view is made fully transparent before removal, so nothing flashes while it
+            // detaches.
+            Alpha = 0f;
+            if (Parent != null) ((ViewGroup)Parent).RemoveView(this);
         }
 
         /// <summary>
