@@ -37,10 +37,10 @@ namespace MelviTec.DroidXCore
 
             Orientation = Android.Widget.Orientation.Vertical;
 
-            GradientDrawable m_containerStyle = new GradientDrawable();
-            m_containerStyle.SetColor((int)Color.White);
-            m_containerStyle.SetCornerRadius(AndroidUtility.ConvertDpToPixels(this, 5));
-            this.Background = m_containerStyle;
+            GradientDrawable containerStyle = new GradientDrawable();
+            containerStyle.SetColor((int)Color.White);
+            containerStyle.SetCornerRadius(AndroidUtility.ConvertDpToPixels(this, 5));
+            this.Background = containerStyle;
             // Clip children to the rounded background so the colored title bar does not draw over
             // the 5dp corners.
             this.ClipToOutline = true;
