@@ -81,11 +81,11 @@ namespace MelviTec.DroidXCore
         /// </summary>
         private ExamDownloadManager.ExamDownloadPart GetPartFromMetaData(ExamDownloadManager.ExamDownloadPartMetadata aMetaData)
         {
-            foreach (KeyValuePair<ExamDownloadManager.ExamDownloadPart, ExamDownloadManager.ExamDownloadPartMetadata> _examErrorMetadataKVP in m_downloadPartMap)
+            foreach (KeyValuePair<ExamDownloadManager.ExamDownloadPart, ExamDownloadManager.ExamDownloadPartMetadata> _partKeyPair in m_downloadPartMap)
             {
-                if (_examErrorMetadataKVP.Value == aMetaData)
+                if (_partKeyPair.Value == aMetaData)
                 {
-                    return _examErrorMetadataKVP.Key;
+                    return _partKeyPair.Key;
                 }
             }
 

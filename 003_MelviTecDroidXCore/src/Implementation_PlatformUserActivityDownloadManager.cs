@@ -74,11 +74,11 @@ namespace MelviTec.DroidXCore
         /// </summary>
         private UserActivityDownloadManager.UserActivityDownloadPart GetPartFromMetaData(UserActivityDownloadManager.UserActivityDownloadPartMetadata aMetaData)
         {
-            foreach (KeyValuePair<UserActivityDownloadManager.UserActivityDownloadPart, UserActivityDownloadManager.UserActivityDownloadPartMetadata> _activityErrorMetadataKVP in m_downloadPartMap)
+            foreach (KeyValuePair<UserActivityDownloadManager.UserActivityDownloadPart, UserActivityDownloadManager.UserActivityDownloadPartMetadata> _partKeyPair in m_downloadPartMap)
             {
-                if (_activityErrorMetadataKVP.Value == aMetaData)
+                if (_partKeyPair.Value == aMetaData)
                 {
-                    return _activityErrorMetadataKVP.Key;
+                    return _partKeyPair.Key;
                 }
             }
 
