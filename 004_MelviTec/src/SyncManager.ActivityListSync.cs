@@ -63,7 +63,7 @@ namespace MelviTec
                     var activityList = BusinessModel.LearningActivity.GetAllLearningActivitys();
                     // ToDictionary throws if two local rows share a MainSystemID, so MainSystemID
                     // must stay unique per table. The same holds for every dictionary built below.
-                    var dictionary = activityList.ToDictionary(x => x.MainSystemID, x => x);
+                    var activityByMainSystemID = activityList.ToDictionary(x => x.MainSystemID, x => x);
                     foreach (JObject _learningActivityJSONObj in _learningActivityJSONList)
                     {
                         var activityMainSysID = _learningActivityJSONObj.Value<int>("LearningActivityID");
@@ -72,9 +72,9 @@ namespace MelviTec
                         _remoteActivityIDSet.Add(activityMainSysID);
 
                         BusinessModel.LearningActivity activityObj;
-                        if (dictionary.ContainsKey(activityMainSysID))
+                        if (activityByMainSystemID.ContainsKey(activityMainSysID))
                         {
-                            activityObj = dictionary[activityMainSysID];
+                            activityObj = activityByMainSystemID[activityMainSysID];
                         }
                         else
                         {
@@ -84,7 +84,7 @@ namespace MelviTec
                             // New objects go into both the list and the dictionary, so later
                             // lookups by MainSystemID find them before they have a local ID.
                             activityList.Add(activityObj);
-                            dictionary.Add(activityMainSysID, activityObj);
+                            activityByMainSystemID.Add(activityMainSysID, activityObj);
                         }
 
                         // The exam map lets the activity resolve the server's exam IDs to local
@@ -151,11 +151,11 @@ namespace MelviTec
 
                         // Every activity in the payload was put in the dictionary during the first
                         // pass, so this lookup finds it.
-                        var activityObj = dictionary[activityMainSysID];
+                        var activityObj = activityByMainSystemID[activityMainSysID];
                         // The parent lookup uses the dictionary, which also holds local rows
                         // missing from the payload. A ParentID absent from both throws
                         // KeyNotFoundException.
-                        activityObj.ParentID = parentSysID.HasValue ? dictionary[parentSysID.Value].LearningActivityID : (int?) null;
+                        activityObj.ParentID = parentSysID.HasValue ? activityByMainSystemID[parentSysID.Value].LearningActivityID : (int?) null;
                     }
                     // This second save persists only the ParentID values set in the loop above.
                     BusinessModel.LearningActivity.SaveAll(activityList);
@@ -187,7 +187,7 @@ namespace MelviTec
                     var _liveLearningActivityJSONList = (JArray)_parsedActivityListDataReturnObj["LiveLearningActivityList"];
                     var liveLearningActivityList = BusinessModel.LiveLearningActivity.GetAllLiveLearningActivitys();
 
-                    var dictionary2 = liveLearningActivityList.ToDictionary(x => x.MainSystemID, x => x);
+                    var liveActivityByMainSystemID = liveLearningActivityList.ToDictionary(x => x.MainSystemID, x => x);
                     var _remoteLiveLearningActivityIDSet = new HashSet<int>();
                     // The live activity, session, track map, price, prerequisite, time-based rule
                     // and prerequisite, timed release schedule and item, search criteria, option,
@@ -200,16 +200,16 @@ namespace MelviTec
                         _remoteLiveLearningActivityIDSet.Add(_liveLearningActivityID);
 
                         BusinessModel.LiveLearningActivity liveLearningActivityObj;
-                        if (dictionary2.ContainsKey(_liveLearningActivityID))
+                        if (liveActivityByMainSystemID.ContainsKey(_liveLearningActivityID))
                         {
-                            liveLearningActivityObj = dictionary2[_liveLearningActivityID];
+                            liveLearningActivityObj = liveActivityByMainSystemID[_liveLearningActivityID];
                         }
                         else
                         {
                             liveLearningActivityObj = new BusinessModel.LiveLearningActivity();
                             liveLearningActivityObj.MainSystemID = _liveLearningActivityID;
                             liveLearningActivityList.Add(liveLearningActivityObj);
-                            dictionary2.Add(_liveLearningActivityID, liveLearningActivityObj);
+                            liveActivityByMainSystemID.Add(_liveLearningActivityID, liveLearningActivityObj);
                         }
 
                         var learningActivitySystemMainID = _liveLearningActivityJSONObj.Value<int>("LearningActivityID");
@@ -228,7 +228,7 @@ namespace MelviTec
 
                     // LiveLearningActivitySession
                     var liveLearningActivitySessionList = BusinessModel.LiveLearningActivitySession.GetAllLiveLearningActivitySessions();
-                    var dictionary3 = liveLearningActivitySessionList.ToDictionary(x => x.MainSystemID, x => x);
+                    var liveSessionByMainSystemID = liveLearningActivitySessionList.ToDictionary(x => x.MainSystemID, x => x);
 
                     // LiveLearningActivity.MainSystemID -> LiveLearningActivity.LiveLearningActivityID
                     var _liveLearningActivitySystemMainIDToLocalIDMap = liveLearningActivityList.ToDictionary(x => x.MainSystemID, x => x.LiveLearningActivityID);
@@ -239,16 +239,16 @@ namespace MelviTec
                         _remoteLiveLearningActivitySessionIDSet.Add(_liveLearningActivitySessionID);
 
                         BusinessModel.LiveLearningActivitySession liveLearningActivitySessionObj;
-                        if (dictionary3.ContainsKey(_liveLearningActivitySessionID))
+                        if (liveSessionByMainSystemID.ContainsKey(_liveLearningActivitySessionID))
                         {
-                            liveLearningActivitySessionObj = dictionary3[_liveLearningActivitySessionID];
+                            liveLearningActivitySessionObj = liveSessionByMainSystemID[_liveLearningActivitySessionID];
                         }
                         else
                         {
                             liveLearningActivitySessionObj = new BusinessModel.LiveLearningActivitySession();
                             liveLearningActivitySessionObj.MainSystemID = _liveLearningActivitySessionID;
                             liveLearningActivitySessionList.Add(liveLearningActivitySessionObj);
-                            dictionary3.Add(_liveLearningActivitySessionID, liveLearningActivitySessionObj);
+                            liveSessionByMainSystemID.Add(_liveLearningActivitySessionID, liveLearningActivitySessionObj);
                         }
 
                         // The session resolves its parent live activity through the local ID map
@@ -273,7 +273,7 @@ namespace MelviTec
                     // Track
                     var _learningActivityTrackJSONList = (JArray)_parsedActivityListDataReturnObj["LearningActivityTrackList"];
                     var learningActivityTrackList = BusinessModel.LearningActivityTrack.GetAllLearningActivityTracks();
-                    var dictionary4 = learningActivityTrackList.ToDictionary(x => x.MainSystemID, x => x);
+                    var trackByMainSystemID = learningActivityTrackList.ToDictionary(x => x.MainSystemID, x => x);
                     // Tracks are added and updated but never deleted here, since no remote ID set
                     // is kept for them.
                     foreach (JObject _learningActivityTrackJSONObj in _learningActivityTrackJSONList)
@@ -281,16 +281,16 @@ namespace MelviTec
                         var _learningActivityTrackID = _learningActivityTrackJSONObj.Value<int>("LearningActivityTrackID");
 
                         BusinessModel.LearningActivityTrack learningActivityTrackObj;
-                        if (dictionary4.ContainsKey(_learningActivityTrackID))
+                        if (trackByMainSystemID.ContainsKey(_learningActivityTrackID))
                         {
-                            learningActivityTrackObj = dictionary4[_learningActivityTrackID];
+                            learningActivityTrackObj = trackByMainSystemID[_learningActivityTrackID];
                         }
                         else
                         {
                             learningActivityTrackObj = new BusinessModel.LearningActivityTrack();
                             learningActivityTrackObj.MainSystemID = _learningActivityTrackID;
                             learningActivityTrackList.Add(learningActivityTrackObj);
-                            dictionary4.Add(_learningActivityTrackID, learningActivityTrackObj);
+                            trackByMainSystemID.Add(_learningActivityTrackID, learningActivityTrackObj);
                         }
 
                         learningActivityTrackObj.TrackName = _learningActivityTrackJSONObj.Value<string>("TrackName");
@@ -298,14 +298,14 @@ namespace MelviTec
                         learningActivityTrackObj.DisplayOrder = _learningActivityTrackJSONObj.Value<int>("DisplayOrder");
                     }
                     // The tracks are saved before the track maps, schedules and other tables that
-                    // read their local LearningActivityTrackID through dictionary4.
+                    // read their local LearningActivityTrackID through trackByMainSystemID.
                     BusinessModel.LearningActivityTrack.SaveAll(learningActivityTrackList);
 
                     // ActivityTrackMap
                     var _activityTrackMapJSONList = (JArray)_parsedActivityListDataReturnObj["LearningActivityTrackMapList"];
                     var learningActivityTrackMapList = BusinessModel.LearningActivityTrackMap.GetAllLearningActivityTrackMaps();
 
-                    var dictionary5 = learningActivityTrackMapList.ToDictionary(x => x.MainSystemID, x => x);
+                    var trackMapByMainSystemID = learningActivityTrackMapList.ToDictionary(x => x.MainSystemID, x => x);
                     var _remoteActivityTrackMapIDSet = new HashSet<int>();
                     foreach (JObject _activityTrackMapJSONObj in _activityTrackMapJSONList)
                     {
@@ -313,9 +313,9 @@ namespace MelviTec
                         _remoteActivityTrackMapIDSet.Add(_learningActivityTrackMapID);
 
                         BusinessModel.LearningActivityTrackMap learningActivityTrackMapObj;
-                        if (dictionary5.ContainsKey(_learningActivityTrackMapID))
+                        if (trackMapByMainSystemID.ContainsKey(_learningActivityTrackMapID))
                         {
-                            learningActivityTrackMapObj = dictionary5[_learningActivityTrackMapID];
+                            learningActivityTrackMapObj = trackMapByMainSystemID[_learningActivityTrackMapID];
                         }
                         else
                         {
@@ -323,13 +323,13 @@ namespace MelviTec
                             learningActivityTrackMapObj.MainSystemID = _learningActivityTrackMapID;
 
                             learningActivityTrackMapList.Add(learningActivityTrackMapObj);
-                            dictionary5.Add(_learningActivityTrackMapID, learningActivityTrackMapObj);
+                            trackMapByMainSystemID.Add(_learningActivityTrackMapID, learningActivityTrackMapObj);
                         }
 
                         learningActivityTrackMapObj.LearningActivityID = _learningActivitySystemMainIDToLocalIDMap[_activityTrackMapJSONObj.Value<int>("LearningActivityID")];
                         // The track ID in each map row must belong to a track in the payload or
                         // the local table, or the lookup throws.
-                        learningActivityTrackMapObj.LearningActivityTrackID = dictionary4[_activityTrackMapJSONObj.Value<int>("LearningActivityTrackID")].LearningActivityTrackID;
+                        learningActivityTrackMapObj.LearningActivityTrackID = trackByMainSystemID[_activityTrackMapJSONObj.Value<int>("LearningActivityTrackID")].LearningActivityTrackID;
                         learningActivityTrackMapObj.DisplayOrder = _activityTrackMapJSONObj.Value<int>("DisplayOrder");
                     }
                     BusinessModel.LearningActivityTrackMap.SaveAll(learningActivityTrackMapList);
@@ -347,7 +347,7 @@ namespace MelviTec
                     var _mainSystemToMembershipLevelIDMap = BusinessModel.MembershipLevel.GetMainSystemToMembershipLevelIDMap();
                     var learningActivityPriceList = BusinessModel.LearningActivityPrice.GetAllLearningActivityPrices();
 
-                    var dictionary6 = learningActivityPriceList.ToDictionary(x => x.MainSystemID, x => x);
+                    var priceByMainSystemID = learningActivityPriceList.ToDictionary(x => x.MainSystemID, x => x);
                     var _remoteActivityPriceIDSet = new HashSet<int>();
                     foreach (JObject _activityPriceJSONObj in _activityPriceJSONList)
                     {
@@ -355,9 +355,9 @@ namespace MelviTec
                         _remoteActivityPriceIDSet.Add(_learningActivityPriceID);
 
                         BusinessModel.LearningActivityPrice learningActivityPriceObj;
-                        if (dictionary6.ContainsKey(_learningActivityPriceID))
+                        if (priceByMainSystemID.ContainsKey(_learningActivityPriceID))
                         {
-                            learningActivityPriceObj = dictionary6[_learningActivityPriceID];
+                            learningActivityPriceObj = priceByMainSystemID[_learningActivityPriceID];
                         }
                         else
                         {
@@ -365,7 +365,7 @@ namespace MelviTec
                             learningActivityPriceObj.MainSystemID = _learningActivityPriceID;
 
                             learningActivityPriceList.Add(learningActivityPriceObj);
-                            dictionary6.Add(_learningActivityPriceID, learningActivityPriceObj);
+                            priceByMainSystemID.Add(_learningActivityPriceID, learningActivityPriceObj);
                         }
 
                         learningActivityPriceObj.LearningActivityID = _learningActivitySystemMainIDToLocalIDMap[_activityPriceJSONObj.Value<int>("LearningActivityID")];
@@ -388,7 +388,7 @@ namespace MelviTec
                     var _activityPrerequisiteJSONList = (JArray)_parsedActivityListDataReturnObj["LearningActivityPrerequisiteList"];
                     var learningActivityPrerequisiteList = BusinessModel.LearningActivityPrerequisite.GetAllLearningActivityPrerequisites();
 
-                    var dictionary7 = learningActivityPrerequisiteList.ToDictionary(x => x.MainSystemID, x => x);
+                    var prerequisiteByMainSystemID = learningActivityPrerequisiteList.ToDictionary(x => x.MainSystemID, x => x);
                     var _remoteActivityPrerequisiteIDSet = new HashSet<int>();
                     foreach (JObject _activityPrerequisiteJSONObj in _activityPrerequisiteJSONList)
                     {
@@ -396,9 +396,9 @@ namespace MelviTec
                         _remoteActivityPrerequisiteIDSet.Add(_learningActivityPrerequisiteID);
 
                         BusinessModel.LearningActivityPrerequisite learningActivityPrerequisiteObj;
-                        if (dictionary7.ContainsKey(_learningActivityPrerequisiteID))
+                        if (prerequisiteByMainSystemID.ContainsKey(_learningActivityPrerequisiteID))
                         {
-                            learningActivityPrerequisiteObj = dictionary7[_learningActivityPrerequisiteID];
+                            learningActivityPrerequisiteObj = prerequisiteByMainSystemID[_learningActivityPrerequisiteID];
                         }
                         else
                         {
@@ -406,7 +406,7 @@ namespace MelviTec
                             learningActivityPrerequisiteObj.MainSystemID = _learningActivityPrerequisiteID;
 
                             learningActivityPrerequisiteList.Add(learningActivityPrerequisiteObj);
-                            dictionary7.Add(_learningActivityPrerequisiteID, learningActivityPrerequisiteObj);
+                            prerequisiteByMainSystemID.Add(_learningActivityPrerequisiteID, learningActivityPrerequisiteObj);
                         }
 
                         // The prerequisite resolves its activity references through the local ID
@@ -426,7 +426,7 @@ namespace MelviTec
 
                     var learningActivityTimeBasedPrerequisiteRuleList = BusinessModel.LearningActivityTimeBasedPrerequisiteRule.GetAllLearningActivityTimeBasedPrerequisiteRules();
 
-                    var dictionary8 = learningActivityTimeBasedPrerequisiteRuleList.ToDictionary(x => x.MainSystemID, x => x);
+                    var timeBasedPrerequisiteRuleByMainSystemID = learningActivityTimeBasedPrerequisiteRuleList.ToDictionary(x => x.MainSystemID, x => x);
                     var _remoteActivityTimePrerequisiteRuleIDSet = new HashSet<int>();
                     foreach (JObject _activityTimePrerequisiteRuleJSONObj in _activityTimePrerequisiteRuleJSONList)
                     {
@@ -434,9 +434,9 @@ namespace MelviTec
                         _remoteActivityTimePrerequisiteRuleIDSet.Add(_learningActivityTimeBasedPrerequisiteRuleID);
 
                         BusinessModel.LearningActivityTimeBasedPrerequisiteRule learningActivityTimeBasedPrerequisiteRuleObj;
-                        if (dictionary8.ContainsKey(_learningActivityTimeBasedPrerequisiteRuleID))
+                        if (timeBasedPrerequisiteRuleByMainSystemID.ContainsKey(_learningActivityTimeBasedPrerequisiteRuleID))
                         {
-                            learningActivityTimeBasedPrerequisiteRuleObj = dictionary8[_learningActivityTimeBasedPrerequisiteRuleID];
+                            learningActivityTimeBasedPrerequisiteRuleObj = timeBasedPrerequisiteRuleByMainSystemID[_learningActivityTimeBasedPrerequisiteRuleID];
                         }
                         else
                         {
@@ -444,7 +444,7 @@ namespace MelviTec
                             learningActivityTimeBasedPrerequisiteRuleObj.MainSystemID = _learningActivityTimeBasedPrerequisiteRuleID;
 
                             learningActivityTimeBasedPrerequisiteRuleList.Add(learningActivityTimeBasedPrerequisiteRuleObj);
-                            dictionary8.Add(_learningActivityTimeBasedPrerequisiteRuleID, learningActivityTimeBasedPrerequisiteRuleObj);
+                            timeBasedPrerequisiteRuleByMainSystemID.Add(_learningActivityTimeBasedPrerequisiteRuleID, learningActivityTimeBasedPrerequisiteRuleObj);
                         }
 
                         learningActivityTimeBasedPrerequisiteRuleObj.UpdateDataFromJSONString(_activityTimePrerequisiteRuleJSONObj, _learningActivitySystemMainIDToLocalIDMap);
@@ -455,13 +455,13 @@ namespace MelviTec
 
                     // This is keyed by the rule's MainSystemID and read after the save, so new
                     // rules map to real local IDs.
-                    var _timeBasePrerequisiteRuleIDMap = dictionary8.ToDictionary(x => x.Key, x => x.Value.LearningActivityTimeBasedPrerequisiteRuleID);
+                    var _timeBasePrerequisiteRuleIDMap = timeBasedPrerequisiteRuleByMainSystemID.ToDictionary(x => x.Key, x => x.Value.LearningActivityTimeBasedPrerequisiteRuleID);
 
                     // Time Based Prerequisite
                     var _activityTimePrereqJSONList = (JArray)_parsedActivityListDataReturnObj["LearningActivityTimePrerequisiteList"];
-                    var learningActivityPrerequisiteList2 = BusinessModel.LearningActivityTimeBasedPrerequisite.GetAllLearningActivityTimeBasedPrerequisites();
+                    var learningActivityTimeBasedPrerequisiteList = BusinessModel.LearningActivityTimeBasedPrerequisite.GetAllLearningActivityTimeBasedPrerequisites();
 
-                    var dictionary9 = learningActivityPrerequisiteList2.ToDictionary(x => x.MainSystemID, x => x);
+                    var timeBasedPrerequisiteByMainSystemID = learningActivityTimeBasedPrerequisiteList.ToDictionary(x => x.MainSystemID, x => x);
                     var _remoteActivityTimePrerequisiteIDSet = new HashSet<int>();
                     foreach (JObject _activityTimePrereqJSONObj in _activityTimePrereqJSONList)
                     {
@@ -469,26 +469,26 @@ namespace MelviTec
                         _remoteActivityTimePrerequisiteIDSet.Add(_learningActivityTimeBasedPrerequisiteID);
 
                         BusinessModel.LearningActivityTimeBasedPrerequisite learningActivityTimeBasedPrerequisiteObj;
-                        if (dictionary9.ContainsKey(_learningActivityTimeBasedPrerequisiteID))
+                        if (timeBasedPrerequisiteByMainSystemID.ContainsKey(_learningActivityTimeBasedPrerequisiteID))
                         {
-                            learningActivityTimeBasedPrerequisiteObj = dictionary9[_learningActivityTimeBasedPrerequisiteID];
+                            learningActivityTimeBasedPrerequisiteObj = timeBasedPrerequisiteByMainSystemID[_learningActivityTimeBasedPrerequisiteID];
                         }
                         else
                         {
                             learningActivityTimeBasedPrerequisiteObj = new BusinessModel.LearningActivityTimeBasedPrerequisite();
                             learningActivityTimeBasedPrerequisiteObj.MainSystemID = _learningActivityTimeBasedPrerequisiteID;
 
-                            learningActivityPrerequisiteList2.Add(learningActivityTimeBasedPrerequisiteObj);
-                            dictionary9.Add(_learningActivityTimeBasedPrerequisiteID, learningActivityTimeBasedPrerequisiteObj);
+                            learningActivityTimeBasedPrerequisiteList.Add(learningActivityTimeBasedPrerequisiteObj);
+                            timeBasedPrerequisiteByMainSystemID.Add(_learningActivityTimeBasedPrerequisiteID, learningActivityTimeBasedPrerequisiteObj);
                         }
 
                         // Both maps are needed because a time-based prerequisite points at a rule
                         // as well as at activities.
                         learningActivityTimeBasedPrerequisiteObj.UpdateDataFromJSONString(_activityTimePrereqJSONObj, _timeBasePrerequisiteRuleIDMap, _learningActivitySystemMainIDToLocalIDMap);
                     }
-                    BusinessModel.LearningActivityTimeBasedPrerequisite.SaveAll(learningActivityPrerequisiteList2);
+                    BusinessModel.LearningActivityTimeBasedPrerequisite.SaveAll(learningActivityTimeBasedPrerequisiteList);
 
-                    var _learningActivityTimeBasedPrerequisiteIDToDeleteList = learningActivityPrerequisiteList2.Where(x => !_remoteActivityTimePrerequisiteIDSet.Contains(x.MainSystemID)).Select(x => x.LearningActivityTimeBasedPrerequisiteID).ToList();
+                    var _learningActivityTimeBasedPrerequisiteIDToDeleteList = learningActivityTimeBasedPrerequisiteList.Where(x => !_remoteActivityTimePrerequisiteIDSet.Contains(x.MainSystemID)).Select(x => x.LearningActivityTimeBasedPrerequisiteID).ToList();
                     // Prerequisites are deleted before the rules they reference, keeping child
                     // rows ahead of parents.
                     if (_learningActivityTimeBasedPrerequisiteIDToDeleteList.Count > 0)
@@ -507,7 +507,7 @@ namespace MelviTec
                     var _releaseScheduleJSONList = (JArray)_parsedActivityListDataReturnObj["TimedReleaseScheduleList"];
                     var timedReleaseScheduleList = BusinessModel.TimedReleaseSchedule.GetAllTimedReleaseSchedules();
 
-                    var dictionary10 = timedReleaseScheduleList.ToDictionary(x => x.MainSystemID, x => x);
+                    var timedReleaseScheduleByMainSystemID = timedReleaseScheduleList.ToDictionary(x => x.MainSystemID, x => x);
                     var _remoteReleaseScheduleIDSet = new HashSet<int>();
                     foreach (JObject _releaseScheduleJSONObj in _releaseScheduleJSONList)
                     {
@@ -515,9 +515,9 @@ namespace MelviTec
                         _remoteReleaseScheduleIDSet.Add(_timedReleaseScheduleID);
 
                         BusinessModel.TimedReleaseSchedule timedReleaseScheduleObj;
-                        if (dictionary10.ContainsKey(_timedReleaseScheduleID))
+                        if (timedReleaseScheduleByMainSystemID.ContainsKey(_timedReleaseScheduleID))
                         {
-                            timedReleaseScheduleObj = dictionary10[_timedReleaseScheduleID];
+                            timedReleaseScheduleObj = timedReleaseScheduleByMainSystemID[_timedReleaseScheduleID];
                         }
                         else
                         {
@@ -525,7 +525,7 @@ namespace MelviTec
                             timedReleaseScheduleObj.MainSystemID = _timedReleaseScheduleID;
 
                             // Unlike the other sections, new schedules are added to the list but
-                            // not to dictionary10.
+                            // not to timedReleaseScheduleByMainSystemID.
                             timedReleaseScheduleList.Add(timedReleaseScheduleObj);
                         }
 
@@ -538,9 +538,9 @@ namespace MelviTec
                         var learningActivityTrackID = Utility.ConvertToNullableInt(_releaseScheduleJSONObj.Value<string>("LearningActivityTrackID"));
 
                         timedReleaseScheduleObj.LearningActivityID = learningActivityID.HasValue ? _learningActivitySystemMainIDToLocalIDMap[learningActivityID.Value] : (int?)null;
-                        // A schedule tied to a track needs that track in dictionary4, or the
+                        // A schedule tied to a track needs that track in trackByMainSystemID, or the
                         // lookup throws.
-                        timedReleaseScheduleObj.LearningActivityTrackID = learningActivityTrackID.HasValue ? dictionary4[learningActivityTrackID.Value].LearningActivityTrackID : (int?)null;
+                        timedReleaseScheduleObj.LearningActivityTrackID = learningActivityTrackID.HasValue ? trackByMainSystemID[learningActivityTrackID.Value].LearningActivityTrackID : (int?)null;
                     }
                     BusinessModel.TimedReleaseSchedule.SaveAll(timedReleaseScheduleList);
 
@@ -560,7 +560,7 @@ namespace MelviTec
                     var _releaseItemJSONList = (JArray)_parsedActivityListDataReturnObj["TimedReleaseItemList"];
                     var timedReleaseItemList = BusinessModel.TimedReleaseItem.GetAllTimedReleaseItems();
 
-                    var dictionary11 = timedReleaseItemList.ToDictionary(x => x.MainSystemID, x => x);
+                    var timedReleaseItemByMainSystemID = timedReleaseItemList.ToDictionary(x => x.MainSystemID, x => x);
                     var _remoteReleaseItemIDSet = new HashSet<int>();
                     foreach (JObject _releaseItemJSONObj in _releaseItemJSONList)
                     {
@@ -568,9 +568,9 @@ namespace MelviTec
                         _remoteReleaseItemIDSet.Add(_timedReleaseItemID);
 
                         BusinessModel.TimedReleaseItem timedReleaseItemObj;
-                        if (dictionary11.ContainsKey(_timedReleaseItemID))
+                        if (timedReleaseItemByMainSystemID.ContainsKey(_timedReleaseItemID))
                         {
-                            timedReleaseItemObj = dictionary11[_timedReleaseItemID];
+                            timedReleaseItemObj = timedReleaseItemByMainSystemID[_timedReleaseItemID];
                         }
                         else
                         {
@@ -607,7 +607,7 @@ namespace MelviTec
                     var _searchCriteriaJSONList = (JArray)_parsedActivityListDataReturnObj["SearchCriteriaList"];
                     var searchCriteriaList = BusinessModel.SearchCriteria.GetAllSearchCriterias();
 
-                    var dictionary12 = searchCriteriaList.ToDictionary(x => x.MainSystemID, x => x);
+                    var searchCriteriaByMainSystemID = searchCriteriaList.ToDictionary(x => x.MainSystemID, x => x);
                     var _remoteSearchCriteriaIDSet = new HashSet<int>();
                     foreach (JObject _searchCriteriaJSONObj in _searchCriteriaJSONList)
                     {
@@ -615,9 +615,9 @@ namespace MelviTec
                         _remoteSearchCriteriaIDSet.Add(_searchCriteriaID);
 
                         BusinessModel.SearchCriteria searchCriteriaObj;
-                        if (dictionary12.ContainsKey(_searchCriteriaID))
+                        if (searchCriteriaByMainSystemID.ContainsKey(_searchCriteriaID))
                         {
-                            searchCriteriaObj = dictionary12[_searchCriteriaID];
+                            searchCriteriaObj = searchCriteriaByMainSystemID[_searchCriteriaID];
                         }
                         else
                         {
@@ -628,7 +628,7 @@ namespace MelviTec
                             searchCriteriaObj.CurrentUserCourseCount = -1;
 
                             searchCriteriaList.Add(searchCriteriaObj);
-                            dictionary12.Add(_searchCriteriaID, searchCriteriaObj);
+                            searchCriteriaByMainSystemID.Add(_searchCriteriaID, searchCriteriaObj);
                         }
 
                         searchCriteriaObj.CriteriaName = _searchCriteriaJSONObj.Value<string>("CriteriaName");
@@ -650,7 +650,7 @@ namespace MelviTec
                     var _searchCriteriaOptionJSONList = (JArray)_parsedActivityListDataReturnObj["SearchCriteriaOptionList"];
                     var searchCriteriaOptionList = BusinessModel.SearchCriteriaOption.GetAllSearchCriteriaOptions();
 
-                    var dictionary13 = searchCriteriaOptionList.ToDictionary(x => x.MainSystemID, x => x);
+                    var searchCriteriaOptionByMainSystemID = searchCriteriaOptionList.ToDictionary(x => x.MainSystemID, x => x);
                     var _remoteSearchCriteriaOptionIDSet = new HashSet<int>();
                     foreach (JObject _searchCriteriaOptionJSONObj in _searchCriteriaOptionJSONList)
                     {
@@ -658,9 +658,9 @@ namespace MelviTec
                         _remoteSearchCriteriaOptionIDSet.Add(_searchCriteriaOptionID);
 
                         BusinessModel.SearchCriteriaOption searchCriteriaOptionObj;
-                        if (dictionary13.ContainsKey(_searchCriteriaOptionID))
+                        if (searchCriteriaOptionByMainSystemID.ContainsKey(_searchCriteriaOptionID))
                         {
-                            searchCriteriaOptionObj = dictionary13[_searchCriteriaOptionID];
+                            searchCriteriaOptionObj = searchCriteriaOptionByMainSystemID[_searchCriteriaOptionID];
                         }
                         else
                         {
@@ -671,12 +671,12 @@ namespace MelviTec
                             searchCriteriaOptionObj.CurrentUserCourseCount = -1;
 
                             searchCriteriaOptionList.Add(searchCriteriaOptionObj);
-                            dictionary13.Add(_searchCriteriaOptionID, searchCriteriaOptionObj);
+                            searchCriteriaOptionByMainSystemID.Add(_searchCriteriaOptionID, searchCriteriaOptionObj);
                         }
 
                         var searchCriteriaMainSysID = _searchCriteriaOptionJSONObj.Value<int>("SearchCriteriaID");
-                        // An option whose SearchCriteriaID is not in dictionary12 throws here.
-                        searchCriteriaOptionObj.SearchCriteriaID = dictionary12[searchCriteriaMainSysID].SearchCriteriaID;
+                        // An option whose SearchCriteriaID is not in searchCriteriaByMainSystemID throws here.
+                        searchCriteriaOptionObj.SearchCriteriaID = searchCriteriaByMainSystemID[searchCriteriaMainSysID].SearchCriteriaID;
 
                         searchCriteriaOptionObj.OptionName = _searchCriteriaOptionJSONObj.Value<string>("OptionName");
                         searchCriteriaOptionObj.DisplayOrder = _searchCriteriaOptionJSONObj.Value<int>("DisplayOrder");
@@ -695,7 +695,7 @@ namespace MelviTec
                     var _activitySearchTagList = (JArray)_parsedActivityListDataReturnObj["LearningActivitySearchTagList"];
                     var learningActivitySearchTagList = BusinessModel.LearningActivitySearchTag.GetAllLearningActivitySearchTags();
 
-                    var dictionary14 = learningActivitySearchTagList.ToDictionary(x => x.MainSystemID, x => x);
+                    var searchTagByMainSystemID = learningActivitySearchTagList.ToDictionary(x => x.MainSystemID, x => x);
                     var _remoteActivitySearchTagIDSet = new HashSet<int>();
                     foreach (JObject _activitySearchTagJSONObj in _activitySearchTagList)
                     {
@@ -703,9 +703,9 @@ namespace MelviTec
                         _remoteActivitySearchTagIDSet.Add(_learningActivitySearchTagID);
 
                         BusinessModel.LearningActivitySearchTag learningActivitySearchTagObj;
-                        if (dictionary14.ContainsKey(_learningActivitySearchTagID))
+                        if (searchTagByMainSystemID.ContainsKey(_learningActivitySearchTagID))
                         {
-                            learningActivitySearchTagObj = dictionary14[_learningActivitySearchTagID];
+                            learningActivitySearchTagObj = searchTagByMainSystemID[_learningActivitySearchTagID];
                         }
                         else
                         {
@@ -713,13 +713,13 @@ namespace MelviTec
                             learningActivitySearchTagObj.MainSystemID = _learningActivitySearchTagID;
 
                             learningActivitySearchTagList.Add(learningActivitySearchTagObj);
-                            dictionary14.Add(_learningActivitySearchTagID, learningActivitySearchTagObj);
+                            searchTagByMainSystemID.Add(_learningActivitySearchTagID, learningActivitySearchTagObj);
                         }
 
                         learningActivitySearchTagObj.LearningActivityID = _learningActivitySystemMainIDToLocalIDMap[_activitySearchTagJSONObj.Value<int>("LearningActivityID")];
-                        // The tag's option must be in dictionary13, so options are synced before
+                        // The tag's option must be in searchCriteriaOptionByMainSystemID, so options are synced before
                         // tags.
-                        learningActivitySearchTagObj.SearchCriteriaOptionID = dictionary13[_activitySearchTagJSONObj.Value<int>("SearchCriteriaOptionID")].SearchCriteriaOptionID;
+                        learningActivitySearchTagObj.SearchCriteriaOptionID = searchCriteriaOptionByMainSystemID[_activitySearchTagJSONObj.Value<int>("SearchCriteriaOptionID")].SearchCriteriaOptionID;
                     }
 
                     BusinessModel.LearningActivitySearchTag.SaveAll(learningActivitySearchTagList);
@@ -752,7 +752,7 @@ namespace MelviTec
                     var _activityBundleList = (JArray)_parsedActivityListDataReturnObj["LearningActivityBundleList"];
                     var learningActivityBundleList = BusinessModel.LearningActivityBundle.GetAllLearningActivityBundles();
 
-                    var dictionary16 = learningActivityBundleList.ToDictionary(x => x.MainSystemID, x => x);
+                    var bundleByMainSystemID = learningActivityBundleList.ToDictionary(x => x.MainSystemID, x => x);
                     var _remoteActivityBundleIDSet = new HashSet<int>();
                     foreach (JObject _activityBundleJSONObj in _activityBundleList)
                     {
@@ -768,9 +768,9 @@ namespace MelviTec
                             _remoteActivityBundleIDSet.Add(_learningActivityBundleID);
 
                             BusinessModel.LearningActivityBundle learningActivityBundleObj;
-                            if (dictionary16.ContainsKey(_learningActivityBundleID))
+                            if (bundleByMainSystemID.ContainsKey(_learningActivityBundleID))
                             {
-                                learningActivityBundleObj = dictionary16[_learningActivityBundleID];
+                                learningActivityBundleObj = bundleByMainSystemID[_learningActivityBundleID];
                             }
                             else
                             {
@@ -778,7 +778,7 @@ namespace MelviTec
                                 learningActivityBundleObj.MainSystemID = _learningActivityBundleID;
 
                                 learningActivityBundleList.Add(learningActivityBundleObj);
-                                dictionary16.Add(_learningActivityBundleID, learningActivityBundleObj);
+                                bundleByMainSystemID.Add(_learningActivityBundleID, learningActivityBundleObj);
                             }
 
                             // Both lookups succeed here because of the ContainsKey checks above.
