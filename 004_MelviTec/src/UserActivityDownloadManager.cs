@@ -400,11 +400,11 @@ namespace MelviTec
                 // this run start from scratch.
                 if (AssociatedActivityDownloadManager.DoShowTimeLeft && DownloadTimeLeftUpdated != null)
                 {
-                    DownloadTimeLeftUpdatedEventArgs eventArgs4 = new DownloadTimeLeftUpdatedEventArgs();
-                    eventArgs4.LearningActivityID = AssociatedActivity.LearningActivityID;
-                    eventArgs4.UserID = AssociatedUser.UserID;
-                    eventArgs4.DownloadTimeLeft = null;
-                    DownloadTimeLeftUpdated(this, eventArgs4);
+                    DownloadTimeLeftUpdatedEventArgs eventArgs = new DownloadTimeLeftUpdatedEventArgs();
+                    eventArgs.LearningActivityID = AssociatedActivity.LearningActivityID;
+                    eventArgs.UserID = AssociatedUser.UserID;
+                    eventArgs.DownloadTimeLeft = null;
+                    DownloadTimeLeftUpdated(this, eventArgs);
                 }
                 UserActivityDownloadPartMetadata currentDataMetadata;
                 
@@ -991,9 +991,9 @@ namespace MelviTec
                 DoShowTimeLeft = false;
                 if (DownloadCompleted != null)
                 {
-                    UserActivityDownloadManager.DownloadCompletedEventArgs eventArgs3 = new UserActivityDownloadManager.DownloadCompletedEventArgs();
-                    eventArgs3.LearningActivityID = AssociatedActivity.LearningActivityID;
-                    DownloadCompleted(this, eventArgs3);
+                    UserActivityDownloadManager.DownloadCompletedEventArgs eventArgs = new UserActivityDownloadManager.DownloadCompletedEventArgs();
+                    eventArgs.LearningActivityID = AssociatedActivity.LearningActivityID;
+                    DownloadCompleted(this, eventArgs);
                 }
 
                 if (Utility.CheckIsAppBackgrounded() && !AppSettings.IsEventKioskMode)
@@ -1150,13 +1150,13 @@ namespace MelviTec
         {
             if (DownloadStatus == UserActivityDownloadStatus.CurrentlyDownloading)
             {
-                UserActivityDownloadManager.DownloadProgressUpdatedEventArgs eventArgs2 = new UserActivityDownloadManager.DownloadProgressUpdatedEventArgs();
-                eventArgs2.LearningActivityID = AssociatedActivity.LearningActivityID;
-                eventArgs2.UserID = AssociatedUser.UserID;
-                eventArgs2.DownloadProgress = this.CalculateAndUpdateProgress(); ;
+                UserActivityDownloadManager.DownloadProgressUpdatedEventArgs eventArgs = new UserActivityDownloadManager.DownloadProgressUpdatedEventArgs();
+                eventArgs.LearningActivityID = AssociatedActivity.LearningActivityID;
+                eventArgs.UserID = AssociatedUser.UserID;
+                eventArgs.DownloadProgress = this.CalculateAndUpdateProgress(); ;
                 if (DownloadProgressUpdated != null)
                 {
-                    DownloadProgressUpdated(this, eventArgs2);
+                    DownloadProgressUpdated(this, eventArgs);
                 }
             }
         }
@@ -1170,11 +1170,11 @@ namespace MelviTec
                 {
                     if (DownloadTimeLeftUpdated != null)
                     {
-                        UserActivityDownloadManager.DownloadTimeLeftUpdatedEventArgs eventArgs2 = new UserActivityDownloadManager.DownloadTimeLeftUpdatedEventArgs();
-                        eventArgs2.LearningActivityID = AssociatedActivity.LearningActivityID;
-                        eventArgs2.UserID = AssociatedUser.UserID;
-                        eventArgs2.DownloadTimeLeft = EstimatedTimeLeft;
-                        DownloadTimeLeftUpdated(this, eventArgs2);
+                        UserActivityDownloadManager.DownloadTimeLeftUpdatedEventArgs eventArgs = new UserActivityDownloadManager.DownloadTimeLeftUpdatedEventArgs();
+                        eventArgs.LearningActivityID = AssociatedActivity.LearningActivityID;
+                        eventArgs.UserID = AssociatedUser.UserID;
+                        eventArgs.DownloadTimeLeft = EstimatedTimeLeft;
+                        DownloadTimeLeftUpdated(this, eventArgs);
                     }
                 }
             }
