@@ -24,12 +24,9 @@ namespace MelviTec
             {
                 AppLogger.Debug("Syncing learning activity list data from server", "SyncLearningActivityListDataFromServer");
 
-                var rawData = "";
-
                 // The whole catalogue arrives in one response, and every list below is read from
                 // that single object.
-                var content = await WebserviceHelper.GetLearningActivityCompleteListData();
-                rawData = content;
+                var rawData = await WebserviceHelper.GetLearningActivityCompleteListData();
 
                 AppLogger.Debug("Retrieved learning activity list raw data from server, proceeding to process it", "SyncLearningActivityListDataFromServer");
 

@@ -324,8 +324,7 @@ namespace MelviTec
                     // 2020-01-02T03:04:05.0000000Z.
                     _webserviceRequestObj.UserExamIDLatestUserQuestionModifiedDatePairList = _userExamIDAndLatestUserQuestionModifiedDatePairList.Select(x => new WebserviceModel.CustomKeyValuePair() { Key = x.MainSystemID.ToString(), Value = x.MaxDate.ToString("O") }).ToList();                   
 
-                    string _tempStr = await WebserviceHelper.SyncModifiedUserQuestionAndAnswerOptionData(_webserviceRequestObj);
-                    _webserviceResponseStr = _tempStr;
+                    _webserviceResponseStr = await WebserviceHelper.SyncModifiedUserQuestionAndAnswerOptionData(_webserviceRequestObj);
                 }
                 catch (HttpClientExtension.HttpStatusCodeException _exception)
                 {
@@ -538,8 +537,7 @@ namespace MelviTec
                 // get the mode and store the response locally and then call the ui to show it.
                 try
                 {
-                    string _tempStr = await WebserviceHelper.GetUserExamEvaluationResponse(aUser.MainSystemID.Value, aExam.MainSystemID);
-                    _getEmailStr = _tempStr;
+                    _getEmailStr = await WebserviceHelper.GetUserExamEvaluationResponse(aUser.MainSystemID.Value, aExam.MainSystemID);
                 }
                 catch (HttpClientExtension.HttpStatusCodeException _exception)
                 {
