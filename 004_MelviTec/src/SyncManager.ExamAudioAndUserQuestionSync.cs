@@ -532,12 +532,12 @@ namespace MelviTec
                     return false;
                 }
 
-                string _getEmailStr = "";
+                string _evaluationResponseJson = "";
 
                 // get the mode and store the response locally and then call the ui to show it.
                 try
                 {
-                    _getEmailStr = await WebserviceHelper.GetUserExamEvaluationResponse(aUser.MainSystemID.Value, aExam.MainSystemID);
+                    _evaluationResponseJson = await WebserviceHelper.GetUserExamEvaluationResponse(aUser.MainSystemID.Value, aExam.MainSystemID);
                 }
                 catch (HttpClientExtension.HttpStatusCodeException _exception)
                 {
@@ -554,9 +554,9 @@ namespace MelviTec
 
 
                 // process the email to create the response text. then, save the evaluation response to the be available all the times
-                if (!String.IsNullOrEmpty(_getEmailStr))
+                if (!String.IsNullOrEmpty(_evaluationResponseJson))
                 {
-                    ProcessUserEvaluationResponse(_getEmailStr, aExam, null, aUser);
+                    ProcessUserEvaluationResponse(_evaluationResponseJson, aExam, null, aUser);
                 }
                 return true;
 			});
