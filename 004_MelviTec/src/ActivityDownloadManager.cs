@@ -689,7 +689,7 @@ namespace MelviTec
 				_startDownloadCancellationToken.ThrowIfCancellationRequested();
 
                 AppLogger.Debug("Starting to query server for the url of the asset package for learning activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 602);
-                responseString = await WebserviceHelper.GetAssetPackageURLByLearningActivityID((int)ManagedActivity.MainSystemID, DoIncludeStreamableAsset);
+                responseString = await WebserviceHelper.GetAssetPackageURLByLearningActivityID(ManagedActivity.MainSystemID, DoIncludeStreamableAsset);
 
                 assetPackageDownloadURLString = Newtonsoft.Json.JsonConvert.DeserializeObject<String>(responseString);
             }

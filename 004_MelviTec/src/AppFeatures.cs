@@ -84,7 +84,7 @@ namespace MelviTec
                 var _clientSettingEnumArray = Enum.GetValues(typeof(Constant.ClientSetting.ClientSettingCode));
                 foreach (int enumCode in _clientSettingEnumArray)
                 {
-                    if (!_clientSettingDict.ContainsKey((int)enumCode))
+                    if (!_clientSettingDict.ContainsKey(enumCode))
                     {
                         AppLogger.Info("Cannot find settingcode : " + enumCode.ToString());
                         return false;

@@ -177,7 +177,7 @@ namespace MelviTec
 					string _settingName = Constant.ClientSetting.GetClientSettingNameBySettingCode(_settingCodeEnumObj, AppSession.CurrentDeviceInfo);
 					Constant.ClientSetting.ClientSettingType _settingType = Constant.ClientSetting.GetClientSettingTypeBySettingCode(_settingCodeEnumObj);
 
-					BusinessModel.ClientSetting _localSettingObj = _localSettingList.Where(x => x.SettingCode == (int)_settingCode).FirstOrDefault();
+					BusinessModel.ClientSetting _localSettingObj = _localSettingList.Where(x => x.SettingCode == _settingCode).FirstOrDefault();
 
 					if (_localSettingObj == null)
 					{
@@ -185,7 +185,7 @@ namespace MelviTec
 						// file path lookups below always find a row as long as those codes are in
 						// the enum.
 						_localSettingObj = new BusinessModel.ClientSetting();
-						_localSettingObj.SettingCode = (int)_settingCode;
+						_localSettingObj.SettingCode = _settingCode;
 						_localSettingObj.SettingName = _settingName;
 						_localSettingObj.SettingValue = string.Empty;
 						_localSettingList.Add(_localSettingObj);
