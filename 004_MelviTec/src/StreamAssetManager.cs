@@ -42,14 +42,14 @@ namespace MelviTec
 
 			switch (AssetToStream.LearningActivityAssetTypeID)
 			{
-				case 10:
+				case Constant.LearningActivityAssetType.SCORM:
 					// A new GUID in every name means streaming the same asset twice never
 					// overwrites an earlier cached copy.
 					_targetRelativePath = FileUtility.GenerateStreamCacheRelativePath(Guid.NewGuid().ToString() + ".zip");
 					_targetAbsolutePath = FileUtility.GetAbsoluteFilePath(_targetRelativePath);					
 					break;
 
-				case 2:													
+				case Constant.LearningActivityAssetType.Image:													
 					// The extension is copied from the download URL. If the URL has none, the
 					// cached file has none either.
 					string extensionImage = Path.GetExtension(AssetToStream.AssetDownloadURL);					
@@ -57,12 +57,12 @@ namespace MelviTec
 					_targetAbsolutePath = FileUtility.GetAbsoluteFilePath(_targetRelativePath);										
 					break;
 
-				case 1:					
+				case Constant.LearningActivityAssetType.PDF:					
 					_targetRelativePath = FileUtility.GenerateStreamCacheRelativePath(AppConfig.ClientName + "_pdf_" + Guid.NewGuid().ToString() + ".pdf");
 					_targetAbsolutePath = FileUtility.GetAbsoluteFilePath(_targetRelativePath);					
 					break;
 
-				case 5:										
+				case Constant.LearningActivityAssetType.DownloadableFile:										
 					string extensionFile = Path.GetExtension(AssetToStream.AssetDownloadURL);										
 					_targetRelativePath = FileUtility.GenerateStreamCacheRelativePath(AppConfig.ClientName + "_downloadablefile_" + Guid.NewGuid().ToString() + extensionFile);
 					_targetAbsolutePath = FileUtility.GetAbsoluteFilePath(_targetRelativePath);
@@ -84,7 +84,7 @@ namespace MelviTec
 					{
 						switch (AssetToStream.LearningActivityAssetTypeID)
 						{
-							case 10:
+							case Constant.LearningActivityAssetType.SCORM:
 								// The package folder is the zip path minus its extension, so it
 								// sits beside the zip in the stream cache under the same GUID
 								// name.
@@ -105,17 +105,17 @@ namespace MelviTec
 								_scromModule.Save();
 								break;
 
-							case 2:
+							case Constant.LearningActivityAssetType.Image:
 								AssetToStream.AssetPath = _targetRelativePath;
 								AssetToStream.Save();
 								break;
 
-							case 1:
+							case Constant.LearningActivityAssetType.PDF:
 								AssetToStream.AssetPath = _targetRelativePath;
 								AssetToStream.Save();
 								break;
 
-							case 5:
+							case Constant.LearningActivityAssetType.DownloadableFile:
 								AssetToStream.AssetPath = _targetRelativePath;
 								AssetToStream.Save();
 								break;
