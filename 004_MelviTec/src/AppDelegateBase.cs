@@ -184,7 +184,7 @@ namespace MelviTec
             ApplicationState _currentState = ApplicationState.GetCurrentApplicationState();
             DatabaseMigration _dbMigration = new DatabaseMigration();
             //Check if app update available
-            BusinessModel.ClientSetting _obsoleteUpgradeSetting = BusinessModel.ClientSetting.GetClientSettingBySettingCode(3);
+            BusinessModel.ClientSetting _obsoleteUpgradeSetting = BusinessModel.ClientSetting.GetClientSettingBySettingCode((int)Constant.ClientSetting.ClientSettingCode.PlatformLastSupportedAppVersion);
 
             if (_obsoleteUpgradeSetting != null)
             {
@@ -199,7 +199,7 @@ namespace MelviTec
                 }
             }
 
-            BusinessModel.ClientSetting _normalUpgradeSetting = BusinessModel.ClientSetting.GetClientSettingBySettingCode(2);
+            BusinessModel.ClientSetting _normalUpgradeSetting = BusinessModel.ClientSetting.GetClientSettingBySettingCode((int)Constant.ClientSetting.ClientSettingCode.PlatformLatestAppVersion);
             if (_normalUpgradeSetting != null)
             {
                 if (_currentState.AppVersion != _normalUpgradeSetting.SettingValue)
