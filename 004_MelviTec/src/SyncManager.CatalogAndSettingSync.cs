@@ -428,7 +428,7 @@ namespace MelviTec
 		/// </summary>
 		private async static Task<bool> SyncActivityAndExamContentData(bool aForceSync = false)
 		{
-			if (!aForceSync &&  AppSession.LastContentDataSyncDate != null && AppSession.LastContentDataSyncDate.Value.AddMinutes(120) > DateTime.UtcNow)
+			if (!aForceSync &&  AppSession.LastContentDataSyncDate != null && AppSession.LastContentDataSyncDate.Value.AddMinutes(c_contentDataMinimumSyncIntervalInMinutes) > DateTime.UtcNow)
 			{
 				AppLogger.Debug(string.Format("Skipping sync of Learning Activity/Exam Content as sync is completed {0:0.00} minutes ago", (DateTime.UtcNow - AppSession.LastContentDataSyncDate.Value).TotalMinutes));
 				return true;

@@ -47,7 +47,7 @@ namespace MelviTec
                         // The throttle lets a new sync through only when the last one is at least
                         // 3 minutes old. For example, a last sync at 10:00:00 and a call at
                         // 10:02:30 gives 10:03:00 > 10:02:30, so the sync is skipped.
-                        if (AppSession.LastBackgroundSyncDate.Value.AddMinutes(3) > DateTime.UtcNow)
+                        if (AppSession.LastBackgroundSyncDate.Value.AddMinutes(c_minimumSyncIntervalInMinutes) > DateTime.UtcNow)
                         {
                             AppLogger.Debug($"Did not sync as last sync performed {(DateTime.UtcNow - AppSession.LastBackgroundSyncDate.Value).TotalMinutes:0.00} minutes ago");
                             // Returning here still runs the finally block, so the mutex is
