@@ -223,7 +223,7 @@ namespace MelviTec
             }
 
             // Get AnswerOptionIDByMainSystemID
-            Dictionary<int, int> _answerOptionIDAnsweropioAnsweroption = AnswerOption.GetMainSystemIDToAnswerOptionIDMap(_targetUserExam.ExamID);
+            Dictionary<int, int> _answerOptionIDByMainSystemIDMap = AnswerOption.GetMainSystemIDToAnswerOptionIDMap(_targetUserExam.ExamID);
 
             // Get the downloaded user answer option data
             Newtonsoft.Json.Linq.JArray _userAnswerOptionArr = (Newtonsoft.Json.Linq.JArray)_userExamSyncResponseJsonObj["UserAnswerOptionList"];
@@ -241,7 +241,7 @@ namespace MelviTec
                 {
                     // Options resolve their parent through the server-to-local user question map
                     // built above.
-                    _userAnswerOption.UpdateDataFromJSONString(_userAnswerOptionJsonObj.ToString(), _userQuestionIDByServerIDMap, _answerOptionIDAnsweropioAnsweroption);
+                    _userAnswerOption.UpdateDataFromJSONString(_userAnswerOptionJsonObj.ToString(), _userQuestionIDByServerIDMap, _answerOptionIDByMainSystemIDMap);
                 }
                 else
                 {
