@@ -241,10 +241,10 @@ namespace LocalWebServer
 						//Process queued connections
 						if (m_requestQueuer.ContainsKey(_connectionId))
 						{
-							var _nextQueuedRequest = m_requestQueuer[_connectionId];
-							if (_nextQueuedRequest.Count > 0)
+							var _queuedRequestList = m_requestQueuer[_connectionId];
+							if (_queuedRequestList.Count > 0)
 							{
-								this.ProcessRequestAsync(_nextQueuedRequest.First());
+								this.ProcessRequestAsync(_queuedRequestList.First());
 							}
 							else
 							{
