@@ -33,8 +33,7 @@ namespace MelviTec
         /// </summary>
         public static void Debug(string Message, params string[] parameters)
         {
-            string msg = Message;
-            string finalMessage = string.Format(msg, parameters);
+            string finalMessage = string.Format(Message, parameters);
 
             if (AppSession.LoggedInUser != null)
             {
@@ -60,8 +59,7 @@ namespace MelviTec
 
         public static void Info(string Message, params string[] parameters)
         {
-            string msg = Message;
-            string finalMessage = string.Format(msg, parameters);
+            string finalMessage = string.Format(Message, parameters);
 
             if (AppSession.LoggedInUser != null)
             {
@@ -87,8 +85,7 @@ namespace MelviTec
 
         public static void Warn(string Message, params string[] parameters)
         {
-            string msg = Message;
-            string finalMessage = string.Format(msg, parameters);
+            string finalMessage = string.Format(Message, parameters);
 
             if (AppSession.LoggedInUser != null)
             {
@@ -114,8 +111,7 @@ namespace MelviTec
 
         public static void Error(string Message, params string[] parameters)
         {
-            string msg = Message;
-            string finalMessage = string.Format(msg, parameters);
+            string finalMessage = string.Format(Message, parameters);
 
             if (AppSession.LoggedInUser != null)
             {

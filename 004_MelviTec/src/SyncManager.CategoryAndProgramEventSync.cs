@@ -53,8 +53,7 @@ namespace MelviTec
                 {
                     string response = await WebserviceHelper.GetCategories();
 
-                    string responseString = response;
-                    ProcessDownloadedCategoryData(responseString);
+                    ProcessDownloadedCategoryData(response);
 
                     lock (m_locker)
                     {
