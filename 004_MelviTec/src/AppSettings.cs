@@ -34,11 +34,11 @@ namespace MelviTec
         {
             get
             {
-                return m_appConfigInstance.AppSettingsInterface.PersistentLogin;
+                return m_appSettingsInstance.AppSettingsInterface.PersistentLogin;
             }
             set
             {
-                m_appConfigInstance.AppSettingsInterface.PersistentLogin = value;
+                m_appSettingsInstance.AppSettingsInterface.PersistentLogin = value;
             }
         }
 
@@ -46,11 +46,11 @@ namespace MelviTec
         {
             get
             {
-                return m_appConfigInstance.AppSettingsInterface.AutoAdvanceQuestion;
+                return m_appSettingsInstance.AppSettingsInterface.AutoAdvanceQuestion;
             }
             set
             {
-                m_appConfigInstance.AppSettingsInterface.AutoAdvanceQuestion = value;
+                m_appSettingsInstance.AppSettingsInterface.AutoAdvanceQuestion = value;
             }
         }
 
@@ -58,11 +58,11 @@ namespace MelviTec
         {
             get
             {
-                return m_appConfigInstance.AppSettingsInterface.AutoSubmitResponse;
+                return m_appSettingsInstance.AppSettingsInterface.AutoSubmitResponse;
             }
             set
             {
-                m_appConfigInstance.AppSettingsInterface.AutoSubmitResponse = value;
+                m_appSettingsInstance.AppSettingsInterface.AutoSubmitResponse = value;
             }
         }
 
@@ -70,11 +70,11 @@ namespace MelviTec
         {
             get
             {
-                return m_appConfigInstance.AppSettingsInterface.LoggedInLoginName;
+                return m_appSettingsInstance.AppSettingsInterface.LoggedInLoginName;
             }
             set
             {
-                m_appConfigInstance.AppSettingsInterface.LoggedInLoginName = value;
+                m_appSettingsInstance.AppSettingsInterface.LoggedInLoginName = value;
             }
         }
 
@@ -85,11 +85,11 @@ namespace MelviTec
         {
             get
             {
-                return m_appConfigInstance.AppSettingsInterface.StoredTokenEventMainID;
+                return m_appSettingsInstance.AppSettingsInterface.StoredTokenEventMainID;
             }
             set
             {
-                m_appConfigInstance.AppSettingsInterface.StoredTokenEventMainID = value;
+                m_appSettingsInstance.AppSettingsInterface.StoredTokenEventMainID = value;
             }
         }
 
@@ -97,11 +97,11 @@ namespace MelviTec
         {
             get
             {
-                return m_appConfigInstance.AppSettingsInterface.IsEventKioskMode;
+                return m_appSettingsInstance.AppSettingsInterface.IsEventKioskMode;
             }
             set
             {
-                m_appConfigInstance.AppSettingsInterface.IsEventKioskMode = value;
+                m_appSettingsInstance.AppSettingsInterface.IsEventKioskMode = value;
             }
         }
 
@@ -109,11 +109,11 @@ namespace MelviTec
         {
             get
             {
-                return m_appConfigInstance.AppSettingsInterface.TextSizePreference;
+                return m_appSettingsInstance.AppSettingsInterface.TextSizePreference;
             }
             set
             {
-                m_appConfigInstance.AppSettingsInterface.TextSizePreference = value;
+                m_appSettingsInstance.AppSettingsInterface.TextSizePreference = value;
             }
         }
 
@@ -125,11 +125,11 @@ namespace MelviTec
         {
             get
             {
-                return m_appConfigInstance.AppSettingsInterface.ServiceAccessTokenExpiryDate;
+                return m_appSettingsInstance.AppSettingsInterface.ServiceAccessTokenExpiryDate;
             }
             set
             {
-                m_appConfigInstance.AppSettingsInterface.ServiceAccessTokenExpiryDate = value;
+                m_appSettingsInstance.AppSettingsInterface.ServiceAccessTokenExpiryDate = value;
             }
         }
 
@@ -137,11 +137,11 @@ namespace MelviTec
         {
             get
             {
-                return m_appConfigInstance.AppSettingsInterface.ServiceAccessToken;
+                return m_appSettingsInstance.AppSettingsInterface.ServiceAccessToken;
             }
             set
             {
-                m_appConfigInstance.AppSettingsInterface.ServiceAccessToken = value;
+                m_appSettingsInstance.AppSettingsInterface.ServiceAccessToken = value;
             }
         }
 
@@ -149,11 +149,11 @@ namespace MelviTec
         {
             get
             {
-                return m_appConfigInstance.AppSettingsInterface.ServiceRefreshToken;
+                return m_appSettingsInstance.AppSettingsInterface.ServiceRefreshToken;
             }
             set
             {
-                m_appConfigInstance.AppSettingsInterface.ServiceRefreshToken = value;
+                m_appSettingsInstance.AppSettingsInterface.ServiceRefreshToken = value;
             }
         }
 
@@ -165,11 +165,11 @@ namespace MelviTec
         {
             get
             {
-                return m_appConfigInstance.AppSettingsInterface.AppLaunchCount;
+                return m_appSettingsInstance.AppSettingsInterface.AppLaunchCount;
             }
             set
             {
-                m_appConfigInstance.AppSettingsInterface.AppLaunchCount = value;
+                m_appSettingsInstance.AppSettingsInterface.AppLaunchCount = value;
             }
         }
 
@@ -177,11 +177,11 @@ namespace MelviTec
         {
             get
             {
-                return m_appConfigInstance.AppSettingsInterface.AppReviewHasReviewed;
+                return m_appSettingsInstance.AppSettingsInterface.AppReviewHasReviewed;
             }
             set
             {
-                m_appConfigInstance.AppSettingsInterface.AppReviewHasReviewed = value;
+                m_appSettingsInstance.AppSettingsInterface.AppReviewHasReviewed = value;
             }
         }
 
@@ -192,11 +192,11 @@ namespace MelviTec
         {
             get
             {
-                return m_appConfigInstance.AppSettingsInterface.AppReviewNextRemindDate;
+                return m_appSettingsInstance.AppSettingsInterface.AppReviewNextRemindDate;
             }
             set
             {
-                m_appConfigInstance.AppSettingsInterface.AppReviewNextRemindDate = value;
+                m_appSettingsInstance.AppSettingsInterface.AppReviewNextRemindDate = value;
             }
         }
 
@@ -207,11 +207,11 @@ namespace MelviTec
         {
             get
             {
-                return m_appConfigInstance.AppSettingsInterface.AppInstallDate;
+                return m_appSettingsInstance.AppSettingsInterface.AppInstallDate;
             }
             set
             {
-                m_appConfigInstance.AppSettingsInterface.AppInstallDate = value;
+                m_appSettingsInstance.AppSettingsInterface.AppInstallDate = value;
             }
         }
 
@@ -221,18 +221,18 @@ namespace MelviTec
         /// </summary>
         public static void SetDefaultSettingsValue()
         {
-            m_appConfigInstance.AppSettingsInterface.SetDefaultSettingsValue();
+            m_appSettingsInstance.AppSettingsInterface.SetDefaultSettingsValue();
         }
 
         public static string SelectedLanguage
         {
             get
             {
-                return m_appConfigInstance.AppSettingsInterface.SelectedLanguage;
+                return m_appSettingsInstance.AppSettingsInterface.SelectedLanguage;
             }
             set
             {
-                m_appConfigInstance.AppSettingsInterface.SelectedLanguage = value;
+                m_appSettingsInstance.AppSettingsInterface.SelectedLanguage = value;
             }
         }
 
@@ -240,11 +240,11 @@ namespace MelviTec
         {
             get
             {
-                return m_appConfigInstance.AppSettingsInterface.PushNotificationToken;
+                return m_appSettingsInstance.AppSettingsInterface.PushNotificationToken;
             }
             set
             {
-                m_appConfigInstance.AppSettingsInterface.PushNotificationToken = value;
+                m_appSettingsInstance.AppSettingsInterface.PushNotificationToken = value;
             }
         }
         #endregion
@@ -297,6 +297,6 @@ namespace MelviTec
         /// otherwise the type initializer throws and every later access fails with
         /// TypeInitializationException.
         /// </summary>
-        private static AppSettings m_appConfigInstance = UnityDependencyInjector.Container.Resolve<AppSettings>();
+        private static AppSettings m_appSettingsInstance = UnityDependencyInjector.Container.Resolve<AppSettings>();
     }
 }
