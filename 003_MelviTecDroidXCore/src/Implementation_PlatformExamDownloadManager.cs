@@ -115,7 +115,7 @@ namespace MelviTec.DroidXCore
             if( m_examDownloadServiceConnection != null )
             {
                 m_examDownloadServiceConnection.UnbindService(this);
-                AppLogger.Debug("PlatformExamDownloadManager - CancelDownload - Service unbinded", "CancelDownload", "", 0);
+                AppLogger.Debug("PlatformExamDownloadManager - CancelDownload - Service unbinded", "CancelDownload");
             }
         }
 
@@ -154,7 +154,7 @@ namespace MelviTec.DroidXCore
 
             m_examDownloadServiceConnection.BindService(this);
 
-            AppLogger.Debug("PlatformExamDownloadManager - StartDownload - Service binded", "StartDownload", "", 0);
+            AppLogger.Debug("PlatformExamDownloadManager - StartDownload - Service binded", "StartDownload");
 
 
             await Task.CompletedTask;
@@ -179,13 +179,13 @@ namespace MelviTec.DroidXCore
         void HandleManagerDownloadCompleted(object sender, ExamDownloadManager.DownloadCompletedEventArgs e)
         {
             m_examDownloadServiceConnection.UnbindService(this);
-            AppLogger.Debug("PlatformExamDownloadManager - HandleManagerDownloadCompleted - Service unbinded", "HandleManagerDownloadCompleted", "", 0);
+            AppLogger.Debug("PlatformExamDownloadManager - HandleManagerDownloadCompleted - Service unbinded", "HandleManagerDownloadCompleted");
         }
 
         void HandleManagerDownloadFailed(object sender, ExamDownloadManager.DownloadFailedEventArgs e)
         {
             m_examDownloadServiceConnection.UnbindService(this);
-            AppLogger.Debug("PlatformExamDownloadManager - HandleManagerDownloadFailed - Service unbinded", "HandleManagerDownloadFailed", "", 0);
+            AppLogger.Debug("PlatformExamDownloadManager - HandleManagerDownloadFailed - Service unbinded", "HandleManagerDownloadFailed");
         }
 
         #endregion
@@ -336,7 +336,7 @@ namespace MelviTec.DroidXCore
                     }
                     catch (Exception _ex)
                     {
-                        AppLogger.Error("Failed to start activity download with error " + _ex, "StartDownloadFromService", "", 0);
+                        AppLogger.Error("Failed to start activity download with error " + _ex, "StartDownloadFromService");
                         if (aImplementation_PlatformExamDownloadManager.DownloadPartFailed != null)
                         {
                             // Failures escaping DownloadExam, such as a null part map, are
@@ -430,7 +430,7 @@ namespace MelviTec.DroidXCore
                 }
                 else
                 {
-                    AppLogger.Debug("UserExamDownloadServiceConnection - Service already binded, skipping binding", "BindService", "", 0);
+                    AppLogger.Debug("UserExamDownloadServiceConnection - Service already binded, skipping binding", "BindService");
                 }
             }
 
@@ -448,7 +448,7 @@ namespace MelviTec.DroidXCore
                 }
                 else
                 {
-                    AppLogger.Debug("UserExamDownloadServiceConnection - Service already unbinded, skipping unbinding", "UnbindService", "", 0);
+                    AppLogger.Debug("UserExamDownloadServiceConnection - Service already unbinded, skipping unbinding", "UnbindService");
                 }
             }
 

@@ -106,7 +106,7 @@ namespace MelviTec.DroidXCore
             if (m_userActivityDownloadServiceConnection != null)
             {
                 m_userActivityDownloadServiceConnection.UnbindService(this);
-                AppLogger.Debug("PlatformUserActivityDownloadManager - CancelDownload - Service unbinded", "CancelDownload", "", 0);
+                AppLogger.Debug("PlatformUserActivityDownloadManager - CancelDownload - Service unbinded", "CancelDownload");
             }
         }
 
@@ -143,7 +143,7 @@ namespace MelviTec.DroidXCore
 
             m_userActivityDownloadServiceConnection.BindService(this);
 
-            AppLogger.Debug("PlatformUserActivityDownloadManager - StartDownload - Service binded", "StartDownload", "", 0);
+            AppLogger.Debug("PlatformUserActivityDownloadManager - StartDownload - Service binded", "StartDownload");
 
             await Task.CompletedTask;
 
@@ -167,7 +167,7 @@ namespace MelviTec.DroidXCore
         void HandleManagerDownloadCompleted(object sender, UserActivityDownloadManager.DownloadCompletedEventArgs e)
         {
             m_userActivityDownloadServiceConnection.UnbindService(this);
-            AppLogger.Debug("PlatformUserActivityDownloadManager - HandleManagerDownloadCompleted - Service unbinded", "HandleManagerDownloadCompleted", "", 0);
+            AppLogger.Debug("PlatformUserActivityDownloadManager - HandleManagerDownloadCompleted - Service unbinded", "HandleManagerDownloadCompleted");
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace MelviTec.DroidXCore
         void HandleManagerDownloadFailed(object sender, UserActivityDownloadManager.DownloadFailedEventArgs e)
         {
             m_userActivityDownloadServiceConnection.UnbindService(this);
-            AppLogger.Debug("PlatformUserActivityDownloadManager - HandleManagerDownloadFailed - Service unbinded", "HandleManagerDownloadFailed", "", 0);
+            AppLogger.Debug("PlatformUserActivityDownloadManager - HandleManagerDownloadFailed - Service unbinded", "HandleManagerDownloadFailed");
         }
 
         #endregion
@@ -269,7 +269,7 @@ namespace MelviTec.DroidXCore
                     }
                     catch (Exception _ex)
                     {
-                        AppLogger.Error("User activity part download failed with error " + _ex, "DownloadActivity", "", 0);
+                        AppLogger.Error("User activity part download failed with error " + _ex, "DownloadActivity");
                         if (DownloadPartFailed != null)
                         {
                             DownloadPartFailed(this, new UserActivityDownloadManager.UserActivityPartDownloadProgressFailedEventArgs(_partMetadata.DownloadPart));
@@ -332,7 +332,7 @@ namespace MelviTec.DroidXCore
                     }
                     catch (Exception _ex)
                     {
-                        AppLogger.Error("Failed to start user activity download with error " + _ex, "StartDownloadFromService", "", 0);
+                        AppLogger.Error("Failed to start user activity download with error " + _ex, "StartDownloadFromService");
                         if (aImplementation_PlatformUserActivityDownloadManager.DownloadPartFailed != null)
                         {
                             // A failure to run the loop at all is reported as a UserActivityData part
@@ -424,7 +424,7 @@ namespace MelviTec.DroidXCore
                 }
                 else
                 {
-                    AppLogger.Debug("UserActivityDownloadServiceConnection - Service already binded, skipping binding", "BindService", "", 0);
+                    AppLogger.Debug("UserActivityDownloadServiceConnection - Service already binded, skipping binding", "BindService");
                 }
             }
 
@@ -442,7 +442,7 @@ namespace MelviTec.DroidXCore
                 }
                 else
                 {
-                    AppLogger.Debug("UserActivityDownloadServiceConnection - Service already unbinded, skipping unbinding", "UnbindService", "", 0);
+                    AppLogger.Debug("UserActivityDownloadServiceConnection - Service already unbinded, skipping unbinding", "UnbindService");
                 }
             }
 

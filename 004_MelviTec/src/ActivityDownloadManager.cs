@@ -44,14 +44,14 @@ namespace MelviTec
 		/// </summary>
 		private static void AcquireMutex()
 		{
-            AppLogger.Debug("Obtaining mutex lock", "AcquireMutex", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 148);
+            AppLogger.Debug("Obtaining mutex lock", "AcquireMutex");
             m_dataProcessingMutex.WaitOne();
-            AppLogger.Debug("Obtained mutex lock", "AcquireMutex", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 150);
+            AppLogger.Debug("Obtained mutex lock", "AcquireMutex");
         }
         private static void ReleaseMutex()
         {
             m_dataProcessingMutex.ReleaseMutex();
-            AppLogger.Debug("Released mutex lock", "ReleaseMutex", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 156);
+            AppLogger.Debug("Released mutex lock", "ReleaseMutex");
         }
 
         #region Public static functions
@@ -75,7 +75,7 @@ namespace MelviTec
                 }
                 catch (Exception ex)
                 {
-                    AppLogger.Error(ex.ToString(), "GetActivityDownloadManager", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 176);
+                    AppLogger.Error(ex.ToString(), "GetActivityDownloadManager");
                 }
 
                 return TempActivityDownloadManagerInstance;
@@ -147,7 +147,7 @@ namespace MelviTec
                 }
                 catch (Exception ex)
                 {
-                    AppLogger.Error(ex.ToString(), "GetExistingUserActivityDownloadManagerByActivityID", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 249);
+                    AppLogger.Error(ex.ToString(), "GetExistingUserActivityDownloadManagerByActivityID");
                     throw ex;
                 }
             }
@@ -171,7 +171,7 @@ namespace MelviTec
                 }
                 catch (Exception ex)
                 {
-                    AppLogger.Error(ex.ToString(), "ResumePendingDownloadTask", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 271);
+                    AppLogger.Error(ex.ToString(), "ResumePendingDownloadTask");
                 }
             }
         }
@@ -200,7 +200,7 @@ namespace MelviTec
                     }
                     catch(Exception ex)
                     {
-                        AppLogger.Error(ex.ToString(), "IsCurrentlyDownloadingActivity", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 301);
+                        AppLogger.Error(ex.ToString(), "IsCurrentlyDownloadingActivity");
                     }
                 }
 
@@ -432,7 +432,7 @@ namespace MelviTec
 
             if(ManagedActivity == null)
             {
-                AppLogger.Error(string.Format("The exam with ID {0} handled by this user exam download manager is not found in the database", aActivityID), ".ctor", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 412);
+                AppLogger.Error(string.Format("The exam with ID {0} handled by this user exam download manager is not found in the database", aActivityID), ".ctor");
             }
 
             // A null activity from the database is treated as not downloaded.
@@ -542,7 +542,7 @@ namespace MelviTec
 
         public void DownloadActivity(bool aDoResetRestartCount = true, bool aDoIncludeStreamableAsset = false)
         {
-            AppLogger.Debug("Starting to download activity for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "DownloadActivity", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 507);
+            AppLogger.Debug("Starting to download activity for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "DownloadActivity");
 
             // Each linked exam still to download gets a fixed share of overall progress: base
             // 0.25, pre 0.05, post 0.05 and assessment 0.85. An exam already fully downloaded or
@@ -602,7 +602,7 @@ namespace MelviTec
 					// starts, so the task can acquire it for part creation.
 					ReleaseMutex();
 
-					AppLogger.Debug("Clearing DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "DownloadActivity", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 538);
+					AppLogger.Debug("Clearing DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "DownloadActivity");
                     DownloadPartMap.Clear();
 
                     DoShowTimeLeft = false;
@@ -658,7 +658,7 @@ namespace MelviTec
 
             try
             {
-                AppLogger.Debug("Starting to get the server Activity Property Records", "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 580);
+                AppLogger.Debug("Starting to get the server Activity Property Records", "CreateAndStartDownloadTasks");
                 responseString = await WebserviceHelper.GetActivityPropertyRecords();
 
                 var jsonArray = Newtonsoft.Json.Linq.JArray.Parse(responseString);
@@ -688,7 +688,7 @@ namespace MelviTec
 				// further network work.
 				_startDownloadCancellationToken.ThrowIfCancellationRequested();
 
-                AppLogger.Debug("Starting to query server for the url of the asset package for learning activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 602);
+                AppLogger.Debug("Starting to query server for the url of the asset package for learning activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks");
                 responseString = await WebserviceHelper.GetAssetPackageURLByLearningActivityID(ManagedActivity.MainSystemID, DoIncludeStreamableAsset);
 
                 assetPackageDownloadURLString = Newtonsoft.Json.JsonConvert.DeserializeObject<String>(responseString);
@@ -697,11 +697,11 @@ namespace MelviTec
             {
                 if(HttpError.Response.StatusCode == HttpStatusCode.BadRequest)
                 {
-                    AppLogger.Error(HttpError.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 610);
+                    AppLogger.Error(HttpError.ToString(), "CreateAndStartDownloadTasks");
                 }
                 else
                 {
-                    AppLogger.Warn(HttpError.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 612);
+                    AppLogger.Warn(HttpError.ToString(), "CreateAndStartDownloadTasks");
                 }
                 
                 HandleDownloadFailure(false);
@@ -709,13 +709,13 @@ namespace MelviTec
             }
             catch (TaskCanceledException TaskCancelError)
             {
-                AppLogger.Warn(TaskCancelError.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 619);
+                AppLogger.Warn(TaskCancelError.ToString(), "CreateAndStartDownloadTasks");
                 HandleDownloadFailure(false);
                 return;
             }
             catch (HttpRequestException requestException)
             {
-                AppLogger.Warn(string.Format("CreateAndStartDownloadTasks HttpRequestException : {0}", requestException.ToString()), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 626);
+                AppLogger.Warn(string.Format("CreateAndStartDownloadTasks HttpRequestException : {0}", requestException.ToString()), "CreateAndStartDownloadTasks");
                 HandleDownloadFailure(false);
                 return;
             }
@@ -727,18 +727,18 @@ namespace MelviTec
                 {
                     if (ex.Message.Contains("The resource could not be loaded because the App Transport Security"))
                     {
-                        AppLogger.Warn(ex.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 637);
+                        AppLogger.Warn(ex.ToString(), "CreateAndStartDownloadTasks");
                     }
                     else
                     {
-                        AppLogger.Error(ex.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 641);
+                        AppLogger.Error(ex.ToString(), "CreateAndStartDownloadTasks");
                     }
                     HandleDownloadFailure(false);
                     return;
                 }
                 else
                 {
-                    AppLogger.Debug("Exception caught from cancelled start download task", "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 648);
+                    AppLogger.Debug("Exception caught from cancelled start download task", "CreateAndStartDownloadTasks");
                     return;
                 }
             }
@@ -756,12 +756,12 @@ namespace MelviTec
                     string TempFileDownloadHomePath = FileUtility.GetAbsoluteFilePath(Path.Combine(AppConfig.AssetFolderRelativePath, "DownloadedFileToProcess"));
 
                     //===============================================
-                    AppLogger.Debug("Starting download part metadata creation for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 664);
+                    AppLogger.Debug("Starting download part metadata creation for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks");
                     ActivityDownloadPartMetadata TempActivityPartMetadata = new ActivityDownloadPartMetadata(ActivityDownloadPart.BaseActivity);
                     TempActivityPartMetadata.DownloadURL = AppConfig.BaseWebserviceURL + "GetCompleteLearningActivityData/" + ManagedActivity.MainSystemID;
                     TempActivityPartMetadata.TempFilePath = Path.Combine(TempFileDownloadHomePath, "BaseActivity_" + ManagedActivity.MainSystemID.ToString() + ".txt");
 
-                    AppLogger.Debug("Add " + TempActivityPartMetadata.DownloadPart.ToString() + " DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 670);
+                    AppLogger.Debug("Add " + TempActivityPartMetadata.DownloadPart.ToString() + " DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks");
                     DownloadPartMap.Add(TempActivityPartMetadata.DownloadPart, TempActivityPartMetadata);
                     //===============================================
 
@@ -770,7 +770,7 @@ namespace MelviTec
                     TempActivityPartMetadata.DownloadURL = AppConfig.BaseWebserviceURL + "GetCompleteLearningActivityEvaluationData/" + ManagedActivity.MainSystemID;
                     TempActivityPartMetadata.TempFilePath = Path.Combine(TempFileDownloadHomePath, "ActivityEval_" + ManagedActivity.MainSystemID.ToString() + ".txt");
 
-                    AppLogger.Debug("Add " + TempActivityPartMetadata.DownloadPart.ToString() + " DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 677);
+                    AppLogger.Debug("Add " + TempActivityPartMetadata.DownloadPart.ToString() + " DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks");
                     DownloadPartMap.Add(TempActivityPartMetadata.DownloadPart, TempActivityPartMetadata);
                     //===============================================
 
@@ -779,7 +779,7 @@ namespace MelviTec
                     TempActivityPartMetadata.DownloadURL = AppConfig.BaseWebserviceURL + "GetCompleteAssignmentData/" + ManagedActivity.MainSystemID;
                     TempActivityPartMetadata.TempFilePath = Path.Combine(TempFileDownloadHomePath, "ActivityAssignment_" + ManagedActivity.MainSystemID.ToString() + ".txt");
 
-                    AppLogger.Debug("Add " + TempActivityPartMetadata.DownloadPart.ToString() + " DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 684);
+                    AppLogger.Debug("Add " + TempActivityPartMetadata.DownloadPart.ToString() + " DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks");
                     DownloadPartMap.Add(TempActivityPartMetadata.DownloadPart, TempActivityPartMetadata);
                     //===============================================
 
@@ -788,7 +788,7 @@ namespace MelviTec
                     TempActivityPartMetadata.DownloadURL = AppConfig.BaseWebserviceURL + "LearningActivityAssetCompleteRecordsByLearningActivityID/" + ManagedActivity.MainSystemID;
                     TempActivityPartMetadata.TempFilePath = Path.Combine(TempFileDownloadHomePath, "ActivityAssetRecord_" + ManagedActivity.MainSystemID.ToString() + ".txt");
 
-                    AppLogger.Debug("Add " + TempActivityPartMetadata.DownloadPart.ToString() + " DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 691);
+                    AppLogger.Debug("Add " + TempActivityPartMetadata.DownloadPart.ToString() + " DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks");
                     DownloadPartMap.Add(TempActivityPartMetadata.DownloadPart, TempActivityPartMetadata);
                     //===============================================
 
@@ -800,7 +800,7 @@ namespace MelviTec
                         TempActivityPartMetadata.DownloadURL = assetPackageDownloadURLString;
                         TempActivityPartMetadata.TempFilePath = Path.Combine(TempFileDownloadHomePath, "ActivityAssetPackage_" + ManagedActivity.MainSystemID.ToString() + ".zip");
 
-                        AppLogger.Debug("Add " + TempActivityPartMetadata.DownloadPart.ToString() + " DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 701);
+                        AppLogger.Debug("Add " + TempActivityPartMetadata.DownloadPart.ToString() + " DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks");
                         DownloadPartMap.Add(TempActivityPartMetadata.DownloadPart, TempActivityPartMetadata);
                     }
                     //===============================================
@@ -822,7 +822,7 @@ namespace MelviTec
                             TempActivityPartMetadata.IsProcessed = true;
                         }
 
-                        AppLogger.Debug("Add" + TempActivityPartMetadata.DownloadPart.ToString() + "DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 717);
+                        AppLogger.Debug("Add" + TempActivityPartMetadata.DownloadPart.ToString() + "DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks");
                         DownloadPartMap.Add(TempActivityPartMetadata.DownloadPart, TempActivityPartMetadata);
                     }
 
@@ -839,7 +839,7 @@ namespace MelviTec
                             TempActivityPartMetadata.IsProcessed = true;
                         }
 
-                        AppLogger.Debug("Add" + TempActivityPartMetadata.DownloadPart.ToString() + "DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 732);
+                        AppLogger.Debug("Add" + TempActivityPartMetadata.DownloadPart.ToString() + "DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks");
                         DownloadPartMap.Add(TempActivityPartMetadata.DownloadPart, TempActivityPartMetadata);
                     }
 
@@ -856,7 +856,7 @@ namespace MelviTec
                             TempActivityPartMetadata.IsProcessed = true;
                         }
 
-                        AppLogger.Debug("Add" + TempActivityPartMetadata.DownloadPart.ToString() + "DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 747);
+                        AppLogger.Debug("Add" + TempActivityPartMetadata.DownloadPart.ToString() + "DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks");
                         DownloadPartMap.Add(TempActivityPartMetadata.DownloadPart, TempActivityPartMetadata);
                     }
 
@@ -873,7 +873,7 @@ namespace MelviTec
                             TempActivityPartMetadata.IsProcessed = true;
                         }
 
-                        AppLogger.Debug("Add" + TempActivityPartMetadata.DownloadPart.ToString() + "DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 763);
+                        AppLogger.Debug("Add" + TempActivityPartMetadata.DownloadPart.ToString() + "DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks");
                         DownloadPartMap.Add(TempActivityPartMetadata.DownloadPart, TempActivityPartMetadata);
                     }
                     //===============================================
@@ -892,7 +892,7 @@ namespace MelviTec
 
                 ActivityDownloadSpeedTracker.StartTracking();
 
-                AppLogger.Debug("Start Download DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 779);
+                AppLogger.Debug("Start Download DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "CreateAndStartDownloadTasks");
                 // A false result marks the download as failed. Execution still continues to the
                 // exam starts below, so the exam managers may still be started.
                 bool downloadStartSuccessful = await ManagerImplementationInstance.StartDownload(DownloadPartMap, this);
@@ -930,13 +930,13 @@ namespace MelviTec
                 // cancel has already set the final status.
                 if (!_startDownloadCancellationToken.IsCancellationRequested)
                 {
-                    AppLogger.Error(ex.ToString(), "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 818);
+                    AppLogger.Error(ex.ToString(), "CreateAndStartDownloadTasks");
                     HandleDownloadFailure(false);
                     return;
                 }
                 else
                 {
-                    AppLogger.Debug("Exception caught from cancelled start download task", "CreateAndStartDownloadTasks", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 823);
+                    AppLogger.Debug("Exception caught from cancelled start download task", "CreateAndStartDownloadTasks");
                 }
             }
         }
@@ -948,7 +948,7 @@ namespace MelviTec
 		/// </summary>
 		public static void RestartFailedActivityDownload()
 		{
-            AppLogger.Debug("Attempting to check if there are any failed activity downloads", "RestartFailedActivityDownload", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 830);
+            AppLogger.Debug("Attempting to check if there are any failed activity downloads", "RestartFailedActivityDownload");
             List<ActivityDownloadManager> restartDownloadList = new List<ActivityDownloadManager>();
             
             lock (m_downloadFailedManagerList)
@@ -968,23 +968,23 @@ namespace MelviTec
             int countOfDownloadToRestart = restartDownloadList.Count;
             if (countOfDownloadToRestart > 0)
             {
-                AppLogger.Debug(string.Format("Found {0} failed activity download, attempting to redownload them", countOfDownloadToRestart), "RestartFailedActivityDownload", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 845);
+                AppLogger.Debug(string.Format("Found {0} failed activity download, attempting to redownload them", countOfDownloadToRestart), "RestartFailedActivityDownload");
 
                 foreach (var managerInstance in restartDownloadList)
                 {
-                    AppLogger.Debug("Restarting activity download for activity with MainSystemID " + managerInstance.ManagedActivity.MainSystemID.ToString() + ", this is restart attempt " + managerInstance.ActivityDownloadAutoRestartAttempt.ToString(), "RestartFailedActivityDownload", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 848);
+                    AppLogger.Debug("Restarting activity download for activity with MainSystemID " + managerInstance.ManagedActivity.MainSystemID.ToString() + ", this is restart attempt " + managerInstance.ActivityDownloadAutoRestartAttempt.ToString(), "RestartFailedActivityDownload");
                     managerInstance.DownloadActivity(false, managerInstance.DoIncludeStreamableAsset);
                 }
             }
             else
             {
-                AppLogger.Debug("No activity download needed to be restarted", "RestartFailedActivityDownload", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 854);
+                AppLogger.Debug("No activity download needed to be restarted", "RestartFailedActivityDownload");
             }
         }
 
 		public void CancelDownload()
 		{
-			AppLogger.Warn(string.Format("Attempting to cancel activity download with MainSystemID {0}", ManagedActivity.MainSystemID), "CancelDownload", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 862);
+			AppLogger.Warn(string.Format("Attempting to cancel activity download with MainSystemID {0}", ManagedActivity.MainSystemID), "CancelDownload");
 
             AcquireMutex();
 
@@ -1003,7 +1003,7 @@ namespace MelviTec
                     }
                 }
 
-                AppLogger.Warn(string.Format("Activity download with MainSystemID {0} is not running, skipping cancellation", ManagedActivity.MainSystemID), "CancelDownload", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 876);
+                AppLogger.Warn(string.Format("Activity download with MainSystemID {0} is not running, skipping cancellation", ManagedActivity.MainSystemID), "CancelDownload");
 
                 return;
             }
@@ -1042,7 +1042,7 @@ namespace MelviTec
             }
 
             ReleaseMutex();
-            AppLogger.Warn(string.Format("Successfully cancelled activity download with MainSystemID {0}", ManagedActivity.MainSystemID), "CancelDownload", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 910);
+            AppLogger.Warn(string.Format("Successfully cancelled activity download with MainSystemID {0}", ManagedActivity.MainSystemID), "CancelDownload");
         }
         #endregion
 
@@ -1106,7 +1106,7 @@ namespace MelviTec
                     throw new Exception("ProcessActivityComponentFinishedDownloading should not be called before download task creation is complete for Activity with MainSytemID " + ManagedActivity.MainSystemID.ToString());
                 }
 
-                AppLogger.Debug("Process Activity Component Finished Downloading " + aCompletedPart.ToString() + " DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "ProcessActivityComponentFinishedDownloading", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 957);
+                AppLogger.Debug("Process Activity Component Finished Downloading " + aCompletedPart.ToString() + " DownloadPartMap for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "ProcessActivityComponentFinishedDownloading");
                 var finishedPartMetadata = DownloadPartMap[aCompletedPart];
 
                 // A part already marked completed is ignored, so a repeated completion report does
@@ -1115,7 +1115,7 @@ namespace MelviTec
                 {
                     if (finishedPartMetadata.IsDataPackage)
                     {
-                        AppLogger.Debug("Finished downloading " + finishedPartMetadata.PartName + " file for activity, moving zip file out of cache for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "ProcessActivityComponentFinishedDownloading", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 966);
+                        AppLogger.Debug("Finished downloading " + finishedPartMetadata.PartName + " file for activity, moving zip file out of cache for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "ProcessActivityComponentFinishedDownloading");
 
                         // The package is marked completed before unzipping starts, so a repeated
                         // report is ignored. It is marked processed only after the unzip succeeds,
@@ -1147,12 +1147,12 @@ namespace MelviTec
                                     finishedPartMetadata.PartName,
                                     ManagedActivity.MainSystemID, 
                                     (DateTime.Now - _timeBeforeUnzipping).TotalSeconds.ToString("0.00")), 
-                                    "ProcessActivityComponentFinishedDownloading", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 986);
+                                    "ProcessActivityComponentFinishedDownloading");
 
                                 File.Delete(finishedPartMetadata.TempFilePath);
                                 finishedPartMetadata.IsProcessed = true;
                                 
-                                AppLogger.Debug(string.Format("Finished processing {0} file for activity with MainSystemID {1}", finishedPartMetadata.PartName,  ManagedActivity.MainSystemID), "ProcessActivityComponentFinishedDownloading", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 990);
+                                AppLogger.Debug(string.Format("Finished processing {0} file for activity with MainSystemID {1}", finishedPartMetadata.PartName,  ManagedActivity.MainSystemID), "ProcessActivityComponentFinishedDownloading");
 
                                 try
                                 {
@@ -1166,14 +1166,14 @@ namespace MelviTec
                             }
                             catch (Exception zipError)
                             {
-                                AppLogger.Error(zipError.ToString(), "ProcessActivityComponentFinishedDownloading", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1006);
+                                AppLogger.Error(zipError.ToString(), "ProcessActivityComponentFinishedDownloading");
                                 HandleDownloadFailure(false);
                             }                            
                         });
                     }
                     else
                     {
-						AppLogger.Debug("Finished downloading " + finishedPartMetadata.PartName + " for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "ProcessActivityComponentFinishedDownloading", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1013);
+						AppLogger.Debug("Finished downloading " + finishedPartMetadata.PartName + " for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "ProcessActivityComponentFinishedDownloading");
 
                         // Managed exam parts have no file to move. A file already at its target
                         // path, compared ignoring case, is also left where it is, because moving
@@ -1195,7 +1195,7 @@ namespace MelviTec
             }
             catch (Exception ex)
             {
-                AppLogger.Error(ex.ToString(), "ProcessActivityComponentFinishedDownloading", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1032);
+                AppLogger.Error(ex.ToString(), "ProcessActivityComponentFinishedDownloading");
                 HandleDownloadFailure(false);
             }
             finally
@@ -1219,7 +1219,7 @@ namespace MelviTec
 			}
 			catch (Exception ex)
 			{
-                AppLogger.Error(ex.ToString(), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1054);
+                AppLogger.Error(ex.ToString(), "ProcessActivityDownloadedData");
                 HandleDownloadFailure(false);
 			}
 			finally
@@ -1238,7 +1238,7 @@ namespace MelviTec
 
                     try
                     {
-						AppLogger.Debug(string.Format("Processing {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName,  ManagedActivity.MainSystemID), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1073);
+						AppLogger.Debug(string.Format("Processing {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName,  ManagedActivity.MainSystemID), "ProcessActivityDownloadedData");
 
 						string downloadedFilePath = finishedPartMetadata.TempFilePath;
 						string fileContent = File.ReadAllText(downloadedFilePath);
@@ -1248,21 +1248,21 @@ namespace MelviTec
 
                         if (!processSuccessful)
                         {
-                            AppLogger.Debug(string.Format("Failed to process {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1079);
+                            AppLogger.Debug(string.Format("Failed to process {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData");
                             HandleDownloadFailure(false);
                             return;
                         }
 
 						File.Delete(downloadedFilePath);
 						finishedPartMetadata.IsProcessed = true;
-						AppLogger.Debug(string.Format("Finished processing {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1085);
+						AppLogger.Debug(string.Format("Finished processing {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData");
 					}
 					catch (Exception ex)
 					{
                         AppLogger.Error(string.Format("Failure in processing {0} for activity with MainSystemID {1} with error: {2}",
                                                   finishedPartMetadata.PartName,
                                                   ManagedActivity.MainSystemID,
-                                                  ex.ToString()), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1089);
+                                                  ex.ToString()), "ProcessActivityDownloadedData");
                         HandleDownloadFailure(false);
                         return;
 					}
@@ -1279,7 +1279,7 @@ namespace MelviTec
 
                     try
                     {
-						AppLogger.Debug(string.Format("Processing {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1103);
+						AppLogger.Debug(string.Format("Processing {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData");
 
 						string downloadedFilePath = finishedPartMetadata.TempFilePath;
 						string fileContent = File.ReadAllText(downloadedFilePath);
@@ -1287,21 +1287,21 @@ namespace MelviTec
 
                         if (!processSuccessful)
                         {
-                            AppLogger.Debug(string.Format("Failed to process {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1109);
+                            AppLogger.Debug(string.Format("Failed to process {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData");
                             HandleDownloadFailure(false);
                             return;
                         }
 
 						File.Delete(downloadedFilePath);
 						finishedPartMetadata.IsProcessed = true;
-						AppLogger.Debug(string.Format("Finished processing {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1115);
+						AppLogger.Debug(string.Format("Finished processing {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData");
 					}
 					catch (Exception ex)
 					{
                         AppLogger.Error(string.Format("Failure in processing {0} for activity with MainSystemID {1} with error: {2}",
                                                   finishedPartMetadata.PartName,
                                                   ManagedActivity.MainSystemID,
-                                                  ex.ToString()), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1119);
+                                                  ex.ToString()), "ProcessActivityDownloadedData");
                         HandleDownloadFailure(false);
                         return;
 					}
@@ -1321,7 +1321,7 @@ namespace MelviTec
 
                     try
                     {
-						AppLogger.Debug(string.Format("Processing {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1134);
+						AppLogger.Debug(string.Format("Processing {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData");
 
 						string downloadedFilePath = finishedPartMetadata.TempFilePath;
 						string fileContent = File.ReadAllText(downloadedFilePath);
@@ -1329,21 +1329,21 @@ namespace MelviTec
 
                         if (!processSuccessful)
                         {
-                            AppLogger.Debug(string.Format("Failed to process {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName,  ManagedActivity.MainSystemID), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1141);
+                            AppLogger.Debug(string.Format("Failed to process {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName,  ManagedActivity.MainSystemID), "ProcessActivityDownloadedData");
                             HandleDownloadFailure(false);
                             return;
                         }
 
 						File.Delete(downloadedFilePath);
 						finishedPartMetadata.IsProcessed = true;
-						AppLogger.Debug(string.Format("Finished processing {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1147);
+						AppLogger.Debug(string.Format("Finished processing {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData");
 					}
 					catch (Exception ex)
 					{
                         AppLogger.Error(string.Format("Failure in processing {0} for activity with MainSystemID {1} with error: {2}",
                                                   finishedPartMetadata.PartName,
                                                   ManagedActivity.MainSystemID,
-                                                  ex.ToString()), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1151);
+                                                  ex.ToString()), "ProcessActivityDownloadedData");
                         HandleDownloadFailure(false);
                         return;
 					}
@@ -1366,7 +1366,7 @@ namespace MelviTec
 
                         try
                         {
-							AppLogger.Debug(string.Format("Processing {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1167);
+							AppLogger.Debug(string.Format("Processing {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData");
 
 							string downloadedFilePath = finishedPartMetadata.TempFilePath;
 							string fileContent = File.ReadAllText(downloadedFilePath);
@@ -1374,21 +1374,21 @@ namespace MelviTec
 
                             if (!processSuccessful)
                             {
-                                AppLogger.Debug(string.Format("Failed to process {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName,  ManagedActivity.MainSystemID), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1175);
+                                AppLogger.Debug(string.Format("Failed to process {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName,  ManagedActivity.MainSystemID), "ProcessActivityDownloadedData");
                                 HandleDownloadFailure(false);
                                 return;
                             }
 
 							File.Delete(downloadedFilePath);
 							finishedPartMetadata.IsProcessed = true;
-							AppLogger.Debug(string.Format("Finished processing {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1181);
+							AppLogger.Debug(string.Format("Finished processing {0} for activity with MainSystemID {1}", finishedPartMetadata.PartName, ManagedActivity.MainSystemID), "ProcessActivityDownloadedData");
 						}
 						catch (Exception ex)
 						{
                             AppLogger.Error(string.Format("Failure in processing {0} for activity with MainSystemID {1} with error: {2}",
                                                       finishedPartMetadata.PartName,
                                                       ManagedActivity.MainSystemID,
-                                                      ex.ToString()), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1185);
+                                                      ex.ToString()), "ProcessActivityDownloadedData");
                             HandleDownloadFailure(false);
                             return;
 						}
@@ -1446,7 +1446,7 @@ namespace MelviTec
 				ManagedActivity.Save();
 
 				DownloadStatus = ActivityDownloadStatus.FullyDownloaded;
-                AppLogger.Debug("Activity Download fully complete for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "ProcessActivityDownloadedData", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1241);
+                AppLogger.Debug("Activity Download fully complete for activity with MainSystemID " + ManagedActivity.MainSystemID.ToString(), "ProcessActivityDownloadedData");
 
                 DoShowTimeLeft = false;
 
@@ -1464,7 +1464,7 @@ namespace MelviTec
 		{
             try
             {
-                AppLogger.Warn(string.Format("Activity download for activity with MainSystemID {0} has failed", ManagedActivity.MainSystemID), "HandleDownloadFailure", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1258);
+                AppLogger.Warn(string.Format("Activity download for activity with MainSystemID {0} has failed", ManagedActivity.MainSystemID), "HandleDownloadFailure");
 
                 try
                 {
@@ -1517,7 +1517,7 @@ namespace MelviTec
             }
             catch(Exception ex)
             {
-				AppLogger.Error(ex.ToString(), "HandleDownloadFailure", "/Users/developer/Projects/melleFen/MelviTec/MelviTec V2/Code/MelviTec.StandardCore/Utilities/DownloadManagers/ActivityDownloadManager.cs", 1300);
+				AppLogger.Error(ex.ToString(), "HandleDownloadFailure");
             }           
         }
 
