@@ -92,7 +92,7 @@ namespace MelviTec.DroidXCore
 
 			// Request code 99 is the one checked for results from the question detail; any result
 			// except Ok, and a missing intent, keep the list open.
-			if (requestCode == 99 && resultCode == Result.Ok && data != null)
+			if (requestCode == Implementation_NavigationUtility.ActivityForResultRequestCode.ExamQuestionDetailActivity_Phone && resultCode == Result.Ok && data != null)
 			{
 				// A timeout flag closes the list only when true; any aftersubmit extra closes it
 				// whatever its value.
