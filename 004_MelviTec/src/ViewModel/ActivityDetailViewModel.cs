@@ -701,7 +701,7 @@ namespace MelviTec.ViewModel
 			UserLearningActivity currentUserLearningActivity = UserLearningActivity.GetFirstUserLearningActivityByUserIDAndLearningActivityID(User.UserID, aSelectedData.LearningActivityID);
 
 			//LearningActivityAssetTypeID = 3 (Video), 4(Document View from Knowledge Checks)
-			if (aSelectedData.LearningActivityAssetTypeID == 3 || (aSelectedData.LearningActivityAssetTypeID == 4))
+			if (aSelectedData.LearningActivityAssetTypeID == (int)LearningActivityAsset.EnumiLearningActivityAssetType.Video || (aSelectedData.LearningActivityAssetTypeID == (int)LearningActivityAsset.EnumiLearningActivityAssetType.WebLink))
             {
 				if(string.IsNullOrEmpty(aSelectedData.AssetPath) && !CrossConnectivity.Current.IsConnected)
 				{
@@ -714,9 +714,9 @@ namespace MelviTec.ViewModel
             //DO CHECKS FIRST BEFORE MARKING ASSET AS VIEWED!
 
 			//LearningActivityAssetTypeID = 3 (Video), 4(Document View from Knowledge Checks)
-			if (aSelectedData.LearningActivityAssetTypeID == 3 || aSelectedData.LearningActivityAssetTypeID == 4)
+			if (aSelectedData.LearningActivityAssetTypeID == (int)LearningActivityAsset.EnumiLearningActivityAssetType.Video || aSelectedData.LearningActivityAssetTypeID == (int)LearningActivityAsset.EnumiLearningActivityAssetType.WebLink)
 			{
-				if(aSelectedData.LearningActivityAssetTypeID == 3 && (aSelectedData.AssetDownloadURL.Contains("youtube") || aSelectedData.AssetDownloadURL.Contains("youtu.be")))
+				if(aSelectedData.LearningActivityAssetTypeID == (int)LearningActivityAsset.EnumiLearningActivityAssetType.Video && (aSelectedData.AssetDownloadURL.Contains("youtube") || aSelectedData.AssetDownloadURL.Contains("youtu.be")))
 				{
 					//Youtube videos are opened in a web view
 					NavigationUtility.NavigateToGenericWebView(aSelectedData.AssetName, aSelectedData.AssetDownloadURL, false);
@@ -724,7 +724,7 @@ namespace MelviTec.ViewModel
 				else
 				{
 					//Videos with captions open the shared document detail screen
-					if (aSelectedData.LearningActivityAssetTypeID == 3 && string.IsNullOrEmpty(aSelectedData.Caption))
+					if (aSelectedData.LearningActivityAssetTypeID == (int)LearningActivityAsset.EnumiLearningActivityAssetType.Video && string.IsNullOrEmpty(aSelectedData.Caption))
 					{
 						NavigationUtility.NavigateToVideoModalView(aSelectedData, currentUserLearningActivity, false);
 					}
@@ -739,7 +739,7 @@ namespace MelviTec.ViewModel
 				currentUserLearningActivity.MarkAssetViewedTime(aSelectedData);
 			}
 			//LearningActivityAssetTypeID = 10 (SCORM)
-			else if (aSelectedData.LearningActivityAssetTypeID == 10)
+			else if (aSelectedData.LearningActivityAssetTypeID == (int)LearningActivityAsset.EnumiLearningActivityAssetType.SCORM)
 			{
 				SCORMModule currentScormModule = SCORMModule.GetScormModuleByLearningActivityAssetID(aSelectedData.LearningActivityAssetID);
 				NavigationUtility.PresentSCORMViewerScreen(currentUserLearningActivity, currentScormModule);
@@ -747,31 +747,31 @@ namespace MelviTec.ViewModel
 				currentUserLearningActivity.MarkAssetViewedTime(aSelectedData);
 			}
 			//LearningActivityAssetTypeID = 7(Live Event)
-			else if (aSelectedData.LearningActivityAssetTypeID == 7)
+			else if (aSelectedData.LearningActivityAssetTypeID == (int)LearningActivityAsset.EnumiLearningActivityAssetType.Text)
 			{
 
 			}
 			//LearningActivityAssetTypeID = 9(URL)
 			//LearningActivityAssetTypeID = 11(Certificate etc)
-			else if (aSelectedData.LearningActivityAssetTypeID == 11 || aSelectedData.LearningActivityAssetTypeID == 9)
+			else if (aSelectedData.LearningActivityAssetTypeID == (int)LearningActivityAsset.EnumiLearningActivityAssetType.EPub || aSelectedData.LearningActivityAssetTypeID == (int)LearningActivityAsset.EnumiLearningActivityAssetType.WebBased)
 			{
 				NavigationUtility.NavigateToGenericWebView(aSelectedData.AssetName, aSelectedData.AssetPath, false);
 				currentUserLearningActivity.MarkAssetViewedTime(aSelectedData);
 			}
 			//LearningActivityAssetTypeID = 1(Document PDF)
-			else if (aSelectedData.LearningActivityAssetTypeID == 1)
+			else if (aSelectedData.LearningActivityAssetTypeID == (int)LearningActivityAsset.EnumiLearningActivityAssetType.PDF)
 			{
 				NavigationUtility.NavigateToPDFWebView(aSelectedData, User, false);
 				currentUserLearningActivity.MarkAssetViewedTime(aSelectedData);
 			}
 			//LearningActivityAssetTypeID = 2(Image)
-			else if (aSelectedData.LearningActivityAssetTypeID == 2)
+			else if (aSelectedData.LearningActivityAssetTypeID == (int)LearningActivityAsset.EnumiLearningActivityAssetType.Image)
 			{
 				NavigationUtility.NavigateToImageModalView(aSelectedData, currentUserLearningActivity, false);
 				currentUserLearningActivity.MarkAssetViewedTime(aSelectedData);
 			}
 			//LearningActivityAssetTypeID = 5(Download)
-			else if (aSelectedData.LearningActivityAssetTypeID == 5)
+			else if (aSelectedData.LearningActivityAssetTypeID == (int)LearningActivityAsset.EnumiLearningActivityAssetType.Document)
 			{
 				// Supported extensions are checked against the download URL, lower-cased, not
 				// against the local path.

@@ -179,7 +179,7 @@ namespace MelviTec.ViewModel
           if (this.IsSeen)
           {
             // Assets of type ID 3 read "Watched"; every other type reads "Viewed".
-            if (this.ActivityAsset.LearningActivityAssetTypeID == 3)
+            if (this.ActivityAsset.LearningActivityAssetTypeID == (int)LearningActivityAsset.EnumiLearningActivityAssetType.Video)
               return "Watched";
             return "Viewed";
           }

@@ -89,7 +89,7 @@ namespace MelviTec.ViewModel
             List<LearningActivityAsset> learningActivityAssetList = LearningActivityAsset.GetLearningActivityAssetsByLearningActivityID(UserLearningActivity.LearningActivityID);
             // Keeps only assets of type 5 that share the selected asset's module, section and
             // parent asset.
-            DownloadableAssetList = learningActivityAssetList.Where(x => x.LearningActivityAssetTypeID == 5 && x.LearningActivityModuleID == SelectedAsset.LearningActivityModuleID && x.LearningActivityModuleSectionID == SelectedAsset.LearningActivityModuleSectionID && x.ParentLearningActivityAssetID == SelectedAsset.ParentLearningActivityAssetID).ToList();
+            DownloadableAssetList = learningActivityAssetList.Where(x => x.LearningActivityAssetTypeID == (int)LearningActivityAsset.EnumiLearningActivityAssetType.Document && x.LearningActivityModuleID == SelectedAsset.LearningActivityModuleID && x.LearningActivityModuleSectionID == SelectedAsset.LearningActivityModuleSectionID && x.ParentLearningActivityAssetID == SelectedAsset.ParentLearningActivityAssetID).ToList();
             SupportedDownloadableAssetList = new List<LearningActivityAsset>();
             NeedToDownloadFiles = false;
             foreach (LearningActivityAsset asset in DownloadableAssetList)
