@@ -49,14 +49,14 @@ namespace MelviTec.ViewModel
 			m_associatedExam = Exam.GetExamByExamID(examID);
 			m_associatedUserExam = UserExam.GetFirstUserExamByUserIDAndExamID(userID, examID);
 
-			if (m_associatedExam.ExamTypeID == 6)
+			if (m_associatedExam.ExamTypeID == ExamType.PreTest)
 			{
 				m_associatedLearningActivity = LearningActivity.GetFirstLearningActivityByPreExamID(m_associatedExam.ExamID);
 				// Assumes a learning activity and user exam exist for this exam; a missing one
 				// throws a null reference here.
 				m_associatedUserLearningActivity = UserLearningActivity.GetFirstUserLearningActivityByUserIDAndLearningActivityID(m_associatedUserExam.UserID, m_associatedLearningActivity.LearningActivityID);
 			}
-			else if (m_associatedExam.ExamTypeID == 7)
+			else if (m_associatedExam.ExamTypeID == ExamType.PostTest)
 			{
 				m_associatedLearningActivity = LearningActivity.GetFirstLearningActivityByPostExamID(m_associatedExam.ExamID);
 				m_associatedUserLearningActivity = UserLearningActivity.GetFirstUserLearningActivityByUserIDAndLearningActivityID(m_associatedUserExam.UserID, m_associatedLearningActivity.LearningActivityID);
@@ -67,11 +67,11 @@ namespace MelviTec.ViewModel
 			}
 
 			var lExamType = "";
-			if (m_associatedExam.ExamTypeID == 6)
+			if (m_associatedExam.ExamTypeID == ExamType.PreTest)
 			{
 			    lExamType = "Pre-Test";
 			}
-			else if (m_associatedExam.ExamTypeID == 7)
+			else if (m_associatedExam.ExamTypeID == ExamType.PostTest)
 			{
                 lExamType = "Post-Test";
 			}
@@ -114,7 +114,7 @@ namespace MelviTec.ViewModel
 			// Marking for sync after saving lets the sync pick up the stored submission.
 			ThreadSafeSyncMarker.UserExam.SetRequireSync(m_associatedUserExam.UserExamID);
 
-			if (m_associatedExam.ExamTypeID == 6)
+			if (m_associatedExam.ExamTypeID == ExamType.PreTest)
 			{
 				m_associatedUserLearningActivity.PreExamCompletionTime = DateTime.UtcNow;
 				m_associatedUserLearningActivity.DoSync = true;
@@ -125,7 +125,7 @@ namespace MelviTec.ViewModel
 				lReturnMessage.SystemMessage = "Please continue to view learning materials";
 				CompletionNavigation = ContinueNavigation.CourseModule;
 			}
-			else if (m_associatedExam.ExamTypeID == 7)
+			else if (m_associatedExam.ExamTypeID == ExamType.PostTest)
 			{
 				// The evaluation count decides both whether the activity completes now and which
 				// screen follows.
