@@ -609,7 +609,7 @@ namespace MelviTec.ViewModel
                     // when the parent title does not. This costs one child-section lookup per such
                     // activity in every section, on every call, so search time grows with the
                     // number of these activities.
-                    List<int> _bundleDataList = courseSection.ActivityDataList.Where(x => x.LearningActivity.LearningActivityTypeID == 8).Select(x => x.LearningActivityID).ToList();
+                    List<int> _bundleDataList = courseSection.ActivityDataList.Where(x => x.LearningActivity.LearningActivityTypeID == Constant.LearningActivityType.Bundle).Select(x => x.LearningActivityID).ToList();
                     if (_bundleDataList.Count > 0)
                     {
                         System.Console.WriteLine("ActivityCourseListViewModel Search at All Bundle Start in " + stopWatch.Elapsed.ToString() + " - " + aCatalogSearchText);

@@ -1009,7 +1009,7 @@ namespace MelviTec.ViewModel
 
                         // Assessments tied to a learning activity of type 6 go to that activity's
                         // detail screen. All other cases open the exam submission screen.
-                        if (LearningActivity != null && LearningActivity.LearningActivityTypeID == 6)
+                        if (LearningActivity != null && LearningActivity.LearningActivityTypeID == Constant.LearningActivityType.AssessmentExam)
                         {
                             var userLearningActivity = UserLearningActivity.GetFirstUserLearningActivityByUserIDAndLearningActivityID(this.UserExam.UserID, LearningActivity.LearningActivityID);
                             // This reads the attempt's own IsLearningMode flag, which is separate
@@ -1064,7 +1064,7 @@ namespace MelviTec.ViewModel
                                     LearningActivity = LearningActivity.GetFirstLearningActivityByAssessmentExamID(this.UserExam.ExamID);
                                 }
                                 
-                                if (LearningActivity != null && LearningActivity.LearningActivityTypeID == 6)
+                                if (LearningActivity != null && LearningActivity.LearningActivityTypeID == Constant.LearningActivityType.AssessmentExam)
                                 {
                                     var userLearningActivity = UserLearningActivity.GetFirstUserLearningActivityByUserIDAndLearningActivityID(this.UserExam.UserID, LearningActivity.LearningActivityID);
                                     NavigationUtility.NavigateToActivityDetailScreen(userLearningActivity, LearningActivity, true);
