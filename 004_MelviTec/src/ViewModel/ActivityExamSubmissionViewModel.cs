@@ -105,7 +105,7 @@ namespace MelviTec.ViewModel
                 AssociatedUserExam.SubmissionDate = DateTime.UtcNow;
                 AssociatedUserExam.DoSync = true;
 
-                // ### REQ-2-2987 Save all user scores.
+                // Save all user scores.
                 float exam_score = AssociatedUserExam.CalculateUserExamScore();
                 // The first score is kept as the original and never overwritten by later
                 // submissions.
