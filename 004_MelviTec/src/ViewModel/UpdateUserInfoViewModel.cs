@@ -61,8 +61,7 @@ namespace MelviTec.ViewModel
         /// </summary>
         public void HandleScriptMessage(JObject aRequestJson)
         {
-            JToken token = aRequestJson as JToken;
-            string action = token.Value<string>("returnValue");
+            string action = aRequestJson.Value<string>("returnValue");
 
             if (action == "Success")
             {
