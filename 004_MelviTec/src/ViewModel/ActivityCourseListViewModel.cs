@@ -557,16 +557,12 @@ namespace MelviTec.ViewModel
         /// </summary>
         private List<ActivitySectionAndListData> GetDataSource(int aUserID, ActivityCourseCatalogViewModel.CourseCatalogType aCatalogType, int? SearchCriteriaOptionID)
         {
-            List<ActivitySectionAndListData> _courseSectionListDataList = ActivitySectionAndListData.GetActivitySectionListByCatalogType(UserID, aCatalogType, SearchCriteriaOptionID);
-
-            return _courseSectionListDataList;
+            return ActivitySectionAndListData.GetActivitySectionListByCatalogType(UserID, aCatalogType, SearchCriteriaOptionID);
         }
 
         private List<ActivitySectionAndListData> GetDataSource(int aUserID)
         {
-            List<ActivitySectionAndListData> _courseSectionListDataList = ActivitySectionAndListData.GetStandardModeActivityList(UserID);
-
-            return _courseSectionListDataList;
+            return ActivitySectionAndListData.GetStandardModeActivityList(UserID);
         }
 
         public void HandleItemClicked(ActivitySectionAndListData.ActivityData aActivitySelected)

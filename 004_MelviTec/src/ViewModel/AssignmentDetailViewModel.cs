@@ -232,8 +232,7 @@ namespace MelviTec.ViewModel
 			// Throws KeyNotFoundException for an index not built by
 			// AssignmentListCollectionSource.
 			List<AssignmentUploadFriendlyName> friendlyNameList = this.SectionIndexToFriendlyNameListMap[section];
-			int incompleteCount = friendlyNameList.Where(x => !this.AssignmentFriendlyNameIDToUserAssignmentDocumentMap.ContainsKey(x.AssignmentUploadFriendlyNameID)).Count();
-			return incompleteCount;
+			return friendlyNameList.Where(x => !this.AssignmentFriendlyNameIDToUserAssignmentDocumentMap.ContainsKey(x.AssignmentUploadFriendlyNameID)).Count();
 		}
 
 		/// <summary>

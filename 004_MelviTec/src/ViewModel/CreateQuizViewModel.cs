@@ -763,9 +763,7 @@ namespace MelviTec.ViewModel
         {
             // This counts questions whose root category is aRootCategoryID, so questions in
             // subcategories count toward their root.
-            int m_count = QuestionToDisplayList.Where(x => GetCategoryToRootCategoryIDMap[x.CategoryID] == aRootCategoryID ).Count();
-
-            return m_count;
+            return QuestionToDisplayList.Where(x => GetCategoryToRootCategoryIDMap[x.CategoryID] == aRootCategoryID ).Count();
         }
 
 

@@ -335,9 +335,7 @@ namespace MelviTec.ViewModel
 
         int GetUnansweredRequiredQuestionCount()
         {
-            int _unansweredRequiredQuestionCount = EvaluationQuestionList.Where(x => x.IsAnswered == false && x.BaseQuestionModel.IsInstructionOnly == false && x.BaseQuestionModel.IsRequired == true).Count();
-
-            return _unansweredRequiredQuestionCount;
+            return EvaluationQuestionList.Where(x => x.IsAnswered == false && x.BaseQuestionModel.IsInstructionOnly == false && x.BaseQuestionModel.IsRequired == true).Count();
         }
 
         public void CalculateAndAndUpdateUnansweredQuestionCount()

@@ -122,7 +122,7 @@ namespace MelviTec.ViewModel
         /// </summary>
         public Task<bool> SyncExamAsync()
         {
-            Task<bool> returnTask = Task.Run(async () =>
+            return Task.Run(async () =>
             {
                 bool returnValue = false;
                 try
@@ -137,8 +137,6 @@ namespace MelviTec.ViewModel
 
                 return returnValue;
             });
-
-            return returnTask;
         }
 
         /// <summary>

@@ -35,8 +35,7 @@ namespace MelviTec.ViewModel
         private static BusinessModel.Exam GetExamByExamID(int aExamID)
         {
             // Get exam
-            var exam = BusinessModel.Exam.GetExamByExamID(aExamID);
-            return exam;
+            return BusinessModel.Exam.GetExamByExamID(aExamID);
         }
 
         public GenerateNewExamViewModel(BusinessModel.Exam aExam)
