@@ -468,14 +468,11 @@ namespace MelviTec.ViewModel
 
         public void SelectQuestionType(QuestionTypeGrid aSelectedData)
         {
-            QuestionTypeGrid m_selectedData = aSelectedData;
+            SelectedQuestionType = aSelectedData.QuestionType;
 
+            SelectedQuestionTypeTitle = aSelectedData.Title;
 
-            SelectedQuestionType = m_selectedData.QuestionType;
-
-            SelectedQuestionTypeTitle = m_selectedData.Title;
-
-            SelectedQuestionTypeCount = m_selectedData.QuestionCount;
+            SelectedQuestionTypeCount = aSelectedData.QuestionCount;
         }
 
 

@@ -315,8 +315,7 @@ namespace MelviTec.ViewModel
 
         public void UpdateRelativePathImage(int aIndexItem, string aNewPath)
         {
-            ImageMetadata _updateData = this.ImageList[aIndexItem];
-            _updateData.UpdateRelativePath(aNewPath);
+            this.ImageList[aIndexItem].UpdateRelativePath(aNewPath);
         }
 
         /// <summary>

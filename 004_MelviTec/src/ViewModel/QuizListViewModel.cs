@@ -110,25 +110,23 @@ namespace MelviTec.ViewModel
 
         public void DeleteLocalData(UserExamQuiz aUserExamQuizToDelete)
         {
-            var _userExamQuizToDelete = aUserExamQuizToDelete;
-
             // A quiz with a MainSystemID has a server copy, so it is only flagged deleted and
             // marked for sync; a quiz that never left the device is removed with its dependent
             // rows at once.
-            if (_userExamQuizToDelete.MainSystemID.HasValue)
+            if (aUserExamQuizToDelete.MainSystemID.HasValue)
             {
-                _userExamQuizToDelete.IsDeleted = true;
-                _userExamQuizToDelete.DoSync = true;
-                _userExamQuizToDelete.Save();
+                aUserExamQuizToDelete.IsDeleted = true;
+                aUserExamQuizToDelete.DoSync = true;
+                aUserExamQuizToDelete.Save();
             }
             else
             {
-                List<string> _sqlList = UserExamQuiz.GetCascadeDeleteSqlByUserExamQuizID(_userExamQuizToDelete.UserExamQuizID);
+                List<string> _sqlList = UserExamQuiz.GetCascadeDeleteSqlByUserExamQuizID(aUserExamQuizToDelete.UserExamQuizID);
                 SQL.Execute(_sqlList);
             }
             // Only ExamQuizToDisplayList is updated here; UserExamQuizViewItemList and the ID list
             // keep the deleted quiz until RefreshData reloads them.
-            ExamQuizToDisplayList.Remove(_userExamQuizToDelete);
+            ExamQuizToDisplayList.Remove(aUserExamQuizToDelete);
         }
 		
 		public void HandleRowClicked(UserExamQuiz aSelectedUserQuiz)
