@@ -22,9 +22,9 @@ namespace MelviTec.ViewModel
 			ConstructViewModel();
 		}
 
-		public AssignmentViewModel(UserLearningActivity aUserLearningActivityID)
+		public AssignmentViewModel(UserLearningActivity aUserLearningActivity)
 		{
-			this.UserLearningActivity = aUserLearningActivityID;
+			this.UserLearningActivity = aUserLearningActivity;
 			ConstructViewModel();
 		}
 

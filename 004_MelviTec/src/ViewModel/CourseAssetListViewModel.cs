@@ -52,9 +52,9 @@ namespace MelviTec.ViewModel
       this.UserLearningActivity = UserLearningActivity.GetFirstUserLearningActivityByUserIDAndLearningActivityID(userID, learningActivityID);
       this.ConstructViewModel();
     }
-    public CourseAssetListViewModel(UserLearningActivity aUserLearningActivityID)
+    public CourseAssetListViewModel(UserLearningActivity aUserLearningActivity)
     {
-      this.UserLearningActivity = aUserLearningActivityID;
+      this.UserLearningActivity = aUserLearningActivity;
       this.ConstructViewModel();
     }
 
