@@ -224,14 +224,14 @@ namespace MelviTec.ViewModel
                 // Fills in only the missing exam for the existing user activity instead of
                 // generating a whole new one.
                 bool _isGenerationSuccessful = true;
-                var _currentLearningActivity = BusinessModel.UserLearningActivity.GetFirstUserLearningActivityByUserIDAndLearningActivityID(this.CurrentUser.UserID, LearningActivity.LearningActivityID);
+                var _currentUserLearningActivity = BusinessModel.UserLearningActivity.GetFirstUserLearningActivityByUserIDAndLearningActivityID(this.CurrentUser.UserID, LearningActivity.LearningActivityID);
 
                 // Generate the learning activity                
                 var generateNewLearningActivityTask = Task.Run(async () =>
                 {                    
                     // The result of GenerateMissingUserExam becomes the success flag; false leads
                     // to the failure dialog below.
-                    _isGenerationSuccessful = await ActivityHelper.GenerateMissingUserExam(_currentLearningActivity, DoGenerateLearningModeAssessmentExam);
+                    _isGenerationSuccessful = await ActivityHelper.GenerateMissingUserExam(_currentUserLearningActivity, DoGenerateLearningModeAssessmentExam);
                 });
 
                 // Wait until the task is finished!
