@@ -340,12 +340,12 @@ namespace MelviTec.ViewModel
 
         public void CalculateAndAndUpdateUnansweredQuestionCount()
         {
-            int _newAnsweredCount = GetUnansweredRequiredQuestionCount();
+            int _newUnansweredCount = GetUnansweredRequiredQuestionCount();
 
             //value actually changed, set ans broadcast event
-            if (UnansweredQuestionCount != _newAnsweredCount)
+            if (UnansweredQuestionCount != _newUnansweredCount)
             {
-                UnansweredQuestionCount = _newAnsweredCount;
+                UnansweredQuestionCount = _newUnansweredCount;
 
                 //invoke event 
                 if (UnansweredQuestionCountChanged != null)
