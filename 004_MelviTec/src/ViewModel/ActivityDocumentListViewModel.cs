@@ -496,18 +496,18 @@ namespace MelviTec.ViewModel
             }
             else if (CurrentStateActivityDocument == CurrentState.Module)
             {
-                var _learningModule = UserLearningActivityModule.GetFirstUserLearningActivityModuleByLearningModuleIDAndUserLearningActivityID(LearningModule.LearningActivityModuleID, ManagedUserLearningActivity.UserLearningActivityID);
-                _learningModule.CompleteModule();
+                var _userLearningModule = UserLearningActivityModule.GetFirstUserLearningActivityModuleByLearningModuleIDAndUserLearningActivityID(LearningModule.LearningActivityModuleID, ManagedUserLearningActivity.UserLearningActivityID);
+                _userLearningModule.CompleteModule();
                 NavigationUtility.DismissCurrentController(true);
             }
             else if (CurrentStateActivityDocument == CurrentState.ModuleSection)
             {
-                // Despite its name, this looks up the user's module record, not the section. The
+                // This looks up the user's module record, not the section. The
                 // section's own module ID is used to find it, and then its
                 // UserLearningActivityModuleID selects the user's section record.
-                var _learningModuleSection = UserLearningActivityModule.GetFirstUserLearningActivityModuleByLearningModuleIDAndUserLearningActivityID(LearningModuleSection.LearningActivityModuleID, ManagedUserLearningActivity.UserLearningActivityID);
-                var _learningModuleSectionIteration = UserLearningActivityModuleSection.GetFirstUserLearningActivityModuleSectionByUserLearningActivityModuleIDAndLearningActivityModuleSectionID(_learningModuleSection.UserLearningActivityModuleID, LearningModuleSection.LearningActivityModuleSectionID);
-                _learningModuleSectionIteration.CompleteModuleSection();
+                var _userLearningModule = UserLearningActivityModule.GetFirstUserLearningActivityModuleByLearningModuleIDAndUserLearningActivityID(LearningModuleSection.LearningActivityModuleID, ManagedUserLearningActivity.UserLearningActivityID);
+                var _userLearningModuleSection = UserLearningActivityModuleSection.GetFirstUserLearningActivityModuleSectionByUserLearningActivityModuleIDAndLearningActivityModuleSectionID(_userLearningModule.UserLearningActivityModuleID, LearningModuleSection.LearningActivityModuleSectionID);
+                _userLearningModuleSection.CompleteModuleSection();
                 NavigationUtility.DismissCurrentController(true);
             }
 			// Runs after the navigation and dialogs above, and it runs for every state. The push
