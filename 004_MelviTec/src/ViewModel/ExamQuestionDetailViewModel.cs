@@ -547,7 +547,7 @@ namespace MelviTec.ViewModel
             //Update user question elapsed time
             CommitQuestionTimerElapsed(false);
 
-            UserAnswerOptionDetail selectedAnswerOptionOrdered = null;
+            UserAnswerOptionDetail selectedAnswerOptionSingle = null;
             List<UserAnswerOptionDetail> selectedAnswerOptionMultiple = null;
 
             List<UserAnswerOptionDetail> correctAnswerOptionMultiple = new List<UserAnswerOptionDetail>();
@@ -568,10 +568,10 @@ namespace MelviTec.ViewModel
             {
                 // For single-answer types, at most one option is selected (SelectUserAnswer
                 // enforces this), so FirstOrDefault picks the user's answer.
-                selectedAnswerOptionOrdered = m_currentQuestionItem.UserAnswerOptionList.Where(x => x.IsSelected).FirstOrDefault();
+                selectedAnswerOptionSingle = m_currentQuestionItem.UserAnswerOptionList.Where(x => x.IsSelected).FirstOrDefault();
 
                 //If no answer is selected present a warning message and exit without submitting the answer 
-                if (selectedAnswerOptionOrdered == null)
+                if (selectedAnswerOptionSingle == null)
                 {
                     DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.SelectionRequired, LanguageManager.LocalizedInstruction.SelectAnswerBeforeContinue, LanguageManager.LocalizedButton.OK);
                     return UserQuestionAnswerPostSubmitAction.NoAction;
@@ -612,8 +612,8 @@ namespace MelviTec.ViewModel
 
 			//If selected different answer from original, or we don't have good answer entity for some reason
 			//Or we're re-submitting ordered response question
-            if (selectedAnswerOptionOrdered == null || _selectedAnswerOptionEntity == null ||
-                selectedAnswerOptionOrdered.UserAnswerOptionID != _selectedAnswerOptionEntity.UserAnswerOptionID ||
+            if (selectedAnswerOptionSingle == null || _selectedAnswerOptionEntity == null ||
+                selectedAnswerOptionSingle.UserAnswerOptionID != _selectedAnswerOptionEntity.UserAnswerOptionID ||
                 m_currentQuestionItem.Question.QuestionTypeID == (int)Question.QuestionType.OrderedResponse)
             {
                 //Mark all answer options for this question corresponding on the corresponding UI binding Is Selected property
@@ -624,12 +624,12 @@ namespace MelviTec.ViewModel
                 {
                     foreach (var answerOption in _allUserAnswerOptions)
                     {
-                        if (answerOption.UserAnswerOptionID == selectedAnswerOptionOrdered.UserAnswerOptionID)
+                        if (answerOption.UserAnswerOptionID == selectedAnswerOptionSingle.UserAnswerOptionID)
                         {
                             answerOption.IsSelected = true;
                             // Correctness for single-answer types comes from the on-screen
                             // option's IsCorrect flag.
-                            _wasUserAnswerCorrect = selectedAnswerOptionOrdered.IsCorrect;
+                            _wasUserAnswerCorrect = selectedAnswerOptionSingle.IsCorrect;
                         }
                         else
                         {
@@ -686,18 +686,18 @@ namespace MelviTec.ViewModel
                 {
                     if (_userQuestion.MainSystemID != null)
                     {
-                        if (selectedAnswerOptionOrdered.UserAnswerOptionMainSystemID != null)
+                        if (selectedAnswerOptionSingle.UserAnswerOptionMainSystemID != null)
                         {
-                            returnLog = String.Format("User has answered question {0}(User Question ID {1}) for {2} with user option {3}(User Option ID {4})", _userQuestion.Sequence, _userQuestion.MainSystemID, Exam.ExamName, selectedAnswerOptionOrdered.AnswerOptionLetter, selectedAnswerOptionOrdered.UserAnswerOptionMainSystemID);
+                            returnLog = String.Format("User has answered question {0}(User Question ID {1}) for {2} with user option {3}(User Option ID {4})", _userQuestion.Sequence, _userQuestion.MainSystemID, Exam.ExamName, selectedAnswerOptionSingle.AnswerOptionLetter, selectedAnswerOptionSingle.UserAnswerOptionMainSystemID);
                         }
                         else
                         {
-                            returnLog = String.Format("User has answered question {0} for {1} with user option {2}", _userQuestion.Sequence, this.Exam.ExamName, selectedAnswerOptionOrdered.AnswerOptionLetter);
+                            returnLog = String.Format("User has answered question {0} for {1} with user option {2}", _userQuestion.Sequence, this.Exam.ExamName, selectedAnswerOptionSingle.AnswerOptionLetter);
                         }
                     }
                     else
                     {
-                        returnLog = String.Format("User has answered question {0} for {1} with user option {2}", _userQuestion.Sequence, this.Exam.ExamName, selectedAnswerOptionOrdered.AnswerOptionLetter);
+                        returnLog = String.Format("User has answered question {0} for {1} with user option {2}", _userQuestion.Sequence, this.Exam.ExamName, selectedAnswerOptionSingle.AnswerOptionLetter);
                     }
                 }
                 //Else (ordered response question) ...
@@ -768,8 +768,8 @@ namespace MelviTec.ViewModel
                         // The first statement clears the selected option and the second sets it.
                         // Limiting each to rows in the opposite state touches only the rows that
                         // change.
-                        sqlStatements.Add(String.Format("UPDATE tblUserAnswerOption SET IsSelected=0 WHERE fkUserQuestionID IN({0}) AND IsSelected=1 AND fkAnswerOptionID!={1}", String.Join(",", shadowingUserQuestionIDList), selectedAnswerOptionOrdered.AnswerOptionID));
-                        sqlStatements.Add(String.Format("UPDATE tblUserAnswerOption SET IsSelected=1 WHERE fkUserQuestionID IN({0}) AND IsSelected=0 AND fkAnswerOptionID={1}", String.Join(",", shadowingUserQuestionIDList), selectedAnswerOptionOrdered.AnswerOptionID));
+                        sqlStatements.Add(String.Format("UPDATE tblUserAnswerOption SET IsSelected=0 WHERE fkUserQuestionID IN({0}) AND IsSelected=1 AND fkAnswerOptionID!={1}", String.Join(",", shadowingUserQuestionIDList), selectedAnswerOptionSingle.AnswerOptionID));
+                        sqlStatements.Add(String.Format("UPDATE tblUserAnswerOption SET IsSelected=1 WHERE fkUserQuestionID IN({0}) AND IsSelected=0 AND fkAnswerOptionID={1}", String.Join(",", shadowingUserQuestionIDList), selectedAnswerOptionSingle.AnswerOptionID));
                     }
                     else
                     {
