@@ -196,15 +196,15 @@ namespace MelviTec.ViewModel
             {
 
                 //test path
-                string _test = ScormModule.RelativePackageFolderPath;
+                string _relativeFilePath = ScormModule.RelativePackageFolderPath;
                 // The loop starts at 1 to drop the leading "scorm" segment, so "/scorm/a/b.html"
                 // maps to RelativePackageFolderPath/a/b.html.
                 for (int i = 1; i < _rawRequestSplit.Length; i++)
                 {
-                    _test = Path.Combine(_test, _rawRequestSplit[i]);
+                    _relativeFilePath = Path.Combine(_relativeFilePath, _rawRequestSplit[i]);
                 }
 
-                string _filePath = FileUtility.GetAbsoluteFilePath(_test);
+                string _filePath = FileUtility.GetAbsoluteFilePath(_relativeFilePath);
                 // The query string is stripped after decoding and path building, so
                 // "index.html?x=1" resolves to "index.html". Everything from the first "?" onward
                 // is removed, including any "?" that was percent-encoded in the file name.
