@@ -159,10 +159,10 @@ namespace MelviTec.ViewModel
 			{
 				if ((Int32)TimeSpan.FromSeconds(_rem).TotalHours > 0)
 				{
-					var _hourText2 = (Int32)TimeSpan.FromSeconds(_rem).TotalHours > 0 ? $"{(Int32)TimeSpan.FromSeconds(_rem).TotalHours}h" : "";
-					var _minText2 = TimeSpan.FromSeconds(_rem).Minutes > 0 ? $"{TimeSpan.FromSeconds(_rem).Minutes}m" : "";
+					var _hourText = (Int32)TimeSpan.FromSeconds(_rem).TotalHours > 0 ? $"{(Int32)TimeSpan.FromSeconds(_rem).TotalHours}h" : "";
+					var _minText = TimeSpan.FromSeconds(_rem).Minutes > 0 ? $"{TimeSpan.FromSeconds(_rem).Minutes}m" : "";
 
-					_result = $"{_hourText2} {_minText2}";
+					_result = $"{_hourText} {_minText}";
 				}
 				else
 				{
