@@ -22,7 +22,7 @@ namespace MelviTec.ViewModel
         public string BackgroundColor { get; private set; }
 
         public UserExam UserExam { get; private set; }
-        public WebserviceHelper.CreditRequestReturnObj CreditRequestSpecifier { get; private set; }
+        public WebserviceHelper.CreditRequestReturnObj CreditRequestData { get; private set; }
         public string CreditInfo { get { return "Credit Info"; } }
         public string RequiredInfo { get { return "Required Info"; } }
         public string LaterText { get { return "Later"; } }
@@ -33,7 +33,7 @@ namespace MelviTec.ViewModel
         {
             Title = "Request Credit";
             UserExam = aUserExam;
-            CreditRequestSpecifier = aDataReturnObj;
+            CreditRequestData = aDataReturnObj;
             InputDatePickerBackgroundColor = c_InputDatePickerBackgroundColor;
             BtnLaterBackgroundColor = c_BtnLaterBackgroundColor;
             BackgroundColor = c_BackgroundColor;
