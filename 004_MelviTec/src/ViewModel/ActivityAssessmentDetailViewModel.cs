@@ -285,13 +285,13 @@ namespace MelviTec.ViewModel
 
             switch (this.CurrentUserLearningActivity.UserLearningActivityStatusID)
             {
-                case (int)UserLearningActivity.UserLearningActivityStatus.CompletedPassed:
-                case (int)UserLearningActivity.UserLearningActivityStatus.CreditCompleted:
+                case UserLearningActivity.UserLearningActivityStatus.CompletedPassed:
+                case UserLearningActivity.UserLearningActivityStatus.CreditCompleted:
                     this.ActivityProgressCenterDisplay = ActivityProgressDisplayType.Passed;
                     this.ActivityProgressCenterDisplayBackgroundColor = "#5DA909";
                     this.ActivityProgressBarColor = "#5DA909";
                     break;
-                case (int)UserLearningActivity.UserLearningActivityStatus.CompletedFailed:
+                case UserLearningActivity.UserLearningActivityStatus.CompletedFailed:
                     this.ActivityProgressCenterDisplay = ActivityProgressDisplayType.Failed;
                     this.ActivityProgressCenterDisplayBackgroundColor = "#D10000";
                     this.ActivityProgressBarColor = "#D10000";
@@ -379,7 +379,7 @@ namespace MelviTec.ViewModel
                 }
                 else
                 {
-                    if (this.CurrentUserLearningActivity.UserLearningActivityStatusID == (int)UserLearningActivity.UserLearningActivityStatus.CompletedPassed && 
+                    if (this.CurrentUserLearningActivity.UserLearningActivityStatusID == UserLearningActivity.UserLearningActivityStatus.CompletedPassed && 
                         this.CurrentUserLearningActivity.HasCreditsForManualRequest)
                     {
                         finalActionSegment = new AssessmentExamActionButtonSegment(AssessmentExamAction.RequestCredit);

@@ -384,7 +384,7 @@ namespace MelviTec.ViewModel
 
             // Items already completed or passed are relaunched in review mode. All other statuses
             // get normal mode.
-            if (_userScormItem.SCORMLessonStatusID == (int)Constant.SCORMLessonStatus.Completed || _userScormItem.SCORMLessonStatusID == (int)Constant.SCORMLessonStatus.Passed)
+            if (_userScormItem.SCORMLessonStatusID == Constant.SCORMLessonStatus.Completed || _userScormItem.SCORMLessonStatusID == Constant.SCORMLessonStatus.Passed)
             {
                 _cmiData.core.lesson_mode = "review";
             }
@@ -557,8 +557,8 @@ namespace MelviTec.ViewModel
             int _lessonStatusId = UserSCORMItem.CMIVocabulary.LessonStatus.GetLessonStatusIDFromString(_cmiCore["lesson_status"].Value<string>());
 
             bool _meaningfulStatusChange = false;
-            List<int> _reviewLessonStatusIDs = new List<int> { (int)Constant.SCORMLessonStatus.Completed, (int)Constant.SCORMLessonStatus.Passed };
-            List<int> _completedOrFailedStatusIDs = new List<int> { (int)Constant.SCORMLessonStatus.Completed, (int)Constant.SCORMLessonStatus.Passed, (int)Constant.SCORMLessonStatus.Failed };
+            List<int> _reviewLessonStatusIDs = new List<int> { Constant.SCORMLessonStatus.Completed, Constant.SCORMLessonStatus.Passed };
+            List<int> _completedOrFailedStatusIDs = new List<int> { Constant.SCORMLessonStatus.Completed, Constant.SCORMLessonStatus.Passed, Constant.SCORMLessonStatus.Failed };
 
             if (_userScormItem.SCORMLessonStatusID != _lessonStatusId)
             {
@@ -593,7 +593,7 @@ namespace MelviTec.ViewModel
             {
                 _userScormItem.EntryMode = "resume";
             }
-            else if (_userScormItem.SCORMLessonStatusID == (int)Constant.SCORMLessonStatus.NotAttempted || _userScormItem.SCORMLessonStatusID == (int)Constant.SCORMLessonStatus.Browsed)
+            else if (_userScormItem.SCORMLessonStatusID == Constant.SCORMLessonStatus.NotAttempted || _userScormItem.SCORMLessonStatusID == Constant.SCORMLessonStatus.Browsed)
             {
                 _userScormItem.EntryMode = "ab-initio";
             }
@@ -639,7 +639,7 @@ namespace MelviTec.ViewModel
                     if (_currentObjective == null)
                     {
                         //Create it at this index, it didnt exist before for some reason.
-                        _currentObjective = new UserSCORMItemObjective(_userScormItem.UserSCORMItemID, "", _objectiveIndex, null, null, null, (int)Constant.SCORMLessonStatus.NotAttempted, null);
+                        _currentObjective = new UserSCORMItemObjective(_userScormItem.UserSCORMItemID, "", _objectiveIndex, null, null, null, Constant.SCORMLessonStatus.NotAttempted, null);
                     }
 
                     string _objScoreRawValueStr = _objectiveClass["score"]?["raw"]?.Value<string>();
@@ -775,11 +775,11 @@ namespace MelviTec.ViewModel
                 var _passingLessonStatusID = -1;
                 if (_userScormItem.ScoreRaw >= _scormItem.MasteryScore.Value)
                 {
-                    _passingLessonStatusID = (int)Constant.SCORMLessonStatus.Passed;
+                    _passingLessonStatusID = Constant.SCORMLessonStatus.Passed;
                 }
                 else
                 {
-                    _passingLessonStatusID = (int)Constant.SCORMLessonStatus.Failed;
+                    _passingLessonStatusID = Constant.SCORMLessonStatus.Failed;
                 }
 
                 if (_userScormItem.SCORMLessonStatusID != _passingLessonStatusID)
