@@ -124,21 +124,21 @@ namespace MelviTec.ViewModel
 
                 foreach (Newtonsoft.Json.Linq.JObject lReportItemJSonObject in lJObjectReport)
                 {
-                    CategoryReportItem _temp = new CategoryReportItem();
+                    CategoryReportItem _categoryReportItem = new CategoryReportItem();
                     // The server sends its own category IDs, so they are mapped to local
                     // pkCategoryID values. The indexer throws KeyNotFoundException for a server
                     // category that has no local row.
-                    _temp.CategoryID = lCategoryMainSystemIDToPkCategoryIDMap[lReportItemJSonObject.Value<int>("CategoryID")];
-                    _temp.CategoryName = lReportItemJSonObject.Value<string>("CategoryName");
-                    _temp.DisplayOrder = lReportItemJSonObject.Value<int>("DisplayOrder");
-                    _temp.ParticipantCorrectAnswerCount = lReportItemJSonObject.Value<int>("AnsweredCorrectlyCount");
-                    _temp.ParticipantAnsweredQuestionCount = lReportItemJSonObject.Value<int>("UserAnswersCount");
-                    _temp.ParticipantCorrectPct = lReportItemJSonObject.Value<float>("CorrectAnswerPctIndex");
+                    _categoryReportItem.CategoryID = lCategoryMainSystemIDToPkCategoryIDMap[lReportItemJSonObject.Value<int>("CategoryID")];
+                    _categoryReportItem.CategoryName = lReportItemJSonObject.Value<string>("CategoryName");
+                    _categoryReportItem.DisplayOrder = lReportItemJSonObject.Value<int>("DisplayOrder");
+                    _categoryReportItem.ParticipantCorrectAnswerCount = lReportItemJSonObject.Value<int>("AnsweredCorrectlyCount");
+                    _categoryReportItem.ParticipantAnsweredQuestionCount = lReportItemJSonObject.Value<int>("UserAnswersCount");
+                    _categoryReportItem.ParticipantCorrectPct = lReportItemJSonObject.Value<float>("CorrectAnswerPctIndex");
 
-                    _temp.ClassCorrectAnswerCount = lReportItemJSonObject.Value<int>("OverallAnsweredCorrectlyCount");
-                    _temp.ClassAnsweredQuestionCount = lReportItemJSonObject.Value<int>("OverallAnswersCount");
-                    _temp.ClassCorrectPct = lReportItemJSonObject.Value<float>("OverallCorrectAnswerPctIndex");
-                    lReturnObj.ReportItemList.Add(_temp);
+                    _categoryReportItem.ClassCorrectAnswerCount = lReportItemJSonObject.Value<int>("OverallAnsweredCorrectlyCount");
+                    _categoryReportItem.ClassAnsweredQuestionCount = lReportItemJSonObject.Value<int>("OverallAnswersCount");
+                    _categoryReportItem.ClassCorrectPct = lReportItemJSonObject.Value<float>("OverallCorrectAnswerPctIndex");
+                    lReturnObj.ReportItemList.Add(_categoryReportItem);
                 }
                 // The overall figures are recomputed from the item counts, not taken from the
                 // server. Pct values are fractions in 0..1, e.g. 12 of 16 gives 0.75.
