@@ -115,11 +115,11 @@ namespace MelviTec.DroidXCore
 			lblDeleteLocalAssetDescription.SetText(ViewModel.DeleteLocalAssetDescription, TextView.BufferType.Normal);
 			// Layout runs bottom-up: the description sits on the 40% guideline, the header is 10dp
 			// above it, and the arrow fills the space from 40dp below the top down to the header.
-			_constraintSet.Connect(lblDeleteLocalAssetDescription.Id, (int)ConstraintSet.Bottom, guidelineCenterHorizontal.Id, (int)ConstraintSet.Bottom, 0);
+			_constraintSet.Connect(lblDeleteLocalAssetDescription.Id, ConstraintSet.Bottom, guidelineCenterHorizontal.Id, ConstraintSet.Bottom, 0);
 			_constraintSet.ConstrainDefaultWidth(lblDeleteLocalAssetDescription.Id, ConstraintSet.MatchConstraintWrap);
 			_constraintSet.ConstrainDefaultHeight(lblDeleteLocalAssetDescription.Id, ConstraintSet.MatchConstraintWrap);
-			_constraintSet.Connect(lblDeleteLocalAssetDescription.Id, (int)ConstraintSet.Left, constraintLayoutPageContainer.Id, (int)ConstraintSet.Left, AndroidUtility.ConvertDpToPixels(m_context, 20));
-			_constraintSet.Connect(lblDeleteLocalAssetDescription.Id, (int)ConstraintSet.Right, constraintLayoutPageContainer.Id, (int)ConstraintSet.Right, AndroidUtility.ConvertDpToPixels(m_context, 20));
+			_constraintSet.Connect(lblDeleteLocalAssetDescription.Id, ConstraintSet.Left, constraintLayoutPageContainer.Id, ConstraintSet.Left, AndroidUtility.ConvertDpToPixels(m_context, 20));
+			_constraintSet.Connect(lblDeleteLocalAssetDescription.Id, ConstraintSet.Right, constraintLayoutPageContainer.Id, ConstraintSet.Right, AndroidUtility.ConvertDpToPixels(m_context, 20));
 			
 			if (lblDeleteLocalAssetDescriptionHeader == null)
 			{
@@ -134,9 +134,9 @@ namespace MelviTec.DroidXCore
 			lblDeleteLocalAssetDescriptionHeader.SetText(ViewModel.DeleteLocalAssetDescriptionHeader, TextView.BufferType.Normal);
 			_constraintSet.ConstrainDefaultWidth(lblDeleteLocalAssetDescriptionHeader.Id, ConstraintSet.MatchConstraintWrap);
 			_constraintSet.ConstrainDefaultHeight(lblDeleteLocalAssetDescriptionHeader.Id, ConstraintSet.MatchConstraintWrap);
-			_constraintSet.Connect(lblDeleteLocalAssetDescriptionHeader.Id, (int)ConstraintSet.Bottom, lblDeleteLocalAssetDescription.Id, (int)ConstraintSet.Top, AndroidUtility.ConvertDpToPixels(m_context, 10));
-			_constraintSet.Connect(lblDeleteLocalAssetDescriptionHeader.Id, (int)ConstraintSet.Left, constraintLayoutPageContainer.Id, (int)ConstraintSet.Left, AndroidUtility.ConvertDpToPixels(m_context, 20));
-			_constraintSet.Connect(lblDeleteLocalAssetDescriptionHeader.Id, (int)ConstraintSet.Right, constraintLayoutPageContainer.Id, (int)ConstraintSet.Right, AndroidUtility.ConvertDpToPixels(m_context, 20));
+			_constraintSet.Connect(lblDeleteLocalAssetDescriptionHeader.Id, ConstraintSet.Bottom, lblDeleteLocalAssetDescription.Id, ConstraintSet.Top, AndroidUtility.ConvertDpToPixels(m_context, 10));
+			_constraintSet.Connect(lblDeleteLocalAssetDescriptionHeader.Id, ConstraintSet.Left, constraintLayoutPageContainer.Id, ConstraintSet.Left, AndroidUtility.ConvertDpToPixels(m_context, 20));
+			_constraintSet.Connect(lblDeleteLocalAssetDescriptionHeader.Id, ConstraintSet.Right, constraintLayoutPageContainer.Id, ConstraintSet.Right, AndroidUtility.ConvertDpToPixels(m_context, 20));
 
 			// add arrow
 			if (ivDeleteLocalAssetArrow == null)
@@ -149,12 +149,12 @@ namespace MelviTec.DroidXCore
 			}
 			ivDeleteLocalAssetArrow.SetScaleType(ImageView.ScaleType.FitXy);
 			ivDeleteLocalAssetArrow.SetImageResource(Resource.Drawable.coaching_delete_local_asset_arrow);
-			_constraintSet.Connect(ivDeleteLocalAssetArrow.Id, (int)ConstraintSet.Top, constraintLayoutPageContainer.Id, (int)ConstraintSet.Top, AndroidUtility.ConvertDpToPixels(m_context, 40));
-			_constraintSet.Connect(ivDeleteLocalAssetArrow.Id, (int)ConstraintSet.Bottom, lblDeleteLocalAssetDescriptionHeader.Id, (int)ConstraintSet.Top, 0);
+			_constraintSet.Connect(ivDeleteLocalAssetArrow.Id, ConstraintSet.Top, constraintLayoutPageContainer.Id, ConstraintSet.Top, AndroidUtility.ConvertDpToPixels(m_context, 40));
+			_constraintSet.Connect(ivDeleteLocalAssetArrow.Id, ConstraintSet.Bottom, lblDeleteLocalAssetDescriptionHeader.Id, ConstraintSet.Top, 0);
 			// The arrow spans from the screen's vertical center to 10dp from the right edge. FitXy
 			// stretches the image to fill that box.
-			_constraintSet.Connect(ivDeleteLocalAssetArrow.Id, (int)ConstraintSet.Left, guidelineCenterVertical.Id, (int)ConstraintSet.Left, 0);
-			_constraintSet.Connect(ivDeleteLocalAssetArrow.Id, (int)ConstraintSet.Right, constraintLayoutPageContainer.Id, (int)ConstraintSet.Right, AndroidUtility.ConvertDpToPixels(m_context, 10));
+			_constraintSet.Connect(ivDeleteLocalAssetArrow.Id, ConstraintSet.Left, guidelineCenterVertical.Id, ConstraintSet.Left, 0);
+			_constraintSet.Connect(ivDeleteLocalAssetArrow.Id, ConstraintSet.Right, constraintLayoutPageContainer.Id, ConstraintSet.Right, AndroidUtility.ConvertDpToPixels(m_context, 10));
 			_constraintSet.SetVisibility(ivDeleteLocalAssetArrow.Id, (int)ViewStates.Visible);
 			_constraintSet.SetVisibility(lblDeleteLocalAssetDescriptionHeader.Id, (int)ViewStates.Visible);
 			_constraintSet.SetVisibility(lblDeleteLocalAssetDescription.Id, (int)ViewStates.Visible);
@@ -231,8 +231,8 @@ namespace MelviTec.DroidXCore
 			}
 			ivSubmitExamArrow.SetScaleType(ImageView.ScaleType.FitCenter);
 			ivSubmitExamArrow.SetImageResource(Resource.Drawable.coaching_submit_exam_arrow);
-			_constraintSet.Connect(ivSubmitExamArrow.Id, (int)ConstraintSet.Left, guidelineSubmitExamArrowX.Id, (int)ConstraintSet.Left, 0);
-			_constraintSet.Connect(ivSubmitExamArrow.Id, (int)ConstraintSet.Bottom, guidelineSubmitExamArrowY.Id, (int)ConstraintSet.Top, 0);
+			_constraintSet.Connect(ivSubmitExamArrow.Id, ConstraintSet.Left, guidelineSubmitExamArrowX.Id, ConstraintSet.Left, 0);
+			_constraintSet.Connect(ivSubmitExamArrow.Id, ConstraintSet.Bottom, guidelineSubmitExamArrowY.Id, ConstraintSet.Top, 0);
 			_constraintSet.ConstrainDefaultWidth(ivSubmitExamArrow.Id, ConstraintSet.MatchConstraintWrap);
 			_constraintSet.ConstrainDefaultHeight(ivSubmitExamArrow.Id, ConstraintSet.MatchConstraintWrap);
 			
@@ -262,8 +262,8 @@ namespace MelviTec.DroidXCore
 			_constraintSet.ConstrainDefaultHeight(lblSubmitExamDescription.Id, ConstraintSet.MatchConstraintWrap);
 			// The text's right edge lines up with the arrow's right edge, and the text sits 5dp
 			// above the arrow.
-			_constraintSet.Connect(lblSubmitExamDescription.Id, (int)ConstraintSet.Right, ivSubmitExamArrow.Id, (int)ConstraintSet.Right, 0);
-			_constraintSet.Connect(lblSubmitExamDescription.Id, (int)ConstraintSet.Bottom, ivSubmitExamArrow.Id, (int)ConstraintSet.Top, AndroidUtility.ConvertDpToPixels(m_context, 5));
+			_constraintSet.Connect(lblSubmitExamDescription.Id, ConstraintSet.Right, ivSubmitExamArrow.Id, ConstraintSet.Right, 0);
+			_constraintSet.Connect(lblSubmitExamDescription.Id, ConstraintSet.Bottom, ivSubmitExamArrow.Id, ConstraintSet.Top, AndroidUtility.ConvertDpToPixels(m_context, 5));
 			_constraintSet.SetVisibility(ivSubmitExamArrow.Id, (int)ViewStates.Visible);
 			_constraintSet.SetVisibility(lblSubmitExamDescription.Id, (int)ViewStates.Visible);
 			
@@ -332,8 +332,8 @@ namespace MelviTec.DroidXCore
 			}
 			ivExamReportArrow.SetScaleType(ImageView.ScaleType.FitCenter);
 			ivExamReportArrow.SetImageResource(Resource.Drawable.coaching_exam_report_arrow);
-			_constraintSet.Connect(ivExamReportArrow.Id, (int)ConstraintSet.Left, guidelineSubmitExamArrowX.Id, (int)ConstraintSet.Left, 0);
-			_constraintSet.Connect(ivExamReportArrow.Id, (int)ConstraintSet.Bottom, guidelineSubmitExamArrowY.Id, (int)ConstraintSet.Top, 0);
+			_constraintSet.Connect(ivExamReportArrow.Id, ConstraintSet.Left, guidelineSubmitExamArrowX.Id, ConstraintSet.Left, 0);
+			_constraintSet.Connect(ivExamReportArrow.Id, ConstraintSet.Bottom, guidelineSubmitExamArrowY.Id, ConstraintSet.Top, 0);
 			_constraintSet.ConstrainDefaultWidth(ivExamReportArrow.Id, ConstraintSet.MatchConstraintWrap);
 			_constraintSet.ConstrainDefaultHeight(ivExamReportArrow.Id, ConstraintSet.MatchConstraintWrap);
 			
@@ -363,9 +363,9 @@ namespace MelviTec.DroidXCore
 			_constraintSet.ConstrainDefaultHeight(lblExamReportDescription.Id, ConstraintSet.MatchConstraintWrap);
 			// With both sides pinned to the container, the label is centered horizontally. Its
 			// gravity still right-aligns the text inside it.
-			_constraintSet.Connect(lblExamReportDescription.Id, (int)ConstraintSet.Right, constraintLayoutPageContainer.Id, (int)ConstraintSet.Right, 0);
-			_constraintSet.Connect(lblExamReportDescription.Id, (int)ConstraintSet.Left, constraintLayoutPageContainer.Id, (int)ConstraintSet.Left, 0);
-			_constraintSet.Connect(lblExamReportDescription.Id, (int)ConstraintSet.Bottom, ivExamReportArrow.Id, (int)ConstraintSet.Top, AndroidUtility.ConvertDpToPixels(m_context, 5));
+			_constraintSet.Connect(lblExamReportDescription.Id, ConstraintSet.Right, constraintLayoutPageContainer.Id, ConstraintSet.Right, 0);
+			_constraintSet.Connect(lblExamReportDescription.Id, ConstraintSet.Left, constraintLayoutPageContainer.Id, ConstraintSet.Left, 0);
+			_constraintSet.Connect(lblExamReportDescription.Id, ConstraintSet.Bottom, ivExamReportArrow.Id, ConstraintSet.Top, AndroidUtility.ConvertDpToPixels(m_context, 5));
 			_constraintSet.SetVisibility(ivExamReportArrow.Id, (int)ViewStates.Visible);
 			_constraintSet.SetVisibility(lblExamReportDescription.Id, (int)ViewStates.Visible);
 			// hide remove asset tutorial
@@ -418,9 +418,9 @@ namespace MelviTec.DroidXCore
 			btnDismiss.Click -= btnDismissCoaching_Click;
 			btnDismiss.Click += btnDismissCoaching_Click;
 			btnDismiss.Elevation = 0;
-			_constraintSet.Connect(btnDismiss.Id, (int)ConstraintSet.Left, constraintLayoutPageContainer.Id, (int)ConstraintSet.Left, AndroidUtility.ConvertDpToPixels(m_context, 10));
-			_constraintSet.Connect(btnDismiss.Id, (int)ConstraintSet.Right, constraintLayoutPageContainer.Id, (int)ConstraintSet.Right, AndroidUtility.ConvertDpToPixels(m_context, 10));
-			_constraintSet.Connect(btnDismiss.Id, (int)ConstraintSet.Bottom, constraintLayoutPageContainer.Id, (int)ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(m_context, 10));
+			_constraintSet.Connect(btnDismiss.Id, ConstraintSet.Left, constraintLayoutPageContainer.Id, ConstraintSet.Left, AndroidUtility.ConvertDpToPixels(m_context, 10));
+			_constraintSet.Connect(btnDismiss.Id, ConstraintSet.Right, constraintLayoutPageContainer.Id, ConstraintSet.Right, AndroidUtility.ConvertDpToPixels(m_context, 10));
+			_constraintSet.Connect(btnDismiss.Id, ConstraintSet.Bottom, constraintLayoutPageContainer.Id, ConstraintSet.Bottom, AndroidUtility.ConvertDpToPixels(m_context, 10));
 			// The button's height is fixed at 48dp. Its width comes from the 10dp side margins.
 			_constraintSet.ConstrainHeight(btnDismiss.Id, AndroidUtility.ConvertDpToPixels(m_context, 48));
 			
