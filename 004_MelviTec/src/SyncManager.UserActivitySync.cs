@@ -180,10 +180,13 @@ namespace MelviTec
                                 _localCatalog.DoSync = false;
                             }
                         }
-                        // Existing rows that the server no longer lists are still in
-                        // _localCatalogList and are saved again unchanged here. _remoteIDs is
-                        // collected but nothing here removes them.
                         UserLearningActivityCatalog.SaveAll(_localCatalogList);
+
+                        // delete the rows whose user and activity pair the server no longer lists
+                        foreach (var _delete in _localCatalogList.Where(x => !_remoteIDs.Contains(x.UniqueUserLearningActivityCatalogPairKey)).ToList())
+                        {
+                            _delete.Delete();
+                        }
                     }
                     return true;
                 });

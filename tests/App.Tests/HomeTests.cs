@@ -58,6 +58,25 @@ namespace App.Tests
         }
 
         [Fact]
+        public void ACatalogRowTheServerDropsIsDeletedAtTheNextSync()
+        {
+            using var lServer = new ServerFixture();
+            string lData = AppRun.NewFolder();
+            AppRun.Host(lServer, lData, AppRun.Login("alice", "wait 3"));
+            using (var lStore = new SQLiteConnection(lServer.Database))
+            {
+                // The platform takes Heart Sounds and Rhythms (6) away from alice, with its catalogue row.
+                lStore.Execute("DELETE FROM LearningActivityAccess WHERE UserID = 1 AND LearningActivityID = 6");
+                lStore.Execute("DELETE FROM UserLearningActivityCatalog WHERE UserID = 1 AND LearningActivityID = 6");
+            }
+            AppRun.Host(lServer, lData, "menu home", "menu action_settings", "tap syncdata_btn", "wait 3");
+
+            using var lDatabase = new SQLiteConnection(Path.Combine(lData, "Library", "Learning.db3"));
+            Assert.Equal(0, lDatabase.ExecuteScalar<long>("SELECT COUNT(*) FROM tblUserLearningActivityCatalog WHERE fkLearningActivityID IN (SELECT pkLearningActivityID FROM tblLearningActivity WHERE MainSystemID = 6)"));
+            Assert.Equal(13, lDatabase.ExecuteScalar<long>("SELECT COUNT(*) FROM tblUserLearningActivityCatalog"));
+        }
+
+        [Fact]
         public void SortFilterAndSearchReorderAndNarrowTheList()
         {
             // carol has started the ECG assessment, not Cardiac Basics. A search starts after a 500 ms pause in the
