@@ -182,6 +182,8 @@ namespace MelviTec {
                             AppLogger.Debug($"[KioskMode] New User exam record with MainUserExamID [{_remoteUserExamID}], MainUserID [{_remoteUserID}], MainExamID [{_remoteExamID}]");
                         } else {
                             if(_targetUserExam.DoSync || ThreadSafeSyncMarker.UserExam.CheckRequireSync(_targetUserExam.UserExamID)) {
+                                // Still listed, so the hard reset below keeps its unsent edits.
+                                _remoteUserExamIDList.Add(_remoteUserExamID);
                                 _isSyncPartiallySkipped = true;
                                 continue;
                             }
@@ -217,9 +219,8 @@ namespace MelviTec {
                         _targetUserExam.AnsweredQuestionCount = _userExamAndProgressObj.Value<int>("AnsweredQuestionCount");
                         _targetUserExam.TotalQuestionCount = _userExamAndProgressObj.Value<int>("TotalQuestionCount");
                         _targetUserExam.UserExamCreditDescription = _userExamAndProgressObj.Value<string>("UserExamCreditDescription");
-                        // Added only after the row is applied, unlike activities. Exams skipped
-                        // for local edits are therefore missing from this list and will match the
-                        // hard reset deletion condition below.
+                        // Added once the row is applied; exams skipped for local edits are added
+                        // in their skip above, so the hard reset below does not delete them.
                         _remoteUserExamIDList.Add(_remoteUserExamID);
                     }
                     UserExam.SaveAll(_localUserExamList);
