@@ -216,10 +216,9 @@ namespace MelviTec
                                 });
                             }
 
-                            // This lambda always returns true, so success or failure of the sync
-                            // is judged in the finally block from the two flags, not from this
-                            // result.
-                            return true;
+                            // The sync succeeds only when both parts do; the finally block judges
+                            // the events from the same two flags.
+                            return _programSyncSuccessful && _eventSyncSuccessful;
                         });
                     return programSyncResult;
                 }
