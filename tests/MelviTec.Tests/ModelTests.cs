@@ -144,6 +144,30 @@ namespace MelviTec.Tests
             Assert.Equal("", lFeedback.FeedbackImage);
         }
 
+        [Fact]
+        public void ANewUserScormModuleStartsItsItemsNotAttempted()
+        {
+            // A course with one SCORM package of one SCO, and the user's record of the course.
+            LearningActivity lActivity = new LearningActivity { Title = "Rhythm drill", Subtitle = "", ActivityPurchaseURL = "", AvailableCreditSummary = "", CreditRequestInstruction = "",
+                CustomPostAssignmentSubmissionMessage = "", CustomBonusContentMessage = "", CustomCompletionMessage = "", CustomRevokedAccessMessage = "",
+                CoverImageFilePath = "", CoverImageDownloadURL = "", PrerequisiteName = "", PrerequisiteDescription = "", LearningActivityTypeID = 1 };
+            lActivity.Save();
+            SCORMModule lModule = new SCORMModule { ModuleTitle = "Rhythm drill", RelativePackageFolderPath = "Scorm", MainSystemID = 1 };
+            lModule.Save();
+            new SCORMItem { SCORMItemTypeID = Constant.SCORMItemType.SCO, SCORMModuleID = lModule.SCORMModuleID, ItemIdentifier = "drill", ItemTitle = "Rhythm drill", RelativeFilePath = "index.html", PrerequisiteFormula = "" }.Save();
+            User lUser = new User { LoginName = "dina", LastLoginDate = DateTime.UtcNow };
+            lUser.Save();
+            UserLearningActivity lUserActivity = new UserLearningActivity { UserID = lUser.UserID, LearningActivityID = lActivity.LearningActivityID, UserLearningActivityStatusID = 1, CreditStatus = "", ExternalUrl = "" };
+            lUserActivity.Save();
+
+            UserSCORMModule lUserModule = UserSCORMModule.GenerateNewUserScormModule(lUserActivity, lModule);
+
+            UserSCORMItem lUserItem = Assert.Single(UserSCORMItem.GetUserSCORMItemsByUserSCORMModuleID(lUserModule.UserSCORMModuleID));
+            Assert.Equal(Constant.SCORMLessonStatus.NotAttempted, lUserItem.SCORMLessonStatusID);
+            Assert.Equal("ab-initio", lUserItem.EntryMode);
+            Assert.True(lUserItem.IsAccessible);
+        }
+
         /// <summary>
         /// Selects the first (correct) or the second (wrong) option of the question and saves the
         /// answer the way ExamQuestionDetailViewModel does.

@@ -182,11 +182,11 @@ Please do not directly modify the file.
             var userScormItemList = new List<UserSCORMItem>();
             foreach (var scormItem in scormItemList)
             {
-                // Every item starts with status completed, entry "ab-initio", a time of 0.0 and
+                // Every item starts with status not attempted, entry "ab-initio", a time of 0.0 and
                 // DoSync set to true. No item is created for a module that has no SCORMItem rows.
                 UserSCORMItem userScormItem = new UserSCORMItem(
                     result.UserSCORMModuleID, scormItem.SCORMItemID,
-                    Constant.SCORMLessonStatus.Completed, "",
+                    Constant.SCORMLessonStatus.NotAttempted, "",
                     "ab-initio", null, null, null,
                     0.0, "", "", "", false,
                     true, null);
