@@ -97,11 +97,11 @@ namespace MelviTec
 						if (task.IsFaulted && !task.IsCanceled)
 						{
 							failedHandler?.Invoke(this, new HttpClientDownloadFailedArgs(targetSavePath, task.Exception));
-							if (_response != null)
-							{
-								_response.Dispose();
-								_response = null;
-							}
+						}
+						if (_response != null)
+						{
+							_response.Dispose();
+							_response = null;
 						}
 					}).Forget();
 				}
