@@ -68,10 +68,10 @@ namespace MelviTec.BusinessModel
             }
             else
             {
-               // The update branch returns the key, while this branch returns what Insert returns.
-               // After inserting, read LearningActivityStatusID to get the key that sqlite-net
-               // fills in for the AutoIncrement column.
-               return Repository.Instance.Insert(this);
+               // Like the update branch, this returns the key: sqlite-net fills in
+               // LearningActivityStatusID for the AutoIncrement column on insert.
+               Repository.Instance.Insert(this);
+               return LearningActivityStatusID;
             }
          }
       }
