@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using MelviTec.BusinessModel;
+using MelviTec.ViewModel;
 
 using Newtonsoft.Json.Linq;
 
@@ -166,6 +167,37 @@ namespace MelviTec.Tests
             Assert.Equal(Constant.SCORMLessonStatus.NotAttempted, lUserItem.SCORMLessonStatusID);
             Assert.Equal("ab-initio", lUserItem.EntryMode);
             Assert.True(lUserItem.IsAccessible);
+        }
+
+        [Fact]
+        public void OpeningACoursePartWithoutAnEventStartsTheUsersCourseRecord()
+        {
+            User lUser = new User { LoginName = "dina", LastLoginDate = DateTime.UtcNow };
+            lUser.Save();
+            AppSession.LoggedInUser = lUser;
+            LearningActivity lCourse = new LearningActivity
+            {
+                LearningActivityTypeID = 1, Title = "Hand Hygiene", Subtitle = "", ActivityPurchaseURL = "", AvailableCreditSummary = "",
+                CreditRequestInstruction = "", CustomPostAssignmentSubmissionMessage = "", CustomBonusContentMessage = "", CustomCompletionMessage = "",
+                CustomRevokedAccessMessage = "", CoverImageFilePath = "", CoverImageDownloadURL = "", PrerequisiteName = "", PrerequisiteDescription = "", MainSystemID = 300,
+            };
+            lCourse.Save();
+
+            // The course list outside kiosk mode has no event; the user opens the course's module.
+            CourseListViewModel.ActivityListData lRow = new CourseListViewModel.ActivityListData(new CourseListViewModel(lUser.UserID, null)) { LearningActivityID = lCourse.LearningActivityID };
+            try
+            {
+                new CourseListViewModel.ActivityPartData(CourseListViewModel.ActivityPartData.ActivityPartType.CourseModule, lRow).AccessPart();
+            }
+            finally
+            {
+                // The next test's new database has no such user for its audit rows.
+                AppSession.LoggedInUser = null;
+            }
+
+            UserLearningActivity lStored = UserLearningActivity.GetFirstUserLearningActivityByUserIDAndLearningActivityID(lUser.UserID, lCourse.LearningActivityID);
+            Assert.Null(lStored.ProgramEventID);
+            Assert.NotNull(lStored.LearningStartTime);
         }
 
         /// <summary>

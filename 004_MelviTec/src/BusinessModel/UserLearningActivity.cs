@@ -937,7 +937,7 @@ WHERE tblUserSCORMModule.fkUserLearningActivityID={0})", this.UserLearningActivi
 			return aUserLearningActivityList;
 		}
 
-		public static UserLearningActivity GenerateNewUserLearningActivity(LearningActivity aLearningActivity, int aProgramEventID, int aUserID, bool aIsDownloaded)
+		public static UserLearningActivity GenerateNewUserLearningActivity(LearningActivity aLearningActivity, int? aProgramEventID, int aUserID, bool aIsDownloaded)
 		{
 			// The row is created with status 1, the activity start and last-visited times set to
 			// now, every completion flag false, zero counts and progress, and DoSync true.

@@ -23,7 +23,7 @@ namespace MelviTec.ViewModel
             if (EventID.HasValue)
             {
                 // The event is loaded once, here. AccessPart later reads Event.ProgramEventID when
-                // it has to create a new user activity record.
+                // it has to create a new user activity record; without an event the record has none.
                 var eventObject = ProgramEvent.GetProgramEventByProgramEventID(EventID.Value);
                 CoverImageFilePath = eventObject.CoverImageFilePath;
                 Title = eventObject.EventName;
@@ -495,7 +495,7 @@ namespace MelviTec.ViewModel
                 if (userLearningActivity == null)
                 {
                     var learningActivity = LearningActivity.GetLearningActivityByLearningActivityID(UserActivityData.LearningActivityID);
-                    userLearningActivity = UserLearningActivity.GenerateNewUserLearningActivity(learningActivity, UserActivityData.CourseListModel.Event.ProgramEventID, AppSession.LoggedInUser.UserID, true);
+                    userLearningActivity = UserLearningActivity.GenerateNewUserLearningActivity(learningActivity, UserActivityData.CourseListModel.Event?.ProgramEventID, AppSession.LoggedInUser.UserID, true);
                 }
 
                 if (PartType == ActivityPartType.PreExam)
