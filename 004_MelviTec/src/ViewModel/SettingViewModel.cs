@@ -94,8 +94,8 @@ namespace MelviTec.ViewModel
 			DialogUtility.ShowProgressDialog(LanguageManager.LocalizedWord.SettingView, LanguageManager.LocalizedWord.PushingLogs);
 			var _pushResult = false;
 
-            // This continuation is not marshalled to the UI context, so the dismiss and alert in
-            // the finally block run on a pool thread.
+            // This runs on a pool thread, so the dismiss and alert in the finally block are
+            // posted to the main thread.
             Task.Run(async () => 
 			{
 				try
@@ -119,14 +119,17 @@ namespace MelviTec.ViewModel
 				}
 				finally
 				{
-					DialogUtility.DismissProgressDialog();
-
-					if (!_pushResult)
+					Utility.InvokeOnMainThread(() =>
 					{
-						DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.UploadLogs,
-										  LanguageManager.LocalizedInstruction.TheUploadCannotBeCompleted,
-										  aOkButton: LanguageManager.LocalizedButton.OK);
-					}
+						DialogUtility.DismissProgressDialog();
+
+						if (!_pushResult)
+						{
+							DialogUtility.ShowAlertDialog(LanguageManager.LocalizedWord.UploadLogs,
+											  LanguageManager.LocalizedInstruction.TheUploadCannotBeCompleted,
+											  aOkButton: LanguageManager.LocalizedButton.OK);
+						}
+					});
 				}
             });
 		}
