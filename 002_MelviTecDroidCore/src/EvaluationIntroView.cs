@@ -22,6 +22,7 @@ namespace MelviTec.DroidCore
     {
         private BusinessModel.UserLearningActivity m_userLearningActivity {get; set; }
         private BusinessModel.UserExam m_userExam {get; set; }
+        private bool m_isRecreated;
 
         private ImageView m_evaluationLogoIV;
         private TextView m_evaluationPromptTV;
@@ -31,11 +32,20 @@ namespace MelviTec.DroidCore
 
         protected override void OnCreate(Bundle savedInstanceState)         
         {
+            // An instance recreated from saved state finds the hand-off objects already cleared.
+            m_isRecreated = savedInstanceState != null;
             base.OnCreate(savedInstanceState);
 
             // When the crash flag is set, no layout is inflated and every view field stays null.
             if (!AndroidStateActivity.Instance.IsCrashEncounter)
             {
+                // A recreated instance has no view model and nothing to show.
+                if (ViewModel == null)
+                {
+                    Finish();
+                    return;
+                }
+
                 SetContentView(Resource.Layout.EvaluationIntroLayout);
 
                 this.toolbar = FindViewById<V7Widget.Toolbar>(Resource.Id.toolbar);
@@ -63,7 +73,8 @@ namespace MelviTec.DroidCore
         /// <summary>
         /// Takes a one-shot handoff from AndroidStateActivity. A learning activity wins over an
         /// exam if both are set. The consumed value is nulled so a later screen cannot pick it up
-        /// again. It throws when neither is present.
+        /// again. It throws when neither is present, unless the activity was recreated; then
+        /// ViewModel stays null and OnCreate closes it.
         /// </summary>
         protected override void CreateViewModel()
         {
@@ -78,7 +89,7 @@ namespace MelviTec.DroidCore
                 ViewModel = new ViewModel.EvaluationIntroViewModel(this.m_userExam);
                 AndroidStateActivity.Instance.UserExam = null;
             }
-            else {
+            else if (!m_isRecreated) {
                 throw new Exception ("Need UserLearningActivity or UserExam  to create EvaluationIntroViewModel");
             }
         }

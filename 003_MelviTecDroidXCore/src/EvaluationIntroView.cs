@@ -16,11 +16,20 @@ namespace MelviTec.DroidXCore
 
 		protected override void OnCreate(Bundle savedInstanceState)
 		{
+			// An instance recreated from saved state finds the hand-off objects already cleared.
+			m_isRecreated = savedInstanceState != null;
 			base.OnCreate(savedInstanceState);
 
 			// After a crash the layout is not loaded, so view fields stay null for this activity.
 			if (!AndroidStateActivity.Instance.IsCrashEncounter)
 			{
+				// A recreated instance has no view model and nothing to show.
+				if (ViewModel == null)
+				{
+					Finish();
+					return;
+				}
+
 				SetContentView(Resource.Layout.EvaluationIntroLayout);
 
 				toolbar = FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
@@ -63,9 +72,10 @@ namespace MelviTec.DroidXCore
 				ViewModel = new EvaluationIntroViewModel(m_userExam);
 				AndroidStateActivity.Instance.UserExam = null;
 			}
-			else
+			else if (!m_isRecreated)
 			{
-				// Opening this screen without either object set ends in this exception.
+				// Opening this screen without either object set ends in this exception; a
+				// recreated instance is left without a view model, and OnCreate closes it.
 				throw new Exception("Need UserLearningActivity or UserExam  to create EvaluationIntroViewModel");
 			}
 		}
@@ -102,6 +112,7 @@ namespace MelviTec.DroidXCore
 
 		private UserLearningActivity m_userLearningActivity { get; set; }
 		private UserExam m_userExam { get; set; }
+		private bool m_isRecreated;
 
 		#endregion view model
 
