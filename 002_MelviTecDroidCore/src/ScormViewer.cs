@@ -9,6 +9,7 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
+using AndroidX.WebKit;
 using Java.Interop;
 using MelviTec.BusinessModel;
 using MelviTec.ViewModel;
@@ -257,7 +258,7 @@ namespace MelviTec.DroidCore
 		}
 
 
-		private class JSObjectHandle : Java.Lang.Object
+		private class JSObjectHandle : Java.Lang.Object, WebViewCompat.IWebMessageListener
 		{
 			public JSObjectHandle(ScormViewer aParentActivity)
 			{
@@ -313,6 +314,12 @@ namespace MelviTec.DroidCore
 				}
 			}
 #pragma warning restore CS0618 // Type or member is obsolete
+
+			// A popup's scormBridge.postMessage, received on the main thread from an allowed origin.
+			public void OnPostMessage(WebView view, WebMessageCompat message, Android.Net.Uri sourceOrigin, bool isMainFrame, JavaScriptReplyProxy replyProxy)
+			{
+				postMessage(message.Data);
+			}
 		}
 
 		public class ScormWebViewClient : WebViewClient
@@ -434,7 +441,11 @@ namespace MelviTec.DroidCore
 				childView.Settings.UseWideViewPort = true;
 				childView.ClearHistory();
 
-				childView.AddJavascriptInterface(new JSObjectHandle(m_parentActivity), "scormBridge");
+				// A popup may load any page, so its bridge answers only pages of the local web server.
+				if (WebViewFeature.IsFeatureSupported(WebViewFeature.WebMessageListener))
+				{
+					WebViewCompat.AddWebMessageListener(childView, "scormBridge", new System.Collections.Generic.HashSet<string> { m_parentActivity.ViewModel.LocalIPAddress + ":8080" }, new JSObjectHandle(m_parentActivity));
+				}
 
 				childView.Settings.SetPluginState(WebSettings.PluginState.On);
 				childView.Settings.AllowFileAccessFromFileURLs = false;

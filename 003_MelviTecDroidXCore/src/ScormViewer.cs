@@ -17,6 +17,7 @@ using Android.Util;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
+using AndroidX.WebKit;
 
 using Java.Interop;
 using Java.Lang;
@@ -79,7 +80,7 @@ namespace MelviTec.DroidXCore
                 wvScormViewer.ClearHistory();
 
                 // Course pages call native code through the "scormBridge" object. Popups register
-                // the same name so they can send messages too.
+                // the same name for local server pages only, so they can send messages too.
                 wvScormViewer.AddJavascriptInterface(new JSObjectHandle(this), "scormBridge");
                 wvScormViewer.Settings.SetPluginState(WebSettings.PluginState.On);
                 wvScormViewer.Settings.AllowFileAccessFromFileURLs = false;
@@ -141,7 +142,7 @@ namespace MelviTec.DroidXCore
             }
         }
 
-        private class JSObjectHandle : Java.Lang.Object
+        private class JSObjectHandle : Java.Lang.Object, WebViewCompat.IWebMessageListener
         {
             ScormViewer m_parentActivity = null;
             public JSObjectHandle(ScormViewer aParentActivity)
@@ -176,6 +177,14 @@ namespace MelviTec.DroidXCore
                 {
                     System.Console.WriteLine("Error in scormviewer: " + e.ToString());
                 }
+            }
+
+            /// <summary>
+            /// A popup's scormBridge.postMessage, received on the main thread from an allowed origin.
+            /// </summary>
+            public void OnPostMessage(WebView view, WebMessageCompat message, Android.Net.Uri sourceOrigin, bool isMainFrame, JavaScriptReplyProxy replyProxy)
+            {
+                postMessage(message.Data);
             }
 
             /// <summary>
@@ -328,7 +337,7 @@ namespace MelviTec.DroidXCore
             public override bool OnCreateWindow(WebView view, bool isDialog, bool isUserGesture, Message resultMsg)
             {
                 // Each popup copies the main view's settings and bridge, so course scripts behave
-                // the same inside it.
+                // the same inside it; its bridge answers local server pages only.
                 WebView newWebView = new WebView(view.Context);
 
                 newWebView.SetBackgroundColor(Color.White);
@@ -341,7 +350,10 @@ namespace MelviTec.DroidXCore
                 newWebView.Settings.UseWideViewPort = true;
                 newWebView.ClearHistory();
 
-                newWebView.AddJavascriptInterface(new JSObjectHandle(m_parentActivity), "scormBridge");
+                if (WebViewFeature.IsFeatureSupported(WebViewFeature.WebMessageListener))
+                {
+                    WebViewCompat.AddWebMessageListener(newWebView, "scormBridge", new HashSet<string> { m_parentActivity.ViewModel.LocalIPAddress + ":8080" }, new JSObjectHandle(m_parentActivity));
+                }
                 newWebView.Settings.SetPluginState(WebSettings.PluginState.On);
                 newWebView.Settings.AllowFileAccessFromFileURLs = false;
                 newWebView.Settings.AllowUniversalAccessFromFileURLs = false;

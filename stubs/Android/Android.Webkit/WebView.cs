@@ -18,6 +18,8 @@ namespace Android.Webkit
         private readonly List<string> m_loaded = new List<string>();
         private readonly List<string> m_scripts = new List<string>();
         private readonly Dictionary<string, Java.Lang.Object> m_javascriptInterfaces = new Dictionary<string, Java.Lang.Object>();
+        private readonly Dictionary<string, (ICollection<string> Origins, AndroidX.WebKit.WebViewCompat.IWebMessageListener Listener)> m_webMessageListeners =
+            new Dictionary<string, (ICollection<string>, AndroidX.WebKit.WebViewCompat.IWebMessageListener)>();
         private WebViewClient m_client;
         private WebChromeClient m_chromeClient;
 
@@ -117,10 +119,24 @@ namespace Android.Webkit
             m_javascriptInterfaces[name] = @object;
         }
 
+        // AndroidX WebViewCompat.AddWebMessageListener: the object is given only to pages of the allowed origins.
+        internal void AddWebMessageListener(string name, ICollection<string> allowedOriginRules, AndroidX.WebKit.WebViewCompat.IWebMessageListener listener)
+        {
+            m_webMessageListeners[name] = (allowedOriginRules, listener);
+        }
+
         // The loaded page calling a method of an object the app gave it with AddJavascriptInterface, on a
-        // background thread as on Android; false when the page has no such object or method.
+        // background thread as on Android, or the postMessage of a web message listener's object, on the main
+        // thread, if the page's origin is an allowed one; false when the page has no such object or method.
         internal bool CallFromPage(string objectName, string method, string argument)
         {
+            if (Url != null && method == "postMessage" && m_webMessageListeners.TryGetValue(objectName, out var lListener)
+                && System.Uri.TryCreate(Url, System.UriKind.Absolute, out System.Uri lPage) && lListener.Origins.Contains(lPage.GetLeftPart(System.UriPartial.Authority)))
+            {
+                Looper.MainLooper.Post(() => lListener.Listener.OnPostMessage(this, new AndroidX.WebKit.WebMessageCompat(argument),
+                    Android.Net.Uri.Parse(lPage.GetLeftPart(System.UriPartial.Authority)), true, new AndroidX.WebKit.PageReplyProxy()));
+                return true;
+            }
             if (Url == null || !m_javascriptInterfaces.TryGetValue(objectName, out Java.Lang.Object lObject))
             {
                 return false;
