@@ -94,17 +94,38 @@ namespace MelviTec.DroidCore
             m_instructionUnsupported_tv = view.FindViewById<TextView>(Resource.Id.unsupported_instruction);
             m_upgrade_btn = view.FindViewById<Button>(Resource.Id.upgrade_btn);
 
-            // No click handler is attached here, so the upgrade button shows but has no action.
             m_rootLayout.SetBackgroundColor(AndroidUtility.ParseHexStringToColor(this.ViewModel.BackgroundColor));
             m_titleUnsupported_tv.Text = this.ViewModel.UnsupportedTitle;
             m_instructionUnsupported_tv.Text = this.ViewModel.UnsupportedInstruction;
             m_upgrade_btn.Text = this.ViewModel.UpgradeApp;
             m_upgrade_btn.SetBackgroundColor(AndroidUtility.ParseHexStringToColor(this.ViewModel.BtnUpgradeBackgroundColor));
+            m_upgrade_btn.Click += btnUpgrade_Clicked;
+            // With no link there is nothing to open, so the button is removed from the layout.
+            if (string.IsNullOrEmpty(this.ViewModel.AppLink))
+                m_upgrade_btn.Visibility = ViewStates.Gone;
         }
 
         public override void OnResume()
         {
             base.OnResume();
+        }
+
+        /// <summary>
+        /// Opens the store link as its own task, kept out of the back stack; if nothing handles it,
+        /// the store's web page for this app.
+        /// </summary>
+        private void btnUpgrade_Clicked(object sender, System.EventArgs e)
+        {
+            Intent i = new Intent(Intent.ActionView, Android.Net.Uri.Parse(this.ViewModel.AppLink));
+            i.AddFlags(ActivityFlags.NoHistory | ActivityFlags.NewDocument | ActivityFlags.MultipleTask);
+            try
+            {
+                Activity.StartActivity(i);
+            }
+            catch (ActivityNotFoundException)
+            {
+                Activity.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("http://play.google.com/store/apps/details?id=" + Activity.PackageName)));
+            }
         }
 
     }
