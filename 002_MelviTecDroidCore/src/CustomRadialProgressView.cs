@@ -133,7 +133,7 @@ namespace MelviTec.DroidCore
             set
             {
                 m_centerIslandColor = value;
-                ConstructSegments();
+                m_backgroundCenterIsland.SetBackgroundColor(m_centerIslandColor);
             }
         }
 

@@ -76,8 +76,8 @@ namespace MelviTec.DroidXCore
             set
             {
                 m_barProgressColor = value;
-                // Each color setter rebuilds every child through ConstructSegments, which replaces
-                // the previous views with new ones.
+                // Each bar color setter rebuilds every child through ConstructSegments, which
+                // replaces the previous views with new ones.
                 ConstructSegments();
             }
         }
@@ -104,7 +104,7 @@ namespace MelviTec.DroidXCore
             set
             {
                 m_centerIslandColor = value;
-                ConstructSegments();
+                m_backgroundCenterIsland.SetBackgroundColor(m_centerIslandColor);
             }
         }
 
