@@ -83,7 +83,7 @@ namespace MelviTec.DroidXCore
                     {
                         return m_viewModel.ExamCategoryProgressList.Count;
                     }
-                    else
+                    else if (selectedSegment.InfoState == AssessmentExamInfoState.Restricted)
                     {
                         // show an empty item telling the user about the Exam state
                         return 1;
