@@ -1344,11 +1344,16 @@ namespace MelviTec.DroidXCore
                         return;
                     }
 
-                    // int.Parse is used on the assumption that the numeric input type yields only
-                    // digits. A value below 1, such as "0", is forced back to 1. Writing Text here
+                    // The numeric input type yields only digits, so the text fails to parse only
+                    // when it is too large for an int; it then counts as above the maximum below.
+                    int _typedCount;
+                    if (!int.TryParse(m_questionCountET.Text, out _typedCount))
+                        _typedCount = int.MaxValue;
+
+                    // A value below 1, such as "0", is forced back to 1. Writing Text here
                     // raises AfterTextChanged again, but on that second pass the value is in
                     // range, so the handler ends at the normal branch.
-                    if (int.Parse(m_questionCountET.Text) < 1)
+                    if (_typedCount < 1)
                     {
                         m_countQuestionSeekBar.Progress = 1;
                         m_questionCountET.Text = "1";
@@ -1365,7 +1370,7 @@ namespace MelviTec.DroidXCore
                     // Values above the number of questions available for the chosen type are
                     // clamped down to that number. For example, typing 80 when 50 exist writes
                     // back "50", moves the seek bar to 50 and stores 50 in the view model.
-                    if (int.Parse(m_questionCountET.Text) > m_generatedNumber)
+                    if (_typedCount > m_generatedNumber)
                     {
                         m_countQuestionSeekBar.Progress = m_generatedNumber;
                         // The corrected text replaces what was typed, so the box shows the

@@ -233,7 +233,7 @@ namespace App.Tests
             string lScreens = AppRun.Host(m_server, AppRun.NewFolder(), AppRun.Login("alice").Concat(new[]
             {
                 "tap \"ECG Practice\"", "screen", "tap learning_btn", "press Yes", "screen",
-                "tap \"Study Mode\"", "tap nexticon_iv", "tap \"Cardiology\"", "tap nexticon_iv", "tap nexticon_iv", "tap nexticon_iv", "screen",
+                "tap \"Study Mode\"", "tap nexticon_iv", "tap \"Cardiology\"", "tap nexticon_iv", "tap nexticon_iv", "type \"5\" 12345678901", "screen", "tap nexticon_iv", "screen",
                 "tap \"Set Time Limit\"", "type NumberPicker 1", "type NumberPicker#2 30", "tap nexticon_iv", "screen",
                 "tap generatequiz_btn", "tap \"Question 1\"", "tap \"A. Atrial flutter with 2:1 block\"", "tap \"Check Answer\"", "screen",
                 "swipe \"A. Atrial flutter with 2:1 block\" left", "screen", "swipe \"B. Atrial fibrillation\" right", "screen", "back", "back",
@@ -244,7 +244,9 @@ namespace App.Tests
             Assert.StartsWith("activity MelviTec.DroidXCore.GenerateNewExamView", lModes);
             Assert.Contains("Button learning_btn \"Start Learning Mode\"", lModes);
             Assert.StartsWith("activity MelviTec.DroidXCore.CreateQuizView", ExamTests.After(lScreens, "pressed Yes"));
-            string lTimer = ExamTests.After(lScreens, "tapped nexticon_iv\ntapped nexticon_iv\ntapped nexticon_iv");
+            // A count too large for a number is taken down to the questions available.
+            ExamTests.Shows(ExamTests.After(lScreens, "typed into \"5\""), "EditText", "\"5\"");
+            string lTimer = ExamTests.After(lScreens.Substring(lScreens.IndexOf("typed into \"5\"")), "tapped nexticon_iv");
             ExamTests.Shows(lTimer, "TextView", "\"Set Timer Option\"");
             ExamTests.Shows(lTimer, "SegmentItem", "\"No Time Limit\" checked");
             string lReview = ExamTests.After(lScreens.Substring(lScreens.LastIndexOf("tapped nexticon_iv")), "tapped nexticon_iv");
