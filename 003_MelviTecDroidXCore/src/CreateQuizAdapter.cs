@@ -1757,6 +1757,11 @@ namespace MelviTec.DroidXCore
                     // Negative values are stored back as 0 so that "no limit" has a single value.
                     m_parentActivity.ViewModel.UpdateSelectedQuizTimeInMinutes(0);
                     m_timesPickerLayout.Visibility = ViewStates.Invisible;
+
+                    // The rebuilt pickers show the hours and minutes kept from before, which
+                    // switching the limit back on stores.
+                    m_hoursPicker.Value = m_selectedHours;
+                    m_minutesPicker.Value = System.Array.IndexOf(minutesList, m_selectedMinutes.ToString());
                 }
                 else
                 {

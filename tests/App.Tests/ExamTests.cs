@@ -234,7 +234,8 @@ namespace App.Tests
             {
                 "tap \"ECG Practice\"", "screen", "tap learning_btn", "press Yes", "screen",
                 "tap \"Study Mode\"", "tap nexticon_iv", "tap \"Cardiology\"", "tap nexticon_iv", "tap nexticon_iv", "type \"5\" 12345678901", "screen", "tap nexticon_iv", "screen",
-                "tap \"Set Time Limit\"", "type NumberPicker 1", "type NumberPicker#2 30", "tap nexticon_iv", "screen",
+                "tap \"Set Time Limit\"", "type NumberPicker 1", "type NumberPicker#2 30", "tap \"No Time Limit\"",
+                "tap previcon_iv", "tap previcon_iv", "tap previcon_iv", "tap nexticon_iv", "tap nexticon_iv", "tap nexticon_iv", "tap \"Set Time Limit\"", "screen", "tap nexticon_iv", "screen",
                 "tap generatequiz_btn", "tap \"Question 1\"", "tap \"A. Atrial flutter with 2:1 block\"", "tap \"Check Answer\"", "screen",
                 "swipe \"A. Atrial flutter with 2:1 block\" left", "screen", "swipe \"B. Atrial fibrillation\" right", "screen", "back", "back",
                 "tap \"ECG Practice\"", "screen", "tap quiz_title_tv", "menu Delete", "press Yes", "screen",
@@ -249,6 +250,10 @@ namespace App.Tests
             string lTimer = ExamTests.After(lScreens.Substring(lScreens.IndexOf("typed into \"5\"")), "tapped nexticon_iv");
             ExamTests.Shows(lTimer, "TextView", "\"Set Timer Option\"");
             ExamTests.Shows(lTimer, "SegmentItem", "\"No Time Limit\" checked");
+            // The limit switched off, the page rebuilt and the limit on again: the pickers show the time kept.
+            string lTimeKept = ExamTests.After(lScreens.Substring(lScreens.LastIndexOf("tapped \"Set Time Limit\"")), "tapped \"Set Time Limit\"");
+            ExamTests.Shows(lTimeKept, "NumberPicker", "\"1\"");
+            ExamTests.Shows(lTimeKept, "NumberPicker", "\"30\"");
             string lReview = ExamTests.After(lScreens.Substring(lScreens.LastIndexOf("tapped nexticon_iv")), "tapped nexticon_iv");
             ExamTests.Shows(lReview, "EditText", "\"Cardiology - 1\"");
             ExamTests.Shows(lReview, "TextView", "\"Study Mode\"");
